@@ -1,0 +1,6 @@
+namespace ElvoTra.Base
+{
+    internal class ElvoTraPopupWindow : ElvoTraWindow
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElvoTra.COM
+{
+    public class ConfigureProjectSaverDummy : IConfigureProjectSaver
+    {
+        public void Configure(ConfigureProjectSaverSettings aSettings)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ElvoTra.COM
+{
+	/// <summary>
+	/// Takes the settings that later project saving uses.
+	/// </summary>
+	public interface IConfigureProjectSaver
+	{
+		void Configure(ConfigureProjectSaverSettings aSettings);
+	}
+}

@@ -1,0 +1,3 @@
+namespace ElvoTra.SpectrographService.Contracts.Calibration
+{
+}

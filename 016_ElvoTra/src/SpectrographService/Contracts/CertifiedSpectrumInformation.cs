@@ -1,0 +1,5 @@
+using System.ServiceModel;
+
+namespace ElvoTra.SpectrographService.Contracts
+{
+}

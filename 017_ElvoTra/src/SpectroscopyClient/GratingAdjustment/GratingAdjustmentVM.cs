@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using ElvoTra.Base;
+using ElvoTra.SpectrographService.Contracts.Parameters;
+using ElvoTra.SpectroscopyClient.CCDCameraImage;
+using ElvoTra.SpectroscopyClient.GratingAdjustment.Commands;
+using ElvoTra.SpectroscopyClient.SpectrographCalibration;
+using ElvoTra.Base.ShellSupport;
+using ElvoTra.SpectrographMath;
+using ElvoTra.VersionRights;
+using ElvoTra.SpectroscopyClient.Language;
+using ElvoTra.Base.DataSupport;
+using ElvoTra.Base.GraphicsSupport.BaseDialog;
+
+namespace ElvoTra.SpectroscopyClient.GratingAdjustment
+{
+    /// <summary>
+    /// Main screen state for grating selection, wavelength targets and the check sub-views; several
+    /// sub-view models may stay null until a caller assigns them.
+    /// </summary>
+    public class GratingAdjustmentVM : VMBase
+    {
+        private int order;
+        /// <summary>
+        /// Get-only and never assigned in the shown code, so derived classes expect it to exist
+        /// before their own constructors run.
+        /// </summary>
+        public ListParameter<GratingAndGroupVM> Gratings { get; }
+
+        public ActionCommand<WavelengthVM> SetWorkingWavelengthCommand { get; set; }
+
+        public DoubleParameter WorkingWavelength { get; }
+
+        public DoubleParameter CurrentCenterWavelength { get; }
+
+        public DoubleParameter DesiredCenterWavelength { get; }
+
+        public DoubleParameter WavelengthFromLaserWLAndWavenumber { get; }
+
+        public DoubleParameter LaserWavelengthForWavenumberConversion { get; }
+
+        public DoubleParameter WavenumberForWavenumberConversion { get; }
+
+        public ActionCommand SetWorkingWavelengthFromWavenumberConversion { get; set; }
+
+        public GratingAdjustmentUHTSVM UHTSVM { get; set; }
+        public FixedGratingVM FixedGratingVM { get; set; }
+
+        public ActonCheckVM ActonCheckVM { get; set; }
+
+        public UHTSFocusCheckVM UHTSFocusCheckVM { get; set; }
+
+        public UHTSReproducabilityVM UHTSReproducabilityVM { get; set; }
+
+        public ActionCommand MoveToDesiredCenterWavelengthCommand { get; set; }
+
+        public ActionCommand MoveByOrderOrCCDPositionCommand { get; set; }
+        /// <summary>
+        /// Plain auto-properties with no change notification; later changes do not reach bindings
+        /// already evaluated.
+        /// </summary>
+        public bool GratingIsMovable { get; set; }
+
+        public bool SupportLicenseAvailable { get; set; }
+
+        public IEnumerable<WavelengthVM> LaserWavelengths { get; }
+
+        /// <summary>
+        /// Setters in this class compare before assigning, so bindings are notified only when the
+        /// value actually changes.
+        /// </summary>
+        public int Order { get => order; set { if (order != value) { order = value; PropChanged(nameof(Order)); } } }
+
+        private int ccdLMR;
+
+        public IntParameter CCDLMRBorder { get; }
+
+        public int CCDLMR { get => ccdLMR; set { if (ccdLMR != value) { ccdLMR = value; PropChanged(nameof(CCDLMR)); } } }
+
+        public ActionCommand ShowCCDImageCommand { get; set; }
+        public ActionCommand ShowCCDSpectrumCommand { get; set; }
+
+        public ActionCommand ShowActonCheckCommand { get; set; }
+
+        public ActionCommand ShowUHTSFocusCheckCommand { get; set; }
+
+        private bool ccdImageIsActive;
+
+        public bool CCDImageIsActive { get => ccdImageIsActive; set { if (ccdImageIsActive != value) { ccdImageIsActive = value; PropChanged(nameof(CCDImageIsActive)); } } }
+
+        private bool ccdSpectrumIsActive;
+
+        public bool CCDSpectrumIsActive { get => ccdSpectrumIsActive; set { if (ccdSpectrumIsActive != value) { ccdSpectrumIsActive = value; PropChanged(nameof(CCDSpectrumIsActive)); } } }
+
+        private bool actonCheckIsActive;
+        public bool ActonCheckIsActive { get => actonCheckIsActive; set { if (actonCheckIsActive != value) { actonCheckIsActive = value; PropChanged(nameof(ActonCheckIsActive)); } } }
+
+        private bool uhtsFocusCheckIsActive;
+
+        public bool UHTSFocusCheckIsActive { get => uhtsFocusCheckIsActive; set { if (uhtsFocusCheckIsActive != value) { uhtsFocusCheckIsActive = value; PropChanged(nameof(UHTSFocusCheckIsActive)); } } }
+
+        public ActionCommand ShowUHTSReproducabilityCommand { get; set; }
+
+        private bool uhtsReproducabilityActive;
+
+        public bool UHTSReproducabilityIsActive { get => uhtsReproducabilityActive; set { if (uhtsReproducabilityActive != value) { uhtsReproducabilityActive = value; PropChanged(nameof(UHTSReproducabilityIsActive)); } } }
+
+        public CCDCameraImageVM CCDCameraImageVM { get; set; }
+
+        public CCDSpectrumVM CCDSpectrumVM { get; set; }
+
+        private IEnumerable<WavelengthVM> emissionLines;
+
+        /// <summary>
+        /// Compared by reference: putting a new list with the same items still notifies, while
+        /// changing the existing list in place does not.
+        /// </summary>
+        public IEnumerable<WavelengthVM> EmissionLines { get => emissionLines; set { if (emissionLines != value) { emissionLines = value; PropChanged(nameof(EmissionLines)); } } }
+
+        public EmissionLineQuickListVM QuickListVM { get; set; }
+
+        private string peakAnalysisInfo;
+
+        public string PeakAnalysisInfo { get => peakAnalysisInfo; set { if (peakAnalysisInfo != value) { peakAnalysisInfo = value; PropChanged(nameof(PeakAnalysisInfo)); } } }
+    }
+}

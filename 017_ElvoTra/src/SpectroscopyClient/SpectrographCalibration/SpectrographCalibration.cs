@@ -1,0 +1,14 @@
+using ElvoTra.Base;
+using ElvoTra.SpectroscopyClient;
+using ElvoTra.SpectroscopyClient.UHTSEepromSetup;
+using ElvoTra.SpectroscopyClient.SpectrographCalibration;
+using ElvoTra.SpectroscopyClient.GratingAdjustment;
+
+
+namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
+{
+	/// <summary>
+	/// Turns a peak evaluation result into the service's detected peak info.
+	/// </summary>
+	public delegate ElvoTra.SpectrographService.Contracts.Calibration.DetectedPeakInfo EvaluationResultToDetectedPeakInfoConverter(ElvoTra.SpectrumEvaluation.SpectrumPeakEvaluationResult aResult);
+}

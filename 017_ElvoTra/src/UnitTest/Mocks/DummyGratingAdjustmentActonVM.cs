@@ -1,0 +1,17 @@
+using ElvoTra.Base;
+using ElvoTra.SpectroscopyClient.GratingAdjustment;
+using ElvoTra.SpectroscopyClient.Language;
+using ElvoTra.SpectrographMath;
+
+namespace UnitTest.Mocks
+{
+    internal class DummyGratingAdjustmentActonVM : GratingAdjustmentVM
+    {
+        public DummyGratingAdjustmentActonVM()
+        {
+            GratingIsMovable = true;
+            ActonCheckVM = new ActonCheckVM();
+            ActonCheckIsActive = true;
+        }
+    }
+}
