@@ -8,13 +8,6 @@ using System.Text;
 
 namespace ElvoTra.HDF5ImportExport
 {
-    internal class HDF5WITFileException: Exception
-    {
-        public HDF5WITFileException(string msg) : base(msg)
-        {
-        }
-    }
-
     public sealed class h5oiwtFile : IDisposable
     {
         /// <summary>
@@ -297,7 +290,7 @@ namespace ElvoTra.HDF5ImportExport
             }
             try
             {
-                var retVal = new DatasetAndGroupIds(H5WW.OpenDataset(thisGroup, aDatasetName: DataSetName), thisGroup);
+                var retVal = new DatasetAndGroupIds(H5WW.OpenDataset(thisGroup, dataSetName: DataSetName), thisGroup);
                 // Ownership of the group handle has passed to the returned pair; clearing the
                 // local keeps the catch block from disposing a handle the caller now holds.
                 thisGroup = null;
