@@ -40,7 +40,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
                 // here fixes those indices; the X-ray Line attribute shifts every later index by
                 // one.
                 dataset.AddAttribute("Atomic Number", atomicNumber);
-                if (groupType == EdsDataType.Intensity || groupType == EdsDataType.WindowIntegral)
+                if (groupType == EdsDataType.PeakArea || groupType == EdsDataType.WindowIntegral)
                 {
                     dataset.AddAttribute("X-ray Line", xrayLine);
                 }
@@ -63,7 +63,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
                 if (dataset.ReadAll(hdf5FileId, edsMapsGroup, out foundAttributes))
                 {
                     EdsMapElement map;
-                    if (groupType == EdsDataType.Intensity || groupType == EdsDataType.WindowIntegral)
+                    if (groupType == EdsDataType.PeakArea || groupType == EdsDataType.WindowIntegral)
                     {
                         if (foundAttributes)
                         {
@@ -124,7 +124,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
                 {
                     atomicNumber = (int)attributeToRead.Value;
                 }
-                if (groupType == EdsDataType.Intensity || groupType == EdsDataType.WindowIntegral)
+                if (groupType == EdsDataType.PeakArea || groupType == EdsDataType.WindowIntegral)
                 {
                     attributeToRead = new HDF5Attribute("X-ray Line", xrayLine);
                     if (attributeToRead.Read(hdf5FileId, edsMapsGroup + dataset.Name))
@@ -161,7 +161,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
                 if (dataset.ReadSelectedElements(hdf5FileId, edsMapsGroup, coordinates, out bool datasetFound))
                 {
                     EdsMapElement map;
-                    if (groupType == EdsDataType.Intensity || groupType == EdsDataType.WindowIntegral)
+                    if (groupType == EdsDataType.PeakArea || groupType == EdsDataType.WindowIntegral)
                     {
                         // The palette constructor rejects null colors, so a map missing any
                         // palette attribute falls back to the constructor without a palette.
@@ -220,7 +220,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
                     }
                     HDF5Dataset dataset = headerGroup.AddDataset(datasetName, element.Data);
                     dataset.AddAttribute("Atomic Number", element.AtomicNumber);
-                    if (groupType == EdsDataType.Intensity || groupType == EdsDataType.WindowIntegral)
+                    if (groupType == EdsDataType.PeakArea || groupType == EdsDataType.WindowIntegral)
                     {
                         dataset.AddAttribute("X-ray Line", element.XrayLine);
                         // Only intensity-type maps carry an X-ray line; their unit is counts per

@@ -1946,7 +1946,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
     /// </summary>
     /// <param name="detectorNumber">Detector number or null if undefined</param>
     /// <returns>Eds header with all mandatory items or null if missing</returns>
-    public EdsHeader ReadEdsHeader(byte? detectorNumber)
+    public EdsHeader ReadEdsHeader(byte? detectorNumber = null)
     {
       // Check if Eds header group is present
       var groupPath = GetEDSGroupPath(detectorNumber) + "/Header";
@@ -2076,7 +2076,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
     /// <param name="pixelCount">Map current length</param>
     /// <param name="detectorNumber">Detector number or null if undefined</param>
     /// <returns>List of EDS map element</returns>
-    public IReadOnlyList<EdsMapElement> ReadEdsMap(EdsDataType groupType, int pixelCount, byte? detectorNumber)
+    public IReadOnlyList<EdsMapElement> ReadEdsMap(EdsDataType groupType, int pixelCount, byte? detectorNumber = null)
     {
       // Check pixel count validity
       if (pixelCount < 1)
@@ -4115,7 +4115,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
       var type = HDF5Dataset.GetDataType(Hdf5FileId, path + datasetName);
       // A dataset whose element type differs from the requested one counts as absent, whereas a
       // wrong rank throws.
-      if (type == H5DataType.UNKNOWN || type != dataType)
+      if (type == H5DataType.NONE || type != dataType)
         return null;
 
       // Get rank and dimensions: must be as requested
