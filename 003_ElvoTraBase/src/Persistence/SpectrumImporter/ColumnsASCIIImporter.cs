@@ -92,7 +92,7 @@ namespace ElvoTra.Base.Persistence.SpectrumImporter
             var cmXData = xData.ToArray(); ;
             // With wavenumber input, X values are turned into nanometres using the configured
             // excitation wavelength.
-            if (SpectrumImportOptionsConfig.Instance.Unit == SpectrumImporterAxisType.CreciprocalCM)
+            if (SpectrumImportOptionsConfig.Instance.Unit == SpectrumImportUnit.Wavenumbers)
             {
                 cmXData = cmXData.Select(x => WavenumberConverter.WavenumberToNanometer(x, factor)).ToArray();
             }

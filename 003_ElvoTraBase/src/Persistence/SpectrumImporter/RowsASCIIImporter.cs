@@ -77,7 +77,7 @@ namespace ElvoTra.Base.Persistence.SpectrumImporter
             
             // The unit comes from the import options, because this format carries no unit. X is in
             // nanometers from here on.
-            if (SpectrumImportOptionsConfig.Instance.Unit == SpectralUnit.Wavenumber)
+            if (SpectrumImportOptionsConfig.Instance.Unit == SpectrumImportUnit.Wavenumbers)
             {
                 xData = xData.Select(x => WavenumberConverter.WavenumberToNanometer(x, wavelength)).ToArray();
             }

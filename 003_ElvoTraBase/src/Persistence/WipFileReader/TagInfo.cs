@@ -152,7 +152,7 @@ namespace ElvoTra.Base.Persistence.WipFileReader
 
         private List<TagInfo> loadSubTags()
         {
-            if (tagKind != TagKind.List)
+            if (tagKind != TagKind.TagList)
             {
                 throwException("trying to get subitems of non-tag-list, Kind = \"" + tagKind + "\"");
             }
@@ -277,7 +277,7 @@ namespace ElvoTra.Base.Persistence.WipFileReader
 
         private byte[] loadTagData()
         {
-            if (tagKind == TagKind.List)
+            if (tagKind == TagKind.TagList)
             {
                 throwException("Can not read data values from TagLists");
             }

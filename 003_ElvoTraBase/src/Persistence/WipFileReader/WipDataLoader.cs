@@ -441,7 +441,7 @@ namespace ElvoTra.Base.Persistence.WipFileReader
             // A space transformation with valid line information comes back as null, so it is
             // never a link target. Bitmaps, images and graphs that point at it end up with a null
             // SpaceTrans.
-            if (spaceTag.ReadValue<bool>("LineInformationValid"))
+            if (spaceTag["ViewPort3D"].ReadValue<bool>("LineInformationValid"))
             {
                 return null;
             }

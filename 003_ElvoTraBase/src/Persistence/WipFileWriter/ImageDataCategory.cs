@@ -9,6 +9,7 @@ namespace ElvoTra.Base.Persistence.WipFileWriter
 		RegionMap ,
 		RelativeZPosition,
 		AbsoluteZPosition,
-		SEMImage
+		SEMImage,
+		Overlay
 	}
 }
