@@ -98,7 +98,7 @@ namespace ElvoTra.Base.Persistence.SpectrumImporter
                     {
                         // Title case applies to every key except RRUFFID. Spaces become
                         // underscores, so "LOCALITY NAME" is stored as "Locality_Name".
-                        aKey = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(aKey);
+                        aKey = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(aKey.ToLowerInvariant());
                     }
                     aKey = aKey.Replace(" ", "_");
                     parsedHeaders[aKey] = aKvp.Value;
