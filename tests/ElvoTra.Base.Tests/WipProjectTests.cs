@@ -17,8 +17,8 @@ namespace ElvoTra.Base.Tests
                 new RealPositionXYZ(1, 2, 3), new RealPositionXYZ(4, 5, 6), new RealPositionXYZ(7, 8, 9.5), Guid.NewGuid()));
             var writer = new WipFileWriter(path);
             int zId = writer.AddZInterpretation("Height", "µm");
-            // 2 µm per pixel, pixel (1, 1) lies at world (100, 200, 0).
-            var viewPort = new ElvoTraViewPort3D(new Scale3D(2, 2, 1), RotationAngles.FromDegrees(0, 0, 0), new PixelPositionXYZ(1, 1, 0), new RealPositionXYZ(100, 200, 0));
+            // 2 µm per pixel, pixel (1, 1) lies at world (100, 200, 0), the image turned by 90°.
+            var viewPort = new ElvoTraViewPort3D(new Scale3D(2, 2, 1), RotationAngles.FromDegrees(0, 0, 90), new PixelPositionXYZ(1, 1, 0), new RealPositionXYZ(100, 200, 0));
             int spaceId = writer.AddSpaceTransformation("Space", viewPort, null, new MetaDataBase[] { new MetaDataPortableCS(portableCS) });
             writer.AddImage(new ElvoTraImageObject("Topo", new float[] { 1, 2, 3, 4, 5, 6 }, 3, 2, spaceId, zId),
                 new MetaDataBase[] { new MetaDataImageDataCategory(ImageDataCategory.Overlay), new MetaDataPortableCS(portableCS) });
@@ -52,7 +52,7 @@ namespace ElvoTra.Base.Tests
             var viewPort = new ElvoTraViewPort3D(new ElvoTraMatrix3D(trans.ScaleMatrix), new ElvoTraMatrix3D(trans.RotationMatrix),
                 new ElvoTraVector3D(trans.ModelOrigin), new ElvoTraVector3D(trans.WorldOrigin));
             var world = viewPort.ModelToWorld(3, 0, 0);
-            Assert.Equal(new[] { 104.0, 198.0, 0.0 }, world.ToArray());
+            Assert.Equal(new[] { 102.0, 204.0, 0.0 }, world.ToArray().Select(x => Math.Round(x, 9)));
             Assert.Equal(new[] { 3.0, 0.0, 0.0 }, viewPort.WorldToModel(world).ToArray().Select(x => Math.Round(x, 9)));
 
             var bitmap = Assert.IsType<TDBitmapWithData>(objects[1]);
