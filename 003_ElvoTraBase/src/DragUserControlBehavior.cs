@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
-using ElvoTra.Base.Annotations;
+using JetBrains.Annotations;
 
 namespace ElvoTra.Base
 {

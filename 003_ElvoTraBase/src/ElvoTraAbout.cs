@@ -5,6 +5,7 @@ namespace ElvoTra.Base
 	using System.Reflection;
 	using System.Runtime.InteropServices;
 	using System.Windows;
+	using ElvoTra.PInvoke.Memory.Diagnostics;
 
 	/// <summary>
 	/// Builds and shows the modal About window; every call creates a fresh window and view model,

@@ -114,7 +114,9 @@ namespace ElvoTra.Base
 		Information,
 		Question,
 		Error,
-		Warning
+		Warning,
+		QuestionMark,
+		ElvoTraLogo
     }
 
 	public enum DriveTechnology

@@ -1,5 +1,4 @@
 using System.Windows.Forms.VisualStyles;
-using ElvoTra.Base.Licensing;
 using ElvoTra.Base.Persistence;
 
 

@@ -1,8 +1,4 @@
 using ElvoTra;
-using ElvoTra.BaseII;
-using ElvoTra.CommonViewControls;
-using ElvoTra.Interfaces;
-using ElvoTraSharedControls;
 using System.Windows;
 using System.Collections.Generic;
 using System.Linq;

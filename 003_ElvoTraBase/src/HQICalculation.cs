@@ -13,7 +13,7 @@ namespace ElvoTra.Base
 			// length.
 			int size = aArray1.Length;
 
-			if(aKind == HQIKind.Correlation)			
+			if(aKind == HQIKind.CorrelationCoefficient)			
 			{
                 double value1Average = 0;
                 double value2Average = 0;

@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Data;
-using ElvoTra.Base.Annotations;
+using JetBrains.Annotations;
 
 namespace ElvoTra.Base
 {
@@ -39,7 +39,7 @@ namespace ElvoTra.Base
             var b = new Binding("IsEnabled")
             {
                 Source = (FrameworkElement)element,
-                Converter = new BoolToVisibilityConverter()
+                Converter = new System.Windows.Controls.BooleanToVisibilityConverter()
             };
 
             if(value == HideIfDisabledKind.Hide)

@@ -1,6 +1,4 @@
 using System;
-using ElvoTra.Base.Licensing;
-using ElvoTra.Base.UserManagement;
 using ElvoTra.Base.Persistence;
 using ElvoTra.Base.Threading;
 

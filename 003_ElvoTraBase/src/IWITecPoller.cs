@@ -1,5 +1,4 @@
 using System;
-using ElvoTra.Base.Licensing;
 
 namespace ElvoTra.Base
 {

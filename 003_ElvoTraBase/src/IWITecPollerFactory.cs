@@ -1,6 +1,4 @@
 using System;
-using ElvoTra.Base.Licensing;
-using ElvoTra.Base.UserManagement;
 
 namespace ElvoTra.Base
 {

@@ -19,6 +19,24 @@ namespace ElvoTra.Base
 
     public static class LinqNullableExtensions
     {
+        public static IEnumerable<T> NotNull<T>(this IEnumerable<T> aEnumerable) where T : class
+        {
+            return aEnumerable.Where(x => x != null);
+        }
+
+        public static IEnumerable<T> NotNull<T>(this IEnumerable<T?> aEnumerable) where T : struct
+        {
+            return aEnumerable.Where(x => x.HasValue).Select(x => x.Value);
+        }
+
+        /// <summary>
+        /// Null when the key is missing.
+        /// </summary>
+        public static TValue GetValueOrNull<TKey, TValue>(this IDictionary<TKey, TValue> aDictionary, TKey aKey) where TValue : class
+        {
+            return aDictionary.TryGetValue(aKey, out var value) ? value : null;
+        }
+
         /// <summary>
         /// Throws, like SingleOrDefault, when more than one element is present; an empty sequence
         /// gives null.
@@ -67,6 +85,15 @@ namespace ElvoTra.Base
         public static T LastOrNull<T>(this IEnumerable<T> aEnumerable, Func<T, bool> aPredicate) where T : class
         {
             return aEnumerable.LastOrDefault(aPredicate);
+        }
+    }
+
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> aEnumerable, Action<T> aAction)
+        {
+            foreach (var item in aEnumerable)
+                aAction(item);
         }
     }
 

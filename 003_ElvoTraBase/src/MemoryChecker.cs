@@ -1,4 +1,5 @@
 using System;
+using ElvoTra.PInvoke.Memory.Diagnostics;
 
 namespace ElvoTra.Base
 {

@@ -280,7 +280,7 @@ namespace ElvoTra.Base
                 {
                     this.IsReadOnly = this.Parameter.IsReadOnly;
                 }
-                else if (e.PropertyName == nameof(NumericParameterBase.Value))
+                else if (e.PropertyName == nameof(NumericParameter<double>.Value))
                 {
                     this.parameterChanged();
                 }

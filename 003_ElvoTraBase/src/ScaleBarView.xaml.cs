@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Globalization;
-using ElvoTra.Base.Utility;
 
 namespace ElvoTra.Base
 {

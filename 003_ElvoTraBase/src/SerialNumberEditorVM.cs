@@ -9,7 +9,7 @@ namespace ElvoTra.Base
         public SerialNumberEditorVM(Func<string, bool> aIsNewSNAllowed)
         {
             OldSerialNumber = new IntParameter("SerialNumber", 0, 9999, 0);
-            WSN = new StringParameter("WSN", null);
+            WSN = new StringParameter("WSN", (string)null);
             WSN.OnIsNewValueAllowed += aIsNewSNAllowed;
         }
 

@@ -207,13 +207,13 @@ namespace ElvoTra.Base
             throw new ArgumentException("Unable to find a unique string.");
         }
 
-        public static string[] SplitNewLine(string aString)
+        public static string[] SplitNewLine(this string aString)
         {
             aString = aString.Replace("\r", "");
             return aString.Split(new[] {'\n'}).ToArray();
         }
 
-        public static string StringListToString(IEnumerable<string> stringList, string aSeparator = "\r\n")
+        public static string StringListToString(this IEnumerable<string> stringList, string aSeparator = "\r\n")
         {
             string myString = "";
             foreach (string myLoopString in stringList)

@@ -1,5 +1,4 @@
 using System.Windows;
-using ElvoTra.Core.Extensions;
 
 namespace ElvoTra.Base;
 

@@ -11,6 +11,22 @@ namespace ElvoTra.Base
         public virtual VariableDoubleParameterConfiguration Clone() => new VariableDoubleParameterConfiguration();
     }
 
+    [ElvoTraSave("5A6E29E8-D2B0-4954-8326-BCF595543A9A")]
+    public class VariableDoubleParameterSingleValueConfiguration : VariableDoubleParameterConfiguration
+    {
+        [ElvoTraSave("D597BBA6-8FE8-4287-9505-8B5AF7AF1CFB")] public double Value;
+
+        public VariableDoubleParameterSingleValueConfiguration()
+        { }
+
+        public VariableDoubleParameterSingleValueConfiguration(double aValue)
+        {
+            Value = aValue;
+        }
+
+        public override VariableDoubleParameterConfiguration Clone() => new VariableDoubleParameterSingleValueConfiguration(Value);
+    }
+
     [ElvoTraSave("50D8E50F-754F-4ED2-B6B8-73923124682F", Version = 2)]
     public class VariableDoubleParameterRangeConfiguration : VariableDoubleParameterConfiguration, ILoadCompatible
     {

@@ -1,5 +1,4 @@
 using System.Windows;
-using ElvoTra.Base.Data;
 
 namespace ElvoTra.Base
 {

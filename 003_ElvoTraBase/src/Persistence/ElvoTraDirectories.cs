@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Runtime.CompilerServices;
 using ElvoTra.Base.Persistence.VersionUpdater;
-using ElvoTra.Base.Persistence.VersioningHelper;
 
 namespace ElvoTra.Base.Persistence
 {
@@ -170,7 +169,7 @@ namespace ElvoTra.Base.Persistence
     public void LoadConfigurationSelectionAndSetRootFolders()
     {
       // A null folder string means the default configuration.
-      var configurationSelection = ConfigurationLoader.LoadConfiguration<ConfigurationSelectorConfiguration>(ElvoTraConfigurationSelectionFile);
+      var configurationSelection = ConfigurationLoader.LoadConfiguration(ElvoTraConfigurationSelectionFile);
       string configurationFolderStringOrNull = null;
       if (configurationSelection.ConfigurationFolderStringWithoutPrefixOrNull != null)
         configurationFolderStringOrNull = ConfigurationPathPrefix + configurationSelection.ConfigurationFolderStringWithoutPrefixOrNull;

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using ElvoTra.Base.Persistence.VersioningHelper;
 
 namespace ElvoTra.Base.Persistence
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ElvoTra.Base.Logger;
-using ElvoTra.Base.Persistence.FileSystemTools;
-using static ElvoTra.Base.Persistence.FileSystemTools.FileLister;
+using static ElvoTra.Base.FileLister;
 
 namespace ElvoTra.Base.Persistence.VersionUpdater
 {

@@ -1,6 +1,5 @@
 #region using
 
-using ElvoTra.Base.Helpers;
 
 #endregion
 

@@ -54,6 +54,13 @@ namespace ElvoTra.Base.Persistence.VersionUpdater
     /// </summary>
     public abstract class UpdaterTargetWildCardBase : UpdaterTargetBase
     {
+        protected UpdaterTargetWildCardBase(string aTargetDescription, string aTargetPath, string aWildCardString, params UpdaterSourceBase[] aSourceInfos)
+            : base(aTargetDescription, aSourceInfos)
+        {
+            TargetPath = aTargetPath;
+            WildCardString = aWildCardString;
+        }
+
         public string WildCardString { get; }
         public string TargetPath { get; }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using ElvoTra.Base.Logger;
 
 namespace ElvoTra.Base.Persistence.VersionUpdater
 {
@@ -91,7 +90,7 @@ namespace ElvoTra.Base.Persistence.VersionUpdater
 			var analyseResult = UpdaterAnalyser.AnalyseUpdateList(aConfiguredList);
 			if (analyseResult.ErrorString != null)
 			{
-				Logger.Logger.Log(logHeader + "Errors occured while searching for old settings:\n" + analyseResult.ErrorString, LogLevel.Warning);
+				Logger.Log(logHeader + "Errors occured while searching for old settings:\n" + analyseResult.ErrorString, LogLevel.Warning);
 			}
 
 			var list = analyseResult.Results;
@@ -103,11 +102,11 @@ namespace ElvoTra.Base.Persistence.VersionUpdater
 
 				if (copyResult.CopiedTargetFiles.Any())
 				{
-					Logger.Logger.Log(logHeader + "Copied " + copyResult.CopiedTargetFiles.Length + " files / folders.", LogLevel.Info);
+					Logger.Log(logHeader + "Copied " + copyResult.CopiedTargetFiles.Length + " files / folders.", LogLevel.Info);
 				}
 				if (copyResult.Exceptions.Any())
 				{
-					Logger.Logger.Log(logHeader + "Errors occured while copying:\n" + StringHelper.StringListToString(copyResult.Exceptions, "\r\n"), LogLevel.Warning);
+					Logger.Log(logHeader + "Errors occured while copying:\n" + StringHelper.StringListToString(copyResult.Exceptions, "\r\n"), LogLevel.Warning);
 				}
 			}
 

@@ -1,0 +1,4 @@
+namespace ElvoTra.Base
+{
+    public record DisplaySizePixel(int Width, int Height);
+}

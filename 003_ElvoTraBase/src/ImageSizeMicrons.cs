@@ -1,0 +1,4 @@
+namespace ElvoTra.Base
+{
+    public record ImageSizeMicrons(double Width, double Height);
+}

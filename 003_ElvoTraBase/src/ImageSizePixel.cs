@@ -1,0 +1,4 @@
+namespace ElvoTra.Base
+{
+    public record ImageSizePixel(int Width, int Height);
+}

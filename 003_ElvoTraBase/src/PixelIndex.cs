@@ -1,0 +1,4 @@
+namespace ElvoTra.Base
+{
+    public record PixelIndex(int X, int Y);
+}

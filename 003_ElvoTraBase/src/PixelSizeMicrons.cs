@@ -1,0 +1,7 @@
+namespace ElvoTra.Base
+{
+    /// <summary>
+    /// The size of one pixel in microns.
+    /// </summary>
+    public record PixelSizeMicrons(double SizeX, double SizeY);
+}

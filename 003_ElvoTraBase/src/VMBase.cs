@@ -1,0 +1,23 @@
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+
+namespace ElvoTra.Base
+{
+    /// <summary>
+    /// Base of all view models: raises PropertyChanged for the named property, or for the calling
+    /// property when no name is given.
+    /// </summary>
+    [DataContract(IsReference = true)]
+    public abstract class VMBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void PropChanged([CallerMemberName] string aPropertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(aPropertyName));
+        }
+
+        protected void Changed(string aPropertyName) => PropChanged(aPropertyName);
+    }
+}
