@@ -60,10 +60,9 @@ namespace ElvoTra.Base
         /// </summary>
         public static ElvoTraMatrix3D CreateRotationMatrix(RotationAngles aAngles)
         {
-            double alpha = aAngles.AlphaDegrees * Math.PI / 180, beta = aAngles.BetaDegrees * Math.PI / 180, gamma = aAngles.GammaDegrees * Math.PI / 180;
-            double ca = Math.Cos(alpha), sa = Math.Sin(alpha);
-            double cb = Math.Cos(beta), sb = Math.Sin(beta);
-            double cg = Math.Cos(gamma), sg = Math.Sin(gamma);
+            double ca = Math.Cos(aAngles.AlphaRad), sa = Math.Sin(aAngles.AlphaRad);
+            double cb = Math.Cos(aAngles.BetaRad), sb = Math.Sin(aAngles.BetaRad);
+            double cg = Math.Cos(aAngles.GammaRad), sg = Math.Sin(aAngles.GammaRad);
             var rx = new ElvoTraMatrix3D(1, 0, 0, 0, ca, sa, 0, -sa, ca);
             var ry = new ElvoTraMatrix3D(cb, 0, -sb, 0, 1, 0, sb, 0, cb);
             var rz = new ElvoTraMatrix3D(cg, sg, 0, -sg, cg, 0, 0, 0, 1);

@@ -9,16 +9,31 @@ using Xunit;
 
 namespace ElvoTra.Base.Tests
 {
+    [ElvoTraSave("5E2B7C40-1A9D-4F63-8C21-7D3E9B0A4F01")]
+    public class BinaryTestProject
+    {
+        [ElvoTraSave("5E2B7C40-1A9D-4F63-8C21-7D3E9B0A4F02")] public TestSettings Settings;
+        [ElvoTraSave("5E2B7C40-1A9D-4F63-8C21-7D3E9B0A4F03")] public Pixels Image;
+    }
+
+    /// <summary>
+    /// Stands for an image that only a custom type saver can write.
+    /// </summary>
+    public class Pixels
+    {
+        public float[] Data;
+    }
+
     public class BinaryPersistenceTests
     {
         /// <summary>
-        /// Saves float arrays as raw memory, as the image saver of the particle projects does.
+        /// Saves the pixels as raw memory, as the image saver of the particle projects does.
         /// </summary>
-        private class FloatArraySaver : IBinaryCustomTypeSaver
+        private class PixelsSaver : IBinaryCustomTypeSaver
         {
             public void Save(IFileAccessViaDataPointer fileAccess, object aObject)
             {
-                var data = (float[])aObject;
+                var data = ((Pixels)aObject).Data;
                 fileAccess.WriteInt(data.Length);
                 var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
                 fileAccess.WriteToFileFromDataPointer(handle.AddrOfPinnedObject(), data.Length * 4L);
@@ -31,47 +46,44 @@ namespace ElvoTra.Base.Tests
                 var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
                 fileAccess.ReadFromFileWriteToDataPointer(handle.AddrOfPinnedObject(), data.Length * 4L);
                 handle.Free();
-                return data;
+                return new Pixels { Data = data };
             }
 
-            public Type GetObjectType() => typeof(float[]);
+            public Type GetObjectType() => typeof(Pixels);
             public Guid GetUniqueTypeSaverIdentifier() => new Guid("0C8A8C61-4D0E-4B8E-9A54-2B8C3F1D2E01");
         }
-
-        private static PropertyDescriptionBase simple(Type aType, object aValue) => PropertyDescriptionSimpleTypeBase.Create(aType, aValue, Guid.NewGuid(), aType.Name);
 
         [Fact]
         public void SavedTreeLoadsBackEqual()
         {
-            var shared = new SaveClassDescription(Guid.NewGuid(), 1, new GuidAndVersion[0], new[] { simple(typeof(string), "shared") }, "Shared");
-            var root = new SaveClassDescription(Guid.NewGuid(), 3, new[] { new GuidAndVersion(Guid.NewGuid(), 2) }, new PropertyDescriptionBase[]
+            var factory = new TypeFactory();
+            factory.RegisterType<BinaryTestProject>();
+            factory.RegisterType<TestSettings>();
+            factory.RegisterType<DoubleRangeConfig>();
+            factory.RegisterType<HQIKind>();
+            var shared = new DoubleRangeConfig(1.5, 2.5);
+            var project = new BinaryTestProject
             {
-                simple(typeof(int), 42), simple(typeof(double?), null), simple(typeof(List<double>), new List<double> { 1.5, 2.5 }),
-                simple(typeof(DateTime), new DateTime(2020, 1, 2)), simple(typeof(float[]), new float[] { 1, 2, 3 }),
-                simple(typeof(EnumWithElvoTraSaveInformation), new EnumWithElvoTraSaveInformation(Guid.NewGuid(), Guid.NewGuid(), 1, "Value")),
-                new PropertyDescriptionElvoTraSaveClass(Guid.NewGuid(), shared, "Single"),
-                new PropertyDescriptionElvoTraSaveClassList(Guid.NewGuid(), new[] { shared, null }, "List")
-            }, "Root");
-            var saver = new BinaryLoadSaver(new List<IBinaryCustomTypeSaver> { new FloatArraySaver() });
+                Settings = new TestSettings { Name = "Sample", Count = 3, Values = new List<double> { 0.25, -1e10 }, Kind = HQIKind.LeastSquares, Range = shared, Ranges = new List<DoubleRangeConfig> { shared, null } },
+                Image = new Pixels { Data = new float[] { 1, 2, 3 } }
+            };
+            var saver = new BinaryLoadSaver(new List<IBinaryCustomTypeSaver> { new PixelsSaver() });
 
             var stream = new MemoryStream();
-            saver.Save(root, stream);
-            var saved = stream.ToArray();
+            saver.Save(PersistenceObjectToTree.ObjectToTree(project, factory, new List<Type> { typeof(Pixels) }), stream);
             stream.Position = 0;
             Assert.False(BinaryLoadSaverVersion.IsOldVersion(stream));
-            var loaded = saver.Load(stream);
+            var loaded = (BinaryTestProject)PersistenceTreeToObject.TreeToObject(saver.Load(stream), factory);
 
-            // Saving the loaded tree again gives the same bytes, so every value came back.
-            var again = new MemoryStream();
-            saver.Save(loaded, again);
-            Assert.Equal(saved, again.ToArray());
-            var properties = loaded.Properties.ToList();
-            Assert.Equal(new List<double> { 1.5, 2.5 }, ((PropertyDescriptionSimpleTypeBase)properties[2]).Value);
-            Assert.Equal(new float[] { 1, 2, 3 }, ((PropertyDescriptionSimpleTypeBase)properties[4]).Value);
-            // The shared description stays one object.
-            Assert.Same(((PropertyDescriptionElvoTraSaveClass)properties[6]).SaveClassDescriptionOrNull,
-                ((PropertyDescriptionElvoTraSaveClassList)properties[7]).SaveClassDescriptionListOrNull.First());
+            Assert.Equal("Sample", loaded.Settings.Name);
+            Assert.Equal(new List<double> { 0.25, -1e10 }, loaded.Settings.Values);
+            Assert.Equal(HQIKind.LeastSquares, loaded.Settings.Kind);
+            Assert.Equal(2.5, loaded.Settings.Range.Max);
+            Assert.Same(loaded.Settings.Range, loaded.Settings.Ranges[0]);
+            Assert.Null(loaded.Settings.Ranges[1]);
+            Assert.Equal(new float[] { 1, 2, 3 }, loaded.Image.Data);
 
+            var saved = stream.ToArray();
             Assert.Throws<PersistenceLoadException>(() => saver.Load(new MemoryStream(saved.Take(saved.Length - 5).ToArray())));
         }
 

@@ -19,13 +19,21 @@ namespace ElvoTra.Base.Persistence
             public int GetHashCode(object obj) => RuntimeHelpers.GetHashCode(obj);
         }
 
-        public static SaveClassDescription ObjectToTree(object aObject, TypeFactory aTypeFactory, Dictionary<object, SaveClassDescription> aExistingDescriptionsOrNull)
+        /// <summary>
+        /// Fields of the custom simple types (e.g. images, written by a binary custom type saver)
+        /// are described as simple values.
+        /// </summary>
+        public static SaveClassDescription ObjectToTree(object aObject, TypeFactory aTypeFactory, List<Type> aCustomSimpleTypesOrNull)
+        {
+            return objectToTree(aObject, aTypeFactory, aCustomSimpleTypesOrNull ?? new List<Type>(), new Dictionary<object, SaveClassDescription>(new ReferenceComparer()));
+        }
+
+        private static SaveClassDescription objectToTree(object aObject, TypeFactory aTypeFactory, List<Type> aCustomSimpleTypes, Dictionary<object, SaveClassDescription> existingDescriptions)
         {
             if (aObject == null)
             {
                 throw new ArgumentNullException(nameof(aObject));
             }
-            var existingDescriptions = aExistingDescriptionsOrNull ?? new Dictionary<object, SaveClassDescription>(new ReferenceComparer());
             if (existingDescriptions.TryGetValue(aObject, out var existing))
             {
                 return existing;
@@ -43,20 +51,20 @@ namespace ElvoTra.Base.Persistence
             }
 
             var properties = ElvoTraSaveAttributeAnalyser.GetPropertyListFromElvoTraSaveAttributeFields(aObject)
-                .Select(x => propertyToDescription(x, aTypeFactory, existingDescriptions)).ToList();
+                .Select(x => propertyToDescription(x, aTypeFactory, aCustomSimpleTypes, existingDescriptions)).ToList();
             var baseClasses = PersistenceHelper.GetClassVersionAndGuidListFromTypeWithBaseClasses(type.BaseType);
             var description = new SaveClassDescription(attribute.GUID, attribute.Version, baseClasses, properties, type.Name);
             existingDescriptions.Add(aObject, description);
             return description;
         }
 
-        private static PropertyDescriptionBase propertyToDescription(ElvoTraSavePropertyDescription aProperty, TypeFactory aTypeFactory, Dictionary<object, SaveClassDescription> aExistingDescriptions)
+        private static PropertyDescriptionBase propertyToDescription(ElvoTraSavePropertyDescription aProperty, TypeFactory aTypeFactory, List<Type> aCustomSimpleTypes, Dictionary<object, SaveClassDescription> aExistingDescriptions)
         {
             var guid = aProperty.SaveAttribute.GUID;
             var type = aProperty.Type;
             var value = aProperty.Value;
 
-            if (PersistenceHelper.IsSimpleTypeSaveable(type) || PersistenceHelper.IsListOfSimpleTypeSaveable(type))
+            if (aCustomSimpleTypes.Contains(type) || PersistenceHelper.IsSimpleTypeSaveable(type) || PersistenceHelper.IsListOfSimpleTypeSaveable(type))
             {
                 return PropertyDescriptionSimpleTypeBase.Create(type, value, guid, aProperty.Name);
             }
@@ -74,14 +82,14 @@ namespace ElvoTra.Base.Persistence
             }
             if (value is IList list)
             {
-                var items = list.Cast<object>().Select(x => x == null ? null : ObjectToTree(x, aTypeFactory, aExistingDescriptions)).ToList();
+                var items = list.Cast<object>().Select(x => x == null ? null : objectToTree(x, aTypeFactory, aCustomSimpleTypes, aExistingDescriptions)).ToList();
                 return new PropertyDescriptionElvoTraSaveClassList(guid, items, aProperty.Name);
             }
             if (value == null && typeof(IList).IsAssignableFrom(type))
             {
                 return new PropertyDescriptionElvoTraSaveClassList(guid, null, aProperty.Name);
             }
-            var classDescription = value == null ? null : ObjectToTree(value, aTypeFactory, aExistingDescriptions);
+            var classDescription = value == null ? null : objectToTree(value, aTypeFactory, aCustomSimpleTypes, aExistingDescriptions);
             return new PropertyDescriptionElvoTraSaveClass(guid, classDescription, aProperty.Name);
         }
 
