@@ -51,6 +51,17 @@ namespace ElvoTra.PInvoke.WindowsServices
         SERVICE_STATE_ALL = 0x00000003
     }
 
+    public enum SERVICE_STATE : UInt32
+    {
+        SERVICE_STOPPED = 0x00000001,
+        SERVICE_START_PENDING = 0x00000002,
+        SERVICE_STOP_PENDING = 0x00000003,
+        SERVICE_RUNNING = 0x00000004,
+        SERVICE_CONTINUE_PENDING = 0x00000005,
+        SERVICE_PAUSE_PENDING = 0x00000006,
+        SERVICE_PAUSED = 0x00000007,
+    }
+
     [Flags]
     public enum SERVICE_TYPES: Int32
     {
