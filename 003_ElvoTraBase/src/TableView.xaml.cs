@@ -8,6 +8,14 @@ using System.ComponentModel.Design;
 
 namespace ElvoTra.Base
 {
+	public partial class TableView : UserControl
+	{
+		public TableView()
+		{
+			InitializeComponent();
+		}
+	}
+
 	public class TableVM : VMBase
 	{
 		private List<TableColumnVM> tableColumns;
