@@ -9,6 +9,9 @@ namespace ElvoTra.ImportH5NORVOLORApp
 {
     public static class Program
     {
+        [System.STAThread]
+        public static void Main(string[] aArgs) => RunProgram(aArgs);
+
         public static void RunProgram(string[] aArgs)
         {
             // The first argument is the output project and every further argument is an input
