@@ -21,10 +21,10 @@ namespace ElvoTra.STJapanDatabase
             container.Register(Castle.MicroKernel.Registration.Component.For<TrueMatch.IModifiableRamanDatabaseSample>().ImplementedBy<TrueMatch.RamanDatabaseSample>().LifestyleTransient());
             container.Register(Castle.MicroKernel.Registration.Component.For<TrueMatch.IRamanDatabaseSpectrum>().ImplementedBy<TrueMatch.RamanDatabaseSpectrum>().LifestyleTransient());
 
-            // One transient component serves all five interfaces, so each resolve of any of them
+            // One transient component serves all four interfaces, so each resolve of any of them
             // yields a new database file with its own file manager.
             container.Register(Castle.MicroKernel.Registration.Component.For<TrueMatch.IStructuredDataStore,
-                TrueMatch.IRamanDatabase, TrueMatch.IDatabaseFile, TrueMatch.IModifiableRamanDatabase, TrueMatch.IRamanDatabaseAccessorsFactory>()
+                TrueMatch.IRamanDatabase, TrueMatch.IDatabaseFile, TrueMatch.IRamanDatabaseAccessorsFactory>()
                 .ImplementedBy<STJapan_DatabaseFile>()
                 .Named("STJapanDatabaseFile").LifestyleTransient());
 

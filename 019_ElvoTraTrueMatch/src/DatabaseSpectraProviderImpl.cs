@@ -144,7 +144,7 @@ namespace ElvoTra.TrueMatch
         ArbitrarySpacedRamanSpectrumDB IDatabaseSpectraProvider.GetOriginalSpectrumByIdentifierOrNull(DatabaseIdentifier aIdentifier)
         {
             var database = databaseManager.ConfigurationVM?.GetDatabaseByIDOrNull(aIdentifier.DatabaseID);
-            var dbSpectrum = database?.Database?.GetRamanDataByIDOrNull(aIdentifier, DatabaseSpectrumKind.ArbitrarySpaced);
+            var dbSpectrum = database?.Database?.GetRamanDataByIDOrNull(aIdentifier, DatabaseSpectrumKind.ArbitrarySpacedOriginalSpectrum);
             var arbDB = dbSpectrum as ArbitrarySpacedRamanSpectrumDB;
             // Metadata is attached only when the stored spectrum is arbitrarily spaced; any other
             // kind comes back as null from the cast.

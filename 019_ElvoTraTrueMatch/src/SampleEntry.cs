@@ -118,7 +118,7 @@ namespace ElvoTra.TrueMatch
 		{
 			// Only spectra that have both equidistant and arbitrarily spaced data are kept. This
 			// keeps databaseSpectra and databaseSpectraArb index-aligned for navigation.
-			var ass = RamanDatabaseSample.GetSpectra().Select(x => (Equi: x.GetSpectralDataOrNull(DatabaseSpectrumKind.Equidistant), Arb: x.GetSpectralDataOrNull(DatabaseSpectrumKind.ArbitrarilySpaced))).Where(x => x.Equi != null && x.Arb != null).ToList();
+			var ass = RamanDatabaseSample.GetSpectra().Select(x => (Equi: x.GetSpectralDataOrNull(DatabaseSpectrumKind.EquidistantSearchSpectrum), Arb: x.GetSpectralDataOrNull(DatabaseSpectrumKind.ArbitrarySpacedOriginalSpectrum))).Where(x => x.Equi != null && x.Arb != null).ToList();
 			databaseSpectra = ass.Select(x => (EquidistantRamanSpectrum)x.Equi).ToList();
 			databaseSpectraArb = ass.Select(x => x.Arb as ArbitrarySpacedRamanSpectrumDB).ToList();
 			selectFirstDatabaseSpectrumIfPresent();

@@ -77,8 +77,8 @@ namespace ElvoTra.TrueMatch
             aSearchSpectrum.Identifier.SpectrumID = Guid.NewGuid();
             aOriginalSpectrum.Identifier.SpectrumID = aSearchSpectrum.Identifier.SpectrumID;
 
-            sampleModifier.AddSpectralData(aSearchSpectrum, DatabaseSpectrumKind.Search);
-            sampleModifier.AddSpectralData(aOriginalSpectrum, DatabaseSpectrumKind.ArbitraryInput);
+            sampleModifier.AddSpectralData(aSearchSpectrum, DatabaseSpectrumKind.EquidistantSearchSpectrum);
+            sampleModifier.AddSpectralData(aOriginalSpectrum, DatabaseSpectrumKind.ArbitrarySpacedOriginalSpectrum);
             // Properties are added only after the reload, as the sample accepts new properties
             // only once its spectrum entries are reloaded.
             aSampleEntry.LoadDatabaseSpectra(); // make sure to reload SpectrumEntries so that Sample accepts new properties

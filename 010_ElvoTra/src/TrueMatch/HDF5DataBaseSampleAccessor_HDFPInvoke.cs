@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using ElvoTra.TrueMatch.Contracts;
-using ElvoTra.TrueMatch.Contracts.DatabaseCreation;
 using HDF.PInvoke;
 using System.Runtime.InteropServices;
 
 using ElvoTra.HDF5Database;
-using ElvoTra.TrueMatch.Contracts.DatabaseAccessors;
 
 namespace ElvoTra.TrueMatch
 {
@@ -354,7 +352,7 @@ namespace ElvoTra.TrueMatch
             throw new NotImplementedException("HDF5 Databases does not support categories yet");
         }
         
-        public System.Collections.Generic.ICollection<ElvoTra.TrueMatch.Contracts.DatabaseAccessors.SampleCategory> GetCategoryMembership()
+        public System.Collections.Generic.ICollection<SampleCategory> GetCategoryMembership()
         {
             // Returns null, not an empty collection, so callers must check for null.
             return null;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ElvoTra.TrueMatch.Contracts;
-using ElvoTra.TrueMatch.Contracts.DatabaseCreation;
 using ElvoTra.HDF5Database;
 using HDF.PInvoke;
 using System.Runtime.InteropServices;
