@@ -37,7 +37,7 @@ namespace ElvoTra.Base
             return tMostSignificantDigit * (int)Math.Pow(10, tValCount.Length - 1);
         }
 
-        public static float SafeDoubleToFloat(double Value)
+        public static float SafeDoubleToFloat(this double Value)
         {
             if (Value > float.MaxValue)
             {

@@ -95,7 +95,7 @@ namespace ElvoTra.TrueMatch.Contracts
 			return new ArbitrarySpacedRamanSpectrumDB(DatabaseIdentifier.CreateNew(), aName, 532.0, xData, yData);
 		}
 
-		public static ArbitrarySpacedRamanSpectrumDB FromImportedSpectrum(SpectrumImporter.ImportedSpectrum i, string aCaptionOverride = null)
+		public static ArbitrarySpacedRamanSpectrumDB FromImportedSpectrum(Base.Persistence.SpectrumImporter.ImportedSpectrum i, string aCaptionOverride = null)
 		{
 			string caption = i.Caption;
 			if (aCaptionOverride != null)
