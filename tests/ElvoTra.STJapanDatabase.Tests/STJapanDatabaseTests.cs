@@ -8,6 +8,7 @@ using Castle.Windsor;
 using ElvoTra.STJapanDatabase;
 using ElvoTra.TrueMatch;
 using ElvoTra.TrueMatch.Contracts;
+using ObveVel.libDecryptLibraryNet;
 using Xunit;
 
 namespace ElvoTra.STJapanDatabase.Tests
@@ -77,16 +78,16 @@ namespace ElvoTra.STJapanDatabase.Tests
     }
 
     /// <summary>
-    /// A plain file stream that grants the parts of Mask, in place of the licence.
+    /// The library's stream, granting the parts of Mask in place of the licence.
     /// </summary>
-    private class PartsGrantingStream : FileStream, IAccessMaskProvider
+    public class PartsGrantingStream : STJapanDecryptionStream, IAccessMaskProvider
     {
       public static ulong Mask;
 
-      public PartsGrantingStream(string path) : base(path, FileMode.Open, FileAccess.Read)
+      public PartsGrantingStream(string path, ReadLibrary aLibrary) : base(path, aLibrary)
       { }
 
-      public ulong ProvideAccessMask() => Mask;
+      public new ulong ProvideAccessMask() => Mask;
     }
 
     [Theory]
