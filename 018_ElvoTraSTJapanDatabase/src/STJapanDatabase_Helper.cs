@@ -36,7 +36,7 @@ namespace ElvoTra.STJapanDatabase
             else
             {
                 //Invert byte array
-                return BitConverter.ToUInt64(ByteArray.Reverse().ToArray(), 0);
+                return BitConverter.ToUInt64(Enumerable.Reverse(ByteArray).ToArray(), 0);
             }
         }
 

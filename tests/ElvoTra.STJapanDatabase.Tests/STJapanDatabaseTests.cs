@@ -35,7 +35,7 @@ namespace ElvoTra.STJapanDatabase.Tests
       var entries = new[] { (Mask: 0x2UL, Name: "A", Y: new[] { 0f, 1f, 2f, 0f }), (Mask: 0x4UL, Name: "B", Y: new[] { 3f, 4f, 5f, 6f }) };
       byte[] U(uint v) => BitConverter.GetBytes(v);
       byte[] F(float v) => BitConverter.GetBytes(v);
-      byte[] M(ulong m) => BitConverter.GetBytes(m).Reverse().ToArray();
+      byte[] M(ulong m) => Enumerable.Reverse(BitConverter.GetBytes(m)).ToArray();
       void Write(Stream s, params byte[][] parts) => parts.ToList().ForEach(p => s.Write(p, 0, p.Length));
       var files = new[] { "spct", "peak", "info", "chst" }.ToDictionary(e => e, e => new MemoryStream());
       foreach (var file in files.Values)
