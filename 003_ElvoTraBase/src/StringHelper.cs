@@ -149,7 +149,7 @@ namespace ElvoTra.Base
         /// <summary>
         /// Splits a string at spaces into words. Words surrounded by quotation marks (") will stay as complete string.
         /// </summary>
-        public static string[] GetWordsOrQuotation(string aContent)
+        public static string[] GetWordsOrQuotation(this string aContent)
         {
             var myWords = new List<string>();
             if (aContent != null)

@@ -18,6 +18,6 @@ namespace ElvoTra.Base
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(aPropertyName));
         }
 
-        protected void Changed(string aPropertyName) => PropChanged(aPropertyName);
+        public void Changed(string aPropertyName) => PropChanged(aPropertyName);
     }
 }
