@@ -163,7 +163,7 @@ namespace ElvoTra.Base.Licensing
 
   public static class LicenseEntryHelper
   {
-    public static bool HasValidFeature(IEnumerable<LicenseEntry> aLicenses, LicenseFeature aLicenseFeature)
+    public static bool HasValidFeature(this IEnumerable<LicenseEntry> aLicenses, LicenseFeature aLicenseFeature)
     {
       return aLicenses.Any(x => x.IsValidAndNotDisabled && x.HasFeature(aLicenseFeature));
     }
@@ -181,7 +181,7 @@ namespace ElvoTra.Base.Licensing
       return xExpiresSoon;
     }
 
-    public static void ShowExpireSoonOrNoLicenseWarningIfNecessary(IEnumerable<LicenseEntry> aLicenses)
+    public static void ShowExpireSoonOrNoLicenseWarningIfNecessary(this IEnumerable<LicenseEntry> aLicenses)
     {
       if (!aLicenses.Any(x => x.IsValidAndNotDisabled))
         DialogHelper.ShowWindowsMessageBoxWarning("No valid licenses found.", "ElvoTra License Info");
@@ -232,7 +232,7 @@ namespace ElvoTra.Base.Licensing
       return false;
     }
 
-    public static string GetFirstServiceID(IEnumerable<LicenseEntry> aLicenses)
+    public static string GetFirstServiceID(this IEnumerable<LicenseEntry> aLicenses)
     {
       List<LicenseEntry> xNonTemporaryLicenses = aLicenses.Where(x => !x.IsTemporary).ToList();
       LicenseEntry xFirstValid = xNonTemporaryLicenses.Where(x => x.IsValidAndNotDisabled).ToList().FirstOrNull();
@@ -241,7 +241,7 @@ namespace ElvoTra.Base.Licensing
       return xFirstValid?.License.ServiceID;
     }
 
-    public static string GetFirstSystemID(IEnumerable<LicenseEntry> aLicenses)
+    public static string GetFirstSystemID(this IEnumerable<LicenseEntry> aLicenses)
     {
       List<LicenseEntry> xNonTemporaryLicenses = aLicenses.Where(x => !x.IsTemporary).ToList();
       string xFirstNonEmptyValidSystemID = xNonTemporaryLicenses.Where(x => x.IsValidAndNotDisabled).ToList().Select(x => x.License.SystemID).NotNull().FirstOrNull(x => !string.IsNullOrWhiteSpace(x));

@@ -60,13 +60,17 @@ namespace ElvoTra.Base.Licensing
 		DropActionImageFourierFilter,
 		DropActionImageRepair,
 		DropActionStackMaxAdd,
-		DropActionStackExport
+		DropActionStackExport,
+		PlusRequest,
+		SpectroscopyBase,
+		ParticleAnalysis
 	}
 
 	public enum RequestedSoftwareKind
 	{
 		ElvoTraProject,
-		ElvoTraProjectPlus
+		ElvoTraProjectPlus,
+		Desktop
 	}
 
 	/// <summary>

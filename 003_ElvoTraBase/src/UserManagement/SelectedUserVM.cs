@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ElvoTra.Common.Base.Resources;
 
 
 namespace ElvoTra.Base.UserManagement

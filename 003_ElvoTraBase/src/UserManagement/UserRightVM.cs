@@ -1,4 +1,3 @@
-using ElvoTra.Common.Base.Resources;
 
 
 namespace ElvoTra.Base.UserManagement
