@@ -95,6 +95,8 @@ namespace ElvoTra.Base
             foreach (var item in aEnumerable)
                 aAction(item);
         }
+
+        public static bool ContainsAll<T>(this IEnumerable<T> aEnumerable, IEnumerable<T> aItems) => aItems.All(aEnumerable.Contains);
     }
 
     public static class ListExtensions

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ElvoTra.Base.Persistence;
+using ElvoTra.Base.UserManagement;
+using Xunit;
+
+namespace ElvoTra.Base.Tests
+{
+    public class UserRightsTests
+    {
+        private static string createTempFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ElvoTraUserRightsTest" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void IsFeatureAllowed_AllWithoutRights_OnlyGrantedWithActiveRightsFile()
+        {
+            UserRightsProvider.LoadUserRightsAndShowErrorIfNecessary();
+            Assert.False(UserRightsProvider.UserManagementActive);
+            Assert.True(UserRightsProvider.IsFeatureAllowed(UserRight.InstallDeleteLicenses));
+
+            var folder = createTempFolder();
+            var config = new AllUserRightsConfig();
+            config.UserRights.Add(new SingleUserRightsConfig { UserName = "Operators", AllowedRightsMapped = new[] { UserRight.ParticleScout } });
+            config.UserRights.Add(new SingleUserRightsConfig
+            {
+                UserName = WindowsUserHelper.CurrentUserNameWithDomainPrefix,
+                InheritFromUserNames = new List<string> { "Operators" },
+                // TrueMatch_EditDatabase needs TrueMatch_Start, which this user lacks.
+                AllowedRightsMapped = new[] { UserRight.DatabaseView, UserRight.TrueMatch_EditDatabase }
+            });
+            // TypeFactory.Instance scans whole assemblies, which needs WPF (absent under Mono).
+            var typeFactory = new TypeFactory();
+            typeFactory.RegisterType<AllUserRightsConfig>();
+            typeFactory.RegisterType<SingleUserRightsConfig>();
+            PersistenceXMLSaver.SaveConfigToXMLFile(Path.Combine(folder, ElvoTraDirectories.Instance.ElvoTraSuiteUserRightsFileWithoutPath), config, typeFactory);
+
+            var linkFile = ElvoTraDirectories.Instance.ElvoTraSuiteUserRightsLocalLinkFile;
+            Directory.CreateDirectory(ElvoTraDirectories.Instance.ElvoTraSuiteUserRightsLocalFolder);
+            File.WriteAllText(linkFile, folder);
+            try
+            {
+                UserRightsProvider.LoadUserRightsAndShowErrorIfNecessary();
+
+                Assert.True(UserRightsProvider.UserManagementActive);
+                Assert.True(UserRightsProvider.IsFeatureAllowed(UserRight.DatabaseView));
+                Assert.True(UserRightsProvider.IsFeatureAllowed(UserRight.ParticleScout));
+                Assert.False(UserRightsProvider.IsFeatureAllowed(UserRight.TrueMatch_EditDatabase));
+                Assert.False(UserRightsProvider.IsFeatureAllowed(UserRight.InstallDeleteLicenses));
+            }
+            finally
+            {
+                File.Delete(linkFile);
+                Directory.Delete(folder, true);
+                UserRightsProvider.LoadUserRightsAndShowErrorIfNecessary();
+            }
+        }
+    }
+}
