@@ -3,6 +3,7 @@ using System.Windows;
 using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
 using ElvoTra.Base.UserManagement;
+using Licensing = ElvoTra.Base.Licensing;
 
 namespace ElvoTra.UserManagerApp
 {

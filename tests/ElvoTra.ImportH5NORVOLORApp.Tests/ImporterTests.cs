@@ -39,7 +39,7 @@ namespace ElvoTra.ImportH5NORVOLORApp.Tests
                 file.WriteRootLevelDatasets("maker", "7.1");
                 file.WriteEdsHeaderAndData(new EdsHeader(3, 2, 0.5f, 0.25f, "project", 10f, -100f) { NumberChannels = 2048 },
                     new[] { 1f, 1, 1, 1, 1, 1 }, null, null, null, null);
-                file.WriteEdsMap(EdsDataType.PeakArea, new[] { new EdsMapElement("Fe", new[] { 0f, 1, 2, 3, 4, 6 }, 26, "K", 0f, 6f) }, null);
+                file.WriteEdsMap(EdsDataType.Composition, new[] { new EdsMapElement("Fe", new[] { 0f, 1, 2, 3, 4, 6 }, 26, 0f, 6f, new byte[] { 0, 0, 0 }, new byte[] { 240, 120, 60 }, 1f) }, null);
                 file.WriteElectronImageHeader(new ElectronImageHeader(3, 2, 0.5f, 0.25f, "project", 4, 1e-6f));
                 file.WriteElectronImages(ElectronImageType.BSE, new[] { new ElectronImage("BSE", new ushort[] { 9, 8, 7, 6, 5, 4 }) });
                 var rgb = new byte[4, 3];
@@ -51,12 +51,14 @@ namespace ElvoTra.ImportH5NORVOLORApp.Tests
             importInto(wip, h5);
 
             var objects = WipDataLoader.Load(wip).Select(x => x.ObjectBase).ToArray();
-            Assert.Equal(new[] { "EDS PeakArea Fe", "EDS PeakArea Fe", "BSE BSE", "Layered" }, objects.Select(x => x.Caption));
+            Assert.Equal(new[] { "EDS Composition Fe", "EDS Composition Fe", "BSE BSE", "Layered" }, objects.Select(x => x.Caption));
             var map = Assert.IsType<TDImageWithData>(objects[0]);
             Assert.Equal(new float[] { 0, 1, 2, 3, 4, 6 }, map.GetDataOrLoad());
             Assert.Equal(3, map.ImageSize.Width);
             var electron = Assert.IsType<TDImageWithData>(objects[2]);
             Assert.Equal(new float[] { 9, 8, 7, 6, 5, 4 }, electron.GetDataOrLoad());
+            var colours = Assert.IsType<TDBitmapWithData>(objects[1]).GetRGBDataOrLoad();
+            Assert.Equal(new byte[] { 240, 120, 60 }, colours.Skip(15).Take(3));
             var layered = Assert.IsType<TDBitmapWithData>(objects[3]);
             Assert.Equal(new byte[] { 0x11, 0x22, 0x33 }, layered.GetRGBDataOrLoad().Skip(3).Take(3));
         }
