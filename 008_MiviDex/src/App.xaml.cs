@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using ElvoTra.Base;
+using Persistence = ElvoTra.Base.Persistence;
 
 namespace MiviDex
 {

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using ElvoTra.Base;
+using Persistence = ElvoTra.Base.Persistence;
 
 namespace MiviDex
 {
@@ -24,7 +25,7 @@ namespace MiviDex
 			var fileNamesAndVersionsToBeWritten = new List<string>();
 			// Driver files (.sys) and .bpl packages count as well as .exe and .dll.
 			Func<string, bool> isExeOrDLL = (s => s.EndsWithIgnoreCase(".exe") || s.EndsWithIgnoreCase(".dll") || s.EndsWithIgnoreCase(".bpl") || s.EndsWithIgnoreCase(".sys"));
-			var allExeAndDll = FileLister.GetAllFileNames(Persistence.ElvoTraDirectories.Instance.ElvoTraSuiteProgramPath, FileLister.FileListMode.FilesOnly, aProgress).Where(s => isExeOrDLL(s)).ToList();
+			var allExeAndDll = FileLister.GetAllFileNames(Persistence.ElvoTraDirectories.Instance.ElvoTraSuiteProgramPath, FileLister.FileListMode.OnlyRootPath, aProgress).Where(s => isExeOrDLL(s)).ToList();
 
 			var additionalParameters = new List<string>();
 			// 32-bit system folder with a trailing backslash, so file names can be appended

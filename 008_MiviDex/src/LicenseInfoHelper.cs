@@ -1,7 +1,6 @@
 using System.Linq;
 using ElvoTra.Base;
 using ElvoTra.Base.Licensing;
-using ElvoTra.Base.Licensing.Client;
 
 namespace MiviDex
 {

@@ -7,7 +7,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Runtime.ExceptionServices;
-using ElvoTra.Base.Misc;
 using ElvoTra.SpectroscopyClient.SpectrographCalibration;
 
 namespace MiviDex
