@@ -2,6 +2,7 @@ using System;
 using ElvoTra.Base;
 using ElvoTra.InstrumentationService.Contracts;
 using ElvoTra.SpectrographService.Contracts;
+using Calibration = ElvoTra.SpectrographService.Contracts.Calibration;
 
 namespace ElvoTra.SpectrographMath
 {

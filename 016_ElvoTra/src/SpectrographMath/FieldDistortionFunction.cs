@@ -1,4 +1,5 @@
 using MathNet.Numerics;
+using RootFinding = MathNet.Numerics.RootFinding;
 using ElvoTra.Base;
 using ElvoTra.SpectrographService.Contracts;
 

@@ -2,6 +2,13 @@ using System;
 
 namespace ElvoTra.SpectrographMath
 {
+    /// <summary>
+    /// Base of the parameter sets that a FunctionObject evaluates with.
+    /// </summary>
+    public abstract class FunctionParameters
+    {
+    }
+
     public abstract class FunctionObject<T> where T : FunctionParameters
     {
         public readonly T Parameters;

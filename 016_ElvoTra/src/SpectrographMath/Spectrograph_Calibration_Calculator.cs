@@ -166,7 +166,7 @@ namespace ElvoTra.SpectrographMath
                 calibrationConstraintsPolicy = UHTSRotationCorrectionOrder.None;
             }
 
-            var fitParameter = new UHTSParameter_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, uhtsCalibrationParams.RotationSteps, calibrationConstraintsPolicy, hdParams, pixelInfos, dataForCalibration.PeakInfos);
+            ISpectrographParameterFitAlgorithm fitParameter = new UHTSParameter_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, uhtsCalibrationParams.RotationSteps, calibrationConstraintsPolicy, hdParams, pixelInfos, dataForCalibration.PeakInfos);
 
             var allFitParameters = UHTSFitParameter.GetAllowedFitParameter(dataForCalibration.CalibrationParameters);
             // The current model is evaluated at the chip centre pixel, which uses integer division
@@ -201,7 +201,7 @@ namespace ElvoTra.SpectrographMath
                 calibrationConstraintsPolicy = UHTSRotationCorrectionOrder.None;
             }
 
-            var fitParameter = new UHTSParameter_EEPROM_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, uhtsCalibrationParams.RotationSteps, calibrationConstraintsPolicy, hdParams, pixelInfos, dataForCalibration.PeakInfos);
+            ISpectrographParameterFitAlgorithm fitParameter = new UHTSParameter_EEPROM_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, uhtsCalibrationParams.RotationSteps, calibrationConstraintsPolicy, hdParams, pixelInfos, dataForCalibration.PeakInfos);
 
             // The EEPROM fit always starts from the stored grating values and the chip centre, not
             // from a previous calibration result.
@@ -312,7 +312,7 @@ namespace ElvoTra.SpectrographMath
                                                                                                    CzernyTurnerSpectrographOpticalProperties currentCalibration,
                                                                                                    CzernyTurnerSpectrographOpticalProperties defaultValues)
         {
-            var fitParameter = new CzernyTurnerParameter_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, pixelInfos, dataForCalibration.PeakInfos);
+            ISpectrographParameterFitAlgorithm fitParameter = new CzernyTurnerParameter_FitAlgorithm(dataForCalibration.Grating.GroovesPerMM, pixelInfos, dataForCalibration.PeakInfos);
 
             // The previous centre pixel and optics bound the fit, and the factory optics supply
             // the defaults.

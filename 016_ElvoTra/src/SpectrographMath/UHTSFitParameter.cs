@@ -20,7 +20,7 @@ namespace ElvoTra.SpectrographMath
         /// </summary>
         private static IEnumerable<SineParameter> SineCorrectionParametersFromFitParameterVectorAndFirstIndex(Vector<double> fitParameter, int firstSineCorrectionParameterIndex, UHTSRotationCorrectionOrder aSineCorrectionOrder, out int nextParameterIndex)
         {
-            if (aSineCorrectionOrder == UHTSRotationCorrectionOrder.ZeroOrder)
+            if (aSineCorrectionOrder == UHTSRotationCorrectionOrder.None)
             {
                 nextParameterIndex = firstSineCorrectionParameterIndex;
                 return Enumerable.Empty<SineParameter>();
@@ -49,6 +49,20 @@ namespace ElvoTra.SpectrographMath
                        wl,
                        fitParameter[firstLUTParameterIndex + idx])
                 ).ToList(); // .ToList() so that linq doesn't execute lazily.
+        }
+
+        /// <summary>
+        /// Reads a fitter vector in the layout of ParameterArray: six scalars, the sine pairs of
+        /// the order, the focal lengths of the lines that own a slot, then the pixel shifts of all
+        /// lines, both tables in ascending wavelength.
+        /// </summary>
+        public UHTSFitParameter(Vector<double> fitParameter, UHTSRotationCorrectionOrder sineCorrectionOrder, IEnumerable<EmissionLineInfoUHTS> emissionLineInfos)
+            : this(Angle.FromRad(fitParameter[0]), fitParameter[1], Angle.FromRad(fitParameter[2]),
+                   new FieldDistortionError(fitParameter[3], fitParameter[4]), fitParameter[5],
+                   SineCorrectionParametersFromFitParameterVectorAndFirstIndex(fitParameter, 6, sineCorrectionOrder, out int focalLengthIndex),
+                   LUTParametersFromFitParameterVectorAndFirstIndex(fitParameter, focalLengthIndex, GetEmissionLinesToFitFocalLength(emissionLineInfos).Select(eli => eli.Wavelength).OrderBy(wl => wl.Value)),
+                   LUTParametersFromFitParameterVectorAndFirstIndex(fitParameter, focalLengthIndex + GetEmissionLinesToFitFocalLength(emissionLineInfos).Count(), emissionLineInfos.Select(eli => eli.Wavelength).OrderBy(wl => wl.Value)))
+        {
         }
 
         public UHTSFitParameter(Angle gamma, double centerPixel, Angle delta,

@@ -106,17 +106,17 @@ namespace ElvoTra.SpectrographMath
                 .ToList();
 
             return new UHTSSpectrograph_CalibrationResult(
-                calibrationResult: new CzernyTurnerSpectrograph_CalibrationResult(
-                        gamma_rad: solutionParameter.Gamma,
+                ctCalibration: new CzernyTurnerSpectrograph_CalibrationResult(
+                        gamma: solutionParameter.Gamma,
                         centerPixel: solutionParameter.CenterPixel,
-                        delta_rad: solutionParameter.Delta,
-                        focalLength_mm: focalLength),
-                fieldDistortion: solutionParameter.FieldDistortion,
-                gratingOffset_Steps: solutionParameter.GratingOffsetSteps,
-                sinCorrectionParameters: solutionParameter.SineCorrectionParameters,
-                focalLengthLUT_mm: focalLengthLUT,
-                pixelShiftLUT_nm: PixelShiftLUT,
-                polynomialParameters: null);
+                        delta: solutionParameter.Delta,
+                        focalLength: focalLength),
+                fieldDistortionCalibration: solutionParameter.FieldDistortion,
+                gratingStepOffset: solutionParameter.GratingOffsetSteps,
+                sineErrorCalibrationOrNull: solutionParameter.SineCorrectionParameters,
+                focalLengthsCalibration: focalLengthLUT,
+                pixelShiftsCalibration: PixelShiftLUT,
+                eepromValuesOrNull: null);
         }
 
 

@@ -103,11 +103,11 @@ namespace ElvoTra.SpectrographService.Contracts
             // slope equals the value there (for example a slope of 24.7 at 404 nm in the VIS
             // table). Wavelengths outside the table are extrapolated by the end polynomials.
             AverageDistanceSpline = CubicSpline.InterpolateBoundaries(calibrationWavelengths_nm, averageDistance_um,
-                                                                        SplineBoundaryCondition.Clamped, averageDistance_um.First(),
-                                                                        SplineBoundaryCondition.Clamped, averageDistance_um.Last());
+                                                                        SplineBoundaryCondition.FirstDerivative, averageDistance_um.First(),
+                                                                        SplineBoundaryCondition.FirstDerivative, averageDistance_um.Last());
             SphericalDistanceSpline = CubicSpline.InterpolateBoundaries(calibrationWavelengths_nm, sphericalCurvatureRange_um,
-                                                                        SplineBoundaryCondition.Clamped, sphericalCurvatureRange_um.First(),
-                                                                        SplineBoundaryCondition.Clamped, sphericalCurvatureRange_um.Last());
+                                                                        SplineBoundaryCondition.FirstDerivative, sphericalCurvatureRange_um.First(),
+                                                                        SplineBoundaryCondition.FirstDerivative, sphericalCurvatureRange_um.Last());
         }
 
         SpectralPeakWidth ISpectralPeakWidthProvider.GetPeakWidth_Pixels_For_WavelengthAtPixel(Wavelength aWavelength, double aPixel)

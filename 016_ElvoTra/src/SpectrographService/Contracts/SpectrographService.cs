@@ -76,6 +76,9 @@ namespace Microsoft.CodeAnalysis
 
 namespace System.Runtime.CompilerServices
 {
+    // Needed by records and init accessors on .NET Framework 4.8.
+    internal static class IsExternalInit { }
+
     [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
     internal sealed partial class RefSafetyRulesAttribute : Attribute
     {
@@ -84,6 +87,8 @@ namespace System.Runtime.CompilerServices
         /// them.
         /// </summary>
         public RefSafetyRulesAttribute(int a) => this.Version = a;
+
+        public readonly int Version;
     }
 }
 
@@ -100,6 +105,8 @@ namespace System.Runtime.CompilerServices
         { a };
 
         public NullableAttribute(byte[] a) => NullableFlags = a;
+
+        public readonly byte[] NullableFlags;
     }
 }
 
@@ -112,5 +119,7 @@ namespace System.Runtime.CompilerServices
         /// Sets the default nullability flag for every member inside the annotated scope.
         /// </summary>
         public NullableContextAttribute(byte a) => Flag = a;
+
+        public readonly byte Flag;
     }
 }

@@ -76,7 +76,7 @@ namespace ElvoTra.SpectrographService.Contracts
 
         ISpectrographInfo ISpectrographProxyFactory.CreateSpectrographInfoProxy(int SpectrographNumber)
         {
-            return new SpectrographInfo_WCFProxy(aURL: WCFBindingsHelper.AllowedBindingScheme + @"://localhost/witecinstrumentationservice/" + StaticServiceStrings.SpectrographServiceName(SpectrographNumber) + @"/SpectrographInfo");
+            return new SpectrographInfo_WCFProxy(remoteAddress: WCFBindingsHelper.AllowedBindingScheme + @"://localhost/witecinstrumentationservice/" + StaticServiceStrings.SpectrographServiceName(SpectrographNumber) + @"/SpectrographInfo");
         }
 
         IMoveSpectrograph ISpectrographProxyFactory.CreateMoveSpectrographProxy(int SpectrographNumber, Guid ClientId)
@@ -246,7 +246,7 @@ namespace ElvoTra.SpectrographService.Contracts
         Task<HarmonicDriveEncoderDiscProperties?> IUHTSSetup.GetRotationEncoderDiscProperties_OrNULL()
         {
             return Task.FromResult(
-                new HarmonicDriveEncoderDiscProperties(nrOfLines: 0, nonSymmetricAdditionalNrOfLines: 0, nonSymmetricMiddlePosition: 0, minNumberOfFineLevelsBetweenLevels: 0, glitchTolerance: 0, calibrationOffset: 0)
+                new HarmonicDriveEncoderDiscProperties(radius_um: 0, gratingAngleCorrectionFactor: 0, stepsForFullRotation: 0, encoder_Start: 0, encoder_End: 0, encoderValue_GratingZero: 0)
             );
         }
 

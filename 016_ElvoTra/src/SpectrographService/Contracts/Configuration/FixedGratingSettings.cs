@@ -29,4 +29,12 @@ namespace ElvoTra.SpectrographService.Contracts.Configuration
             FixedGratingType = aFixedGratingType;
         }
     }
+
+    /// <summary>
+    /// Save versions for the Version and FirstVersion of an ElvoTraSave attribute.
+    /// </summary>
+    public static class SaveVersion
+    {
+        public const uint V2 = 2;
+    }
 }
