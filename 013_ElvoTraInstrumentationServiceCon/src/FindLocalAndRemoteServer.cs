@@ -25,7 +25,7 @@ namespace ElvoTra.InstrumentationService.Contracts
 			InfoProvider = aInfoProvider;
 			Protocol = aLogger ?? new DummyLogger();
 
-			Protocol.Log("FindLocalAndRemoteServer creation", LogLevel.Normal);
+			Protocol.Log("FindLocalAndRemoteServer creation", LogLevel.Info);
 
 			ServerInfoListCache = null;
 			// A timeout of zero or less is replaced by five seconds when the find starts.
@@ -47,10 +47,10 @@ namespace ElvoTra.InstrumentationService.Contracts
 
 			findCriteria.Scopes.Add(new Uri("urn:ElvoTra:HardwareServer:CWITecInstrumentationService"));
 
-			Protocol.Log(String.Format("Starting Server-Find, maximum Duration = {0}", findCriteria.Duration), LogLevel.Normal);
+			Protocol.Log(String.Format("Starting Server-Find, maximum Duration = {0}", findCriteria.Duration), LogLevel.Info);
 			FindResponse aFindResponse = aDiscoveryClient.Find(findCriteria);
 
-			Protocol.Log(String.Format("Server-Find done. {0} Server found",aFindResponse.Endpoints.Count), LogLevel.Normal);
+			Protocol.Log(String.Format("Server-Find done. {0} Server found",aFindResponse.Endpoints.Count), LogLevel.Info);
 			if (aFindResponse.Endpoints.Count <= 0)
 			{
 				return ServerInfoList;
@@ -62,11 +62,11 @@ namespace ElvoTra.InstrumentationService.Contracts
 
 			if(InfoProvider == null)
 			{
-				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Normal);
+				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Info);
 				return ServerInfoList;
 			}
 
-			Protocol.Log(String.Format("Reading Server Info from Server {0}", ServerAddress), LogLevel.Normal);
+			Protocol.Log(String.Format("Reading Server Info from Server {0}", ServerAddress), LogLevel.Info);
 
 			InfoProvider.SetHostAddress(WCFBindingsHelper.AllowedBindingScheme + "://" + ServerAddress + "/ElvoTraInstrumentationService/HardwareServiceInfos");
 			HardwareServiceInfo aServerInfo = InfoProvider.GetHardwareServiceInfos();
@@ -93,11 +93,11 @@ namespace ElvoTra.InstrumentationService.Contracts
 						ServerInfoList.Add(asvc);
 					}
 				}
-				Protocol.Log(String.Format("Read infos about all known Hardware Server"), LogLevel.Normal);
+				Protocol.Log(String.Format("Read infos about all known Hardware Server"), LogLevel.Info);
 			}
 			else
 			{
-				Protocol.Log("No Hardware Server Info read", LogLevel.Normal);
+				Protocol.Log("No Hardware Server Info read", LogLevel.Info);
 			}
 
 			// The cache is a copy; changing the returned list does not change it. It is filled
@@ -124,13 +124,13 @@ namespace ElvoTra.InstrumentationService.Contracts
 			// is no info provider.
 			if(ServerInfoListCache == null)
 			{
-				Protocol.Log("No Server Info -> No Services to find", LogLevel.Normal);
+				Protocol.Log("No Server Info -> No Services to find", LogLevel.Info);
 				return aServiceList;
 			}
 
 			if (InfoProvider == null)
 			{
-				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Normal);
+				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Info);
 				return aServiceList;
 			}
 
@@ -138,7 +138,7 @@ namespace ElvoTra.InstrumentationService.Contracts
 			{
 				if (SrvInfo.State != HardwareConnectionState.Online)
 				{
-					Protocol.Log(String.Format("Skipping Info-Read from {0} because it is {1}", SrvInfo.ServiceName, SrvInfo.State), LogLevel.Normal);
+					Protocol.Log(String.Format("Skipping Info-Read from {0} because it is {1}", SrvInfo.ServiceName, SrvInfo.State), LogLevel.Info);
 					continue;
 				}
 				
@@ -158,7 +158,7 @@ namespace ElvoTra.InstrumentationService.Contracts
 						}
 					}
 				}
-				Protocol.Log(String.Format("Read infos about Services on {0} ({1}). {2} matches", SrvInfo.ServiceName, aProviderInfos.HostedServices.Count, aCounter), LogLevel.Normal);
+				Protocol.Log(String.Format("Read infos about Services on {0} ({1}). {2} matches", SrvInfo.ServiceName, aProviderInfos.HostedServices.Count, aCounter), LogLevel.Info);
 			}
 			return aServiceList;
 		}

@@ -35,7 +35,7 @@ namespace ElvoTra.InstrumentationService.Contracts
 
             InfoProvider = aInfoProvider;
 
-            Protocol.Log("FindLocalServer creation", LogLevel.Normal);
+            Protocol.Log("FindLocalServer creation", LogLevel.Info);
 
             ServerInfoCache = null;
         }
@@ -52,13 +52,13 @@ namespace ElvoTra.InstrumentationService.Contracts
 
                 if (SvcCtrl.Status != ServiceControllerStatus.Running)
                 {
-                    Protocol.Log(string.Format("FindServer(): Server not running on Machine {0}", machineName), LogLevel.Normal);
+                    Protocol.Log(string.Format("FindServer(): Server not running on Machine {0}", machineName), LogLevel.Info);
                     return aServiceList;
                 }
             }
             catch (InvalidOperationException)
 			{
-				Protocol.Log(string.Format("FindServer(): could not locate {0} on Machine {1}", "ElvoTra Instrumentation Service", machineName), LogLevel.Normal);
+				Protocol.Log(string.Format("FindServer(): could not locate {0} on Machine {1}", "ElvoTra Instrumentation Service", machineName), LogLevel.Info);
                 return aServiceList;
             }
 
@@ -76,16 +76,16 @@ namespace ElvoTra.InstrumentationService.Contracts
                     aServiceList.Add(aHWServerInfo);
 
                     ServerInfoCache = aHWServerInfo;
-					Protocol.Log("Read infos about " + machineName + " Hardware Server", LogLevel.Normal);
+					Protocol.Log("Read infos about " + machineName + " Hardware Server", LogLevel.Info);
 				}
 				else
 				{
-					Protocol.Log("No infos about " + machineName + " Hardware Server read", LogLevel.Normal);
+					Protocol.Log("No infos about " + machineName + " Hardware Server read", LogLevel.Info);
 				}
 			}
 			else
 			{
-				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Normal);
+				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Info);
 			}
 			return aServiceList;
 		}
@@ -103,7 +103,7 @@ namespace ElvoTra.InstrumentationService.Contracts
 
             if (ServerInfoCache == null)
             {
-                Protocol.Log("No Server Info -> No Services to find", LogLevel.Normal);
+                Protocol.Log("No Server Info -> No Services to find", LogLevel.Info);
                 return aServiceList;
             }
 
@@ -128,11 +128,11 @@ namespace ElvoTra.InstrumentationService.Contracts
 						}
 					}
 				}
-                Protocol.Log(String.Format("Read infos about " + machineName + " Services ({0}). {1} matches", aProviderInfos.HostedServices.Count, aServiceList.Count), LogLevel.Normal);
+                Protocol.Log(String.Format("Read infos about " + machineName + " Services ({0}). {1} matches", aProviderInfos.HostedServices.Count, aServiceList.Count), LogLevel.Info);
             }
             else
 			{
-				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Normal);
+				Protocol.Log("Could not read Service Infos. No Info Provider found", LogLevel.Info);
 			}
 
             return aServiceList;

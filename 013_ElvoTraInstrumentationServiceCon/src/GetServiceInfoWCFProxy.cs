@@ -48,11 +48,11 @@ namespace ElvoTra.InstrumentationService.Contracts
 			}
 			catch (TimeoutException)
 			{
-				Base.Logger.Instance.Log(string.Format("GetServiceInfoWCFProxy.GetHardwareServiceInfos: Could not get Infos from {0}. Timeout ({1} s) elapsed.", EPAdr, maxWCFCallDuration), Base.LogLevel.Normal);
+				Base.Logger.Instance.Log(string.Format("GetServiceInfoWCFProxy.GetHardwareServiceInfos: Could not get Infos from {0}. Timeout ({1} s) elapsed.", EPAdr, maxWCFCallDuration), Base.LogLevel.Info);
 			}
 			catch (Exception e)
 			{
-				Base.Logger.Instance.Log(string.Format("GetServiceInfoWCFProxy.GetHardwareServiceInfos: Could not get Infos from {0}. Caught {1}", EPAdr, e), Base.LogLevel.Normal);
+				Base.Logger.Instance.Log(string.Format("GetServiceInfoWCFProxy.GetHardwareServiceInfos: Could not get Infos from {0}. Caught {1}", EPAdr, e), Base.LogLevel.Info);
 			}
 			finally
 			{

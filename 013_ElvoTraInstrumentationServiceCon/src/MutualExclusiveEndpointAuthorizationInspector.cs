@@ -42,7 +42,7 @@ namespace ElvoTra.InstrumentationService.Contracts
                 InjectClientIdToEndpointMessage.MessageHeaderNamespace);
             if (i == -1)
             {
-                ServiceLogger.Log("MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: No Client-Id Header in Message. Throwing exception.", LogLevel.Exception);
+                ServiceLogger.Log("MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: No Client-Id Header in Message. Throwing exception.", LogLevel.Error);
                 throw new SecurityException("No Session Id in request");
             }
                 
@@ -51,7 +51,7 @@ namespace ElvoTra.InstrumentationService.Contracts
             // cannot be used to reach a locked interface.
             if (sessionguid.Equals(Guid.Empty))
             {
-                ServiceLogger.Log("MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: Empty Client-Id for interface-managed request. Throwing exception.", LogLevel.Exception);
+                ServiceLogger.Log("MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: Empty Client-Id for interface-managed request. Throwing exception.", LogLevel.Error);
                 throw new SecurityException("Session Id must not be empty");
             }         
 
@@ -59,7 +59,7 @@ namespace ElvoTra.InstrumentationService.Contracts
             // call it. OperationContext.Current is available during message inspection.
             if (EndpointAccessManager.IsAccessToEndpointAllowed(OperationContext.Current, sessionguid) == false)
             {
-                ServiceLogger.Log($"MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: Client-Id {sessionguid} has no access to {OperationContext.Current.EndpointDispatcher.ContractName}. Throwing exception.", LogLevel.Exception);
+                ServiceLogger.Log($"MutualExclusiveEndpointAuthorizationInspector.AfterReceiveRequest: Client-Id {sessionguid} has no access to {OperationContext.Current.EndpointDispatcher.ContractName}. Throwing exception.", LogLevel.Error);
                 throw new SecurityException("Interface not locked for Access");
             }
 

@@ -46,7 +46,7 @@ namespace ElvoTra.InstrumentationService.Contracts
       }
       catch(InvalidOperationException e)
       {
-        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.SetMetadataAddress: Can not resolve endpoints from Mex-Address {0}. Endpoint Resolving can not work. Caught {1}", aMetadataAddress, e), Base.LogLevel.Normal);
+        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.SetMetadataAddress: Can not resolve endpoints from Mex-Address {0}. Endpoint Resolving can not work. Caught {1}", aMetadataAddress, e), Base.LogLevel.Info);
         MexAddress = string.Empty;
         ServiceEndpointsAtMexAddress = null;
       }
@@ -71,7 +71,7 @@ namespace ElvoTra.InstrumentationService.Contracts
       }
       catch(Exception e)
       {
-        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint of type {0}/{1}. Caught {2}", typeof(T).Name, typeof(T).Namespace, e), Base.LogLevel.Normal);
+        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint of type {0}/{1}. Caught {2}", typeof(T).Name, typeof(T).Namespace, e), Base.LogLevel.Info);
         return null;
       }
     }
@@ -89,7 +89,7 @@ namespace ElvoTra.InstrumentationService.Contracts
       }
       catch(Exception e)
       {
-        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint of type {0}/{1}. Caught {2}", interfaceType.Name, interfaceType.Namespace, e), Base.LogLevel.Normal);
+        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint of type {0}/{1}. Caught {2}", interfaceType.Name, interfaceType.Namespace, e), Base.LogLevel.Info);
         return null;
       }
     }
@@ -107,7 +107,7 @@ namespace ElvoTra.InstrumentationService.Contracts
       }
       catch(Exception e)
       {
-        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoints of type {0}/{1}. Caught {2}", interfaceType.Name, interfaceType.Namespace, e), Base.LogLevel.Normal);
+        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoints of type {0}/{1}. Caught {2}", interfaceType.Name, interfaceType.Namespace, e), Base.LogLevel.Info);
         return null;
       }
     }
@@ -125,7 +125,7 @@ namespace ElvoTra.InstrumentationService.Contracts
       }
       catch(Exception e)
       {
-        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint {0}/{1}. Caught {2}", InterfaceName, InterfaceNamespace, e), Base.LogLevel.Normal);
+        Base.Logger.Instance.Log(string.Format("ResolveEndpointFromMexAddress.ResolveEndpoint: Can not resolve endpoint {0}/{1}. Caught {2}", InterfaceName, InterfaceNamespace, e), Base.LogLevel.Info);
         return null;
       }
     }

@@ -53,7 +53,7 @@ namespace ElvoTra.InstrumentationService.Contracts
                     aServiceList.Add(aTestedService);
                 }
             }
-            logger.Log(string.Format("Read infos about " + machineName + " Services ({0}). {1} matches", aProviderInfos.HostedServices.Count, aServiceList.Count), LogLevel.Normal);
+            logger.Log(string.Format("Read infos about " + machineName + " Services ({0}). {1} matches", aProviderInfos.HostedServices.Count, aServiceList.Count), LogLevel.Info);
 
             return aServiceList;
         }

@@ -87,13 +87,13 @@ public class InstrumentationServiceClientTests
     [Fact]
     public void EndpointResolver_BuildsTheEndpointFromTheMexAddressAndTheDictionary()
     {
+        var scheme = WCFBindingsHelper.GetSimpleClientBinding().Scheme;
         var resolver = new EndpointResolver();
-        resolver.SetMetadataAddress("net.tcp://server:8733/ElvoTraInstrumentationService/mex");
+        resolver.SetMetadataAddress(scheme + "://server/ElvoTraInstrumentationService/mex");
 
         var endpoint = resolver.ResolveEndpoint<IInterfaceManagement>();
 
-        var scheme = WCFBindingsHelper.GetSimpleClientBinding().Scheme;
-        Assert.Equal(scheme + "://server:8733/ElvoTraInstrumentationService/MutexInterfaceManagement", endpoint.Address.Uri.ToString());
+        Assert.Equal(scheme + "://server/ElvoTraInstrumentationService/MutexInterfaceManagement", endpoint.Address.Uri.ToString());
         Assert.Equal("IInterfaceManagement", endpoint.Contract.Name);
         Assert.Throws<ArgumentException>(() => resolver.ResolveEndpoint<IDisposable>());
     }

@@ -94,7 +94,7 @@ public class SpectrographTests
     public void CalibrationCalculator_RecoversTheFixedGratingPolynomial()
     {
         var pixels = new CCDPixelsInfos(1024, 1, 26, 26);
-        var model = new Fixed_Grating_Model(new PolynomialParameter(new[] { 500.0, 0.1, 1e-5 }), 1024);
+        ISpectrographPositioning model = new Fixed_Grating_Model(new PolynomialParameter(new[] { 500.0, 0.1, 1e-5 }), 1024);
         var position = new SpectrographPosition(new Wavelength(550));
         var converter = new CCDChip_PixelToDistanceConverter(pixels);
         var peaks = new[] { 505.0, 530.0, 560.0, 590.0, 600.0 }.Select(wl =>

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
-using ElvoTra.Base.Primitives;
 
 namespace ElvoTra.CCDService.Contracts.Configuration {
     /// <summary>
