@@ -70,8 +70,8 @@ public class SpectrographTests
         var model = CzernyTurnerSpectrographModel.CzernyTurnerSpectrograph(grating.GroovesPerMM, truth, converter);
 
         var spectra = new List<CalibrationSpectrumBase>();
-        foreach (var line in new[] { 480.0, 520.0, 560.0, 600.0 })
-            foreach (var center in new[] { line - 20, line, line + 20 })
+        foreach (var line in new[] { 420.0, 500.0, 580.0, 660.0 })
+            foreach (var center in new[] { line - 30, line, line + 30 })
             {
                 var position = new SpectrographPosition(new Wavelength(center));
                 var pixel = model.GetPixelOfWavelengthForPosition(new Wavelength(line), position, converter);
@@ -91,11 +91,41 @@ public class SpectrographTests
     }
 
     [Fact]
+    public void CalculateUHTSCalibration_RecoversGammaFocalLengthAndOffsetOfAKnownUHTSModel()
+    {
+        var pixels = new CCDPixelsInfos(1024, 1, 26, 26);
+        var converter = new CCDChip_PixelToDistanceConverter(pixels);
+        var grating = new Grating(GratingType.Grating, GratingNr.One, 600, "BLZ 500 nm");
+        var steps = new UHTSRotationSteps(4000, 100);
+        ISpectrographPositioning truth = new UHTS_With_Errors_Model(grating.GroovesPerMM, 1500, 303, Angle.FromDegrees(26), steps);
+        var peaks = new List<PeakInfoFromCalibSpectrumBase>();
+        foreach (var line in new[] { 420.0, 500.0, 580.0, 660.0 })
+            foreach (var center in new[] { line - 30, line, line + 30 })
+            {
+                var position = (UHTSSpectrographPosition)truth.SetSpectrographPosition(new Wavelength(center));
+                var pixel = truth.GetPixelOfWavelengthForPosition(new Wavelength(line), position, converter);
+                peaks.Add(new PeakInfoFromCalibSpectrumUHTS(new EmissionLineInfoUHTS("L" + line, new Wavelength(line), 2, true, true, true, 1, null), position, new DetectedPeakInfo(pixel, 3, 1000, 300), pixel));
+            }
+        var info = CSVLoader.LoadCSV<UHTSInfo>("SpectrometerType;DisplayName;CalibrationStrategy;OrderOfPolynomial;NumberOfPositionsOnCCDChip;UnusedBorderPercent0To1;AutoIntensityMaxCCDCts;AutoIntensityOptimalCCDCts;HardwareID;FitFieldDistortion;FitFirstOrderSineCorrection;FitSecondOrderSineCorrection;FitCameraTiltAngle\n" +
+                                               "UHTS300S_VIS;UHTS 300;UHTS_SingleMode;1;3;0.1;60000;30000;3;False;False;False;False\n").Single();
+        var defaults = new CalibrationRelevantParameters_UHTS(steps, new UHTSDefaults(UHTSHardwareIdForEEPROM.UHTS300S_VIS, 1, 300, (float)(25 * Math.PI / 180), 0, 500, null),
+            new UHTSGratingEEPROMData(0, true, 600, 500, (float)(1450 * 2 * Math.PI / 400000), (float)UHTSGratingEEPROMData.AdjustValueFromGamma(25 * Math.PI / 180), 0, 0, 0, 300, 0), UHTSRotationCorrectionOrder.None);
+
+        var result = Spectrograph_Calibration_Calculator.CalculateUHTSCalibration(new DataForCalibration(grating, info, peaks).AsUHTSCalibrationData(),
+            UHTS_With_Errors_Model.FromCurrentCalibrationOrFromDefaults(grating, null, defaults), pixels, defaults);
+
+        Assert.Equal(26, result.CTCalibration.Gamma.Value * 180 / Math.PI, 2);
+        Assert.Equal(303, result.CTCalibration.FocalLength, 1);
+        Assert.Equal(1500, result.GratingStepOffset, 0);
+        Assert.All(result.PixelShiftLUT, shift => Assert.Equal(0, shift.Value));
+    }
+
+    [Fact]
     public void CalibrationCalculator_RecoversTheFixedGratingPolynomial()
     {
         var pixels = new CCDPixelsInfos(1024, 1, 26, 26);
         ISpectrographPositioning model = new Fixed_Grating_Model(new PolynomialParameter(new[] { 500.0, 0.1, 1e-5 }), 1024);
-        var position = new SpectrographPosition(new Wavelength(550));
+        var position = new SpectrographPosition(new Wavelength(Math.Round(500 + 0.1 * 512 + 1e-5 * 512 * 512))); // the model's own center
         var converter = new CCDChip_PixelToDistanceConverter(pixels);
         var peaks = new[] { 505.0, 530.0, 560.0, 590.0, 600.0 }.Select(wl =>
         {
@@ -159,7 +189,7 @@ public class SpectrographTests
         var peaks = lines.Select(line => ProjectedSpectralLine.ProjectLineWithSpectrographToCamera(line, dispersion, new SpectrographPosition(new Wavelength(550)), converter))
                          .Select(projected => new GaussFunctionObject(GaussPeakParameter.MakeGaussPeakParameter(projected, TimeSpan.FromSeconds(2), new SpectralPeakWidthProvider_FixedPeakWidth(3))))
                          .ToList();
-        var spectrum = Enumerable.Range(0, 1024).Select(px => peaks.Sum(p => p.CalculateFunctionValue(px))).ToCCDSpectrum(new CCDProperties(2, 0, 100), false).ToList();
+        var spectrum = Enumerable.Range(0, 1024).Select(px => peaks.Sum(p => p.CalculateFunctionValue(px))).ToCCDSpectrum(new CCDProperties(2, 1, 100), false).ToList();
 
         int PeakIn(int from, int to) => Enumerable.Range(from, to - from).OrderByDescending(px => spectrum[px]).First();
         Assert.Equal(200, PeakIn(100, 300));

@@ -186,6 +186,22 @@ namespace ElvoTra.Base.Persistence
         /// An assembly is marked as seen before the attribute check. An assembly without
         /// ElvoTraConfigurationAssemblyAttribute is therefore never inspected again.
         /// </summary>
+        /// <summary>
+        /// Types whose base types can't be loaded (WPF under Mono) are left out, not the whole
+        /// assembly.
+        /// </summary>
+        private static IEnumerable<Type> getLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(type => type != null);
+            }
+        }
+
         private void registerAllClassesAndEnumsOfAssembly(Assembly assembly)
         {
             if (registeredAssemblies.Contains(assembly))
@@ -202,7 +218,7 @@ namespace ElvoTra.Base.Persistence
 
             try
             {
-                foreach (var type in assembly.GetTypes())
+                foreach (var type in getLoadableTypes(assembly))
                 {
                     ElvoTraSaveAttribute elvoTraSaveAttributeSummary = null;
                     try
