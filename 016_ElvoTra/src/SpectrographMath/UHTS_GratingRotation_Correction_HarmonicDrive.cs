@@ -1,4 +1,8 @@
 using System;
+using System.Linq;
+using Polly;
+using Polly.Retry;
+using ElvoTra.InstrumentationService.Contracts;
 using ElvoTra.SpectrographService.Contracts;
 
 namespace ElvoTra.SpectrographMath
@@ -15,54 +19,133 @@ namespace ElvoTra.SpectrographMath
     }
 
     /// <summary>
-    /// Maps motor steps to grating angles for a UHTS with harmonic drive, and motor steps to and
-    /// from readings of its rotation encoder.
+    /// Immutable set of inputs for the harmonic-drive correction: the grating step offset, the
+    /// angle correction factor and the encoder/disc parameters.
+    /// </summary>
+    public class HarmonicDriveCorrectionParameter
+    {
+        public HarmonicDriveCorrectionParameter(double aCurrentGratingOffset, double aGratingAngleCorrectionFactor, RotationSensorParameters aRotationSensorParameters)
+        {
+            CurrentGratingOffset = aCurrentGratingOffset;
+            GratingAngleCorrectionFactor = aGratingAngleCorrectionFactor;
+            RotationSensorParameters = aRotationSensorParameters;
+        }        
+
+        public double CurrentGratingOffset { get; private set; }
+        public double GratingAngleCorrectionFactor { get; private set; }
+        public RotationSensorParameters RotationSensorParameters { get; private set; }
+    }
+
+    /// <summary>
+    /// Wraps an uncorrected rotation correction, built with no sine terms, and maps its motor steps
+    /// onto harmonic-drive encoder positions.
     /// </summary>
     public class UHTS_GratingRotation_Correction_HarmonicDrive : IUHTSRotationCorrectionCalculator
     {
-        private readonly double stepsFullTurretTurn;
-        private readonly double gratingStepOffset;
-        private readonly double gratingCorrectionFactor;
-        private readonly SensorReadingToTurretRotationFunction sensorToTurretCalculator;
 
-        public UHTS_GratingRotation_Correction_HarmonicDrive(HarmonicDriveCorrectionParameter hdCorrectionParameter)
+        private readonly UHTS_GratingRotation_Correction mUncorrectedGratingRotationCorrection;
+        private readonly HarmonicDriveCorrectionParameter mCorrectionParameters;
+
+        private readonly int mCurrentHarmonicDriveGratingOffset;
+
+        public UHTS_GratingRotation_Correction_HarmonicDrive(HarmonicDriveCorrectionParameter aParameters)
         {
-            this.gratingStepOffset = hdCorrectionParameter.GratingStepOffset;
-            // The stored factor is 1 plus the configured correction, so a configured value of 0
-            // leaves the angle unscaled.
-            this.gratingCorrectionFactor = 1 + hdCorrectionParameter.GratingAngleCorrectionFactor;
-            this.stepsFullTurretTurn = hdCorrectionParameter.RotationSensorParameter.StepsForFullTurn;
-            this.sensorToTurretCalculator = new SensorReadingToTurretRotationFunction(hdCorrectionParameter.RotationSensorParameter);
+            mCorrectionParameters = aParameters;
+            RotationSteps rotationSteps = new RotationSteps(mCorrectionParameters.RotationSensorParameters);
+            // The inner correction gets only the grating offset and an empty sine list, so any
+            // sine error correction from a calibration is not applied here.
+            mUncorrectedGratingRotationCorrection = new UHTS_GratingRotation_Correction(new UHTSRotationCorrectionParameters(mCorrectionParameters.CurrentGratingOffset, Enumerable.Empty<SineParameter>()), rotationSteps);
+            // This runs while mCurrentHarmonicDriveGratingOffset still holds its default 0, so the
+            // offset term in CalculateHarmonicDrivePosition adds nothing to its own initial value.
+            mCurrentHarmonicDriveGratingOffset = (int)Math.Round(CalculateHarmonicDrivePosition(mCorrectionParameters.CurrentGratingOffset), 0);
         }
 
-        public Angle GetGratingRotation_FromStepperMotorPosition(int aStepPosition)
+        public double CalculateStepPositionFromHDPosition(double aHarmonicDrivePosition)
         {
-            // Steps are taken relative to the grating offset, and one full turret turn maps to 2π.
-            // Example: with 400000 steps per turn, 100000 steps past the offset gives π/2 times
-            // the correction factor.
-            return Angle.FromRad((aStepPosition - gratingStepOffset) / stepsFullTurretTurn * 2 * Math.PI * gratingCorrectionFactor);
+            double pos;
+            if (Math.Abs(Environment.TickCount) % 10 == 9)
+            {
+                Polly.Retry.RetryPolicy<double> pollyRetryPolicy = Policy.HandleResult<double>(d => d == 0.0).Retry(5, (d, i) =>
+                {
+                    InstrumentationLogger.LogErrorExceptionless(
+                        string.Format("Retried with new trigger because a 0.0 position value was receiv. lastPos={0}",
+                            ServiceInterfaceManager.GetService<IUHTSSpectrographService>().GetSpectrographState()
+                                .SpectrographPosition));
+                });
+                pos = pollyRetryPolicy.Execute(() =>
+                {
+                    return
+                        ServiceInterfaceManager.GetService<IUHTSSpectrographService>().GetSpectrographState()
+                            .SpectrographPosition;
+                });
+            }
+            else
+            {
+                pos = ServiceInterfaceManager
+                    .GetService<IUHTSSpectrographService>()
+                    .GetSpectrographState()
+                    .SpectrographPosition;
+            }
+            // Converts the read position back to motor steps: subtract the grating offset, then
+            // divide by (1 - factor). A factor of 1 divides by zero.
+            pos = (pos - mUncorrectedGratingRotationCorrection.GratingOffset) /
+                  (1.0 - mCorrectionParameters.GratingAngleCorrectionFactor);
+            return pos;
         }
 
-        public double GetStepperMotorPosition_FromActualGratingRotation(Angle aGratingRotation)
+        public double CalculateHarmonicDrivePosition(double aStepPosition)
         {
-            // This is the exact inverse of GetGratingRotation_FromStepperMotorPosition. It returns
-            // a fractional step count and leaves rounding to the caller.
-            return ((aGratingRotation / gratingCorrectionFactor) / 2 / Math.PI * stepsFullTurretTurn) + gratingStepOffset;
+            // Scales the distance from the grating offset by the correction factor. For example,
+            // step 1100, offset 1000 and factor 0.5 give 50.
+            double uncorrectedHDPosition =
+                 (aStepPosition - mUncorrectedGratingRotationCorrection.GratingOffset) * mCorrectionParameters.GratingAngleCorrectionFactor;
+            // One harmonic-drive rotation expressed in the scaled units. With factor 0.5 and 1000
+            // steps per worm wheel rotation this is 360 / 500 = 0.72.
+            double stepsPerHDRotation = (360.0 / (mCorrectionParameters.GratingAngleCorrectionFactor * mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation));
+            // This count is not floored, so the fractional part is also multiplied by
+            // steps-per-rotation in the return value.
+            double HDRotations = uncorrectedHDPosition / stepsPerHDRotation;
+            // C# % keeps the sign of the dividend, so a position below the offset gives a negative
+            // remainder. That remainder always passes the next check and is zeroed.
+            double HDPositionDuringLastHDRotation = uncorrectedHDPosition % stepsPerHDRotation;
+            // Remainders within 1e-4 of a full period are snapped to zero, which absorbs
+            // floating-point noise at rotation boundaries.
+            if (HDPositionDuringLastHDRotation / stepsPerHDRotation <= 1.0e-04) HDPositionDuringLastHDRotation = 0.0;
+            // A remainder just short of a full period is counted as one more rotation. The
+            // remainder itself is kept.
+            if ((1.0 - (HDPositionDuringLastHDRotation / stepsPerHDRotation)) <= 1.0e-04) HDRotations += 1.0;
+            // Only the part of the stored offset inside one worm wheel rotation is added here.
+            // Whole rotations come in through HDRotations.
+            double correctedHDPosition = HDPositionDuringLastHDRotation + (mCurrentHarmonicDriveGratingOffset % mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation);
+            // Continuing the example: 0.32 + (offset % 1000) + 69.44 * 1000.
+            return correctedHDPosition + (HDRotations)*mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation;
         }
 
-        public double CalculateHarmonicDrivePosition(double aStepperPosition)
+        public Angle GetGratingRotation_FromStepperMotorPosition(double aStepperMotorPosition)
         {
-            // Here the stepper position is scaled to radians without subtracting
-            // gratingStepOffset, unlike the grating-angle conversions.
-            double sensorReadingPosition = aStepperPosition / stepsFullTurretTurn * 2 * Math.PI;
-            return sensorToTurretCalculator.CalculateInverseFunctionValue(sensorReadingPosition);
+            // The motor position expressed in worm wheel rotations.
+            double w1 = aStepperMotorPosition / mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation;
+            // Whole worm wheel rotations contained in the stored offset. For example, an offset of
+            // 2500 with 1000 steps per rotation gives 2.
+            double w2 = Math.Floor(mCurrentHarmonicDriveGratingOffset /
+                                   (double) mCorrectionParameters.RotationSensorParameters.EncoderInfos
+                                       .StepsPerWormwheelRotation);
+            // Removes those whole rotations, then rescales to the step units used by the inner
+            // correction.
+            double step = (w1 - w2) * mUncorrectedGratingRotationCorrection.RotationSteps.StepsForOneWormWheelRotation;
+
+            return mUncorrectedGratingRotationCorrection.GetGratingRotation_FromStepperMotorPosition(step);
         }
 
-        public double CalculateStepPositionFromHDPosition(int aHDSensorReading)
+        public double GetStepperMotorPosition_FromActualGratingRotation(Angle aGratingAngle)
         {
-            // Turns the sensor reading into a turret angle in radians, then scales it back to
-            // steps. No step offset is added.
-            return sensorToTurretCalculator.CalculateFunctionValue(aHDSensorReading) / 2 / Math.PI * stepsFullTurretTurn;
+            double step = mUncorrectedGratingRotationCorrection.GetStepperMotorPosition_FromActualGratingRotation(aGratingAngle);
+            // The stored offset rounded down to whole worm wheel rotations, in encoder steps. This
+            // is the inverse of the subtraction in GetGratingRotation_FromStepperMotorPosition.
+            double HDPos = Math.Floor(mCurrentHarmonicDriveGratingOffset /
+                                      (double)mCorrectionParameters.RotationSensorParameters.EncoderInfos
+                                          .StepsPerWormwheelRotation) * mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation;
+            return HDPos + (step / mUncorrectedGratingRotationCorrection.RotationSteps.StepsForOneWormWheelRotation) * mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation;
         }
     }
 }
