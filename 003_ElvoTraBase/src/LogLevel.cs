@@ -9,7 +9,9 @@ namespace ElvoTra.Base
 	public enum LogLevel
 	{
 		Debug,
+		Detail,
 		Info,
+		Status,
 		SensitiveInfo,
 		UserAction,
 		Warning,

@@ -65,4 +65,10 @@ namespace ElvoTra.Base.ImageAlgorithm
             return new Point3D(p.X, p.Y, 0);
         }
     }
+
+    public record ThreePointPair(ThreePoints SourcePoints, ThreePoints TargetPoints);
+    /// <summary>
+    /// Records compare by value, so swapping points breaks equality.
+    /// </summary>
+    public record ThreePoints(RealPositionXYZ P1, RealPositionXYZ P2, RealPositionXYZ P3);
 }

@@ -42,7 +42,7 @@ namespace ElvoTra.Base.ImageAlgorithm
         public MatIndexer<float> GetIndexer()
         {
             // The indexer reads and writes the same pixel data as Mat.
-            MatOfFloat m = new MatOfFloat(Mat);
+            Mat<float> m = new Mat<float>(Mat);
             return m.GetIndexer();
         }
     }

@@ -42,7 +42,7 @@ namespace ElvoTra.Base.ImageAlgorithm
         public MatIndexer<byte> GetIndexer()
         {
             // The indexer reads and writes the same pixel data as Mat.
-            MatOfByte m = new MatOfByte(Mat);
+            Mat<byte> m = new Mat<byte>(Mat);
             return m.GetIndexer();
         }
     }

@@ -11,7 +11,7 @@ namespace ElvoTra.Base.ImageAlgorithm
         /// </summary>
         public static int[] MatBitmapToLinearIntegerArray(Mat aBitmap)
         {
-            var indexer = new MatOfByte3(aBitmap).GetIndexer();
+            var indexer = new Mat<Vec3b>(aBitmap).GetIndexer();
             int xSize = aBitmap.Width;
             int ySize = aBitmap.Height;
 
@@ -48,7 +48,7 @@ namespace ElvoTra.Base.ImageAlgorithm
                 throw new ArgumentException("Type of Image must be Float!");
             }
 
-            var indexer = new MatOfFloat(aMatFloat).GetIndexer();
+            var indexer = new Mat<float>(aMatFloat).GetIndexer();
             int xSize = aMatFloat.Width;
             int ySize = aMatFloat.Height;
 

@@ -40,7 +40,7 @@ namespace ElvoTra.Base.ImageAlgorithm.CCDImageProcessing
             using (var tempMask = new Mat())
             using (var kernel = Cv2.GetStructuringElement(MorphShapes.Cross, new Size(3, 3)))
             {
-                var maskIndexer = new MatOfByte(mask).GetIndexer();
+                var maskIndexer = new Mat<byte>(mask).GetIndexer();
                 for (int j = 0; j < height; j++)
                 {
                     for (int i = 0; i < width; i++)

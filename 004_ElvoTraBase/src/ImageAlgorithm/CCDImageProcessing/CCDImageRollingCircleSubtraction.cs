@@ -60,7 +60,7 @@ namespace ElvoTra.Base.ImageAlgorithm.CCDImageProcessing
 
         public static float[] CopyMatIntoArray(MatFloat aCCDImage, int aImageWidth, int aImageHeight)
         {
-            var tempMatIndexer = new MatOfFloat(aCCDImage.Mat).GetIndexer();
+            var tempMatIndexer = new Mat<float>(aCCDImage.Mat).GetIndexer();
 
             var imagearray = new float[aImageWidth * aImageHeight];
             int index = 0;

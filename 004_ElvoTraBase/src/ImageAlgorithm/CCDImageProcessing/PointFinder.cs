@@ -57,7 +57,7 @@ namespace ElvoTra.Base.ImageAlgorithm.CCDImageProcessing
 
         private static PointWithIntensity findPointWithMaxIntensity(int aBaseX, int aBaseY, Mat aImageRoi)
         {
-            var roiIndexer = new MatOfFloat(aImageRoi).GetIndexer();
+            var roiIndexer = new Mat<float>(aImageRoi).GetIndexer();
 
             // Starting at float.MinValue means any finite pixel replaces it; a region with only
             // NaN keeps x and y at -1.

@@ -66,7 +66,7 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
             singleMaskList.Add(new Mat(size, MatType.CV_16UC1));
             singleMaskList.Add(new Mat(size, MatType.CV_16UC1));
             
-            indexerList = singleMaskList.Select(x => new MatOfUShort(x).GetIndexer()).ToList();
+            indexerList = singleMaskList.Select(x => new Mat<ushort>(x).GetIndexer()).ToList();
 
             for (int yIndex = 0; yIndex < aImageSize.Height; yIndex++)
             {

@@ -24,9 +24,9 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
             // Starts white so that areas no tile covers stay white. The weight starts at 0, so the
             // first tile there replaces the white fully.
             image = new Mat(size, MatType.CV_8UC3, Scalar.All(255));
-            imageIndexer = new MatOfByte3(image).GetIndexer();
+            imageIndexer = new Mat<Vec3b>(image).GetIndexer();
             imageWeight = new Mat(size, MatType.CV_16UC1, Scalar.All(0));            
-            imageWeightIndexer = new MatOfUShort(imageWeight).GetIndexer();
+            imageWeightIndexer = new Mat<ushort>(imageWeight).GetIndexer();
             weightMaskCalculator = new WeightMaskCalculator(stitchingImageSize, aSingleImageSize);
         }
 
@@ -66,8 +66,8 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
             if (image == null)
                 throw new Exception("image is null!");
 
-            var singleImageIndexer = new MatOfByte3(aPartImage).GetIndexer();
-            var singleImageWeightIndexer = new MatOfUShort(aImageWeight).GetIndexer();
+            var singleImageIndexer = new Mat<Vec3b>(aPartImage).GetIndexer();
+            var singleImageWeightIndexer = new Mat<ushort>(aImageWeight).GetIndexer();
 
             // Rows are processed in parallel. This is safe within one call because each row writes
             // only its own row of the stitched image.

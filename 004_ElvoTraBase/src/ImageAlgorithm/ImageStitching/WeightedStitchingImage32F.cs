@@ -23,9 +23,9 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
             // 255 is only the fill for uncovered pixels. The first tile's weight replaces it fully
             // because the starting weight is 0.
             image = new Mat(size, MatType.CV_32FC1, Scalar.All(255));
-            imageIndexer = new MatOfFloat(image).GetIndexer();
+            imageIndexer = new Mat<float>(image).GetIndexer();
             imageWeight = new Mat(size, MatType.CV_16UC1, Scalar.All(0));
-            imageWeightIndexer = new MatOfUShort(imageWeight).GetIndexer();
+            imageWeightIndexer = new Mat<ushort>(imageWeight).GetIndexer();
             weightMaskCalculator = new WeightMaskCalculator(stitchingImageSize, aSingleImageSize);
         }
 
@@ -62,8 +62,8 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
         private void addPartImage(Mat aPartImage, Mat aImageWeight, PixelIndex aLeftTopPixelPosition)
         {
             if (image == null) throw new Exception("image is null!");
-            var singleImageIndexer = new MatOfFloat(aPartImage).GetIndexer();
-            var singleImageWeightIndexer = new MatOfUShort(aImageWeight).GetIndexer();
+            var singleImageIndexer = new Mat<float>(aPartImage).GetIndexer();
+            var singleImageWeightIndexer = new Mat<ushort>(aImageWeight).GetIndexer();
 
             Parallel.For(0, aPartImage.Height, ySingleImage =>
             {

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using ElvoTra.Base.UI.Commands;
-using ElvoTra.Base.OpenSource.ViewTools;
 
 namespace ElvoTra.Base.UI.GraphViewer
 {

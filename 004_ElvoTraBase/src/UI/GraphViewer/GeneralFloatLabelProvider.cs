@@ -1,6 +1,5 @@
 using System;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
-using ElvoTra.Base.Basic.Algorithms;
 
 namespace ElvoTra.Base.UI.GraphViewer
 {

@@ -11,11 +11,10 @@ using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals;
-using ElvoTra.Base.Definitions;
 using ElvoTra.Base.Licensing;
 using ElvoTra.Base.Persistence;
 using Color = System.Windows.Media.Color;
-using DoubleRange = ElvoTra.Base.Basic.DoubleRange;
+using DoubleRange = ElvoTra.Base.DoubleRange;
 using Brushes = System.Windows.Media.Brushes;
 
 namespace ElvoTra.Base.UI.GraphViewer

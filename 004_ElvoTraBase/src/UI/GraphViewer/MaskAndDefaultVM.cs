@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using ElvoTra.Base.Definitions;
 
 namespace ElvoTra.Base.UI.GraphViewer
 {

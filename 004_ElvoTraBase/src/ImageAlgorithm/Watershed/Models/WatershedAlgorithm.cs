@@ -69,7 +69,7 @@ namespace ElvoTra.Base.ImageAlgorithm.Watershed.Models
             // A pixel must reach the noise offset plus the peak height to count, for example 20 +
             // 15 = 35.
             var intensityThreshold = noiseOffset + minimumPeakHeight;
-            var intensitiesIndexer = new MatOfByte(intensities).GetIndexer();
+            var intensitiesIndexer = new Mat<byte>(intensities).GetIndexer();
 
             int width = size.Width;
             int height = size.Height;
@@ -124,7 +124,7 @@ namespace ElvoTra.Base.ImageAlgorithm.Watershed.Models
                                  Mat exclusionMaskOrNull,
                                  CancellationToken ct)
         {
-            var intensitiesIndexer = new MatOfByte(intensityImage.GetIntensities()).GetIndexer();
+            var intensitiesIndexer = new Mat<byte>(intensityImage.GetIntensities()).GetIndexer();
             var width = intensityImage.GetWidth();
             var height = intensityImage.GetHeight();
             var intensityBucketBuffer = new int[intensityBucketsWithMaxLength.MaxBucketLength];

@@ -12,7 +12,7 @@ namespace ElvoTra.Base.ImageAlgorithm.Watershed.Models
         /// </summary>
         public static LocalMaximaIntensitiesWithIndexes InitializeLocalMaximaDataArrays(int[] localMaximaIndexes, Mat intensities)
         {
-            var intensitiesIndexer = new MatOfByte(intensities).GetIndexer();
+            var intensitiesIndexer = new Mat<byte>(intensities).GetIndexer();
             var numberOfLocalMaxima = localMaximaIndexes.Length;
 
             var localMaximaIntensities = new byte[numberOfLocalMaxima];
