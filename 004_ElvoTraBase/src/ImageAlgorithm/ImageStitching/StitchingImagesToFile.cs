@@ -65,7 +65,7 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageStitching
             int i = 0;
             do
             {
-                tempDirectory = Path.GetTempPath() + BigStitchingDirectoryPrefix + StringHelper.GetStrongRandomString(6) + "\\";
+                tempDirectory = Path.GetTempPath() + BigStitchingDirectoryPrefix + StringHelper.GetStrongRandomString(6) + Path.DirectorySeparatorChar;
                 i++;
                 if (i >= 10) throw new StitchingImagesToFileException("unable to find a random directory");
             } while (Directory.Exists(tempDirectory));
