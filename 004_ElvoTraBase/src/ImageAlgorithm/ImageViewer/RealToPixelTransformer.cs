@@ -38,8 +38,8 @@ namespace ElvoTra.Base.ImageAlgorithm.ImageViewer
             out DoubleRange DisplayXRange,
             out DoubleRange DisplayYRange)
         {
-            uint dispX_size = aROIAndDisplaySize.DisplaySize.Width;
-            uint dispY_size = aROIAndDisplaySize.DisplaySize.Height;
+            int dispX_size = aROIAndDisplaySize.DisplaySize.Width;
+            int dispY_size = aROIAndDisplaySize.DisplaySize.Height;
 
             DisplayXRange = new DoubleRange(0, dispX_size);
             DisplayYRange = new DoubleRange(0, dispY_size);
