@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using ElvoTra.ImportExport;
 
 namespace ElvoTra.ExportManagerApp
 {
@@ -123,8 +122,8 @@ namespace ElvoTra.ExportManagerApp
                 return new HDF5Exporter.HDF5Component(name, spectrum, images);
             }).ToArray();
             var data = new HDF5Exporter.HDF5Data(
-                OverviewBitmaps: overviewBitmaps,
-                TopographyImage: topography,
+                Bitmaps: overviewBitmaps,
+                TopoImage: topography,
                 SingleSpectra: singleSpectra,
                 Components: components);
             return data;
