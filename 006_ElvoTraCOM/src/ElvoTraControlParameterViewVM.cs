@@ -98,27 +98,27 @@ namespace ElvoTra.COM
         private ParameterVMBase createParameterVMByType(ElvoTraParameterType aType, string parameterName)
         {
             ParameterVMBase p = null;
-            if (aType == ElvoTraParameterType.IntParameterType)
+            if (aType == ElvoTraParameterType.Int)
             {
                 p = new IntParameterVM(parameters.GetIntParameter(parameterName), locker);
             }
-            else if (aType == ElvoTraParameterType.EnumParameterType)
+            else if (aType == ElvoTraParameterType.Enum)
             {
                 p = new EnumParameterVM(parameters.GetEnumParameter(parameterName), locker);
             }
-            else if (aType == ElvoTraParameterType.StringParameterType)
+            else if (aType == ElvoTraParameterType.String)
             {
                 p = new StringParameterVM(parameters.GetStringParameter(parameterName), locker);
             }
-            else if (aType == ElvoTraParameterType.BoolParameterType)
+            else if (aType == ElvoTraParameterType.Bool)
             {
                 p = new BoolParameterVM(parameters.GetBoolParameter(parameterName), locker);
             }
-            else if (aType == ElvoTraParameterType.FloatParameterType)
+            else if (aType == ElvoTraParameterType.Float)
             {
                 p = new DoubleParameterVM(parameters.GetFloatParameter(parameterName), locker);
             }
-            else if (aType == ElvoTraParameterType.TriggerParameterType)
+            else if (aType == ElvoTraParameterType.Trigger)
             {
                 p = new TriggerParameterVM(parameters.GetTriggerParameter(parameterName), locker);
             }

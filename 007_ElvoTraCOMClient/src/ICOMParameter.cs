@@ -55,14 +55,14 @@ namespace ElvoTra.COM.Client
 	{
 		int GetValue();
 		void SetValue(int aValue);
-		(int, int) GetRange();
+		(int min, int max) GetRange();
 	}
 
 	public interface ICOMFloatParameter : ICOMParameter
 	{
 		double GetValue();
 		void SetValue(double aValue);
-		(double, double) GetRange();
+		(double min, double max) GetRange();
 	}
 
 	public interface ICOMBoolParameter : ICOMParameter

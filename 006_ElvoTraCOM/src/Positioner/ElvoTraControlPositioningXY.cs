@@ -55,6 +55,21 @@ namespace ElvoTra.COM.Positioner
             }, listenMode);
         }
 
+        Task IWITecControlPositioningXY.SetZeroXYSoftwareSpace()
+        {
+            return executeAsyncLocked(() => resetSWXY.ExecuteTrigger(), resetSWXY);
+        }
+
+        Task IWITecControlPositioningXY.GoToCalibrationPosition()
+        {
+            return executeAsyncLocked(() => goToCalibrationPosition.ExecuteTrigger(), goToCalibrationPosition);
+        }
+
+        Task IWITecControlPositioningXY.ResetCoordinateSystem()
+        {
+            return executeAsyncLocked(() => resetCoordinateSystem.ExecuteTrigger(), resetCoordinateSystem);
+        }
+
         private async Task executeAsyncLocked(System.Action aAction, ICOMParameter parameter)
         {
             // The lock is held until the background write has finished.

@@ -1,3 +1,4 @@
+using ElvoTra.Base;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -61,6 +61,21 @@ namespace ElvoTra.COM.Positioner
             return maximumZStepperTravel.GetValue();
         }
 
+        Task IZStepperSettings.UseDefaultZStepperTravelRange()
+        {
+            return executeAsyncLockedLocked(delegate { defaultZStepperTravel.ExecuteTrigger(); }, defaultZStepperTravel);
+        }
+
+        Task IZStepperSettings.UseExtendedZStepperTravelRange()
+        {
+            return executeAsyncLockedLocked(delegate { extendedZStepperTravel.ExecuteTrigger(); }, extendedZStepperTravel);
+        }
+
+        Task IZStepperSettings.ResetSWZCounter()
+        {
+            return executeAsyncLockedLocked(delegate { resetSWZCounter.ExecuteTrigger(); }, resetSWZCounter);
+        }
+
         /// <summary>
         /// Checks the sequencer state once before locking. A sequencer that starts after the check
         /// is not detected.

@@ -26,7 +26,7 @@ namespace ElvoTra.COM.ScanTable
         Task MoveToZ(double z);
         Task MoveTo(ScanTableMoveToSettings scanTableMoveToSettings);
         ScanTablePosition GetCurrentPosition();
-        (double, double, double) GetRange();
+        (double RangeX, double RangeY, double RangeZ) GetRange();
         ElvoTraControlScanTableMovingMode GetScanTableMovingMode();
         /// <summary>
         /// Raised when the moving mode changes, so a cached mode must be read again.

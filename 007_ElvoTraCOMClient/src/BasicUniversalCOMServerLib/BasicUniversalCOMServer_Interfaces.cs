@@ -117,3 +117,143 @@ public interface IBUCSTrigger
 	[DispId(1)]
 	void OperateTrigger();
 }
+
+// The declarations below are written from their callers in ElvoTra.COM.Client: the server's type
+// library isn't here. They follow the style above, but their Guids are placeholders, not the
+// server's IIDs: each is a name-based UUID (version 5, URL namespace) of
+// "BasicUniversalCOMServerLib.<interface name>". The DispIds number the members in the order
+// written, as above. Replace both with the type library's values before talking to a server.
+
+[ComImport]
+[Guid("F897BBA7-17B9-58E7-B159-0ABB25839575")]
+[TypeIdentifier]
+public interface IBUCSCore
+{
+	/// <summary>
+	/// A null name with depth 0 lists the top-level subsystems; a subsystem name lists what lies
+	/// below it.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	CBUCSSubSystemsList GetSubSystemsList([In][MarshalAs(UnmanagedType.BStr)] string Name, [In] int SubSystemsDepth);
+
+	/// <summary>
+	/// Returns the interface of the named parameter; it arrives untyped and the caller
+	/// converts it to the typed IBUCS interface it needs.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	dynamic GetSubSystemDefaultInterface([In][MarshalAs(UnmanagedType.BStr)] string Name);
+}
+
+[ComImport]
+[Guid("891E85D9-3DE1-5D52-B373-E0DAB38780B2")]
+[TypeIdentifier]
+public interface IBUCSAccess
+{
+	/// <summary>
+	/// True asks for write access, false gives it back.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	bool RequestWriteAccess([In] bool Request);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	bool HasWriteAccess();
+}
+
+[ComImport]
+[Guid("54867B57-9B72-5215-B17D-A8F33072462E")]
+[TypeIdentifier]
+public interface IBUCSCoreAndAdministration
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	[return: MarshalAs(UnmanagedType.BStr)]
+	string AdministrativeAction([In][MarshalAs(UnmanagedType.BStr)] string Action);
+}
+
+[ComImport]
+[Guid("22A8A98A-3EE4-5D49-BCBD-CD8DE1EA6FBB")]
+[TypeIdentifier]
+public interface CBUCSSubSystemsList
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	int GetNumberOfSystems();
+
+	/// <summary>
+	/// Below a subsystem, each name has the form "type:name", e.g. "int:A|B|C".
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	[return: MarshalAs(UnmanagedType.BStr)]
+	string GetSubSystemName([In] int Index);
+}
+
+[ComImport]
+[Guid("A9CFEDFC-1E08-52E6-88FC-56433452BEC4")]
+[TypeIdentifier]
+public interface IBUCSFloat
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	float GetValue();
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	void SetValue([In] float Value);
+}
+
+[ComImport]
+[Guid("8F16ED72-5DC7-53F9-870E-CC6A74539161")]
+[TypeIdentifier]
+public interface IBUCSFloatMinMaxValues
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	float GetMinimum();
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	float GetMaximum();
+}
+
+[ComImport]
+[Guid("02AAA22C-3F91-564C-82EC-86FC4A52E12A")]
+[TypeIdentifier]
+public interface IBUCSBool
+{
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	bool GetValue();
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	void SetValue([In] bool Value);
+}
+
+[ComImport]
+[Guid("1BC5E622-5C48-514F-9B90-F82112DF3433")]
+[TypeIdentifier]
+public interface IBUCSEnum
+{
+	/// <summary>
+	/// Returns the index of the current value and gives its text in ValueString.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(1)]
+	int GetValue([MarshalAs(UnmanagedType.BStr)] out string ValueString);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(2)]
+	void SetValueNumeric([In] int Value);
+
+	/// <summary>
+	/// Gives the indices (int[]) and their texts (string[]) as two arrays of equal length.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	[DispId(3)]
+	void GetAvailableValues(out object Indices, out object Descriptions);
+}

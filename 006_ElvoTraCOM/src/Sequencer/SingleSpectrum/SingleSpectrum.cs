@@ -45,7 +45,7 @@ namespace ElvoTra.COM.Sequencer.SingleSpectrum
                 setSettingsIfUseTrue(aSettings);
                 // This path runs through the active sequencer directly rather than the dependency
                 // bundle the series classes use.
-                SequencerExecutionResult result = await ExecuteSequencer.RunSequencer("UserParameters|SequencerSingleSpectrum|Start", activeSequencer, ct);
+                SequencerExecutionResult result = await ExecuteSequencer.RunSequencerWithoutLock(startSingleSpectrumCOM, activeSequencer, ct);
                 result.SetIgnoreWarning(true);
                 return result;
             }

@@ -119,10 +119,10 @@ namespace ElvoTra.COM.Sequencer.SingleSpectrum
         void ISingleSpectrumSequencer.SetParameters(SilentSingleSpectrumSettings settings)
         {
             Logger.LogWithCall();
-            // The stop-on-no-signal mode sends only the basic three lines; the optimize mode adds
-            // saturation and mask; every other mode also adds the signal, SNR and minimum-count
-            // limits.
-            if (settings.SpectrumAccumulationMode == SpectrumAccumulationMode.StopWhenNoSignalFoundAndOnOverSaturation)
+            // The normal mode (accumulate all spectra) sends only the basic three lines; the
+            // optimize mode adds saturation and mask; every other mode also adds the signal, SNR
+            // and minimum-count limits.
+            if (settings.SpectrumAccumulationMode == SpectrumAccumulationMode.AccumulateAllSpectra)
             {
                 spectrumAcquisitionParameters = getBasicParameters(settings);
             }

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ElvoTra.COM.Client;
+using ElvoTra.COM.Positioner;
+using ElvoTra.COM.ScanTable;
+using ElvoTra.COM.Sequencer;
+using ElvoTra.COM.Sequencer.Autofocus;
+using ElvoTra.COM.Sequencer.FastTimeSeries;
+using ElvoTra.COM.Sequencer.LaserPowerSeries;
+using ElvoTra.COM.Sequencer.LineScan;
+using ElvoTra.COM.Sequencer.SingleSpectrum;
+using Xunit;
+
+namespace ElvoTra.COM.Tests
+{
+  /// <summary>
+  /// The control software's administrative channel as the parameter locker sees it: hands out
+  /// lock tokens and records the calls.
+  /// </summary>
+  public class AdminActionsRecorder : IWITecControlAdministrativeActions
+  {
+    public readonly List<string> Calls = new List<string>();
+    public int LockSubsystems(IEnumerable<string> subSystems) { Calls.Add("lock " + string.Join(",", subSystems)); return Calls.Count; }
+    public void UnlockSubsystems(int token) => Calls.Add("unlock " + token);
+    public bool DisableSequencer() => true;
+    public bool EnableSequencer() => true;
+    public void PingOfLife() { }
+  }
+
+  /// <summary>
+  /// The dummy parameter set with one entry of a type that has no view model.
+  /// </summary>
+  public class ParametersWithUnknownType : ElvoTraControlParametersDummy, IWITecControlParameters
+  {
+    Task<List<ElvoTraControlParameterDescription>> IWITecControlParameters.GetAllParameterDescriptions(CancellationToken ct) =>
+      Task.FromResult(new List<ElvoTraControlParameterDescription> { new ElvoTraControlParameterDescription { ParameterName = "A|B", ParameterType = (ElvoTraParameterType)99 } });
+  }
+
+  public class ElvoTraComDummiesTests
+  {
+    private static ParameterVMBase find(FolderParameterVM folder, string path) =>
+      path.Split('|').Aggregate((ParameterVMBase)folder, (node, name) => ((FolderParameterVM)node).ParameterList.Single(x => x.Name == name));
+
+    [Fact]
+    public async Task ParameterViewBuildsTheTreeAndEditsAValue()
+    {
+      var locker = new ElvoTraControlParameterLocker(new AdminActionsRecorder());
+      var vm = new ElvoTraControlParameterViewVM(new ElvoTraControlParametersDummy(), locker);
+      await vm.Initilaize();
+
+      Assert.Equal(new[] { "UserParameters", "MultiComm" }, vm.ParameterTree.ParameterList.Select(x => x.Name));
+      Assert.IsType<BoolParameterVM>(find(vm.ParameterTree, "UserParameters|AutoSaveProject|BoolParameter"));
+      Assert.IsType<EnumParameterVM>(find(vm.ParameterTree, "UserParameters|SequencerScanImage|ConsecutiveMode"));
+      Assert.IsType<DoubleParameterVM>(find(vm.ParameterTree, "UserParameters|AutoSaveProject|FloatParameter"));
+      Assert.IsType<StringParameterVM>(find(vm.ParameterTree, "UserParameters|AutoSaveProject|FileName"));
+      Assert.IsType<TriggerParameterVM>(find(vm.ParameterTree, "MultiComm|MicroscopeControl|Video|AcquireVideoImage"));
+
+      // The value is written in the background, then read back from the parameter.
+      var fileNumber = (IntParameterVM)find(vm.ParameterTree, "UserParameters|AutoSaveProject|FileNumber");
+      var readBack = new TaskCompletionSource<int>();
+      fileNumber.PropertyChanged += (s, e) => { if (e.PropertyName == "Value") readBack.TrySetResult(fileNumber.Value); };
+      fileNumber.Value = 7;
+      Assert.Same(readBack.Task, await Task.WhenAny(readBack.Task, Task.Delay(5000)));
+      Assert.Equal(7, readBack.Task.Result);
+      Assert.Null(fileNumber.ErrorTextGetValue);
+
+      var unknown = new ElvoTraControlParameterViewVM(new ParametersWithUnknownType(), locker);
+      await Assert.ThrowsAsync<ParameterTypeUnknownException>(() => unknown.Initilaize());
+    }
+
+    [Fact]
+    public async Task DummySequencersReportTheirResultAndStopOnCancel()
+    {
+      var active = new ActiveSequencerDummyVM();
+      var zMode = ZMovingModeGetterDummy.CreateTestDummy();
+      var spectrum = (ISingleSpectrumSequencer)new SingleSpectrumSequencerDummy(false);
+      var largeArea = new LargeAreaScanDummy(active);
+      var ct = CancellationToken.None;
+
+      await Assert.ThrowsAsync<WrongZMovingModeException>(() => new AutofocusDummy(active, zMode).RunAutofocus(null, ct));
+      zMode.Mode = ElvoTraControlScanTableMovingMode.ZByMicroscope;
+
+      var measured = spectrum.MeasureSingleSpectrumGetResult(ct);
+      var results = await Task.WhenAll(
+        new LineScanDummy(active).RunLineScan(ct),
+        largeArea.RunLargeAreaScanArea(null, ct),
+        new AutofocusDummy(active, zMode).RunAutofocus(null, ct),
+        ((ISpectralAutofocus)new SpectralAutofocusDummy(false)).PerformAutofocus(ct),
+        new FastTimeSeriesDummy(active).Run(null, ct),
+        new LaserPowerSeriesDummy(active).Run(null, ct));
+      Assert.All(results, r => Assert.Equal(SequencerFinishedStatus.Finished, r.FinishedStatus));
+      Assert.Equal(SequencerFinishedStatus.Finished, (await measured).SequencerExecutionResult.FinishedStatus);
+      Assert.Contains("[SpectrumData]", (await measured).SpectraOrNull);
+
+      using (var cts = new CancellationTokenSource(50))
+      {
+        var started = DateTime.Now;
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => largeArea.RunLargeAreaScanArea(null, cts.Token));
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => new LineScanDummy(active).RunLineScan(cts.Token));
+        Assert.True(DateTime.Now - started < TimeSpan.FromMilliseconds(900));
+        Assert.False(largeArea.IsRunning);
+      }
+    }
+
+    [Fact]
+    public async Task SingleSpectrumLocksItsSettingsAndRunsItsSequencer()
+    {
+      var admin = new AdminActionsRecorder();
+      var singleSpectrum = new SingleSpectrum(new ActiveSequencerDummyVM(), new ElvoTraControlParametersDummy(), new ElvoTraControlParameterLocker(admin));
+
+      var result = await singleSpectrum.RunSingleSpectrum(new SingleSpectrumSettings(0.5f, 3, true), CancellationToken.None);
+
+      Assert.Equal(SequencerFinishedStatus.Finished, result.FinishedStatus);
+      Assert.True(result.IgnoreWarning);
+      Assert.Equal(new[] { "lock UserParameters|SequencerSingleSpectrum|IntegrationTime,UserParameters|SequencerSingleSpectrum|NrOfAccumulations", "unlock 1" }, admin.Calls);
+    }
+
+    [Fact]
+    public async Task StagesMoveAndReportTheirPositions()
+    {
+      ISamplePositioner positioner = new SamplePositionerDummy();
+      Assert.True(positioner.Lock());
+      Assert.False(positioner.Lock());
+      await positioner.MoveTo(new SamplePositionerPosition(1, 2), CancellationToken.None);
+      Assert.Equal((1d, 2d), (positioner.GetCurrentPosition().X, positioner.GetCurrentPosition().Y));
+
+      IZStepper zStepper = new ZStepperDummy(false);
+      Assert.ThrowsAny<Exception>(() => zStepper.Unlock());
+      Assert.True(zStepper.Lock());
+      await zStepper.MoveTo(5, CancellationToken.None);
+      Assert.Equal(5, zStepper.GetCurrentZPosition());
+      zStepper.Unlock();
+
+      var tableVM = new ElvoTraControlScanTableDummyVM();
+      IScanTable table = new ScanTableDummy(tableVM);
+      Assert.True(table.LockAxes(true, true, true));
+      await table.MoveToXYZ(10, -20, 5);
+      var position = table.GetCurrentPosition();
+      Assert.Equal((10d, -20d, 5d), (position.X, position.Y, position.Z));
+      Assert.False(tableVM.Moving);
+      await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => table.MoveToXY(150, 0));
+    }
+
+    [Fact]
+    public async Task ProjectSaversSaveAndRefuseAMissingPath()
+    {
+      var dummy = new ProjectSaverDummy();
+      var savedByDummy = dummy.SaveProject(new ProjectSaverSettings(ProjectSaverModes.SaveAndClear));
+
+      var admin = new AdminActionsRecorder();
+      var locker = new ElvoTraControlParameterLocker(admin);
+      var parameters = new ElvoTraControlParametersDummy();
+      await new ProjectSaver(parameters, locker).SaveProject(new ProjectSaverSettings(ProjectSaverModes.SaveInCurrentFile));
+      Assert.Equal(new[] { "lock UserParameters|AutoSaveProject|StoreProject,UserParameters|AutoSaveProject|StoreMode,UserParameters|AutoSaveProject|IncrementFileCounter", "unlock 1" }, admin.Calls);
+
+      IConfigureProjectSaver configure = new ConfigureProjectSaver(parameters, locker);
+      Assert.Throws<NoProjectFilePathException>(() => configure.Configure(new ConfigureProjectSaverSettings(null, "p.wip", false, true)));
+      Assert.Throws<NoProjectFilePathException>(() => configure.Configure(new ConfigureProjectSaverSettings("C:\\data", " ", false, true)));
+      configure.Configure(new ConfigureProjectSaverSettings("C:\\data", "p.wip", true, true));
+      Assert.Equal(8, admin.Calls.Count);
+
+      await savedByDummy;
+      Assert.True(dummy.IsSaved);
+      Assert.Equal(ProjectSaverModes.SaveAndClear, dummy.ProjectSaverStoreModes);
+    }
+  }
+}
