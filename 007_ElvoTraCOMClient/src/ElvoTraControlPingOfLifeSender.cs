@@ -38,7 +38,7 @@ public class ElvoTraControlPingOfLifeSender : IDisposable
                 return;
             }
 
-            this.logger.Log("ElvoTraControlPingOfLifeSender.Start()", LogLevel.Operational);
+            this.logger.Log("ElvoTraControlPingOfLifeSender.Start()", LogLevel.Info);
 
             this.cts = new CancellationTokenSource();
             this.senderTask = this.sendPingOfLifeLoop(this.cts.Token);
@@ -71,7 +71,7 @@ public class ElvoTraControlPingOfLifeSender : IDisposable
                 this.cts = null;
                 this.senderTask = null;
 
-                this.logger.Log("ElvoTraControlPingOfLifeSender.Stop()", LogLevel.Operational);
+                this.logger.Log("ElvoTraControlPingOfLifeSender.Stop()", LogLevel.Info);
             }
         }
     }
@@ -110,11 +110,11 @@ public class ElvoTraControlPingOfLifeSender : IDisposable
                     {
                         var logLevel = ElvoTra.Base.LogLevel.Error;
 
-                        // COM and cast failures are logged only as Operational, not as errors. Any
+                        // COM and cast failures are logged only as Info, not as errors. Any
                         // exception still ends the loop, and it doesn't restart by itself.
                         if (ex is COMException || ex is InvalidCastException)
                         {
-                            logLevel = ElvoTra.Base.LogLevel.Operational;
+                            logLevel = ElvoTra.Base.LogLevel.Info;
                         }
 
                         this.logger.Log($"ElvoTraControlPingOfLifeSender: Unexpected Exception, stop sender. Exception: {ex}", logLevel);

@@ -129,7 +129,7 @@ namespace ElvoTra.COM.Positioner
                     }
 
                     retryCounter++;
-                    Logger.Log("COM.SamplePositioner: moveTo failed (" + ex.Message + "), retry #" + retryCounter, LogLevel.Information);
+                    Logger.Log("COM.SamplePositioner: moveTo failed (" + ex.Message + "), retry #" + retryCounter, LogLevel.Info);
                     await Task.Delay(100 * retryCounter).ConfigureAwait(false); //multiplies the wait time by the number of retries to make the retry wait times variable
                 }
             }

@@ -81,7 +81,7 @@ namespace ElvoTra.COM.ScanTable
             parameters.ReleaseParameter(rangeXParameter);
             parameters.ReleaseParameter(rangeYParameter);
             parameters.ReleaseParameter(rangeZParameter);
-            Logger.Log("ScanTable Ranges: x:" + rangeX + ", y: " + rangeY + ", z:" + rangeZ, LogLevel.Information);
+            Logger.Log("ScanTable Ranges: x:" + rangeX + ", y: " + rangeY + ", z:" + rangeZ, LogLevel.Info);
         }
 
         private event Action onScanTableMovingModeChanged;

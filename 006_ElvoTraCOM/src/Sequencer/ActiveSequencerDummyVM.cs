@@ -60,7 +60,7 @@ namespace ElvoTra.COM.Sequencer
 
 
 		public EnumParameter<SequencerFinishedStatus> SequencerFinishedStatus { get; } = new EnumParameter<SequencerFinishedStatus>("SequencerState");
-		public StringParameter SequencerFailedMessage { get; } = new StringParameter("SeqencerFailed", null);
+		public StringParameter SequencerFailedMessage { get; } = new StringParameter("SeqencerFailed");
 
 
 		#endregion
