@@ -19,5 +19,8 @@ namespace ElvoTra.Base
         }
 
         public void Changed(string aPropertyName) => PropChanged(aPropertyName);
+
+        /// <summary>Runs aAction after each change of the named property.</summary>
+        public void CallOnChanged(string aPropertyName, System.Action aAction) => PropertyChanged += (s, e) => { if (e.PropertyName == aPropertyName) aAction(); };
     }
 }

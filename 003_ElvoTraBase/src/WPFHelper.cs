@@ -66,5 +66,14 @@ namespace ElvoTra.Base
             var scaleY = source?.CompositionTarget?.TransformToDevice.M22 ?? 1.0;
             return new DisplaySizePixel((int)(aControl.ActualWidth * scaleX), (int)(aControl.ActualHeight * scaleY));
         }
+
+        /// <summary>
+        /// The element's rectangle in device pixels, from (0, 0).
+        /// </summary>
+        public static Rect GetPhysicalRectOfElement(this FrameworkElement aElement)
+        {
+            var transform = PresentationSource.FromVisual(aElement)?.CompositionTarget?.TransformToDevice ?? Matrix.Identity;
+            return new Rect(0, 0, aElement.ActualWidth * transform.M11, aElement.ActualHeight * transform.M22);
+        }
     }
 }

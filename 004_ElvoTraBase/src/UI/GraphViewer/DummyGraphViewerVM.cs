@@ -7,7 +7,7 @@ namespace ElvoTra.Base.UI.GraphViewer
         public DummyGraphViewerVM()
         {
             // Sample data for design-time and test views; both spectra share x values 1 to 5.
-            XAxisRange = new DoubleRange(0, 10);
+            XAxisRange = new SciChart.Data.Model.DoubleRange(0, 10);
             XAxisTitle = "Dummy X-Axis";
             YAxisTitle = "Dummy Y-Axis";
             DataSeriesList.Add(new DisplaySpectrum()

@@ -105,7 +105,7 @@ namespace ElvoTra.Base.UI.GraphViewer
             {
                 if (Directory.Exists(exampleSpectraPath))
                 {
-                    var spectraFiles = FileLister.GetAllFileNames(exampleSpectraPath, FileLister.FileListMode.FilesOnly);
+                    var spectraFiles = FileLister.GetAllFileNames(exampleSpectraPath, FileLister.FileListMode.OnlyRootPath);
                     var spectrumImportResults = SpectrumImporterHelper.ImportShowExceptions(spectraFiles);
                     var spectra = new System.Collections.Generic.List<SpectrumVM>();
                     if (spectrumImportResults != null)

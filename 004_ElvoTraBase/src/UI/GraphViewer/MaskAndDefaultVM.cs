@@ -26,7 +26,7 @@ namespace ElvoTra.Base.UI.GraphViewer
         public void UseDefault()
         {
             Mask.ClearMask();
-            Mask.SetMaskRange(new Basic.DoubleRange(DefaultRange.ValueMin.Value, DefaultRange.ValueMax.Value));
+            Mask.SetMaskRange(new DoubleRange(DefaultRange.ValueMin.Value, DefaultRange.ValueMax.Value));
         }
     }
 }

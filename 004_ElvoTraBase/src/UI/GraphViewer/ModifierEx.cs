@@ -21,7 +21,7 @@ namespace ElvoTra.Base.UI.GraphViewer
             if (myView.GraphViewerVMOrNull == null)
                 return;
 
-            if (myView.GraphViewerVMOrNull.CurrentMouseMode != MouseMode.ZoomPanMode)
+            if (myView.GraphViewerVMOrNull.CurrentMouseMode != MouseMode.Zoom)
                 return;
 
             // A drag started on a non-master surface zooms only X, which keeps that surface's Y

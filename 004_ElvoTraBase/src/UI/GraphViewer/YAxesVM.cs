@@ -79,7 +79,7 @@ namespace ElvoTra.Base.UI.GraphViewer
             {
                 createSingleYAxisForAllGraphs();
             }
-            else if (CurrentYAxisMode == YAxisMode.MultipleY || CurrentYAxisMode == YAxisMode.Stack)
+            else if (CurrentYAxisMode == YAxisMode.Overlay || CurrentYAxisMode == YAxisMode.Stack)
             {
                 createMultipleYAxesForEachGraph();
             }
@@ -269,7 +269,7 @@ namespace ElvoTra.Base.UI.GraphViewer
             yAxis.AxisAlignment = AxisAlignment.Left;
             yAxis.TickLabelStyle = (Style)sciChart.FindResource("LeftAxisLabelStyle");
             // Adds 1% padding above and below the data range.
-            yAxis.GrowBy = new DoubleRange(0.01, 0.01);
+            yAxis.GrowBy = new SciChart.Data.Model.DoubleRange(0.01, 0.01);
 
             // The binding has no explicit source, so the title comes from the axis's DataContext.
             var titleBinding = new Binding("YAxisTitle");
