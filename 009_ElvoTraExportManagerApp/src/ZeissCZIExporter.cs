@@ -154,9 +154,9 @@ namespace ElvoTra.ExportManagerApp
         {
             var vImageTrans = aImageTrans;
             var info = new ZeissCZIBitmapSaveInfo(
-                bitmaps: aBitmaps.Select(x => new BitmapAndName(bitmapSource: wipBitmapToBitmapSource(x), name: x.Caption)).ToList(),
-                imageTrans: vImageTrans,
-                file: aFileName);
+                Bitmaps: aBitmaps.Select(x => new BitmapAndName(Bitmap: wipBitmapToBitmapSource(x), Name: x.Caption)).ToList(),
+                Trans: vImageTrans,
+                FileName: aFileName);
 
             ZeissCZILoaderSaver.Save(info);
         }
