@@ -48,7 +48,7 @@ namespace ElvoTra.Base
         /// All or nothing: returns null if any element cannot be converted, so the result always
         /// has the input's length.
         /// </summary>
-        public static double[] NanometerToWavenumberIfAllPossible(double[] aNanometer, double aExcitationWavelength)
+        public static double[] NanometerToWavenumberIfAllPossible(this double[] aNanometer, double aExcitationWavelength)
         {
             List<double?> converted = aNanometer.Select(x=>NanometerToWavenumberOrNull(x, aExcitationWavelength)).ToList();
             bool allValid = converted.All(x => x != null);

@@ -67,7 +67,7 @@ namespace ElvoTra.ExportManagerApp
       this.graphViewerVM.ExportGraphOptions = UserSettingsConfig.Instance.ExportGraphOptions;
       this.graphViewerVM.IsExport = true;
       this.graphViewerVM.SetIgnoreZoomRangeAndHideRayleigh();
-      this.graphViewerVM.InitialYAxisMode = YAxisMode.MinMaxInitial;
+      this.graphViewerVM.InitialYAxisMode = YAxisMode.SameY;
       this.graphViewerVM.HideRayleigh = false;
       this.graphViewerVM.ShowHideRayleigh = false;
       VM.ExportVM = new Export(this.graphViewerVM).VM;

@@ -67,7 +67,7 @@ namespace ElvoTra.ExportManagerApp
             {
                 return;
             }
-            var vTargetFile = SaveFileDialog.ShowAndGetFileNameOrNull("Select a CZI File Name", FileFilters.CZI, fileName: "Export.czi");
+            var vTargetFile = SaveFileDialog.ShowAndGetFileNameOrNull("Select a CZI File Name", FileFilters.CZI, aInitialFileName: "Export.czi");
             if (vTargetFile == null)
             {
                 return;
@@ -176,8 +176,8 @@ namespace ElvoTra.ExportManagerApp
             // The pixel data must be packed 24-bit RGB with no row padding, so stride is width
             // times 3 bytes, e.g. 640 pixels give 1920.
             return BitmapSource.Create(
-               width: aBitmap.ImageSize.Width,
-               height: aBitmap.ImageSize.Height,
+               pixelWidth: aBitmap.ImageSize.Width,
+               pixelHeight: aBitmap.ImageSize.Height,
                dpiX: 96, dpiY: 96,
                pixelFormat: PixelFormats.Rgb24,
                palette: null,
