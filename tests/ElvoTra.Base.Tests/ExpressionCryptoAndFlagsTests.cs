@@ -56,10 +56,10 @@ namespace ElvoTra.Base.Tests
         {
             var file = ElvoTraDirectories.DeveloperFlagsFileName;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllLines(file, new[] { "IsDevelop = true", "ExportManager.WIPFileName=C:\\data\\a.wip", "ExportManager.OpenGraphExport=false" });
+            File.WriteAllLines(file, new[] { "ExportManager.WIPFileName=C:\\data\\a.wip", "ExportManager.OpenGraphExport=false" });
             try
             {
-                Assert.True(DeveloperFlags.IsDevelop());
+                // Each flag class reads the file once, when it is first used (IsDevelop is read by other tests first).
                 Assert.Equal("C:\\data\\a.wip", DeveloperFlags.ExportManager.WIPFileName);
                 Assert.False(DeveloperFlags.ExportManager.OpenGraphExport);
             }
