@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace ElvoTra.SpectrumEvaluation
 {
 	/// <summary>
-	/// Null stands for no spectrum. Passing null as the background skips background data.
+	/// Passing null as the background skips background data.
 	/// </summary>
-	public delegate Task<SpectrumWithIntegrationTime?> GetSpectrumWithIntegrationTime(TimeSpan aIntegrationTime, int nrOfSpectraToAccumulate, ISpectrumAccumulationStrategy accumulationStrategy, CancellationToken cancelToken, IEnumerable<float> BackgroundSpectrumOrNull);
+	public delegate Task<SpectrumWithIntegrationTime> GetSpectrumWithIntegrationTime(TimeSpan aIntegrationTime, int nrOfSpectraToAccumulate, ISpectrumAccumulationStrategy accumulationStrategy, CancellationToken cancelToken, IEnumerable<float> BackgroundSpectrumOrNull);
 }

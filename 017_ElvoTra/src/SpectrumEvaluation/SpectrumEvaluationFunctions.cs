@@ -49,7 +49,7 @@ namespace ElvoTra.SpectrumEvaluation
             return FastMedian.CalculateNoise(aSpectrum.ToArray(), null, 32, 5, true);
         }
 
-        public static SpectrumRollingCircleBackgroundSubtractionResult SubtractSpectrumBackground(System.Collections.Generic.IEnumerable<float> aSpectrum)
+        public static SpectrumRollingCircleBackgroundSubtractionResult SubtractSpectrumBackground(this System.Collections.Generic.IEnumerable<float> aSpectrum)
         {
             float[] inputData = aSpectrum.ToArray();
             float[] aBackgroundFreeOutput = new float[inputData.Length];
