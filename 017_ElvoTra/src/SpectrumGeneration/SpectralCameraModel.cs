@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElvoTra.Base;
-using ElvoTra.Base.Numerical;
 using ElvoTra.SpectrographMath;
 using ElvoTra.SpectrographService.Contracts;
 using ElvoTra.SpectrumEvaluation;

@@ -1,11 +1,5 @@
 using System;
 using ElvoTra.Base;
-using ElvoTra.SpectrographService.Contracts.Parameters;
-using ElvoTra.Base.ShellSupport;
-using ElvoTra.VersionRights;
-using ElvoTra.SpectroscopyClient.ClientParameters;
-using ElvoTra.Base.DataSupport;
-using ElvoTra.SpectroscopyClient.Toolbox;
 
 namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 {

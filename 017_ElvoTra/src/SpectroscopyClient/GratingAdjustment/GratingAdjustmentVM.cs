@@ -1,15 +1,8 @@
 using System.Collections.Generic;
 using ElvoTra.Base;
-using ElvoTra.SpectrographService.Contracts.Parameters;
 using ElvoTra.SpectroscopyClient.CCDCameraImage;
-using ElvoTra.SpectroscopyClient.GratingAdjustment.Commands;
 using ElvoTra.SpectroscopyClient.SpectrographCalibration;
-using ElvoTra.Base.ShellSupport;
 using ElvoTra.SpectrographMath;
-using ElvoTra.VersionRights;
-using ElvoTra.SpectroscopyClient.Language;
-using ElvoTra.Base.DataSupport;
-using ElvoTra.Base.GraphicsSupport.BaseDialog;
 
 namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 {

@@ -1,12 +1,8 @@
 using ElvoTra.Base.Persistence;
 using ElvoTra.Base;
-using ElvoTra.Base.ExceptionHandling.ExceptionRelated;
-using ElvoTra.SpectroscopyClient.SpectrographCalibration.LineCalibrationViaPixelCounting;
 using ElvoTra.CCDService.Contracts;
-using ElvoTra.Base.Locking;
 using Newtonsoft.Json;
 using ElvoTra.SpectrographService.Contracts;
-using ElvoTra.SpectroscopyClient.SpectrographCalibration.HardwareInterfaces;
 
 namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
 {

@@ -1,6 +1,5 @@
 using ElvoTra.Base;
 using ElvoTra.SpectroscopyClient.GratingAdjustment;
-using ElvoTra.SpectroscopyClient.Language;
 using ElvoTra.SpectrographMath;
 
 namespace UnitTest.Mocks

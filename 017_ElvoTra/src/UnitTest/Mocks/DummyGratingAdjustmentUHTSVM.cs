@@ -5,9 +5,6 @@ using ElvoTra.SpectrographService.Contracts.Calibration;
 using System.Collections.Generic;
 using ElvoTra.SpectrographMath;
 using ElvoTra.SpectrographService.Contracts;
-using ElvoTra.SpectrographService.Contracts.Exceptions;
-using ElvoTra.SpectrographService.Contracts.Parameters;
-using ElvoTra.SpectroscopyClient.Toolbox.Wavelength;
 
 namespace UnitTest.Mocks
 {
