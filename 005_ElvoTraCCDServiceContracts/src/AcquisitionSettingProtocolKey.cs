@@ -15,6 +15,7 @@ namespace ElvoTra.CCDService.Contracts {
         EMCCDGain = 5,
         VerticalShiftSpeed = 6,
         HorizontalShiftSpeed = 7,
-        ReadoutMode = 8
+        ReadoutMode = 8,
+        IntegrationTimeInSeonds = 9
     }
 }

@@ -220,6 +220,8 @@ namespace ElvoTra.CCDService.Contracts
                     return "Sensor Temperature [°C]";
                 case  AcquisitionSettingProtocolKey.VerticalShiftSpeed:
                     return "Vertical Shift Speed [µs]";
+                case  AcquisitionSettingProtocolKey.IntegrationTimeInSeonds:
+                    return "Integration Time [sec]";
                 default:
                     throw new InvalidAcquisitionSettingsKeyException("No Description for " + key.ToString());
             }

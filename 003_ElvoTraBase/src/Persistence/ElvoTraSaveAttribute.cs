@@ -16,15 +16,15 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// An invalid GUID is turned into a FormatException that names the bad text.
     /// </summary>
-    public ElvoTraSaveAttribute(string aGuid)
+    public ElvoTraSaveAttribute(string idString)
     {
       try
       {
-        GUID = new Guid(aGuid);
+        GUID = new Guid(idString);
       }
       catch (Exception e)
       {
-        throw new FormatException("Error parsing ElvoTraSaveAttribute GUID \"" + aGuid + "\": " + e.Message, e);
+        throw new FormatException("Error parsing ElvoTraSaveAttribute GUID \"" + idString + "\": " + e.Message, e);
       }
     }
 

@@ -43,7 +43,7 @@ namespace ElvoTra.SpectroscopyClient
 
         private static string AcquisitionProgressToString(CCDClient client, SpectraAcquisitionSettings settings, AcquisitionProgress progress)
         {
-            var acquisitionMode = settings.AcquisitionTask == ElvoTra.CCDService.Contracts.Configuration.CCDTask.SpectrumImaging ? "Images" : "Spectra " + settings.BinningMode.DisplayName;
+            var acquisitionMode = settings.AcquisitionTask == ElvoTra.CCDService.Contracts.Configuration.CCDTask.Image ? "Images" : "Spectra " + settings.BinningMode.DisplayName;
             // IntegrationTime.Seconds is only the seconds part of the TimeSpan, so 1.5 s shows as
             // 1 and 90 s shows as 30.
             return $"{client.SensorInfo.CameraIdentifier}: {acquisitionMode} @ {settings.IntegrationTime.Seconds}s - {progress.Acquired} / {progress.ToAcquireTotal}";
@@ -350,7 +350,7 @@ namespace ElvoTra.SpectroscopyClient
 
             if (SensorInfo.ElvoTraCCDHardwareNumber == InGaAs_HardwareNumber)
             {
-                var settings = GetSettingsForTask(CCDTask.Spectroscopy);
+                var settings = GetSettingsForTask(CCDTask.SingleSpectrum);
                 var backgroundSpectra_UShort = await DataAcquisitionStrategy_StartStopDAQ_AcquireFirstElements.AcquireElements(this, settings, spectraToAverage, cancelToken, progress);
                 var backgroundSpectra = backgroundSpectra_UShort.SpectralData.Data.Select(spectrum => spectrum.SpectralDataPoints.Select(val => (float)val));
                 return SpectrumEvaluationFunctions.AccumulateSpectra(backgroundSpectra, true).ToArray();

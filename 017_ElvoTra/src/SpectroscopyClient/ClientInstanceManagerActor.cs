@@ -226,7 +226,7 @@ namespace ElvoTra.SpectroscopyClient
                 using (configClient as IDisposable)
                 {
                     var result = configClient.GetSupportedHWInfos();
-                    readAllDLLSuccessfully = result.LoadingState == HardwareExtensionsLoadingState.FullyLoaded;
+                    readAllDLLSuccessfully = result.LoadingState == HardwareExtensionsLoadingState.Loaded;
                     hwInfos = result.SupportedHWInfos?.Where(filter).ToList()
                               ?? Enumerable.Empty<HardwareSupportDLLInformation>();
                 }

@@ -40,7 +40,7 @@ namespace ElvoTra.SpectroscopyClient
             if (BackgroundSpectrumOrNull != null && BackgroundSpectrumOrNull.Count() != CcdClient.SensorInfo.PixelsX)
                 throw new ArgumentException(string.Format("Amount of pixels for Background Spectrum ({0}) must fit CCD Chip Size ({1})", BackgroundSpectrumOrNull.Count(), CcdClient.SensorInfo.PixelsX));
                         
-            var spectraSettings = CcdClient.GetSettingsForTask(CCDTask.IntensitySpectrum).WithIntegrationTime(aIntegrationTime);
+            var spectraSettings = CcdClient.GetSettingsForTask(CCDTask.CalibrationSpectrum).WithIntegrationTime(aIntegrationTime);
 
             var dataAndSettings = await DataAcquisitionStrategy_StartStopDAQ_AcquireFirstElements.
                     AcquireElements(CcdClient, spectraSettings, nrOfSpectraToAccumulate, cancelToken, null);

@@ -137,14 +137,14 @@ namespace ElvoTra.SpectroscopyClient
                 
                 SpectrographIdentifier = CalibrationProxy.GetIdentifier().GetAwaiter().GetResult();
 
-                CanMoveGrating = TypeDescription.Capabilities.Contains(SpectrographCapabilities.moveGrating);
+                CanMoveGrating = TypeDescription.Capabilities.Contains(SpectrographCapabilities.CanMoveGrating);
 
                 // Explicit capabilities decide the type first; the type name check below is used
                 // only when neither is present.
-                var isActon = TypeDescription.Capabilities.Contains(SpectrographCapabilities.moveGratingBidirectional);
-                var isUhts = TypeDescription.Capabilities.Contains(SpectrographCapabilities.moveGratingNoHysteresisCorrection);
+                var isActon = TypeDescription.Capabilities.Contains(SpectrographCapabilities.HasActonSetup);
+                var isUhts = TypeDescription.Capabilities.Contains(SpectrographCapabilities.HasUHTSSetup);
 
-                HasCertifiedSpectrumSupport = TypeDescription.Capabilities.Contains(SpectrographCapabilities.certifiedsprectrum);
+                HasCertifiedSpectrumSupport = TypeDescription.Capabilities.Contains(SpectrographCapabilities.HasCertifiedSpectrumLogic);
 
                 if (HasCertifiedSpectrumSupport)
                 {

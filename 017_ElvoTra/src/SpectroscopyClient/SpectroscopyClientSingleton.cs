@@ -173,7 +173,7 @@ namespace ElvoTra.SpectroscopyClient
             // This notification is best effort. Any failure on open, either call, or close aborts
             // the channel and is swallowed, so the caller never learns whether the notification
             // arrived.
-            var InstrumentationService = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
+            IServiceInstanceManagement InstrumentationService = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
 
             try
             {
@@ -191,7 +191,7 @@ namespace ElvoTra.SpectroscopyClient
         public static async Task<IEnumerable<AvailableSpecCameraInfo>> GetConnectedCameraInfos()
         {
             IEnumerable<AvailableSpecCameraInfo> returnVal = Enumerable.Empty<AvailableSpecCameraInfo>();
-            var svcMgnt = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
+            IServiceInstanceManagement svcMgnt = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
             try
             {
                 (svcMgnt as ICommunicationObject)?.Open();
@@ -217,7 +217,7 @@ namespace ElvoTra.SpectroscopyClient
 
         public static void TriggerHardwareUpdateInServiceInstances()
         {
-            var InstrumentationService = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
+            IServiceInstanceManagement InstrumentationService = new ServiceInstanceManagementClient(WCFBindingsHelper.GetSimpleClientBinding(), new EndpointAddress(WCFBindingsHelper.AllowedBindingScheme + "://localhost/ElvoTraInstrumentationService/ServiceInstanceManagement"));
 
             try
             {

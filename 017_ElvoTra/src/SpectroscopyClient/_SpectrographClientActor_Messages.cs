@@ -39,6 +39,19 @@ namespace ElvoTra.SpectroscopyClient
 
     public static class SpectroscopyClientHelper
     {
+        /// <summary>
+        /// A restarted actor starts with no locks: every lock it held is sent to it again, as often
+        /// as it was counted, and then the message that failed, with its original sender.
+        /// </summary>
+        public static void ResendInterfaceLocksAndLastMessage(IDictionary<Type, int> lockDict, Func<Type, object> getLockMessage, Akka.Actor.IActorRef self, object lastMessage, Akka.Actor.IActorRef lastSender)
+        {
+            foreach (var kvp in lockDict.Where(kvp => kvp.Value > 0).ToList())
+                for (int i = 0; i < kvp.Value; i++)
+                    self.Tell(getLockMessage(kvp.Key), Akka.Actor.ActorRefs.NoSender);
+            if (lastMessage != null)
+                self.Tell(lastMessage, lastSender);
+        }
+
         public static void ReleaseAllInterfaces(IDictionary<Type, int> lockDict, IInterfaceManagement interfaceManagement, Guid clientId)
         {
             // Every interface with a positive count is released once, whatever the count. ToList

@@ -68,7 +68,7 @@ namespace ElvoTra.SpectrumEvaluation
         /// Wraps a failure of CalculatePeak so that it carries the original spectrum and
         /// integration time. A peak above maximumAllowedPeakHeight is also rejected.
         /// </summary>
-        public static SpectrumPeakEvaluationResult EvaluateCalibrationSpectrumWithinRange(SpectrumWithIntegrationTime SpectrumAndTime, DoubleRange range, double maximumAllowedPeakHeight, LocalNoiseCalculator localNoiseCalculator)
+        public static SpectrumPeakEvaluationResult EvaluateCalibrationSpectrumWithinRange(this SpectrumWithIntegrationTime SpectrumAndTime, DoubleRange range, double maximumAllowedPeakHeight, LocalNoiseCalculator localNoiseCalculator)
         {
             SpectrumPeakEvaluationResult evaluatedPeak;
 

@@ -56,7 +56,7 @@ namespace ElvoTra.SpectroscopyClient.CCDCameraImage
         {
             // An empty list of binning modes marks the camera image as unavailable and leaves
             // BinningMode unset.
-            var ccdModes = this.ccdClient.GetSettingsForTask(CCDTask.LiveImage).BinningModes.ToList();
+            var ccdModes = this.ccdClient.GetSettingsForTask(CCDTask.Image).BinningModes.ToList();
             var binningModesAvailable = ccdModes.Any();
             VM.CCDCameraImageAvailable = binningModesAvailable;
             if (binningModesAvailable)
@@ -89,7 +89,7 @@ namespace ElvoTra.SpectroscopyClient.CCDCameraImage
 
         public void StartMeasurementShowProgress()
         {
-            var settings = this.ccdClient.GetSettingsForTask(CCDTask.LiveImage).WithIntegrationTime(TimeSpan.FromSeconds(VM.IntegrationTime.Value));
+            var settings = this.ccdClient.GetSettingsForTask(CCDTask.Image).WithIntegrationTime(TimeSpan.FromSeconds(VM.IntegrationTime.Value));
             // Without a selected binning mode, the task's own settings keep their binning.
             if (VM.BinningMode.Value != null)
             {

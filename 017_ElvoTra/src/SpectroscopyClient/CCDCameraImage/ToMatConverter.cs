@@ -21,7 +21,7 @@ namespace ElvoTra.SpectroscopyClient.CCDCameraImage
         {
             // The Mat has Height rows and Width columns in row-major order, so aArray must hold
             // exactly Width * Height floats.
-            return new MatFloat(new Mat(new[] { aSize.Height, aSize.Width }, MatType.CV_32FC1, aArray));
+            return new MatFloat(Mat.FromPixelData(new[] { aSize.Height, aSize.Width }, MatType.CV_32FC1, aArray));
         }
     }
 }

@@ -89,7 +89,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
                 VM.CCDCameraImageVM = ccdImage.VM;
             }
 
-            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.AlignmentSpectrum);
+            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.ContinuousSpectrum);
             // Each new spectrum feeds the peak analysis.
             this.ccdSpectrum.OnNewSpectrum += this.updateAnalysis;
 
@@ -216,7 +216,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
             // Spectrographs with a harmonic-drive encoder get the encoder tools and leave early,
             // so they never get the TIM offset commands. Others get hardware homing instead.
-            if (description.Capabilities.Contains(SpectrographCapabilities.HarmonicDriveEncoder))
+            if (description.Capabilities.Contains(SpectrographCapabilities.HasHarmonicDrive))
             {
                 VM.UHTSVM.ShowRotationEncoder = true;
                 VM.UHTSVM.AnalyzeEncoderDiscCommand = new ActionCommand(() => this.uhtsAnalyzeHarmonicDriveEncoderDiscShowProgress(aUHTSSetup));

@@ -57,7 +57,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
         public ActionCommand UHTSResetRelativeStepsCounter { get; set; }
 
-        public StringParameter FindNullPositionResult { get; } = new StringParameter("Find Home-Pos Result", null);
+        public StringParameter FindNullPositionResult { get; } = new StringParameter("Find Home-Pos Result");
 
         public ActionCommand UHTSFindHWNullPositionCommand { get; set; }
 

@@ -99,7 +99,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 			var positionsBackAndForth = calibrationPositions.Concat(calibrationPositions.Reverse()).Concat(calibrationPositions).Concat(calibrationPositions.Reverse()).Concat(calibrationPositions).Concat(calibrationPositions.Reverse());
 
 			var daq = new DataAcquisitionStrategy_GetSpectraFromRunningAcquisition(null);
-			var spectraAcqSettings = ccdClient.GetSettingsForTask(CCDTask.SpectraWithEvents).WithIntegrationTime(integrationTime);
+			var spectraAcqSettings = ccdClient.GetSettingsForTask(CCDTask.ContinuousSpectrum).WithIntegrationTime(integrationTime);
 
 			await ccdClient.StartAcquisition(spectraAcqSettings, new SpectralDataAvailable(daq.ProcessSpectralData));
 

@@ -256,7 +256,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
 
                 // The ID is built from the invariant wavelength text, e.g. 546.07 gives
                 // "ID546.07".
-                var calibInfo = new EmissionLineInfoUHTS("ID" + lambda.ToString(CultureInfo.InvariantCulture), new Wavelength(lambda), 2, true, true, fixedZero, focalLengthGroupIndex);
+                var calibInfo = new EmissionLineInfoUHTS("ID" + lambda.ToString(CultureInfo.InvariantCulture), new Wavelength(lambda), 2, true, true, fixedZero, focalLengthGroupIndex, null);
                 retVal.Add(calibInfo);
             }
             return retVal;

@@ -54,13 +54,13 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
                 // before summing, and the background is subtracted when one is given.
                 var SpectrumProvider = new SpectrumProviderWithIntegrationTimeOptimizer(getSpectrumWithTime.GetSpectrumWithTime, 3, accumulationStrategy, InGaAsBackgroundSpectrumOrNull, integrationTimeOptimizer);
 
-                if (spectrographInfo.CalibrationStrategy == CalibrationStrategy.UHTSOneGratingCalibration || 
-                    spectrographInfo.CalibrationStrategy == CalibrationStrategy.UHTSAllGratingsCalibration)
+                if (spectrographInfo.CalibrationStrategy == CalibrationStrategy.UHTS_SingleMode || 
+                    spectrographInfo.CalibrationStrategy == CalibrationStrategy.UHTS_MultiMode)
                 {
                     SpectrumCollectionTask = (ct, progress) => CollectAndEvaluate_SpectraForUHTSCalibration(aGrating.GratingNumber, CalibrationPositionsTask, SpectrumProvider, integrationTimeOptimizer.MaximumAcceptablePeakHeight, ct, progress);
                     return;
                 }
-                else if (spectrographInfo.CalibrationStrategy == CalibrationStrategy.ActonFourParameterFit)
+                else if (spectrographInfo.CalibrationStrategy == CalibrationStrategy.Acton)
                 {
                     SpectrumCollectionTask = (ct, progress) => CollectAndEvaluate_SpectraForActonCalibration(aGrating.GratingNumber, CalibrationPositionsTask, SpectrumProvider, integrationTimeOptimizer.MaximumAcceptablePeakHeight, ct, progress);
                     return;
@@ -97,16 +97,16 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
         {
             switch (spectrographInfo.CalibrationStrategy)
             {
-                case CalibrationStrategy.UHTSAllGratingsCalibration:
-                case CalibrationStrategy.UHTSOneGratingCalibration:
+                case CalibrationStrategy.UHTS_MultiMode:
+                case CalibrationStrategy.UHTS_SingleMode:
                     if (!(spectrographInfo is UHTSInfo))
                         throw new ArgumentException("Spectrograph Info (" + spectrographInfo.GetType().Name + ") does not match Calibration Strategy (" + spectrographInfo.CalibrationStrategy + ")");
                     break;
-                case CalibrationStrategy.FixedCentralValueCalibration:
+                case CalibrationStrategy.Polynom_Fitting:
                     if (!(spectrographInfo is FixedInfo))
                         throw new ArgumentException("Collect and evaluate Spectra for Fixed Grating must have Polynom Fitting Strategy");
                     break;
-                case CalibrationStrategy.ActonFourParameterFit:
+                case CalibrationStrategy.Acton:
                     if(!(spectrographInfo is ActonInfo))
                         throw new ArgumentException("Spectrograph Info (" + spectrographInfo.GetType().Name + ") does not match Calibration Strategy (" + spectrographInfo.CalibrationStrategy + ")");
                     break;

@@ -69,7 +69,7 @@ namespace ElvoTra.SpectroscopyClient.UHTSEepromSetup
                 SpectrographTypeDescription typeDescription = await uhtsSetup.GetSpectrographDescription();
                 // The HarmonicDrive capability controls both whether the rotation-encoder fields
                 // are shown and whether they are written back in vmToDefaults.
-                bool isHarmonicDrive = typeDescription.Capabilities.Contains(SpectrographCapabilities.HarmonicDrive);
+                bool isHarmonicDrive = typeDescription.Capabilities.Contains(SpectrographCapabilities.HasHarmonicDrive);
 
                 // The serial number editor keeps its own state; its VM is shared into the defaults
                 // VM so edits there are picked up by GetSerialNumber on write.
@@ -522,7 +522,7 @@ namespace ElvoTra.SpectroscopyClient.UHTSEepromSetup
             bool hasRotationEncoder =
                 ProgressHelper
                     .Show("Connecting", aUHTSSetup.GetSpectrographDescription)
-                    .Capabilities.Contains(SpectrographCapabilities.HasRotationEncoder);
+                    .Capabilities.Contains(SpectrographCapabilities.HasHarmonicDrive);
             VM.ShowRotationEncoder = hasRotationEncoder;
 
             // Fill possible values and set current value

@@ -35,7 +35,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
             // create view
             var v = new ReportDisplayerView { DataContext = vm };
             // The window is placed relative to the application main window.
-            var openInfo = new WindowOpenInfo(WindowOpenPosition.WindowRelative, Application.Current.MainWindow);
+            var openInfo = new WindowOpenInfo(WindowOpenPosition.CenterOwner, Application.Current.MainWindow);
             openInfo.ShowInTaskBar = true;
 
             // Width 1280 and height 1000 are fixed.
