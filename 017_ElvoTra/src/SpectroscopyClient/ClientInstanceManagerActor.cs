@@ -231,7 +231,9 @@ namespace ElvoTra.SpectroscopyClient
                               ?? Enumerable.Empty<HardwareSupportDLLInformation>();
                 }
             }
-            catch (System.ServiceModel.CommunicationException)
+            // Mono's WCF reports an unreachable service as a SocketException (net.tcp) or, having no
+            // named pipes, as an InvalidOperationException.
+            catch (Exception e) when (e is System.ServiceModel.CommunicationException || e is System.Net.Sockets.SocketException || e is InvalidOperationException)
             {
                 readAllDLLSuccessfully = false;
                 hwInfos = Enumerable.Empty<HardwareSupportDLLInformation>();
