@@ -49,7 +49,7 @@ namespace ElvoTra.SpectrumEvaluation
             return FastMedian.CalculateNoise(aSpectrum.ToArray(), null, 32, 5, true);
         }
 
-        public static SpectrumRollingCircleBackgroundSubtractionResult SubtractSpectrumBackground(System.Collections.Generic.IEnumerable<float> aSpectrum)
+        public static SpectrumRollingCircleBackgroundSubtractionResult SubtractSpectrumBackground(this System.Collections.Generic.IEnumerable<float> aSpectrum)
         {
             float[] inputData = aSpectrum.ToArray();
             float[] aBackgroundFreeOutput = new float[inputData.Length];
@@ -68,7 +68,7 @@ namespace ElvoTra.SpectrumEvaluation
         /// Wraps a failure of CalculatePeak so that it carries the original spectrum and
         /// integration time. A peak above maximumAllowedPeakHeight is also rejected.
         /// </summary>
-        public static SpectrumPeakEvaluationResult EvaluateCalibrationSpectrumWithinRange(SpectrumWithIntegrationTime SpectrumAndTime, DoubleRange range, double maximumAllowedPeakHeight, LocalNoiseCalculator localNoiseCalculator)
+        public static SpectrumPeakEvaluationResult EvaluateCalibrationSpectrumWithinRange(this SpectrumWithIntegrationTime SpectrumAndTime, DoubleRange range, double maximumAllowedPeakHeight, LocalNoiseCalculator localNoiseCalculator)
         {
             SpectrumPeakEvaluationResult evaluatedPeak;
 

@@ -1,11 +1,5 @@
 using System;
 using ElvoTra.Base;
-using ElvoTra.SpectrographService.Contracts.Parameters;
-using ElvoTra.Base.ShellSupport;
-using ElvoTra.VersionRights;
-using ElvoTra.SpectroscopyClient.ClientParameters;
-using ElvoTra.Base.DataSupport;
-using ElvoTra.SpectroscopyClient.Toolbox;
 
 namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 {
@@ -63,7 +57,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
         public ActionCommand UHTSResetRelativeStepsCounter { get; set; }
 
-        public StringParameter FindNullPositionResult { get; } = new StringParameter("Find Home-Pos Result", null);
+        public StringParameter FindNullPositionResult { get; } = new StringParameter("Find Home-Pos Result");
 
         public ActionCommand UHTSFindHWNullPositionCommand { get; set; }
 
