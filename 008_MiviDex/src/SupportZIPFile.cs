@@ -13,9 +13,9 @@ namespace MiviDex
 {
     public static class SupportZIPFile
     {
-        private static readonly UserOptionBoolVM fileVersionsUserOption = new UserOptionBoolVM("File Versions", isSelected:true);
-        private static readonly UserOptionBoolVM computerInformationUserOption = new UserOptionBoolVM("Computer Information", isSelected:true);
-        private static readonly UserOptionBoolVM windowsEventLogUserOption = new UserOptionBoolVM("Windows Event Log (Last 90 Days)", isSelected: true);
+        private static readonly UserOptionBoolVM fileVersionsUserOption = new UserOptionBoolVM("File Versions", aIsSelected:true);
+        private static readonly UserOptionBoolVM computerInformationUserOption = new UserOptionBoolVM("Computer Information", aIsSelected:true);
+        private static readonly UserOptionBoolVM windowsEventLogUserOption = new UserOptionBoolVM("Windows Event Log (Last 90 Days)", aIsSelected: true);
         private static readonly UserOptionBoolVM gratingReportsUserOption = new UserOptionBoolVM("Spectrograph Calibration Reports",false);
 
         private static readonly CopyInfo configsCopyInfo = new CopyInfo("All Configurations", "Configs", ElvoTraDirectories.Instance.ElvoTraSuiteConfigPath);
@@ -75,7 +75,7 @@ namespace MiviDex
                         IProgress<string> detailProgress = aProgress.DetailText;
                         foreach (var copyInfo in aCopyInfos)
                         {
-                            IEnumerable<string> files = FileLister.GetAllFileNames(copyInfo.SourceRootFolder, detailProgress, cts.Token);
+                            IEnumerable<string> files = FileLister.GetAllFileNames(copyInfo.SourceRootFolder, FileLister.FileListMode.Recursive, detailProgress, cts.Token);
                             if (copyInfo.MaximumFileAgeDays != null)
                             {
                                 detailProgress.Report("Getting File Dates");
@@ -86,7 +86,7 @@ namespace MiviDex
                             // Only empty directories are collected, since directories that contain
                             // files are created implicitly by their file entries. Without this,
                             // empty folders would be missing from the archive.
-                            var folderNames = FileLister.GetAllDirectoryNames(copyInfo.SourceRootFolder, FileLister.FileListMode.Recursive, detailProgress).Where(aFolder => FileLister.GetAllFileNames(aFolder).Length == 0).ToList();
+                            var folderNames = FileLister.GetAllDirectoryNames(copyInfo.SourceRootFolder, FileLister.FileListMode.Recursive, detailProgress).Where(aFolder => FileLister.GetAllFileNames(aFolder, FileLister.FileListMode.Recursive).Length == 0).ToList();
                             var copyInfoWithFiles = new CopyInfoWithFiles(copyInfo, sizeBytes, files, folderNames);
                             aList.Add(copyInfoWithFiles);
                         }
@@ -282,7 +282,7 @@ namespace MiviDex
 
                     // Progress advances once per file whether or not it was added, so the step
                     // count from getProgressReportSteps matches exactly.
-                    progressReportSteps.AddToCurrentStep();
+                    progressReportSteps.AddToCurrentStep(1);
                     aProgress.DetailText.Report(completeZIPFileName);
                 }
             }
