@@ -73,18 +73,37 @@ namespace MiviDex.Tests
                     @"Log Files\Windows Events\System.witeclog", @"Log Files\Windows Events\Application.witeclog",
                     @"SystemInformation\LicenseInfos.txt", @"SystemInformation\PlusRequest.txt" }, zip.Entries.Select(x => x.FullName.Replace(dir, "")));
                 Assert.Equal("<a/>", read(zip, @"Configs\Sub/a.xml"));
-                Assert.Contains("License 0 - LicenseID: 4712\r\nLicense 0 - ServiceID: 816\r\nLicense 0 - SystemID: SYS-77\r\n", read(zip, @"SystemInformation\LicenseInfos.txt"));
-
-                // The request is the one RequestCreator makes for the installed licences; its block
-                // starts with random bytes, so the decrypted contents are compared.
-                var expected = RequestCreator.CreateRequest(LicenseProvider.Licenses.Select(x => x.License), new RequestUserInfo("System License", null, null, null, null, null, RequestedSoftwareKind.Desktop), NetworkInterfaceInfo.GetAllNetworkInterfaces());
-                var request = read(zip, @"SystemInformation\PlusRequest.txt");
-                Assert.Equal(split(expected)[0], split(request)[0]);
-                Assert.Contains("System ID: SYS-77\n", request);
-                Assert.Equal(decrypt(split(expected)[1]), decrypt(split(request)[1]));
             }
             // WMI and the computer information's error dialogs need Windows; the ZIP goes on without them.
             Assert.StartsWith("Computer Infos: ", Assert.Single(errors));
+        }
+
+        [Fact]
+        public void LicenseInformationAndRequestOfTheInstalledLicenses()
+        {
+            var info = File.ReadAllText((string)app.GetType("MiviDex.LicenseInfoHelper").GetMethod("CreateElvoTraLicenseInformationFileAndGetFileNameOrNull").Invoke(null, null));
+            Assert.Contains("License 0 - LicenseID: 4712\r\nLicense 0 - ServiceID: 816\r\nLicense 0 - SystemID: SYS-77\r\n", info);
+            string request;
+            using (var zip = ZipFile.Open(dir + "request.zip", ZipArchiveMode.Update))
+            {
+                call("addLicenseRequestToZIPFile", new List<string>(), zip);
+                request = read(zip, @"SystemInformation\PlusRequest.txt");
+            }
+
+            // The request is the one RequestCreator makes for the installed licences; its block
+            // starts with random bytes, so the decrypted contents are compared.
+            var expected = RequestCreator.CreateRequest(LicenseProvider.Licenses.Select(x => x.License), new RequestUserInfo("System License", null, null, null, null, null, RequestedSoftwareKind.Desktop), NetworkInterfaceInfo.GetAllNetworkInterfaces());
+            Assert.Equal(split(expected)[0], split(request)[0]);
+            Assert.Contains("System ID: SYS-77\n", request);
+            Assert.Equal(decrypt(split(expected)[1]), decrypt(split(request)[1]));
+
+            // Without a licence there is neither information nor request.
+            LoaderSaver.SaveLicenses(new LicenseEntry[0]);
+            Assert.Null(app.GetType("MiviDex.LicenseInfoHelper").GetMethod("CreateElvoTraLicenseInformationFileAndGetFileNameOrNull").Invoke(null, null));
+            using (var zip = ZipFile.Open(dir + "none.zip", ZipArchiveMode.Create))
+                call("addLicenseRequestToZIPFile", new List<string>(), zip);
+            using (var zip = ZipFile.OpenRead(dir + "none.zip"))
+                Assert.Empty(zip.Entries);
         }
 
         [Fact]
