@@ -60,6 +60,7 @@ namespace ElvoTra.ExportManagerApp
     {
       // Runs before createSpectra, which reads the X axis of every graph.
       GraphExporter.ThrowIfNoSpectralXAxis(aGraphs);
+      throwIfNotAllEqualXAxes(aGraphs);
 
       spectra = createSpectra(aGraphs);
       VM.TotalNumSpectra.Value = spectra.Length;
