@@ -13,6 +13,37 @@ namespace ElvoTra.Base
 			// length.
 			int size = aArray1.Length;
 
+			// Hilbert: the cosine of the angle between the two arrays in percent, independent of
+			// their scale.
+			if (aKind == HQIKind.Hilbert)
+			{
+				double product = 0, norm1 = 0, norm2 = 0;
+				for (int i = 0; i < size; i++)
+				{
+					product += (double)aArray1[i] * aArray2[i];
+					norm1 += (double)aArray1[i] * aArray1[i];
+					norm2 += (double)aArray2[i] * aArray2[i];
+				}
+				return norm1 > 1.0E-30 && norm2 > 1.0E-30 ? product / Math.Sqrt(norm1 * norm2) * 100.0 : 0;
+			}
+
+			// Peaks: the correlation coefficient over the points where either array lies above
+			// its mean, so flat baseline does not count.
+			if (aKind == HQIKind.Peaks)
+			{
+				double mean1 = 0, mean2 = 0;
+				for (int i = 0; i < size; i++) { mean1 += aArray1[i]; mean2 += aArray2[i]; }
+				mean1 /= Math.Max(size, 1);
+				mean2 /= Math.Max(size, 1);
+				var peaks1 = new System.Collections.Generic.List<float>();
+				var peaks2 = new System.Collections.Generic.List<float>();
+				for (int i = 0; i < size; i++)
+				{
+					if (aArray1[i] > mean1 || aArray2[i] > mean2) { peaks1.Add(aArray1[i]); peaks2.Add(aArray2[i]); }
+				}
+				return peaks1.Count > 1 ? CalculateHQI(peaks1.ToArray(), peaks2.ToArray(), HQIKind.CorrelationCoefficient) : 0;
+			}
+
 			if(aKind == HQIKind.CorrelationCoefficient)			
 			{
                 double value1Average = 0;

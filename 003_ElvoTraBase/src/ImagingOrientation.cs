@@ -7,7 +7,7 @@ namespace ElvoTra.Base
 	/// The GUIDs identify the values in saved files, so they must stay unchanged when values are
 	/// renamed or reordered.
 	/// </summary>
-	[Persistence.ElvoTraSave("687F1F87-C7D2-4AE5-9BC4-96AEB413A9BB", Version = 2)]
+	[Persistence.ElvoTraSave("687F1F87-C7D2-4AE5-9BC4-96AEB413A9BB", Version = 3)]
 	public enum HQIKind
 	{
 		[ElvoTraDescription("Correlation Coefficient")]
@@ -22,6 +22,14 @@ namespace ElvoTra.Base
 		[ElvoTraDescription("Euclidean Distance")]
 		[Persistence.ElvoTraSave("55CF1516-A322-43DA-B147-2DAF32F15642")]
 		EuclideanDistance,
+		[ElvoTraDescription("Peaks")]
+		[Persistence.ElvoTraSave("3E0C5B8B-2F49-4E7C-9E55-6A1B7C2D9F41", FirstVersion = 3)]
+		Peaks,
+		[ElvoTraDescription("Hilbert")]
+		[Persistence.ElvoTraSave("B7A4D0E2-95C3-4F1A-8D6E-0C2F4B7A9E13", FirstVersion = 3)]
+		Hilbert,
+		// Pearson's correlation is the correlation coefficient under another name.
+		PearsonsCorrelation = CorrelationCoefficient,
 	}
 
 

@@ -41,6 +41,15 @@ namespace ElvoTra.Base
         /// Throws, like SingleOrDefault, when more than one element is present; an empty sequence
         /// gives null.
         /// </summary>
+        /// <summary>
+        /// Keeps the first element of each key, in order.
+        /// </summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> aEnumerable, Func<T, TKey> aKeySelector)
+        {
+            var seen = new HashSet<TKey>();
+            return aEnumerable.Where(x => seen.Add(aKeySelector(x)));
+        }
+
         public static T SingleOrNull<T>(this IEnumerable<T> aEnumerable) where T : class
         {
             return aEnumerable.SingleOrDefault();

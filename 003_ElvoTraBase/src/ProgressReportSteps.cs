@@ -62,7 +62,7 @@ namespace ElvoTra.Base
             }
         }
 
-        public void AddToCurrentStep(long aNumStepsToAdd)
+        public void AddToCurrentStep(long aNumStepsToAdd = 1)
         {
             Interlocked.Add(ref this.currentStep, aNumStepsToAdd);
 

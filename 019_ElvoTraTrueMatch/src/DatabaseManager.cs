@@ -5,7 +5,6 @@ using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
 using ElvoTra.Base.Persistence.VersionUpdater;
 using ElvoTra.Base.UserManagement;
-using ElvoTra.HardwareAccess;
 using ElvoTra.HDF5Database;
 using ElvoTra.STJapanDatabase;
 using ElvoTra.TrueMatch.Search.DatabaseSelection;

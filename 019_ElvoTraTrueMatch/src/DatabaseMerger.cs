@@ -20,7 +20,7 @@ namespace ElvoTra.TrueMatch
 				DataContext = logic.VM
 			};
 
-			v.ShowDialog("Merge Databases", 600, 600);
+			DialogHelper.ShowDialog(v, "Merge Databases", 600, 600);
 		}
 
 		public DatabaseMerger(DatabaseManager aDatabaseManager, DatabaseInstanceVM aSelectedDatabase)

@@ -1,11 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ElvoTra.AdvancedPaintPad.CommonTools;
 using ElvoTra.Base;
-using ElvoTra.TrueMatch.Databases;
-using ElvoTra.TrueMatch.Databases.Extracting;
-using ElvoTra.TrueMatch.Exports.Reports;
 
 namespace ElvoTra.TrueMatch {
     /// <summary>

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using ImageSource = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource;
 using ElvoTra.Base;
 using ElvoTra.Base.UI.GraphViewer;
 using ElvoTra.TrueMatch.Contracts;
 using Color = System.Windows.Media.Color;
-using Colors = MigraDoc.DocumentObjectModel.Colors;
+using Colors = MigraDocCore.DocumentObjectModel.Colors;
 
 namespace ElvoTra.TrueMatch
 {
@@ -165,7 +166,7 @@ namespace ElvoTra.TrueMatch
                 // Every curve is scaled relative to its own range so that components of very
                 // different intensity stay visible. The Y axis is hidden because its numbers would
                 // carry no meaning here.
-                graphViewerView.YAxes.SetCurrentYAxisMode(YAxisMode.AllRelative, false);
+                graphViewerView.YAxes.SetCurrentYAxisMode(YAxisMode.Overlay, false);
                 graphViewerView.ShowYAxes = false;
 
                 foreach (var result in aResult.SubItems)
@@ -177,7 +178,7 @@ namespace ElvoTra.TrueMatch
                 }
                 graphViewerVM.AutoZoomXY?.Invoke();
                 aPDFReport.CurrentParagraph.AddFormattedText("\n");
-                var basisImage = aPDFReport.CurrentParagraph.AddImage(graphViewerVM.ExportToTemporaryPNGAndGetFileName());
+                var basisImage = aPDFReport.CurrentParagraph.AddImage(ImageSource.FromFile(graphViewerVM.ExportToTemporaryPNGAndGetFileName()));
                 basisImage.Width = aPDFReport.PageSizeWithoutMargins;
                 aPDFReport.CurrentParagraph.AddFormattedText("\n");
             }

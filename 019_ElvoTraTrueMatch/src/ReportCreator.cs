@@ -3,7 +3,6 @@ using System.Linq;
 using ElvoTra.Base.UI;
 using ElvoTra.TrueMatch.Contracts;
 using System.Collections.Generic;
-using ElvoTra.TrueMatch.UI.Visualization;
 
 namespace ElvoTra.TrueMatch
 {

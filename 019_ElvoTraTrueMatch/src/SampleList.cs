@@ -1,4 +1,5 @@
-using DataPreprocessing;
+using static ElvoTra.TrueMatch.DataPreprocessing;
+using ElvoTra.TrueMatch.Search.DatabaseSelection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -132,16 +132,6 @@ namespace ElvoTra.TrueMatch
 		public SamplePropertyKind PropertyKind;
 	}
 
-	/// <summary>
-	/// Represents the possible kind of a property.
-	/// </summary>
-	public enum SamplePropertyKind
-	{
-		String,
-		Int,
-		Double
-	}
-
 	public class SamplePropertyVM : VMBase
 	{
 		public SamplePropertyVM(SampleProperty aSampleProperty)

@@ -142,7 +142,7 @@ namespace ElvoTra.TrueMatch
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     res = DialogHelper.ShowOKCancel("Too many combinations (" + aNumCombinations + "). Use smaller Search Sets.\n\nReally start calculation ?", "ElvoTra Question",
-                        ElvoTraDialogIcon.QUESTION);
+                        ElvoTraDialogIcon.Question);
                 }));
                 if (res == null || res.IsNoOrCancel())
                 {

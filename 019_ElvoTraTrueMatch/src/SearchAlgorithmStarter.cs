@@ -185,7 +185,7 @@ namespace ElvoTra.TrueMatch
                 logString += ", Set3 Count = " + aDatabaseSpectra.DatabaseSpectraThird?.Count;
             }
 
-            Logger.Log($"Start Calculation - {logString}", LogLevel.Information);
+            Logger.Log($"Start Calculation - {logString}", LogLevel.Info);
         }
 
         /// <summary>

@@ -288,7 +288,7 @@ namespace ElvoTra.TrueMatch
                 return result;
             }
 
-            if (aLastSearchInfo != null && aSearchOptionsVM.SortSearchSpectraMode.Value != SortSearchSpectraKind.NoSorting)
+            if (aLastSearchInfo != null && aSearchOptionsVM.SortSearchSpectraMode.Value != SortSearchSpectraKind.NoSort)
             {
                 if (aLastSearchInfo.SearchKind != SearchKind.Self)
                 {

@@ -134,20 +134,20 @@ namespace ElvoTra.TrueMatch
                 // Ctrl+Left/Right steps by material, and plain Left/Right steps through the sorted
                 // order.
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
-                    aSearchSpectraVM.PreviousNextVM.SelectPreviousMaterialCommand?.Execute();
+                    aSearchSpectraVM.PreviousNextVM.SelectPreviousMaterialCommand?.Execute(null);
                 else
-                    aSearchSpectraVM.PreviousNextVM.SelectPreviousSortedCommand?.Execute();
+                    aSearchSpectraVM.PreviousNextVM.SelectPreviousSortedCommand?.Execute(null);
             }
 
             if (e.Key == Key.Right)
             {
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
-                    aSearchSpectraVM.PreviousNextVM.SelectNextMaterialCommand?.Execute();
+                    aSearchSpectraVM.PreviousNextVM.SelectNextMaterialCommand?.Execute(null);
                     return;
                 }
 
-                aSearchSpectraVM.PreviousNextVM.SelectNextSortedCommand?.Execute();
+                aSearchSpectraVM.PreviousNextVM.SelectNextSortedCommand?.Execute(null);
             }
         }
 
@@ -175,7 +175,7 @@ namespace ElvoTra.TrueMatch
         {
             // This finds the first ScrollViewer in the visual tree, which is the outer list's, and
             // resets it to the top.
-            var c = this.GetFirstVisualChildOfTypeRecursiveOrNull<ScrollViewer>();
+            var c = WPFHelper.GetFirstVisualChildOfTypeRecursiveOrNull<ScrollViewer>(this);
             c?.ScrollToVerticalOffset(0);
         }
 

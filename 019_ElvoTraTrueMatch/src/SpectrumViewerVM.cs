@@ -27,7 +27,7 @@ namespace ElvoTra.TrueMatch
 			metaDataProvider				= aDatabaseManager.MetaDataProvider;
 			searchSpectrumMetaKeysOrNull	= aSearchSpectrumMetaKeysOrNull;
 			GraphViewerVM					= new GraphViewerVM();
-			GraphViewerVM.InitialYAxisMode	= YAxisMode.Normalized;
+			GraphViewerVM.InitialYAxisMode	= YAxisMode.Overlay;
 			GraphViewerVM.ExportGraphOptions = defaultOptionsProvider.DefaultOptions.ExportGraphOptions;
 			GraphViewerVM.ExportLicensed = DatabaseManager.IsTrueMatchLicensed;
 			GraphViewerVM.SetIgnoreZoomRangeAndHideRayleigh();

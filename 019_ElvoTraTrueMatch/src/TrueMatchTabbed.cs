@@ -131,7 +131,7 @@ namespace ElvoTra.TrueMatch
         /// </summary>
         public void ViewDatabaseContents()
         {
-            Logger.LogWithCall(LogLevel.DEBUG);
+            Logger.LogWithCall(LogLevel.Debug);
             this.trueMatchInfrastructure.DatabaseManager.ApplyLoadedConfigurationInitial();
             DatabaseCombined aDatabaseCombined = new DatabaseCombined(this.trueMatchInfrastructure.DatabaseManager, this.trueMatchInfrastructure.DatabaseEditor);
             Navigation.AddNewVM(aDatabaseCombined.VM);

@@ -68,12 +68,12 @@ namespace ElvoTra.TrueMatch.Search.DatabaseSelection
         /// Maps a runtime search set to its persisted form. "All" stores no database list. An
         /// unrecognised subtype throws rather than saving something that cannot be restored.
         /// </summary>
-        public static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationBase SearchSetToConfig(ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSet searchSet)
+        public static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationBase SearchSetToConfig(ElvoTra.TrueMatch.SearchSet searchSet)
         {
-            if (searchSet is ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetAll) { return new ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationAll() ; }
+            if (searchSet is ElvoTra.TrueMatch.SearchSetAll) { return new ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationAll() ; }
 
-            if (searchSet is ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetCurrentSelection searchSetSelection) { return searchSetCurrentSelectionToConfig(searchSetSelection); }
-            if (searchSet is ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetUserDefined searchSetUserDefined) { return UserDefinedSearchSetToConfig(searchSetUserDefined); }
+            if (searchSet is ElvoTra.TrueMatch.SearchSetCurrentSelection searchSetSelection) { return searchSetCurrentSelectionToConfig(searchSetSelection); }
+            if (searchSet is ElvoTra.TrueMatch.SearchSetUserDefined searchSetUserDefined) { return UserDefinedSearchSetToConfig(searchSetUserDefined); }
             throw new Exception("Unknown Search Set Type");
         }
 
@@ -81,7 +81,7 @@ namespace ElvoTra.TrueMatch.Search.DatabaseSelection
         /// Entries for which IsEmpty() is true are dropped, so only databases that carry a setting
         /// are written to the configuration.
         /// </summary>
-        private static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationBase searchSetCurrentSelectionToConfig(ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetCurrentSelection aSearchSetSelection)
+        private static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationBase searchSetCurrentSelectionToConfig(ElvoTra.TrueMatch.SearchSetCurrentSelection aSearchSetSelection)
         {
             return new SearchSetConfigurationCurrentSelection
             {
@@ -93,7 +93,7 @@ namespace ElvoTra.TrueMatch.Search.DatabaseSelection
         /// The caption is kept as given; any trimming happens only in the duplicate-name check when
         /// adding.
         /// </summary>
-        public static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationUserDefined UserDefinedSearchSetToConfig(ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetUserDefined aSearchSetUserDefined)
+        public static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationUserDefined UserDefinedSearchSetToConfig(ElvoTra.TrueMatch.SearchSetUserDefined aSearchSetUserDefined)
         {
             return new SearchSetConfigurationUserDefined
             {
@@ -106,7 +106,7 @@ namespace ElvoTra.TrueMatch.Search.DatabaseSelection
         /// Rebuilds a user-defined set from its config. Every stored entry becomes a new selection
         /// object.
         /// </summary>
-        public static ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetUserDefined UserDefinedSearchSetConfigToSearchSet(ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationUserDefined aSearchSetConfigUserDefined)
+        public static ElvoTra.TrueMatch.SearchSetUserDefined UserDefinedSearchSetConfigToSearchSet(ElvoTra.TrueMatch.Search.DatabaseSelection.SearchSetConfigurationUserDefined aSearchSetConfigUserDefined)
         {
             var newSearchSetUserDefined = new SearchSetUserDefined(aSearchSetConfigUserDefined.Caption);
             var databaseList = aSearchSetConfigUserDefined.SearchSetDatabaseConfigs.Select(x => ConfigurationToDatabaseSelection(x));

@@ -72,7 +72,7 @@ namespace ElvoTra.TrueMatch.Search.DatabaseSelection
             };
         }
 
-        public void UpdateDatabases(IEnumerable<ElvoTra.TrueMatch.DatabaseContent.DatabaseInstance> aDatabases)
+        public void UpdateDatabases(IEnumerable<DatabaseInstance> aDatabases)
         {
             editors.ForEach(x => x.UpdateDatabases(aDatabases));
         }

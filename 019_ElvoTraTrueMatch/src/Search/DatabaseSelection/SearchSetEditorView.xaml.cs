@@ -1,4 +1,3 @@
-using ElvoTra.TrueMatch.ResultPrintouts;
 using System.Windows;
 using System.Windows.Controls;
 
