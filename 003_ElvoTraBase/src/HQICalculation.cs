@@ -44,6 +44,14 @@ namespace ElvoTra.Base
 				return peaks1.Count > 1 ? CalculateHQI(peaks1.ToArray(), peaks2.ToArray(), HQIKind.CorrelationCoefficient) : 0;
 			}
 
+			// Pearson's correlation r in percent; the correlation coefficient below is r squared
+			// with r's sign.
+			if (aKind == HQIKind.PearsonsCorrelation)
+			{
+				double signedSquare = CalculateHQI(aArray1, aArray2, HQIKind.CorrelationCoefficient);
+				return Math.Sign(signedSquare) * Math.Sqrt(Math.Abs(signedSquare) / 100.0) * 100.0;
+			}
+
 			if(aKind == HQIKind.CorrelationCoefficient)			
 			{
                 double value1Average = 0;

@@ -28,8 +28,9 @@ namespace ElvoTra.Base
 		[ElvoTraDescription("Hilbert")]
 		[Persistence.ElvoTraSave("B7A4D0E2-95C3-4F1A-8D6E-0C2F4B7A9E13", FirstVersion = 3)]
 		Hilbert,
-		// Pearson's correlation is the correlation coefficient under another name.
-		PearsonsCorrelation = CorrelationCoefficient,
+		[ElvoTraDescription("Pearson's Correlation")]
+		[Persistence.ElvoTraSave("5D2E8A41-7C3B-4B9F-A0E6-3F1D9C8B2A57", FirstVersion = 3)]
+		PearsonsCorrelation,
 	}
 
 

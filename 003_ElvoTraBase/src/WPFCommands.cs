@@ -204,7 +204,9 @@ namespace ElvoTra.Base
             }
         }
 
-        public KeyGesture Gesture { get; set; }
+        // Kept as object so the command type loads where PresentationCore is missing (Mono).
+        private object gesture;
+        public KeyGesture Gesture { get => (KeyGesture)gesture; set => gesture = value; }
 
         public string GestureText
         {

@@ -29,7 +29,7 @@ namespace ElvoTra.TrueMatch
 
             using (var file = ContainerProvider.CreateDatabaseFile(DatabaseType.HF5))
             {
-                file.CreateDatabaseFile(fileName, Guid.NewGuid(), name.Trim());
+                file.CreateDatabaseFile(Path.GetFullPath(fileName), Guid.NewGuid(), name.Trim());
             }
             Logger.Log("Created Database \"" + fileName + "\"", LogLevel.Info);
             return fileName;

@@ -119,10 +119,18 @@ namespace ElvoTra.TrueMatch
                 return;
 
             aDatabaseManager.UnloadAllDatabases();
-            string info;
+            var info = "";
             try
             {
-                info = ElvoTraDirectoriesBackupRestore.RestoreFileBackup(aBackupFiles);
+                // A backup is named "<date and time> <database file name>"; it goes back into the
+                // custom databases folder under the database file name.
+                var dateLength = ElvoTraDirectoriesBackupRestore.GetDateAndTimeStringForBackup().Length;
+                foreach (var backupFile in aBackupFiles)
+                {
+                    var target = ElvoTraDirectories.Instance.TrueMatch.CustomDatabasesPath + Path.GetFileName(backupFile).Substring(dateLength).Trim();
+                    File.Copy(backupFile, target, true);
+                    info += "Successfully restored: \"" + target + "\"\n";
+                }
             }
             finally
             {

@@ -59,7 +59,7 @@ namespace ElvoTra.TrueMatch
             try
             {
                 file = ContainerProvider.CreateDatabaseFile(DatabaseType);
-                file.OpenDatabaseFile(FileNameWithPath, IsCustomDatabase);
+                file.OpenDatabaseFile(Path.GetFullPath(FileNameWithPath), IsCustomDatabase);
                 Database = (IRamanDatabase)file;
                 Categories = Database.GetSampleCategoriesAndCount();
                 VM.LoadErrorString = null;

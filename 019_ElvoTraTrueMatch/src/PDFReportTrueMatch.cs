@@ -12,13 +12,16 @@ namespace ElvoTra.TrueMatch
     {
         private const string pdfFilter = "PDF Files|*.pdf";
 
+        // Apart, so a report to a given file needs no WPF type (Mono has none).
+        private static string askFileNameOrNull() => SaveFileDialog.ShowAndGetFileNameOrNull("Save PDF Report", pdfFilter);
+
         /// <summary>
         /// One block per marked result (or the selected one), each with its spectra, properties
         /// and, if configured, the hit list of its search spectrum.
         /// </summary>
         public static void CreateDatabaseReport(DatabaseManager aDatabaseManager, SearchSpectra aSearchSpectra, ReportSettings aReportSettings, string aFileNameOrNull)
         {
-            var fileName = aFileNameOrNull ?? SaveFileDialog.ShowAndGetFileNameOrNull("Save PDF Report", pdfFilter);
+            var fileName = aFileNameOrNull ?? askFileNameOrNull();
             if (fileName == null)
                 return;
 
@@ -45,7 +48,7 @@ namespace ElvoTra.TrueMatch
 
         public static void ExportSingleComparison(DatabaseManager aDatabaseManager, EquidistantRamanSpectrum aSearchSpectrum, EquidistantRamanSpectrum aDatabaseSpectrum, SearchResultVM aResult, HQIKind aHQIKind, ReportSettings aReportSettings)
         {
-            var fileName = SaveFileDialog.ShowAndGetFileNameOrNull("Save PDF Report", pdfFilter);
+            var fileName = askFileNameOrNull();
             if (fileName == null)
                 return;
 
@@ -63,7 +66,7 @@ namespace ElvoTra.TrueMatch
         {
             if (aDatabaseSpectrum == null)
                 return;
-            var fileName = SaveFileDialog.ShowAndGetFileNameOrNull("Save PDF Report", pdfFilter);
+            var fileName = askFileNameOrNull();
             if (fileName == null)
                 return;
 

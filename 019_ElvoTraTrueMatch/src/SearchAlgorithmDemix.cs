@@ -39,10 +39,7 @@ namespace ElvoTra.TrueMatch
             // is fitted against all of them.
             if (aSearchSpectra.Count > 100)
             {
-                ElvoTraDialogResult res = null;
-                // The dialog must run on the UI thread because this method runs from a search
-                // worker.
-                Application.Current.Dispatcher.Invoke(() => { res = DialogHelper.ShowOKCancel("Too many spectra for demix search.\n\nReally start calculation ?", "ElvoTra Question", ElvoTraDialogIcon.Question); });
+                ElvoTraDialogResult res = askOnUIThread();
 
                 // A missing dialog result counts as cancel, so the search proceeds only on an
                 // explicit OK.
@@ -51,6 +48,17 @@ namespace ElvoTra.TrueMatch
                     throw new OperationCanceledException();
                 }
             }
+        }
+
+        /// <summary>
+        /// The dialog must run on the UI thread because the search runs on a worker. Apart, so the
+        /// search itself needs no WPF type (Mono has none).
+        /// </summary>
+        private static ElvoTraDialogResult askOnUIThread()
+        {
+            ElvoTraDialogResult res = null;
+            Application.Current.Dispatcher.Invoke(() => { res = DialogHelper.ShowOKCancel("Too many spectra for demix search.\n\nReally start calculation ?", "ElvoTra Question", ElvoTraDialogIcon.Question); });
+            return res;
         }
 
         /// <summary>

@@ -11,6 +11,9 @@ namespace ElvoTra.TrueMatch
 {
     public class SearchAlgorithmMultiComponents : ISearchAlgorithm
     {
+        // Apart, so the search itself needs no WPF type (Mono has none).
+        private static void invokeOnUIThread(Action aAction) => System.Windows.Application.Current.Dispatcher.Invoke(aAction);
+
         public SearchAlgorithmResult CalculateSearch(SearchAlgorithmParams aParams)
         {
             return CalculateResults(aParams);
@@ -114,7 +117,7 @@ namespace ElvoTra.TrueMatch
             // then ends the same way a user cancel does.
             if (aDatabaseSpectraCollection.Any(x => x.Count == 0))
             {
-                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                invokeOnUIThread(new Action(() =>
                 {
                     DialogHelper.ShowInformation("One of the database search-sets does not contain any spectra.", "ElvoTra Information");
                 }));
@@ -139,7 +142,7 @@ namespace ElvoTra.TrueMatch
             if (aNumCombinations > 100000)
             {
                 ElvoTraDialogResult res = null;
-                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                invokeOnUIThread(new Action(() =>
                 {
                     res = DialogHelper.ShowOKCancel("Too many combinations (" + aNumCombinations + "). Use smaller Search Sets.\n\nReally start calculation ?", "ElvoTra Question",
                         ElvoTraDialogIcon.Question);

@@ -36,6 +36,12 @@ namespace ElvoTra.Base.Persistence.VersionUpdater
 				return false;
 			}
 
+			return askAndCopy(list, aIsUpgradedFileName, aHeadingString, aFooterString);
+		}
+
+		// Apart, so the check above runs where the view can't be loaded (Mono has no WPF).
+		private static bool askAndCopy(IEnumerable<SourceAndTargetVM> list, string aIsUpgradedFileName, string aHeadingString, string aFooterString)
+		{
 			var vm = new VersionUpdaterVM(list);
 			var view = new VersionUpdaterView() { DataContext = vm };
 			if (aHeadingString != null)
