@@ -10,6 +10,7 @@ namespace ElvoTra.Base.Tests
         public void GraphViewer_ShowsSpectraSwitchesYAxesAndEditsTheMask() => WpfFactAttribute.RunOnSta(() =>
         {
             var vm = new GraphViewerVM { ExportLicensed = false, MaskVM = new MaskAndDefaultVM(new RangeMask()) };
+            vm.MaskVM.Mask.OnMaskChanged += () => vm.UpdateMask(); // as the mask editor joins them
             var view = new GraphViewerView { DataContext = vm };
             vm.DataSeriesList.Add(new DisplaySpectrum { Spectrum = new SpectrumWithCaption("A", new float[] { 1, 5, 2 }, new double[] { 100, 200, 300 }) });
             vm.DataSeriesList.Add(new DisplaySpectrum { Spectrum = new SpectrumWithCaption("B", new float[] { 3, 1, 4 }, new double[] { 100, 200, 300 }) });
