@@ -64,7 +64,7 @@ namespace ElvoTra.Base.Persistence.SpectrumImporter
             return ImportShowExceptions(fileNameArray, aImportKind);
         }
 
-        public static ImportedSpectrum[] ImportShowExceptions(IEnumerable<string> aFileNames, SpectrumImportKind aImportKind)
+        public static ImportedSpectrum[] ImportShowExceptions(IEnumerable<string> aFileNames, SpectrumImportKind aImportKind = SpectrumImportKind.ElvoTraASCII)
         {
             try
             {
