@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -68,6 +70,48 @@ namespace ElvoTra.SpectroscopyClient.Tests
             var loaded = CalibrationDataLoaderSaver.LoadCalibrationIfFileExists(entry.FileNameHash);
             AssertTruth(((FixedGratingCalibrationResultConfig)loaded.CalibrationResult).PolynomValues);
             Assert.Equal(config.Spectra.Select(x => x.PeakPixelPosition), loaded.Spectra.Select(x => x.PeakPixelPosition));
+        }
+
+        [Fact]
+        public void The_export_zips_the_newest_calibration_of_each_grating()
+        {
+            var spectrograph = "Spec " + Guid.NewGuid();
+            CalibrationDataConfig Save(int aGrating, CalibrationType aType, int aDay, string aErrorOrNull)
+            {
+                var config = new CalibrationDataConfig(new CalibrationIdentifierConfig(spectrograph, "CCD1", aGrating, 600), "Camera", "Fixed785", "Fixed", "G600", null) { Type = aType, CalibrationCalculationError = aErrorOrNull };
+                config.DateTimeConfig.DateTime = new DateTime(2026, 1, aDay);
+                CalibrationDataLoaderSaver.AddCalibrationAndSave(config);
+                return config;
+            }
+            Save(1, CalibrationType.Calibration, 1, null);
+            Save(1, CalibrationType.Calibration, 2, null);
+            Save(1, CalibrationType.Verification, 3, "Peak not found");
+            Save(2, CalibrationType.Calibration, 1, null);
+            var hashes = CalibrationDataLoaderSaver.LoadAllEntries().Entries.Where(x => x.Identifier.SpectrographIdentifier == spectrograph).OrderBy(x => x.Identifier.GratingNumberBased1).ThenBy(x => x.DateTimeConfig.DateTime).Select(x => x.FileNameHash).ToList();
+
+            var zipFile = Path.Combine(Path.GetTempPath(), CalibrationDataExporter.CreateZIPFileNameWithDate());
+            CalibrationDataExporter.CreateZIPFromAllNewestGratings(zipFile, new TestProgress());
+
+            using (var zip = ZipFile.OpenRead(zipFile))
+            {
+                var names = zip.Entries.Select(x => x.Name).ToList();
+                Assert.Contains(Path.GetFileName(CalibrationDataLoaderSaver.ConfigIndexFileName), names);
+                Assert.Equal(new[] { false, true, true, true }, hashes.Select(x => names.Contains(x)));
+            }
+            File.Delete(zipFile);
+        }
+
+        class TestProgress : ICombinedProgress
+        {
+            public string Caption => "";
+            public IProgress<string> MainText { get; } = new Progress<string>();
+            public IProgress<string> DetailText { get; } = new Progress<string>();
+            public IProgress<IProgressReportPercentage> Percentage { get; } = new Progress<IProgressReportPercentage>();
+            public IProgress<string> CreateCustomProgress() => new Progress<string>();
+            public void Clear() { }
+            public bool IsCancelable => false;
+            public CancellationTokenSource GetOrCreateCTS() => new CancellationTokenSource();
+            public void Dispose() { }
         }
 
         static void AssertTruth(IList<double> aPolynomial)
