@@ -21,7 +21,7 @@ namespace ElvoTra.SpectroscopyClient.CalibrationAndAdjustment
 	        var aCal = new CalibrationAndAdjustment(aAccessor, aLaserWavelength);
 	        var view = new CalibrationAndAdjustmentView();
 	        view.DataContext = (object) aCal.VM;
-	        var openInfo = new WindowOpenInfo(WindowOpenPosition.ScreenCenter, (object) System.Windows.Application.Current.MainWindow);
+	        var openInfo = new WindowOpenInfo(WindowOpenPosition.CenterScreen, (object) System.Windows.Application.Current.MainWindow);
 	        // Closing the window stops grating measurements first, then hands the close decision
 	        // to the calibration part, which may ask the user.
 	        openInfo.OnTryCloseByWindow = (Func<bool>) (() => aCal.TryStopAllMeasurementsAskUser());
@@ -51,6 +51,7 @@ namespace ElvoTra.SpectroscopyClient.CalibrationAndAdjustment
             List<GratingAndGroupVM> list = Enumerable.ToList<GratingAndGroupVM>(Enumerable.SelectMany<TurretVM, GratingAndGroupVM>((IEnumerable<TurretVM>) this.spectrographCalibration.VM.Turrets, (Func<TurretVM, IEnumerable<GratingAndGroupVM>>) (x => x.Gratings)));
             this.gratingAdjustment = new GratingAdjustment.GratingAdjustment(aAccessor, list);
             this.VM.GratingAdjustmentVM = this.gratingAdjustment.VM;
+            this.VM.ShowUHTSEEPROMSetupCommand = new ActionCommand(() => showUHTSEEPROMSetup(aAccessor), () => aAccessor.Spectrograph.UHTSSetup != null);
             // These two handlers keep the parts in sync in both directions: a new calibration
             // group refreshes the emission lines, and changed calibrations reload the info on the
             // grating VMs.
@@ -66,6 +67,12 @@ namespace ElvoTra.SpectroscopyClient.CalibrationAndAdjustment
                 this.gratingAdjustment.StopAllMeasurements();
                 return true;
             });
+        }
+
+        private static void showUHTSEEPROMSetup(SpectroscopyAccessor aAccessor)
+        {
+            var setup = new UHTSEepromSetup.Setup(aAccessor.Spectrograph.UHTSSetup, aAccessor.Spectrograph.CalibrationProxy);
+            DialogHelper.ShowDialog(new UHTSEepromSetup.SetupView { DataContext = setup.VM }, "UHTS EEPROM Setup", 1000, 800, new WindowOpenInfo(WindowOpenPosition.CenterOwner));
         }
 
         /// <summary>
