@@ -11,6 +11,19 @@ namespace ElvoTra.Base
         {
         }
 
-        public T[] PossibleValues => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+        private T[] possibleValuesOrNull;
+
+        /// <summary>
+        /// All members of T unless SetPossibleValues narrowed them.
+        /// </summary>
+        public T[] PossibleValues => possibleValuesOrNull ?? Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+
+        public System.Collections.Generic.IEnumerable<T> PossibleValueObjects => PossibleValues;
+
+        public void SetPossibleValues(System.Collections.Generic.IEnumerable<T> aValues)
+        {
+            possibleValuesOrNull = aValues.ToArray();
+            PropChanged(nameof(PossibleValues));
+        }
     }
 }

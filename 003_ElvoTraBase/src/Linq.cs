@@ -102,6 +102,14 @@ namespace ElvoTra.Base
     public static class ListExtensions
     {
         /// <summary>
+        /// Index of the item closest to aValue; the first of equally close items wins.
+        /// </summary>
+        public static int IndexOfNearest(this IList<int> aList, double aValue)
+        {
+            return Enumerable.Range(0, aList.Count).OrderBy(i => Math.Abs(aList[i] - aValue)).First();
+        }
+
+        /// <summary>
         /// Only membership changes: entries kept in the target keep their relative order, and new
         /// source entries are appended at the end. The target is removed from and added to by the
         /// comparison, not by Equals.

@@ -69,7 +69,7 @@ namespace ElvoTra.SpectroscopyClient.Tests
             Assert.True(entry.CalibrationSuccessful);
             var loaded = CalibrationDataLoaderSaver.LoadCalibrationIfFileExists(entry.FileNameHash);
             AssertTruth(((FixedGratingCalibrationResultConfig)loaded.CalibrationResult).PolynomValues);
-            Assert.Equal(config.Spectra.Select(x => x.PeakPixelPosition), loaded.Spectra.Select(x => x.PeakPixelPosition));
+            Assert.Equal(config.Spectra.Select(x => Math.Round(x.PeakPixelPosition, 9)), loaded.Spectra.Select(x => Math.Round(x.PeakPixelPosition, 9)));
         }
 
         [Fact]

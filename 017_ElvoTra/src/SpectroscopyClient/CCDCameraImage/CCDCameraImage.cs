@@ -332,9 +332,9 @@ namespace ElvoTra.SpectroscopyClient.CCDCameraImage
 
             public static FloatArrayImage FromFloatMat(MatFloat aMatFloat)
             {
-                var aMatOfFloat = new MatOfFloat(aMatFloat.Mat);
+                var aMatOfFloat = new Mat<float>(aMatFloat.Mat);
                 var aNewArray = new float[aMatOfFloat.Width * aMatOfFloat.Height];
-                aMatOfFloat.CopyTo(aNewArray);
+                aMatOfFloat.GetArray(out aNewArray);
                 return new FloatArrayImage(aNewArray, aMatOfFloat.Width, aMatOfFloat.Height);
             }
 

@@ -199,7 +199,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 			var integrationTimeOptimizer = new OptimizeIntegrationTimeForOptimalPeakHeight(TimeSpan.FromSeconds(15), (float)calibrationParameters.AutoIntensityOptimalCCDCts, (float)calibrationParameters.AutoIntensityMaxCCDCts);
 			ISpectrumAccumulationStrategy accumulation = new RemoveCosmicsFromSpectraThenAccumulate();
 			// Each spectrum accumulates 3 scans after cosmic ray removal.
-			ISpectrumProvider spectrumProvider = new SpectrumProviderWithIntegrationTimeOptimizer(getSpectrumWithTimeHandler.GetSpectrumWithTime, numScans: 3, accumulation, integrationTimeOptimizer: integrationTimeOptimizer);
+			var spectrumProvider = new SpectrumProviderWithIntegrationTimeOptimizer(getSpectrumWithTimeHandler.GetSpectrumWithTime, 3, accumulation, null, integrationTimeOptimizer);
 			var peakPositions = await CalibrationSpectraCollector.MoveCalibrationLinesToCenter(spectrographProxy, currentGrating.GratingNumber, emissionLineCenterPositions, spectrumProvider, (int)calibrationParameters.AutoIntensityMaxCCDCts, ct, aProgressHandler);
 
 			// Uses the current Offset and GAdjust, which equal the stored values because measuring

@@ -119,7 +119,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 			GraphViewerVM.YAxisTitle = "Error [Pixel]";
 			GraphViewerVM.DataSeriesList.Add(RamanDataErrors);
 			GraphViewerVM.DataSeriesList.Add(RamanDataRegression);
-			GraphViewerVM.InitialYAxisMode = YAxisMode.WKKAxisStyle;
+			GraphViewerVM.InitialYAxisMode = YAxisMode.SameY;
 		}
 	}
 }

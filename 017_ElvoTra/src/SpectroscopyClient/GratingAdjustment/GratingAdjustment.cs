@@ -89,7 +89,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
                 VM.CCDCameraImageVM = ccdImage.VM;
             }
 
-            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.ContinuousSpectrum);
+            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.ContinuousSpectrum, null);
             // Each new spectrum feeds the peak analysis.
             this.ccdSpectrum.OnNewSpectrum += this.updateAnalysis;
 
@@ -505,7 +505,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
                 if (IsNewGammaTooFarFromCurrentGratingGamma(currentGamma, currentGratingGamma))
                 {
-                    DialogHelper.ShowWarning("The calculated Gamma angle " + currentGamma.ToString(Angle.DisplayStyle.MinutesAndDegrees) + " is too far away from the default Grating Gamma " + currentGratingGamma.ToString(Angle.DisplayStyle.MinutesAndDegrees), "Not changing Grating Gamma");
+                    DialogHelper.ShowWarning("The calculated Gamma angle " + currentGamma.ToString(Angle.DisplayStyle.Degree) + " is too far away from the default Grating Gamma " + currentGratingGamma.ToString(Angle.DisplayStyle.Degree), "Not changing Grating Gamma");
                     return;
                 }
 
@@ -988,7 +988,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
             double markerPosition = pixelpos;
             double markerSize = maskSize_nm;
-            if (ccdSpectrum.XUnit is not CCDSpectrum.CCDXAxisUnit.Pixel)
+            if (ccdSpectrum.XUnit is not SpectrumDisplayXUnit.Pixel)
             {
                 // On a wavelength axis, the marker is centred on the order-scaled working
                 // wavelength. A fixed grating instead uses the wavelength at its line's pixel.

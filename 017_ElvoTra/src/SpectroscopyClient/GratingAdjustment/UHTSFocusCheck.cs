@@ -207,7 +207,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
             // Each measurement tunes integration time towards the optimal count level below the
             // maximum, within 15 s, subtracting the background when one was returned.
             var SpectrumProvider = new SpectrumProviderWithIntegrationTimeOptimizer(
-                getSpectrum.GetSpectrumWithTime, numAccumulationsWhenOptimizingIntegrationTime: 3, accumulationMethod, backgroundSpectrum, optimizeIntegrationAlgorithm);
+                getSpectrum.GetSpectrumWithTime, 3, accumulationMethod, backgroundSpectrum, optimizeIntegrationAlgorithm);
 
             UHTSFocusCheckResultVM aResult = new UHTSFocusCheckResultVM();
 

@@ -15,7 +15,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
             GraphViewerVM.XAxisTitle = "Wavelength [nm]";
             GraphViewerVM.YAxisTitle = "Peak Width [Pixel]";
             // The Y axis starts at zero so widths are compared on an absolute scale.
-            GraphViewerVM.InitialYAxisMode = YAxisMode.ZeroFixed;
+            GraphViewerVM.InitialYAxisMode = YAxisMode.SameY;
         }
     }
 }

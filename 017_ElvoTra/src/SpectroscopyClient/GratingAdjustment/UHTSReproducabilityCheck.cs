@@ -110,7 +110,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 			{
 				foreach (var lineInfo in positionsBackAndForth)
 				{
-					var currentPos = await spectrograph.MoveGratingToPosition(GratingNr.Last, lineInfo.CenterWavelength);
+					var currentPos = await spectrograph.MoveGratingToPosition(GratingNr.CurrentGrating, lineInfo.CenterWavelength);
 					// The delay gives the grating time to settle before spectra are taken from the
 					// running acquisition. A cancellation here throws before the current position
 					// is recorded.

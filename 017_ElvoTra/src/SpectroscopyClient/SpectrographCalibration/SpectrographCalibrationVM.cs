@@ -52,7 +52,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
         /// <summary>
         /// Accepts values from 1 to 2000 nm; being nullable, it can also hold no value.
         /// </summary>
-        public NullableDoubleParameter LaserWavelength { get; } = new NullableDoubleParameter("Laser Wavelength [nm]", 1d, 2000d);
+        public NullableDoubleParameter LaserWavelength { get; } = new NullableDoubleParameter("Laser Wavelength [nm]", 1d, 2000d, null);
 
         public bool IsCalibrating
         {
@@ -204,8 +204,8 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
         public DummySpectrographCalibrationVM()
         {
             this.IsCalibrationGroupEnabled = true;
-            var aGrat = new Grating(GratingType.Reflection, GratingNr.Two, 300, "BLZ 500 nm", TurretNr.Two);
-            var bGrat = new Grating(GratingType.Reflection, GratingNr.Three, 600, "BLZ 500 nm", TurretNr.Two);
+            var aGrat = new Grating(GratingType.Grating, GratingNr.Two, 300, "BLZ 500 nm", TurretNr.Two);
+            var bGrat = new Grating(GratingType.Grating, GratingNr.Three, 600, "BLZ 500 nm", TurretNr.Two);
             var Group1 = new Calibration.CalibrationGroup("VIS", "SpecType", new GratingGroovesPerMM(300), new List<Calibration.EmissionLineInfoBase> { });
             var Group2 = new Calibration.CalibrationGroup("NIR", "SpecType", new GratingGroovesPerMM(600), new List<Calibration.EmissionLineInfoBase> { });
 

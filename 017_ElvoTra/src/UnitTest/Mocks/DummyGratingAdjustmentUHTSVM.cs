@@ -35,7 +35,7 @@ namespace UnitTest.Mocks
                 new CalibrationGroup("VIS", "UHTS600_VIS", new GratingGroovesPerMM(300), emissionLineInfos)
             };
 
-            Grating grating = new Grating(GratingType.Ruled, GratingNr.Grating1, 300, "BLZ 500 nm", TurretNr.Turret1);
+            Grating grating = new Grating(GratingType.Grating, GratingNr.One, 300, "BLZ 500 nm", TurretNr.One);
             var gratingAndGroups = new List<GratingAndGroupVM> { new GratingAndGroupVM(grating, groups, null, new CalibrationIdentifierConfig()) };
             // The selector gives each entry its GratingName as the display text; ValueIndex 0 then
             // selects the only entry.

@@ -12,7 +12,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
     {
         public GraphViewerVM GraphViewerVM { get; } = new GraphViewerVM()
         {
-            InitialYAxisMode = YAxisMode.LastArbitraryOrScientific
+            InitialYAxisMode = YAxisMode.SameY
         };
 
         private string selectedAnalysisMode;

@@ -15,7 +15,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
         public GratingReportView()
         {
             InitializeComponent();
-            NameScope.SetNameScope(ExportContextMenu, NameScope.GetNameScope(this));
+            NameScope.SetNameScope((ContextMenu)Resources["ExportContextMenu"], NameScope.GetNameScope(this));
         }
     }
 }
