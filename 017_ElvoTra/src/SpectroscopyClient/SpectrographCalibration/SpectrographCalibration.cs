@@ -16,6 +16,11 @@ using ElvoTra.SpectroscopyClient.GratingAdjustment;
 namespace ElvoTra.SpectroscopyClient.SpectrographCalibration
 {
 	/// <summary>
+	/// Turns a peak evaluation result into the service's detected peak info.
+	/// </summary>
+	public delegate ElvoTra.SpectrographService.Contracts.Calibration.DetectedPeakInfo EvaluationResultToDetectedPeakInfoConverter(ElvoTra.SpectrumEvaluation.SpectrumPeakEvaluationResult aResult);
+
+	/// <summary>
 	/// Controller of the calibration tab: lists the installed gratings per turret with their
 	/// calibration groups, measures the emission lines of the selected group
 	/// (CalibrationSpectraCollector), calculates the calibration from the found peaks, saves every
