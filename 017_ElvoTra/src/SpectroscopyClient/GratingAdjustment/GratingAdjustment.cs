@@ -89,7 +89,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
                 VM.CCDCameraImageVM = ccdImage.VM;
             }
 
-            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.AlignmentSpectrum);
+            this.ccdSpectrum = new CCDSpectrum(aAccessor.CCDClient, CCDTask.ContinuousSpectrum, null);
             // Each new spectrum feeds the peak analysis.
             this.ccdSpectrum.OnNewSpectrum += this.updateAnalysis;
 
@@ -216,7 +216,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
             // Spectrographs with a harmonic-drive encoder get the encoder tools and leave early,
             // so they never get the TIM offset commands. Others get hardware homing instead.
-            if (description.Capabilities.Contains(SpectrographCapabilities.HarmonicDriveEncoder))
+            if (description.Capabilities.Contains(SpectrographCapabilities.HasHarmonicDrive))
             {
                 VM.UHTSVM.ShowRotationEncoder = true;
                 VM.UHTSVM.AnalyzeEncoderDiscCommand = new ActionCommand(() => this.uhtsAnalyzeHarmonicDriveEncoderDiscShowProgress(aUHTSSetup));
@@ -505,7 +505,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
                 if (IsNewGammaTooFarFromCurrentGratingGamma(currentGamma, currentGratingGamma))
                 {
-                    DialogHelper.ShowWarning("The calculated Gamma angle " + currentGamma.ToString(Angle.DisplayStyle.MinutesAndDegrees) + " is too far away from the default Grating Gamma " + currentGratingGamma.ToString(Angle.DisplayStyle.MinutesAndDegrees), "Not changing Grating Gamma");
+                    DialogHelper.ShowWarning("The calculated Gamma angle " + currentGamma.ToString(Angle.DisplayStyle.Degree) + " is too far away from the default Grating Gamma " + currentGratingGamma.ToString(Angle.DisplayStyle.Degree), "Not changing Grating Gamma");
                     return;
                 }
 
@@ -988,7 +988,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
             double markerPosition = pixelpos;
             double markerSize = maskSize_nm;
-            if (ccdSpectrum.XUnit is not CCDSpectrum.CCDXAxisUnit.Pixel)
+            if (ccdSpectrum.XUnit is not SpectrumDisplayXUnit.Pixel)
             {
                 // On a wavelength axis, the marker is centred on the order-scaled working
                 // wavelength. A fixed grating instead uses the wavelength at its line's pixel.
