@@ -41,6 +41,15 @@ namespace ElvoTra.Base
         /// Throws, like SingleOrDefault, when more than one element is present; an empty sequence
         /// gives null.
         /// </summary>
+        /// <summary>
+        /// Keeps the first element of each key, in order.
+        /// </summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> aEnumerable, Func<T, TKey> aKeySelector)
+        {
+            var seen = new HashSet<TKey>();
+            return aEnumerable.Where(x => seen.Add(aKeySelector(x)));
+        }
+
         public static T SingleOrNull<T>(this IEnumerable<T> aEnumerable) where T : class
         {
             return aEnumerable.SingleOrDefault();
@@ -101,6 +110,14 @@ namespace ElvoTra.Base
 
     public static class ListExtensions
     {
+        /// <summary>
+        /// Index of the item closest to aValue; the first of equally close items wins.
+        /// </summary>
+        public static int IndexOfNearest(this IList<int> aList, double aValue)
+        {
+            return Enumerable.Range(0, aList.Count).OrderBy(i => Math.Abs(aList[i] - aValue)).First();
+        }
+
         /// <summary>
         /// Only membership changes: entries kept in the target keep their relative order, and new
         /// source entries are appended at the end. The target is removed from and added to by the
