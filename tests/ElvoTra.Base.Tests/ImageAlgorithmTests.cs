@@ -5,7 +5,6 @@ using System.Threading;
 using ElvoTra.Base;
 using ElvoTra.Base.ImageAlgorithm;
 using ElvoTra.Base.ImageAlgorithm.CCDImageProcessing;
-using ElvoTra.Base.Persistence;
 using ElvoTra.Base.ImageAlgorithm.ImageStitching;
 using ElvoTra.Base.ImageAlgorithm.PreviewStitching;
 using ElvoTra.Base.ImageAlgorithm.Watershed;
@@ -19,16 +18,6 @@ namespace ElvoTra.Base.Tests
 {
     public class ImageAlgorithmTests
     {
-        static ImageAlgorithmTests()
-        {
-            // Under Mono the persistence framework's scan of all assemblies stops at the WPF types
-            // (and then at its WPF error box); the partly filled factory stays, and the stitching
-            // file's classes are registered as the scan would have done.
-            try { _ = TypeFactory.Instance; } catch (Exception) { }
-            foreach (var dto in new[] { "StitchingImageParameterDTO", "ImageSizePixelDTO", "TransformationDTO", "RealPositionDTO" })
-                typeof(TypeFactory).GetMethod(nameof(TypeFactory.RegisterType)).MakeGenericMethod(typeof(MatFloat).Assembly.GetType("ElvoTra.Base.ImageAlgorithm." + dto)).Invoke(TypeFactory.Instance, null);
-        }
-
         /// <summary>Two bright cones whose discs touch; the saddle between them is above the kept level.</summary>
         private static Mat twoTouchingDiscs()
         {
