@@ -30,10 +30,15 @@ namespace ElvoTra.ExportManagerApp
                 // The settings are saved and the log closed when the window closes.
                 window.Closed += (s, _) =>
                 {
+                    UserSettingsConfig.SaveInstance();
                     loggerAndErrorHandler.Dispose();
                     Shutdown();
                 };
                 window.Show();
+                if (DeveloperFlags.ExportManager.OpenGraphExport)
+                {
+                    GraphExporter.ShowDialog(main.VM.Objects.Select(x => x.Object).OfType<TDGraph>().ToArray());
+                }
             }
             catch (Exception ex)
             {

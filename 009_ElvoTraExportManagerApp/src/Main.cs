@@ -16,6 +16,10 @@ namespace ElvoTra.ExportManagerApp
             VM.FileName = aWIPFileName;
             VM.Objects = LoadObjectVMs(aWIPFileName);
             VM.HDF5ExportVM = new HDF5Export(this).VM;
+            VM.GraphExportCommand = new ActionCommand(() => GraphExporter.ShowDialog(getSelected<TDGraph>()), () => GraphExporter.CanExport(getSelected<ObjectBase>()));
+            VM.WaterfallExportCommand = new ActionCommand(() => GraphExporterWaterfall.ShowDialog(getSelected<TDGraph>()), () => GraphExporterWaterfall.CanExport(getSelected<ObjectBase>()));
+            VM.CZIExportCommand = new ActionCommand(() => ZeissCZIExporter.ExportZeissCZI(getSelected<TDBitmap>()), () => ZeissCZIExporter.CanExport(getSelected<ObjectBase>()));
+            VM.CZISingleFileExportCommand = new ActionCommand(() => ZeissCZIExporter.ExportZeissCZISingleFile(getSelected<TDBitmap>()), () => ZeissCZIExporter.CanExport(getSelected<ObjectBase>()));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ElvoTra.Base;
+using ElvoTra.Base.ImageAlgorithm;
 using ElvoTra.Base.Persistence.WipFileReader;
 using ElvoTra.Base.Persistence.WipFileWriter;
 using ElvoTra.HDF5ImportExport;
@@ -101,6 +102,57 @@ namespace ElvoTra.ExportManagerApp.Tests
                     assertSame(SpaceTransConverter.CreateHDF5SpaceTrans((TDImage)objects[2]), analysis.ComponentAnalysis.CubeTrans);
                 }
                 Assert.Null(file.FindSingleSpectra());
+            }
+        }
+
+        [Fact]
+        public void GraphAndWaterfallExportsDecideOnTheSelection()
+        {
+            var o = Main.LoadObjectVMs(wip).Select(x => x.Object).ToArray();
+            ObjectBase topo = o[0], video = o[1], spectrumA = o[4], spectrumB = o[5], line = o[6];
+
+            Assert.True(GraphExporter.CanExport(new[] { spectrumA }));
+            Assert.True(GraphExporter.CanExport(new[] { spectrumA, spectrumB }));
+            Assert.False(GraphExporter.CanExport(new[] { line }));
+            Assert.False(GraphExporter.CanExport(new[] { spectrumA, topo }));
+            Assert.False(GraphExporter.CanExport(new ObjectBase[0]));
+
+            Assert.False(GraphExporterWaterfall.CanExport(new[] { spectrumA }));
+            Assert.True(GraphExporterWaterfall.CanExport(new[] { spectrumA, spectrumB }));
+            Assert.True(GraphExporterWaterfall.CanExport(new[] { line }));
+            Assert.False(GraphExporterWaterfall.CanExport(new[] { line, spectrumA }));
+            Assert.False(GraphExporterWaterfall.CanExport(new[] { spectrumA, spectrumB, video }));
+            Assert.False(GraphExporterWaterfall.CanExport(new ObjectBase[0]));
+
+            // The exported X axis: the polynomial's nm at each bin, as Raman shift from 532 nm.
+            Assert.Equal(new[] { 1e7 / 532 - 1e7 / 500, 1e7 / 532 - 1e7 / 501.5 }, GraphExporter.GetXData1CM((TDGraph)spectrumA).Where((x, i) => i % 3 == 0));
+        }
+
+        [ElvoTra.Base.Tests.WpfFact]
+        public void CZIExportWritesAFilePerBitmapThatLoadsBack()
+        {
+            var video = Main.LoadObjectVMs(wip).Select(x => x.Object).OfType<TDBitmap>().Single();
+            var folder = Path.GetTempPath() + Guid.NewGuid() + "\\";
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // The steps of ZeissCZIExporter.ExportZeissCZI behind its folder dialog and progress window.
+                var exporter = typeof(ZeissCZIExporter);
+                Func<string, object[], object> call = (name, args) => exporter.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+                var withTrans = (Array)call("createWithTransformationsShowWarning", new object[] { new[] { video } });
+                var imageTrans = (ImageTransAndPortableCS)withTrans.GetValue(0).GetType().GetProperty("ImageTrans").GetValue(withTrans.GetValue(0));
+                var file = (string)call("createValidFileName", new object[] { folder, video.Caption, FileFilters.CZI_SuffixWithPointOnly });
+                call("writeBitmapToCZI", new object[] { file, new[] { video }, imageTrans });
+
+                Assert.Equal(folder + "Video.czi", file);
+                var loaded = ZeissCZILoaderSaver.Load(file, false);
+                Assert.Equal("Video", Assert.Single(loaded.Mats).Caption);
+                Assert.Equal(imageTrans.Center, loaded.Trans.Center);
+                Assert.Equal(new PixelSizeMicrons(2, 2), loaded.Trans.PixelSize);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 
