@@ -9,6 +9,8 @@ using System.Threading;
 using ElvoTra.Base;
 using ElvoTra.Base.Licensing;
 using ElvoTra.Base.Persistence;
+using ElvoTra.SpectrographService.Contracts;
+using ElvoTra.SpectroscopyClient.SpectrographCalibration;
 using Xunit;
 
 namespace MiviDex.Tests
@@ -104,6 +106,37 @@ namespace MiviDex.Tests
                 call("addLicenseRequestToZIPFile", new List<string>(), zip);
             using (var zip = ZipFile.OpenRead(dir + "none.zip"))
                 Assert.Empty(zip.Entries);
+        }
+
+        [Fact]
+        public void TheNewestCalibrationOfEachGratingGoesIn()
+        {
+            var spectrograph = "Spec " + Guid.NewGuid();
+            Func<int, int, string> save = (aGrating, aDay) =>
+            {
+                var config = new CalibrationDataConfig(new CalibrationIdentifierConfig(spectrograph, "CCD1", aGrating, 600), "Camera", "Fixed785", "Fixed", "G600", null) { Type = CalibrationType.Calibration };
+                config.DateTimeConfig.DateTime = new DateTime(2026, 1, aDay);
+                CalibrationDataLoaderSaver.AddCalibrationAndSave(config);
+                return CalibrationDataLoaderSaver.LoadAllEntries().Entries.Last().FileNameHash;
+            };
+            var older = save(1, 1);
+            var newest = new[] { save(1, 2), save(2, 1) };
+            var option = (UserOptionBoolVM)app.GetType("MiviDex.SupportZIPFile").GetField("gratingReportsUserOption", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            option.IsSelected = true;
+            var errors = new List<string>();
+            using (var zip = ZipFile.Open(dir + "support.zip", ZipArchiveMode.Create))
+                call("addGratingReportsToZIPFile", new TestProgress(), errors, zip);
+            option.IsSelected = false;
+
+            Assert.Empty(errors);
+            using (var zip = ZipFile.OpenRead(dir + "support.zip"))
+            using (var reports = new ZipArchive(Assert.Single(zip.Entries).Open()))
+            {
+                var names = reports.Entries.Select(x => x.Name).ToList();
+                Assert.Contains(older, CalibrationDataLoaderSaver.LoadAllEntries().Entries.Select(x => x.FileNameHash));
+                Assert.DoesNotContain(older, names);
+                Assert.All(newest, x => Assert.Contains(x, names));
+            }
         }
 
         [Fact]
