@@ -128,6 +128,19 @@ namespace ElvoTra.ExportManagerApp.Tests
             Assert.Equal(new[] { 1e7 / 532 - 1e7 / 500, 1e7 / 532 - 1e7 / 501.5 }, GraphExporter.GetXData1CM((TDGraph)spectrumA).Where((x, i) => i % 3 == 0));
         }
 
+        [Fact]
+        public void CZIExportTakesPixelSizeRotationAndCentreFromTheSpaceTransformation()
+        {
+            var video = Main.LoadObjectVMs(wip).Select(x => x.Object).OfType<TDBitmap>().Single();
+
+            var trans = SpaceTransConverter.ToImageTrans(video.SpaceTrans, video.ImageSize);
+
+            Assert.Equal(new PixelSizeMicrons(2, 2), trans.PixelSize);
+            Assert.Equal(new[] { 0.0, 0, 90 }, new[] { trans.Rotation.AlphaDegrees, trans.Rotation.BetaDegrees, trans.Rotation.GammaDegrees }.Select(x => Math.Round(x, 4)));
+            Assert.Equal(new[] { 100.0, 200, 0.5 }, trans.Center.ToArray().Select(x => Math.Round(x, 9)));
+            Assert.Equal(session, trans.PortableCSParams.SessionID);
+        }
+
         [ElvoTra.Base.Tests.WpfFact]
         public void CZIExportWritesAFilePerBitmapThatLoadsBack()
         {
