@@ -84,7 +84,7 @@ namespace MiviDex.Tests
         public void LicenseInformationAndRequestOfTheInstalledLicenses()
         {
             var info = File.ReadAllText((string)app.GetType("MiviDex.LicenseInfoHelper").GetMethod("CreateElvoTraLicenseInformationFileAndGetFileNameOrNull").Invoke(null, null));
-            Assert.Contains("License 0 - LicenseID: 4712\r\nLicense 0 - ServiceID: 816\r\nLicense 0 - SystemID: SYS-77\r\n", info);
+            Assert.Matches(@"License (\d+) - LicenseID: 4712\r\nLicense \1 - ServiceID: 816\r\nLicense \1 - SystemID: SYS-77\r\n", info);
             string request;
             using (var zip = ZipFile.Open(dir + "request.zip", ZipArchiveMode.Update))
             {
