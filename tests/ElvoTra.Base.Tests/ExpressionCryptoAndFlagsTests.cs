@@ -56,17 +56,29 @@ namespace ElvoTra.Base.Tests
         {
             var file = ElvoTraDirectories.DeveloperFlagsFileName;
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllLines(file, new[] { "ExportManager.WIPFileName=C:\\data\\a.wip", "ExportManager.OpenGraphExport=false" });
+            File.WriteAllLines(file, new[] { "IsDevelop = true", "ExportManager.WIPFileName=C:\\data\\a.wip", "ExportManager.OpenGraphExport=false" });
+            // A process reads the file once, at the first flag it is asked for: a new application
+            // domain reads it afresh, whatever other tests read before.
+            var domain = AppDomain.CreateDomain("DeveloperFlags", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                // Each flag class reads the file once, when it is first used (IsDevelop is read by other tests first).
-                Assert.Equal("C:\\data\\a.wip", DeveloperFlags.ExportManager.WIPFileName);
-                Assert.False(DeveloperFlags.ExportManager.OpenGraphExport);
+                domain.DoCallBack(readFlags);
+                Assert.Equal(true, domain.GetData(nameof(DeveloperFlags.IsDevelop)));
+                Assert.Equal("C:\\data\\a.wip", domain.GetData(nameof(DeveloperFlags.ExportManager.WIPFileName)));
+                Assert.Equal(false, domain.GetData(nameof(DeveloperFlags.ExportManager.OpenGraphExport)));
             }
             finally
             {
+                AppDomain.Unload(domain);
                 File.Delete(file);
             }
+        }
+
+        private static void readFlags()
+        {
+            AppDomain.CurrentDomain.SetData(nameof(DeveloperFlags.IsDevelop), DeveloperFlags.IsDevelop());
+            AppDomain.CurrentDomain.SetData(nameof(DeveloperFlags.ExportManager.WIPFileName), DeveloperFlags.ExportManager.WIPFileName);
+            AppDomain.CurrentDomain.SetData(nameof(DeveloperFlags.ExportManager.OpenGraphExport), DeveloperFlags.ExportManager.OpenGraphExport);
         }
     }
 }
