@@ -22,7 +22,7 @@ namespace MiviDex.Tests
     /// </summary>
     public class SupportZIPTests : IDisposable
     {
-        private static readonly Assembly app = Assembly.Load("MiviDex");
+        private static readonly Assembly app = Assembly.Load("ElvoTra.CreateSupportZipApp");
         private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()) + "/";
         private readonly List<LicenseEntry> installedBefore;
 
