@@ -11,6 +11,10 @@ namespace ElvoTra.Base
         {
         }
 
-        public T[] PossibleValues => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+        public EnumParameter(string aName, T aDefaultValue, System.Collections.Generic.IEnumerable<T> aPossibleValues) : this(aName, aDefaultValue) => possibleValues = aPossibleValues.ToArray();
+
+        private readonly T[] possibleValues;
+
+        public T[] PossibleValues => possibleValues ?? Enum.GetValues(typeof(T)).Cast<T>().ToArray();
     }
 }

@@ -97,6 +97,8 @@ namespace ElvoTra.Base
         }
 
         public static bool ContainsAll<T>(this IEnumerable<T> aEnumerable, IEnumerable<T> aItems) => aItems.All(aEnumerable.Contains);
+
+        public static ParallelQuery<T> AsElvoTraParallel<T>(this IEnumerable<T> aEnumerable, System.Threading.CancellationToken aCancellationToken) => aEnumerable.AsParallel().WithCancellation(aCancellationToken);
     }
 
     public static class ListExtensions

@@ -21,6 +21,7 @@ using ElvoTra.ParticleScout.TrueMatch;
 using ElvoTra.ParticleScout.ElvoTraControl;
 using ElvoTra.ParticleScout.ZeissImportExport;
 using IAppEnableDisable = ElvoTra.Base.IAppEnableDisable;
+using Particle = ElvoTra.ParticleScout.Data.Particle;
 
 
 namespace ElvoTra.ParticleScout

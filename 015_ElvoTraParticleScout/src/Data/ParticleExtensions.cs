@@ -64,7 +64,7 @@ namespace ElvoTra.ParticleScout.Data
         /// Replaces every existing spectrum and material entry with one new entry that has no
         /// material set.
         /// </summary>
-        public static void SetSpectrum(this Particle aParticle, ArbitrarySpacedRamanSpectrum aArbitrarySpacedRamanSpectrum, RealPositionMicrons positionOrNull)
+        public static void SetSpectrum(this Particle aParticle, ArbitrarySpacedRamanSpectrum aArbitrarySpacedRamanSpectrum, RealPositionMicrons positionOrNull = null)
         {
             aParticle.ParticleSpectrumList.Clear();
             aParticle.ParticleSpectrumList.Add(new SpectrumAndMaterial { Spectrum = aArbitrarySpacedRamanSpectrum, MeasurementPosition = positionOrNull });

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
-using ElvoTra.ParticleScout.ImageAnalysis;
 using ElvoTra.TrueMatch.Contracts;
 
 namespace ElvoTra.ParticleScout.Data

@@ -15,9 +15,9 @@ namespace ElvoTra.ParticleScout.Experimental
             using (var sortedDistanceMapIndices = getSortedDistanceMapIndices(distanceMap))
             using (var ignoreMap = new Mat(new Size(distanceMap.Width + 2, distanceMap.Height + 2), MatType.CV_8UC1, new Scalar(0)))
             {
-                var distanceMapIndexer              = new MatOfFloat(distanceMap).GetIndexer();
-                var sortedDistanceMapIndicesIndexer = new MatOfInt(sortedDistanceMapIndices).GetIndexer();
-                var ignoreMapIndexer                = new MatOfByte(ignoreMap).GetIndexer();
+                var distanceMapIndexer              = new Mat<float>(distanceMap).GetIndexer();
+                var sortedDistanceMapIndicesIndexer = new Mat<int>(sortedDistanceMapIndices).GetIndexer();
+                var ignoreMapIndexer                = new Mat<byte>(ignoreMap).GetIndexer();
 
                 var resultPoints                    = new List<Point>();
                 var border                          = getBorder(aRadius, aBorderThickness);
@@ -51,7 +51,7 @@ namespace ElvoTra.ParticleScout.Experimental
             {
                 var outputDistance      = new Mat();
                 // The C (chessboard) metric with a 3x3 mask gives distances as whole pixel steps.
-                Cv2.DistanceTransform(inputDistance, outputDistance, DistanceTypes.C, DistanceMaskSize.Mask3);
+                Cv2.DistanceTransform(inputDistance, outputDistance, DistanceTypes.C, DistanceTransformMasks.Mask3);
                 return outputDistance;
             }
         }

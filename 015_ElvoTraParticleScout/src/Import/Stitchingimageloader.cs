@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using ElvoTra.Base;
 using ElvoTra.Base.ImageAlgorithm.ImageStitching;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.Gui;
 
 namespace ElvoTra.ParticleScout.Import
 {

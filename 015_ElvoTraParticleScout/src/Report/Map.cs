@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.ImageProcessing;
 using ElvoTra.ParticleScout.Report.CategoryCounter;
 using ElvoTra.Base;
 using ElvoTra.ParticleScout.Report.XmlClasses;
@@ -45,7 +44,7 @@ namespace ElvoTra.ParticleScout.Report
             var particleColorList = createParticleColorList(aXmlMap, aResults, legendEntries);
 
             ImageCoordinates imageRealCoordinates = null;
-            var imageSize = Size.Zero;
+            var imageSize = new Size();
 
              // With no image, the frame is derived from the contours themselves. The size keeps
              // the micron aspect ratio at about one million pixels, for example 2000 by 500

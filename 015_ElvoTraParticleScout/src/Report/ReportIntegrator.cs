@@ -10,8 +10,8 @@ using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.Formula;
 using ElvoTra.ParticleScout.Report.CategoryCounter;
-using ElvoTra.ParticleScout.Report.CategoryCounter.ResultsHelper;
-using ElvoTra.ParticleScout.Report.CategoryCounter.ResultSorter;
+using static ElvoTra.ParticleScout.Report.CategoryCounter.ResultsHelper;
+using static ElvoTra.ParticleScout.Report.CategoryCounter.ResultSorter;
 using ElvoTra.ParticleScout.Report.XmlClasses;
 
 namespace ElvoTra.ParticleScout.Report

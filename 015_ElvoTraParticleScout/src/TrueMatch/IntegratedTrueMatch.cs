@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.TrueMatch.Annotations;
+using JetBrains.Annotations;
 using ElvoTra.TrueMatch;
 using ElvoTra.TrueMatch.Contracts;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.ParticleManager;
-using ElvoTra.ParticleScout.TrueMatch.Annotations;
+using JetBrains.Annotations;
 using ElvoTra.TrueMatch;
 using ElvoTra.TrueMatch.Contracts;
 

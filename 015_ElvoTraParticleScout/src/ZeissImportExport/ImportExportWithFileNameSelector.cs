@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.Helper;
-using ElvoTra.ParticleScout.ScatterPlot;
 
 namespace ElvoTra.ParticleScout.ZeissImportExport
 {

@@ -12,7 +12,6 @@ using ElvoTra.TrueMatch.Contracts;
 using Material = ElvoTra.ParticleScout.Data.Material;
 using Image = ElvoTra.ParticleScout.ZeissImportExport.Image;
 using Transformation = ElvoTra.ParticleScout.ZeissImportExport.Transformation;
-using ElvoTra.ParticleScout.ScatterPlot;
 
 namespace ElvoTra.ParticleScout.ZeissImportExport
 {

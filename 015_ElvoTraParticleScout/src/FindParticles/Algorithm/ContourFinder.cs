@@ -1,7 +1,6 @@
 using OpenCvSharp;
 using System.Linq;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.FindParticles.OpenCvWrapper;
 
 namespace ElvoTra.ParticleScout.FindParticles.Algorithm
 {

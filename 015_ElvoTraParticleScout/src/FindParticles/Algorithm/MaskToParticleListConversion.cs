@@ -1,6 +1,5 @@
 using OpenCvSharp;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.FindParticles.OpenCvWrapper;
 
 namespace ElvoTra.ParticleScout.FindParticles.Algorithm
 {
@@ -68,8 +67,8 @@ namespace ElvoTra.ParticleScout.FindParticles.Algorithm
         using (var nonZeroPoints = new Mat())
         {
           Cv2.FindNonZero(dilatedExclusionMask, nonZeroPoints);
-          var maskIndexer = new MatOfByte(mask).GetIndexer();
-          var nonZeroMatIndexer = new MatOfPoint(nonZeroPoints).GetIndexer();
+          var maskIndexer = new Mat<byte>(mask).GetIndexer();
+          var nonZeroMatIndexer = new Mat<Point>(nonZeroPoints).GetIndexer();
 
           // FindNonZero returns a single column, so each row holds one ring point.
           for (int y = 0; y < nonZeroPoints.Height; y++)

@@ -148,7 +148,7 @@ public static class ParticlePropertiesCalculator
         var points = contourPoints.Select(x => new Point(x.X - minX, x.Y - minY)).ToArray();
         using Mat dist = Mat.Zeros(new OpenCvSharp.Size(boundingRect.Width + 4, boundingRect.Height + 4), MatType.CV_8UC1).ToMat();
         Cv2.DrawContours(dist, new List<Point[]>() { points }, 0, color: new(255), thickness: -1);
-        Cv2.DistanceTransform(dist, dist, DistanceTypes.L2, DistanceMaskSize.Mask3);
+        Cv2.DistanceTransform(dist, dist, DistanceTypes.L2, DistanceTransformMasks.Mask3);
         Cv2.Normalize(dist, dist, 0, 255, NormTypes.MinMax);
 
         dist.MinMaxLoc(out _, out _, out _, out Point maxLoc);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ElvoTra.Base.Persistence;
 
 namespace ElvoTra.ParticleScout.Formula.UIEditor
@@ -77,5 +78,15 @@ namespace ElvoTra.ParticleScout.Formula.UIEditor
         public FormulaParamStringConfig(string aName) : base(aName)
         {
         }
+    }
+
+    /// <summary>
+    /// A formula built in the UI editor: one config for each parameter in use, joined with AND.
+    /// </summary>
+    [ElvoTraSaveAttribute("6E0C2B4A-8F51-4D3B-9C7E-2A1D5F8B3E64")]
+    public class FormulaUIParamsConfig : FormulaBaseConfig
+    {
+        [ElvoTraSave("C4B7E1D2-3A95-4F68-8B2C-7D9E0A1F6B53")]
+        public List<FormulaParamBaseConfig> Params = new List<FormulaParamBaseConfig>();
     }
 }

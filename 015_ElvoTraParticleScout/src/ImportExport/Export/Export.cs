@@ -1,6 +1,6 @@
 using System.Linq;
 using ElvoTra.Base;
-using ElvoTra.Base.Persistence.SpectrumImporter.SPCExporter;
+using ElvoTra.Base.Persistence.SpectrumImporter;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.ParticleManager;
 using ElvoTra.TrueMatch.Contracts;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ElvoTra.Base;
-using ElvoTra.Base.AsciiPersistence;
 using ElvoTra.Base.ImageAlgorithm.MatHelper;
 using ElvoTra.Base.Persistence;
 using ElvoTra.ParticleScout.Data;

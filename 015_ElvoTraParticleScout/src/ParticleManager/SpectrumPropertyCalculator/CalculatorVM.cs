@@ -2,7 +2,6 @@ using System;
 using System.Windows.Media;
 using ElvoTra.Base;
 using ElvoTra.Base.UI.GraphViewer;
-using ElvoTra.ParticleScout.Data.Spectrum.ManipulationFunctions;
 
 namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
 {

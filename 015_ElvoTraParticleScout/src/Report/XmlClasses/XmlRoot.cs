@@ -3,18 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using ElvoTra.Base;
 using System.Xml.Serialization;
-using ElvoTra.Base.Basics.Interfaces;
 using System.Windows.Media;
 using ElvoTra.ParticleScout.Report.CategoryCounter;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.Report.CategoryCounter.Categorizer;
-using ElvoTra.ParticleScout.Report.Displays;
-using ElvoTra.ParticleScout.Report.VisualBaseClasses;
-using ElvoTra.ParticleScout.Data.Interfaces;
+using static ElvoTra.ParticleScout.Report.CategoryCounter.Categorizer;
 using ElvoTra.Base.Basics.ExpressionParser;
-using ElvoTra.ParticleScout.Data.Interfaces.ProjectData;
-using ElvoTra.Base.exceptions;
-using ElvoTra.ParticleScout.Model.MapDisplayModels;
 
 namespace ElvoTra.ParticleScout.Report.XmlClasses
 {

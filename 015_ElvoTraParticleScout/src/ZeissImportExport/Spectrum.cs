@@ -1,4 +1,4 @@
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// One measured spectrum of a particle, with an optional database match.
@@ -16,13 +16,13 @@ namespace ElvoTra.ParticleScout.ZenlelioImportExport
         /// Match quality (HQI) of the database hit.
         /// </summary>
         public double SpectrumHQI { get; set; }
-        public ZenlelioDatabaseIdentifier DatabaseIdentifier { get; set; }
+        public ZeissDatabaseIdentifier DatabaseIdentifier { get; set; }
     }
 
     /// <summary>
     /// Identifies the matched database, sample and spectrum by GUID.
     /// </summary>
-    public class ZenlelioDatabaseIdentifier
+    public class ZeissDatabaseIdentifier
     {
         public System.Guid DatabaseID { get; set; }
         public System.Guid SampleID { get; set; }

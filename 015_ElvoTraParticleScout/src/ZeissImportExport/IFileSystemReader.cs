@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Init opens the archive at filePath and must precede any ReadFile call.

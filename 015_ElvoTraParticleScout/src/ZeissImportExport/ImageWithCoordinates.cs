@@ -2,7 +2,7 @@ using OpenCvSharp;
 using System;
 using ElvoTra.ParticleScout.Data;
 
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Neither value may be null. The constructor throws ArgumentNullException otherwise.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// One particle with its files, properties, geometry and spectra.

@@ -1,4 +1,4 @@
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Rectangle given by two corner positions.

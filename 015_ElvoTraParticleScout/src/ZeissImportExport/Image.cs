@@ -1,4 +1,4 @@
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Pairs an image file with the file that holds its Transformation.

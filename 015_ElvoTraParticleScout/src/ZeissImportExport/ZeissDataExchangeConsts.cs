@@ -1,9 +1,9 @@
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// File and subfolder names used inside an exchange folder.
     /// </summary>
-    public static class ZenlelioDataExchangeConsts
+    public static class ZeissDataExchangeConsts
     {
         public static readonly string ProjectFileName = "Project.xml";
         public static readonly string SubFolderFiles = "Files";

@@ -1,4 +1,4 @@
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Places an image in stage coordinates: the position of pixel (0,0), the extent, and the

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
-    /// Root of the exchange file stored under ZenlelioDataExchangeConsts.ProjectFileName.
+    /// Root of the exchange file stored under ZeissDataExchangeConsts.ProjectFileName.
     /// </summary>
     public class Project
     {

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace ElvoTra.ParticleScout.ZenlelioImportExport
+namespace ElvoTra.ParticleScout.ZeissImportExport
 {
     /// <summary>
     /// Call Init first, then AddFile per entry, then Close.
