@@ -5,6 +5,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// The save GUID and version of a class, used for the base classes of a saved object.
     /// </summary>
+    [Serializable]
     public class GuidAndVersion
     {
         public GuidAndVersion(Guid aGuid, uint aVersion)

@@ -77,8 +77,8 @@ namespace ElvoTra.Base.Persistence
 
         public static bool IsListOfSimpleTypeSaveable(Type aType)
         {
-            var elementType = GetGenericListTypeOrNull(aType);
-            return elementType != null && IsSimpleTypeSaveable(elementType);
+            var elementType = aType != null && aType.IsArray ? aType.GetElementType() : GetGenericListTypeOrNull(aType);
+            return elementType != null && (IsSimpleTypeSaveable(elementType) || IsListOfSimpleTypeSaveable(elementType));
         }
 
         internal static bool IsElvoTraSaveEnum(Type aType) => aType.IsEnum && ElvoTraSaveAttribute.GetFromTypeOrNull(aType) != null;

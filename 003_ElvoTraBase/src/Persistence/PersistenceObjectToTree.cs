@@ -64,7 +64,7 @@ namespace ElvoTra.Base.Persistence
             var type = aProperty.Type;
             var value = aProperty.Value;
 
-            if (aCustomSimpleTypes.Contains(type) || PersistenceHelper.IsSimpleTypeSaveable(type) || PersistenceHelper.IsListOfSimpleTypeSaveable(type))
+            if (aCustomSimpleTypes.Contains(type) || type.IsArray && aCustomSimpleTypes.Contains(type.GetElementType()) || PersistenceHelper.IsSimpleTypeSaveable(type) || PersistenceHelper.IsListOfSimpleTypeSaveable(type))
             {
                 return PropertyDescriptionSimpleTypeBase.Create(type, value, guid, aProperty.Name);
             }

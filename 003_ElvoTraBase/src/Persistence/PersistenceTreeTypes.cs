@@ -8,6 +8,7 @@ namespace ElvoTra.Base.Persistence
     /// The enum value GUIDs are kept as given; the same GUID list is used again when the enum list
     /// is loaded.
     /// </summary>
+    [Serializable]
     public class EnumListWithElvoTraSaveInformation
     {
         /// <summary>
@@ -32,6 +33,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
 	/// Information about a saved enum value, identified by the GUID of the enum type and the GUID of the value.
 	/// </summary>
+	[Serializable]
 	public class EnumWithElvoTraSaveInformation
     {
         /// <summary>
@@ -61,6 +63,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// Core element of a tree which describes a ElvoTra Object
     /// </summary>
+    [Serializable]
     public abstract class PropertyDescriptionBase
     {
         public PropertyDescriptionBase(Guid aPropertyGuid, string aDisplayName)
@@ -88,6 +91,7 @@ namespace ElvoTra.Base.Persistence
     /// <para>- EnumWithElvoTraSaveInformation</para>
     /// <para>- EnumListWithElvoTraSaveInformation</para>
     /// </summary>
+    [Serializable]
     public abstract class PropertyDescriptionSimpleTypeBase : PropertyDescriptionBase
     {
         public PropertyDescriptionSimpleTypeBase(Guid aPropertyGuid, Type aSimpleType, string aDisplayName) : base(aPropertyGuid, aDisplayName)
@@ -111,6 +115,7 @@ namespace ElvoTra.Base.Persistence
         }
     }
 
+    [Serializable]
     public class PropertyDescriptionSimpleType<T> : PropertyDescriptionSimpleTypeBase
     {
         public readonly T SimpleValue;
@@ -131,6 +136,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// Property containing a simple pointer to a ElvoTra Save Class
     /// </summary>
+    [Serializable]
     public class PropertyDescriptionElvoTraSaveClass: PropertyDescriptionBase
     {
         public readonly SaveClassDescription SaveClassDescriptionOrNull;
@@ -145,6 +151,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// Property contains a list with ElvoTra Objects.
     /// </summary>
+    [Serializable]
     public class PropertyDescriptionElvoTraSaveClassList : PropertyDescriptionBase
     {
         public readonly IEnumerable<SaveClassDescription> SaveClassDescriptionListOrNull;
@@ -159,6 +166,7 @@ namespace ElvoTra.Base.Persistence
     /// <summary>
     /// Complete description of a single ElvoTra object.
     /// </summary>
+    [Serializable]
     public class SaveClassDescription
     {
         /// <summary>

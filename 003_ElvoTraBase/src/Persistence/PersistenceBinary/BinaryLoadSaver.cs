@@ -18,7 +18,7 @@ namespace ElvoTra.Base.Persistence.PersistenceBinary
     {
         private const byte nullEntry = 0, newEntry = 1, linkEntry = 2;
         private const byte saveClassProperty = 0, saveClassListProperty = 1, simpleProperty = 2;
-        private const byte basicValue = 0, enumValue = 1, enumListValue = 2, customValue = 3;
+        private const byte basicValue = 0, enumValue = 1, enumListValue = 2, customValue = 3, customListValue = 4;
 
         private readonly List<IBinaryCustomTypeSaver> customTypeSavers;
 
@@ -198,6 +198,7 @@ namespace ElvoTra.Base.Persistence.PersistenceBinary
         private void writeSimpleValue(BinaryWriter aWriter, Type aType, object aValue)
         {
             var customSaver = customTypeSavers.FirstOrDefault(x => x.GetObjectType() == aType);
+            var customElementSaver = aType.IsArray ? customTypeSavers.FirstOrDefault(x => x.GetObjectType() == aType.GetElementType()) : null;
             if (aType == typeof(EnumWithElvoTraSaveInformation))
             {
                 aWriter.Write(enumValue);
@@ -228,27 +229,52 @@ namespace ElvoTra.Base.Persistence.PersistenceBinary
                     customSaver.Save(new StreamFileAccess(aWriter.BaseStream), aValue);
                 }
             }
+            else if (customElementSaver != null)
+            {
+                // Arrays of a custom type (e.g. images): count, then each item by the custom saver.
+                aWriter.Write(customListValue);
+                aWriter.Write(customElementSaver.GetUniqueTypeSaverIdentifier().ToByteArray());
+                var items = (IList)aValue;
+                aWriter.Write(items?.Count ?? -1);
+                foreach (var item in items ?? new object[0])
+                {
+                    aWriter.Write(item != null);
+                    if (item != null)
+                    {
+                        customElementSaver.Save(new StreamFileAccess(aWriter.BaseStream), item);
+                    }
+                }
+            }
             else
             {
                 aWriter.Write(basicValue);
                 aWriter.Write(aType.AssemblyQualifiedName);
                 aWriter.Write(aValue != null);
-                if (aValue is IList list && !(aValue is string))
+                if (aValue != null)
                 {
-                    var elementType = getElementType(aType);
-                    aWriter.Write(list.Count);
-                    foreach (var item in list)
-                    {
-                        aWriter.Write(item != null);
-                        if (item != null)
-                        {
-                            writeBasicValue(aWriter, elementType, item);
-                        }
-                    }
+                    writeBasicValueOrList(aWriter, aType, aValue);
                 }
-                else if (aValue != null)
+            }
+        }
+
+        /// <summary>
+        /// Lists and arrays are written as count and items; their items may be lists again (jagged arrays).
+        /// </summary>
+        private static void writeBasicValueOrList(BinaryWriter aWriter, Type aType, object aValue)
+        {
+            if (!(aValue is IList list) || aValue is string)
+            {
+                writeBasicValue(aWriter, aType, aValue);
+                return;
+            }
+            var elementType = getElementType(aType);
+            aWriter.Write(list.Count);
+            foreach (var item in list)
+            {
+                aWriter.Write(item != null);
+                if (item != null)
                 {
-                    writeBasicValue(aWriter, aType, aValue);
+                    writeBasicValueOrList(aWriter, elementType, item);
                 }
             }
         }
@@ -275,6 +301,17 @@ namespace ElvoTra.Base.Persistence.PersistenceBinary
                         ?? throw new PersistenceLoadException("No binary type saver registered for " + saverGuid);
                     var customObject = aReader.ReadBoolean() ? customSaver.Load(new StreamFileAccess(aReader.BaseStream)) : null;
                     return PropertyDescriptionSimpleTypeBase.Create(customSaver.GetObjectType(), customObject, aPropertyGuid, aDisplayName);
+                case customListValue:
+                    var listSaverGuid = readGuid(aReader);
+                    var listSaver = customTypeSavers.FirstOrDefault(x => x.GetUniqueTypeSaverIdentifier() == listSaverGuid)
+                        ?? throw new PersistenceLoadException("No binary type saver registered for " + listSaverGuid);
+                    var itemCount = aReader.ReadInt32();
+                    var array = itemCount < 0 ? null : Array.CreateInstance(listSaver.GetObjectType(), itemCount);
+                    for (int i = 0; i < itemCount; i++)
+                    {
+                        array.SetValue(aReader.ReadBoolean() ? listSaver.Load(new StreamFileAccess(aReader.BaseStream)) : null, i);
+                    }
+                    return PropertyDescriptionSimpleTypeBase.Create(listSaver.GetObjectType().MakeArrayType(), array, aPropertyGuid, aDisplayName);
                 case basicValue:
                     var type = PersistenceXMLConverter.GetTypeFromStringOrThrow(aReader.ReadString());
                     return PropertyDescriptionSimpleTypeBase.Create(type, aReader.ReadBoolean() ? readBasicValueOrList(aReader, type) : null, aPropertyGuid, aDisplayName);
@@ -291,7 +328,7 @@ namespace ElvoTra.Base.Persistence.PersistenceBinary
             }
 
             var elementType = getElementType(aType);
-            var items = Enumerable.Range(0, readCount(aReader)).Select(_ => aReader.ReadBoolean() ? readBasicValue(aReader, elementType) : null).ToList();
+            var items = Enumerable.Range(0, readCount(aReader)).Select(_ => aReader.ReadBoolean() ? readBasicValueOrList(aReader, elementType) : null).ToList();
             if (aType.IsArray)
             {
                 var array = Array.CreateInstance(elementType, items.Count);
