@@ -29,9 +29,18 @@ namespace ElvoTra.Base
             System.Windows.Clipboard.SetText(ConvertSpectraToString(aSpectra, aXInNanometer));
         }
 
+        /// <summary>
+        /// Writes one spectrum as a TrueMatch ASCII file, the format that ElvoTraASCIIImporter reads.
+        /// </summary>
         public static void ConvertSpectrumIntoStream(ArbitrarySpacedRamanSpectrum aSpectrum, Stream aStream, bool aXInNanometer)
         {
-            var bytes = Encoding.UTF8.GetBytes(ConvertSpectraToString(new[] { aSpectrum }, aXInNanometer));
+            var lines = ConvertSpectraToString(new[] { aSpectrum }, aXInNanometer).Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries).Skip(1);
+            var builder = new StringBuilder();
+            builder.AppendLine("[ELVOTRA_TRUEMATCH_ASCII_HEADER]").AppendLine("[SpectrumHeader]").AppendLine("Title = " + aSpectrum.Caption);
+            builder.AppendLine("ExcitationWavelength = " + aSpectrum.ExcitationWavelength.ToString(CultureInfo.InvariantCulture));
+            builder.AppendLine("SpectrumSize = " + aSpectrum.YData.Length).AppendLine("XDataKind = " + (aXInNanometer ? "nm" : "1/cm")).AppendLine("[SpectrumData]");
+            lines.ToList().ForEach(x => builder.AppendLine(x));
+            var bytes = Encoding.UTF8.GetBytes(builder.ToString());
             aStream.Write(bytes, 0, bytes.Length);
         }
 
