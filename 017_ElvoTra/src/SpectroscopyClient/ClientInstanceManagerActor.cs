@@ -226,12 +226,14 @@ namespace ElvoTra.SpectroscopyClient
                 using (configClient as IDisposable)
                 {
                     var result = configClient.GetSupportedHWInfos();
-                    readAllDLLSuccessfully = result.LoadingState == HardwareExtensionsLoadingState.FullyLoaded;
+                    readAllDLLSuccessfully = result.LoadingState == HardwareExtensionsLoadingState.Loaded;
                     hwInfos = result.SupportedHWInfos?.Where(filter).ToList()
                               ?? Enumerable.Empty<HardwareSupportDLLInformation>();
                 }
             }
-            catch (System.ServiceModel.CommunicationException)
+            // Mono's WCF reports an unreachable service as a SocketException (net.tcp) or, having no
+            // named pipes, as an InvalidOperationException.
+            catch (Exception e) when (e is System.ServiceModel.CommunicationException || e is System.Net.Sockets.SocketException || e is InvalidOperationException)
             {
                 readAllDLLSuccessfully = false;
                 hwInfos = Enumerable.Empty<HardwareSupportDLLInformation>();
