@@ -11,7 +11,7 @@ namespace ElvoTra.Base
 		/// File-related errors become an error dialog with the message, and the full exception text
 		/// is passed as details; any other exception is rethrown with its stack trace kept.
 		/// </summary>
-		public static void HandleAndShowFileExceptionOrRethrow(Exception aException, string aExceptionString = "Error accessing file")
+		public static void HandleAndShowFileExceptionOrRethrow(this Exception aException, string aExceptionString = "Error accessing file")
 		{
 			if (IsFileException(aException))
 			{

@@ -21,6 +21,16 @@ namespace ElvoTra.Base
         public void Changed(string aPropertyName) => PropChanged(aPropertyName);
 
         /// <summary>Runs aAction after each change of the named property.</summary>
-        public void CallOnChanged(string aPropertyName, System.Action aAction) => PropertyChanged += (s, e) => { if (e.PropertyName == aPropertyName) aAction(); };
+        public void CallOnChanged(string aPropertyName, System.Action aAction) => PropertyChanged += (s, e) => { if (e.PropertyName == aPropertyName && e.PropertyName != silentPropertyName) aAction(); };
+
+        private string silentPropertyName;
+
+        /// <summary>Sets the named property; the view hears of it, the CallOnChanged actions don't.</summary>
+        public void SetPropertySilent(string aPropertyName, object aValue)
+        {
+            silentPropertyName = aPropertyName;
+            try { GetType().GetProperty(aPropertyName).SetValue(this, aValue); }
+            finally { silentPropertyName = null; }
+        }
     }
 }

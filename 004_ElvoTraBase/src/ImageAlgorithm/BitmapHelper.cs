@@ -9,6 +9,16 @@ namespace ElvoTra.Base
     public static class BitmapHelper
     {
         /// <summary>
+        /// Renders a laid-out element at its actual size, e.g. to copy a report to the clipboard.
+        /// </summary>
+        public static BitmapSource RenderUiToBitmapSource(FrameworkElement aElement)
+        {
+            var bitmap = new RenderTargetBitmap((int)System.Math.Ceiling(aElement.ActualWidth), (int)System.Math.Ceiling(aElement.ActualHeight), 96, 96, PixelFormats.Pbgra32);
+            bitmap.Render(aElement);
+            return bitmap;
+        }
+
+        /// <summary>
         /// Copies a Windows Forms bitmap into a new Bgr24 WriteableBitmap, e.g. a camera frame.
         /// </summary>
         public static WriteableBitmap BitmapToWriteableBitmap(Bitmap aBitmap)

@@ -9,7 +9,7 @@ namespace ElvoTra.Base.ImageAlgorithm
         /// Packs each 3-byte pixel into one int in row-major order. Item0 goes to the highest byte:
         /// (10, 20, 30) gives 10·65536 + 20·256 + 30 = 658974.
         /// </summary>
-        public static int[] MatBitmapToLinearIntegerArray(Mat aBitmap)
+        public static int[] MatBitmapToLinearIntegerArray(this Mat aBitmap)
         {
             var indexer = new Mat<Vec3b>(aBitmap).GetIndexer();
             int xSize = aBitmap.Width;

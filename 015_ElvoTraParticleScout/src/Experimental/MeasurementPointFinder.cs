@@ -49,7 +49,7 @@ namespace ElvoTra.ParticleScout.Experimental
 
         public void ShowDialog()
         {
-            dialog = WindowCreator.ShowWindowInScreenCenter(measurementPointFinderView, "Find points", width: 310, height: 500);
+            dialog = WindowCreator.ShowWindowInScreenCenter(measurementPointFinderView, "Find points", aWidth: 310, aHeight: 500);
             dialog.Closed += Dialog_Closed;
 
             // Subscribed only while the dialog is open. Dialog_Closed and Dispose remove the

@@ -4,6 +4,7 @@ using System.IO;
 using OpenCvSharp;
 using ElvoTra.Base;
 using ElvoTra.Base.ImageAlgorithm;
+using ElvoTra.Base.ImageAlgorithm.MatHelper;
 using ElvoTra.Base.Persistence.WipFileWriter;
 using ElvoTra.ParticleScout.Data;
 

@@ -33,7 +33,7 @@ namespace ElvoTra.Base.ImageAlgorithm.MatHelper
             }
         }
 
-        public static Mat DownScaleIfNecessary(Mat aImage, long aMaxNumberOfpixels)
+        public static Mat DownScaleIfNecessary(this Mat aImage, long aMaxNumberOfpixels)
         {
             // Width times height is computed in int before it is widened to long.
             long minNumberOfPixel = aImage.Width * aImage.Height;

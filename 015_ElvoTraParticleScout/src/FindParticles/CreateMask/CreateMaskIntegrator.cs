@@ -60,7 +60,7 @@ namespace ElvoTra.ParticleScout.FindParticles.CreateMask
             }
 
             ImageMask mask;
-            if(this.VM.SelectedAlgorithm == MaskCalculatorAlgorithm.ThresholdCalculator)
+            if(this.VM.SelectedAlgorithm == MaskCalculatorAlgorithm.Threshold)
             {
                 mask = ThresholdCalculator.CreateMask(inputImageReference, exclusionMaskOrNullReference, this.VM.ThresholdSettingsVM.GetThreshold(), this.VM.BrightParticles);
             }
@@ -211,7 +211,7 @@ namespace ElvoTra.ParticleScout.FindParticles.CreateMask
                     }
                     try
                     {
-                        if (this.VM.SelectedAlgorithm == MaskCalculatorAlgorithm.ThresholdCalculator)
+                        if (this.VM.SelectedAlgorithm == MaskCalculatorAlgorithm.Threshold)
                         {
                             return ThresholdCalculator.CreateMask(image, maskverExciled, VM.ThresholdSettingsVM.GetThreshold(), this.VM.BrightParticles);
                         }

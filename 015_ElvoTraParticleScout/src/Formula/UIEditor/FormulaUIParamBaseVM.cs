@@ -79,7 +79,7 @@ namespace ElvoTra.ParticleScout.Formula.UIEditor
         /// <summary>
         /// The text starts as null rather than an empty string.
         /// </summary>
-        public StringParameter StringParam { get; set; } = new StringParameter("String", null);
+        public StringParameter StringParam { get; set; } = new StringParameter("String", (string)null);
         public BoolParameter ExactMatch { get; } = new BoolParameter("Exact Match");
 
         public StringParamVM(string aParamName, string aParamDisplayName, bool aParamChecked = false, string aValue = null, bool aExactMatch = false)

@@ -23,7 +23,7 @@ namespace ElvoTra.ParticleScout.ImportExport.Export
             VM.ExportSelectedParticleSpectrumToElvoTraProjectCommand = new ActionCommand(() => exportSelectedSpectrumToElvoTraProjectClipboard());
             VM.ExportCsvCommand = new ActionCommand(() => exportCsv());
             VM.ExportParticleSpectraToSPCFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Nanometer));
-            VM.ExportParticleSpectraToSPC1CMFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Wavenumber1CM));
+            VM.ExportParticleSpectraToSPC1CMFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Rel1CM));
             VM.ExportParticleImagesCommand = new ActionCommand(() => exportImages());
         }
 
