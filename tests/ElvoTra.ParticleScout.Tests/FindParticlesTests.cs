@@ -1,7 +1,10 @@
 using System.Linq;
 using System.Threading;
 using ElvoTra.ParticleScout.Data;
+using ElvoTra.ParticleScout.FindParticles;
 using ElvoTra.ParticleScout.FindParticles.Algorithm;
+using ElvoTra.Base.ImageAlgorithm.Watershed;
+using ElvoTra.Base.ImageAlgorithm.Watershed.DataObjects;
 using OpenCvSharp;
 using Xunit;
 
@@ -43,6 +46,29 @@ namespace ElvoTra.ParticleScout.Tests
             Assert.InRange(value(circle, DefinedPropertyDescriptions.FeretMax), 58, 61);
             // The outline of a disc of radius 15 pixels runs about half a pixel inside its rim.
             Assert.InRange(value(circle, DefinedPropertyDescriptions.Area), System.Math.PI * 28 * 28, System.Math.PI * 30 * 30);
+        }
+
+        [Fact]
+        public void WatershedMaskSplitsTwoTouchingBlobsIntoTwoParticles()
+        {
+            // Two bright cones whose discs touch: one particle after the threshold, two after the
+            // watershed (as WatershedIntegrator calls it; its settings view model needs WPF).
+            var mat = new Mat(40, 64, MatType.CV_8UC3, Scalar.All(0));
+            for (int y = 0; y < mat.Rows; y++)
+                for (int x = 0; x < mat.Cols; x++)
+                {
+                    double d = System.Math.Min(System.Math.Sqrt((x - 20) * (x - 20) + (y - 20) * (y - 20)), System.Math.Sqrt((x - 44) * (x - 44) + (y - 20) * (y - 20)));
+                    if (d < 13)
+                        mat.Set(y, x, new Vec3b((byte)(240 - 10 * d), (byte)(240 - 10 * d), (byte)(240 - 10 * d)));
+                }
+            using var image = new RgbImage(mat);
+            using var thresholdMask = ThresholdCalculator.CreateMask(image, null, 20, true);
+            Assert.Single(ParticlePropertiesCalculator.FindParticlesOnMask(thresholdMask, null, CancellationToken.None, false));
+
+            var config = new WatershedSettingsConfiguration { LocalRegionFactor = 0.3 };
+            var settings = new WatershedSettings(config.BackgroundLevel, config.LocalRegionFactor, config.MasterRegionFactor, config.DetectionLevel);
+            using var mask = new ImageMask(WatershedCalculator.CalculateMask(image.RgbMat, null, settings, CancellationToken.None, false));
+            Assert.Equal(2, ParticlePropertiesCalculator.FindParticlesOnMask(mask, null, CancellationToken.None, false).Count);
         }
 
         private static double value(Particle particle, NameAndUnit property) => particle.Properties.GetPropertyOrNull(property).Value;
