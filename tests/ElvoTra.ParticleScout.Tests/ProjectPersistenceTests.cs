@@ -17,8 +17,6 @@ namespace ElvoTra.ParticleScout.Tests
     {
         private readonly string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".witscout");
 
-        public ProjectPersistenceTests() => PersistenceTypes.Use();
-
         public void Dispose() => File.Delete(file);
 
         internal static ProjectData CreateProject()
