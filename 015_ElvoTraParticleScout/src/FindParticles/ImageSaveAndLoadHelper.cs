@@ -83,7 +83,7 @@ namespace ElvoTra.ParticleScout.FindParticles
                         image.RgbMat.SaveImage(fileName);
                         // A text file with the same base name and a .txt extension is written next
                         // to the image, holding its coordinates.
-                        saveTransformationToFile(Path.GetDirectoryName(fileName) + "\\" + Path.GetFileNameWithoutExtension(fileName) + ".txt", image.ImageCoordinates);
+                        saveTransformationToFile(Path.GetDirectoryName(fileName) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileName) + ".txt", image.ImageCoordinates);
                     });
                 }
                 catch (Exception ex)

@@ -94,7 +94,7 @@ namespace ElvoTra.ParticleScout.Import
         private static string getImageCoordinatesFileNameFromImageFileName(string fileName)
         {
             string name = Path.GetFileNameWithoutExtension(fileName) + ".txt";
-            return Path.GetDirectoryName(fileName) + "\\" + name;
+            return Path.GetDirectoryName(fileName) + Path.DirectorySeparatorChar + name;
         }
     }
 

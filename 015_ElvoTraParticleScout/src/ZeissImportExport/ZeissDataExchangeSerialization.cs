@@ -46,7 +46,7 @@ namespace ElvoTra.ParticleScout.ZeissImportExport
 			// directory is written on dispose.
 			archive.Dispose();
 			archive = null; // So we can dispose memory stream
-			using (var fileStream = new FileStream(directory + "\\" + projectFileName, FileMode.Create))
+			using (var fileStream = new FileStream(directory + Path.DirectorySeparatorChar + projectFileName, FileMode.Create))
 			{
 				memoryStream.Seek(0, SeekOrigin.Begin);
 				memoryStream.CopyTo(fileStream);
@@ -90,7 +90,7 @@ namespace ElvoTra.ParticleScout.ZeissImportExport
 		{
 			// Any existing target file is deleted first, because ZipFile.Open in Create mode fails
 			// when the file already exists.
-			fileNameAndPath = aDirectory + "\\" + aProjectFileName;
+			fileNameAndPath = aDirectory + Path.DirectorySeparatorChar + aProjectFileName;
 			deleteFileIfExists();
 			archive = ZipFile.Open(fileNameAndPath, ZipArchiveMode.Create);
 		}

@@ -29,7 +29,7 @@ namespace ElvoTra.ParticleScout.ImportExport.Import
         {
             string name = Path.GetFileNameWithoutExtension(aFileName);
             name += "_Spectra";
-            string filePath = Path.GetDirectoryName(aFileName) + "\\" + name + Path.GetExtension(aFileName);
+            string filePath = Path.GetDirectoryName(aFileName) + Path.DirectorySeparatorChar + name + Path.GetExtension(aFileName);
             if (!File.Exists(filePath))
             {
                 if (DialogHelper.ShowYesNo("Spectrum File not found:\n\n" + filePath + "\n\nDo you want to browse a spectrum file?").IsYesOrOK())
