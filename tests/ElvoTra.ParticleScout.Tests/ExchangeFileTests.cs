@@ -27,7 +27,7 @@ namespace ElvoTra.ParticleScout.Tests
                 Assert.Equal(project.ParticleList[0].Contour.ContourPoints, particle.Contour.ContourPoints);
                 Assert.Equal(new RealPositionMicrons(2, 3, 0), particle.VisualCenterPoint);
                 Assert.Equal("PE", particle.FirstSpectrumAndMaterial.Material.Name);
-                Assert.Equal(new[] { 1f, 5f, 2f }, particle.FirstSpectrumAndMaterial.Spectrum.YData);
+                Assert.Equal(new[] { 1f, 5f, 2f, 4f }, particle.FirstSpectrumAndMaterial.Spectrum.YData);
                 Assert.False(imported.ParticleList[1].HasSpectrum);
 
                 var image = imported.Images.Single();

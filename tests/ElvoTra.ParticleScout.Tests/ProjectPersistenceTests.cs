@@ -25,7 +25,7 @@ namespace ElvoTra.ParticleScout.Tests
             particle.Properties.Add(DefinedPropertyDescriptions.Area, 42.5);
             particle.Contour = new Contour(new List<RealPositionMicrons> { new(1, 2, 0), new(3, 2, 0), new(3, 4, 0) });
             particle.VisualCenterPoint = new RealPositionMicrons(2, 3, 0);
-            particle.SetSpectrum(new ArbitrarySpacedRamanSpectrumDB(DatabaseIdentifier.CreateNew(), "s", 532, new[] { 540.0, 541.0, 542.0 }, new[] { 1f, 5f, 2f }));
+            particle.SetSpectrum(new ArbitrarySpacedRamanSpectrumDB(DatabaseIdentifier.CreateNew(), "s", 532, new[] { 540.0, 541.0, 542.0, 543.0 }, new[] { 1f, 5f, 2f, 4f }));
             particle.ParticleSpectrumList[0].Material = new Material("PE");
             var other = new Particle("2");
             other.Properties.Add(DefinedPropertyDescriptions.Area, 7);
@@ -69,7 +69,7 @@ namespace ElvoTra.ParticleScout.Tests
             Assert.Equal(42.5, loaded.ParticleList[0].Properties.GetPropertyOrNull(DefinedPropertyDescriptions.Area).Value);
             Assert.Equal(expected.ParticleList[0].Contour.ContourPoints, loaded.ParticleList[0].Contour.ContourPoints);
             Assert.Equal("PE", loaded.ParticleList[0].FirstSpectrumAndMaterial.Material.Name);
-            Assert.Equal(new[] { 1f, 5f, 2f }, loaded.ParticleList[0].FirstSpectrumAndMaterial.Spectrum.YData);
+            Assert.Equal(new[] { 1f, 5f, 2f, 4f }, loaded.ParticleList[0].FirstSpectrumAndMaterial.Spectrum.YData);
             Assert.False(loaded.ParticleList[1].HasSpectrum);
 
             var image = loaded.ImageWithCoordinatesOrNull;

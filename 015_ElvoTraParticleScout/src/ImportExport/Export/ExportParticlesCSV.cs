@@ -32,7 +32,7 @@ namespace ElvoTra.ParticleScout.ImportExport.Export
         {
             // Columns follow the first appearance of each property; a particle without one leaves its cell empty.
             var properties = aParticles.SelectMany(x => x.Properties.GetAllProperties()).Select(x => x.PropertyDescription).Distinct().ToList();
-            var lines = new List<string> { string.Join(";", new[] { "Name", "Material", "X [µm]", "Y [µm]", "Z [µm]" }.Concat(properties.Select(x => x.ToString()))) };
+            var lines = new List<string> { string.Join(";", new[] { "Name", "Material", "X [µm]", "Y [µm]", "Z [µm]" }.Concat(properties.Select(x => x.DisplayName))) };
             foreach (var particle in aParticles)
             {
                 var center = particle.VisualCenterPoint;
