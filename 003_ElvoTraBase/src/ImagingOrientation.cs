@@ -28,7 +28,9 @@ namespace ElvoTra.Base
 		[ElvoTraDescription("Hilbert")]
 		[Persistence.ElvoTraSave("B7A4D0E2-95C3-4F1A-8D6E-0C2F4B7A9E13", FirstVersion = 3)]
 		Hilbert,
-		// Pearson's correlation is the correlation coefficient under another name.
+		// Pearson's correlation is the correlation coefficient under another name (and the same saved value:
+		// the value's name, which the persistence looks the attribute up by, may come out as either).
+		[Persistence.ElvoTraSave("89D2F18E-59F7-4C1D-B641-771312DE039E")]
 		PearsonsCorrelation = CorrelationCoefficient,
 	}
 
