@@ -2,15 +2,11 @@ using System.Linq;
 using ElvoTra.Base.Basics.ExpressionParser;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.Formula;
-using ElvoTra.ParticleScout.Formula.UIEditor;
 using ElvoTra.ParticleScout.ParticleManager;
 using Xunit;
 
 namespace ElvoTra.ParticleScout.Tests
 {
-    // The filter, sort, quick filter and flag view models use ElvoTra.Base's ActionCommand, whose key
-    // gesture needs WPF (absent under Mono): these tests take the parts under them, as ParticleManager
-    // joins them.
     public class FilterAndSortTests
     {
         private static Particle[] particles() => new[] { 10.0, 30, 60000, 100, 45 }.Select((area, i) =>
@@ -26,30 +22,40 @@ namespace ElvoTra.ParticleScout.Tests
         [Fact]
         public void FormulaKeepsAndSortSettingsOrderTheParticles()
         {
-            var all = particles();
-            var filter = new ExpressionParserFilter("Area > 20 AND IsFlagged", FilterVariableCreator.Create(all[0]));
-            var area = SortComparerProvider.GetAllComparers(all[0]).Single(x => x.Name == DefinedPropertyDescriptions.Area.Name);
+            var all = particles().ToList();
+            var editor = new FormulaEditor();
+            editor.SetFilterVariables(FilterVariableCreator.Create(all[0]));
+            editor.CurrentFormula = new FormulaCustomConfig("Area > 20 AND IsFlagged");
+            var filter = editor.ExpressionParser.ParserAndError.ExpressionParserFilterOrNull;
+            var sortSettings = new SortSettingsVM();
+            sortSettings.UpdateSortComparers(SortComparerProvider.GetAllComparers(all[0]));
+            sortSettings.SelectedComparer = sortSettings.PossibleComparers.Single(x => x.Name == DefinedPropertyDescriptions.Area.Name);
 
             // As ParticleManager does it: sort first, then filter the sorted list.
-            var sorted = SortParticlesHelper.SortParticles(all.ToList(), new SortSettings(false, area));
-            Assert.Equal(new[] { "P2", "P4", "P1" }, names(filter.FilterAll(sorted)));
-            Assert.Equal(new[] { "P1", "P4", "P2" }, names(filter.FilterAll(SortParticlesHelper.SortParticles(all.ToList(), new SortSettings(true, area)))));
+            Assert.Equal(new[] { "P2", "P4", "P1" }, names(filter.FilterAll(SortParticlesHelper.SortParticles(all, sortSettings.CurrentSettings))));
+            sortSettings.Reverse = true;
+            Assert.Equal(new[] { "P1", "P4", "P2" }, names(filter.FilterAll(SortParticlesHelper.SortParticles(all, sortSettings.CurrentSettings))));
+
+            editor.CurrentFormula = new FormulaCustomConfig("Area >");
+            Assert.Null(editor.ExpressionParser.ParserAndError.ExpressionParserFilterOrNull);
         }
 
         [Fact]
-        public void QuickFiltersGiveTheirFormulas()
+        public void QuickFiltersFlagTheParticlesTheyKeep()
         {
-            var all = particles();
-            var quickFilters = DefaultQuickFilterCreator.CreateAreaAndElongated();
+            var all = particles().ToList();
             var variables = FilterVariableCreator.Create(all[0]);
+            var quickFilters = new QuickFilterManager(new QuickFilterConfiguration { Filters = DefaultQuickFilterCreator.CreateAreaAndElongated().ToList() }).QuickFilters;
+            var flagChanger = new FlagChanger();
+            flagChanger.SetParticleList(all);
 
-            var areaRange = new ExpressionParserFilter(FormulaStringCreator.ConfigToFormulaString(quickFilters[0].Formula), variables);
-            Assert.Equal(new[] { "P1", "P3", "P4" }, names(areaRange.FilterAll(all)));
-            var elongated = new ExpressionParserFilter(FormulaStringCreator.ConfigToFormulaString(quickFilters[1].Formula), variables);
-            Assert.Equal(new[] { "P4" }, names(elongated.FilterAll(all)));
-
-            var flagged = new ExpressionParserFilter(FormulaStringCreator.ConfigToFormulaString(new FormulaUIParamsConfig { Params = { new FormulaParamBoolConfig("IsFlagged") { IsSet = false } } }), variables);
-            Assert.Equal(new[] { "P3" }, names(flagged.FilterAll(all)));
+            // As a quick filter's flag commands do it (their command requery needs WPF).
+            var areaRange = new ExpressionParserFilter(quickFilters.Single(x => x.FilterName == "Area Range").FilterExpression, variables);
+            flagChanger.FlagOnly(areaRange.FilterAll(all));
+            Assert.Equal(new[] { "P1", "P3", "P4" }, names(flagChanger.FlaggedParticles));
+            var elongated = new ExpressionParserFilter(quickFilters.Single(x => x.FilterName == "Elongated").FilterExpression, variables);
+            flagChanger.RemoveFlags(elongated.FilterAll(all));
+            Assert.Equal(new[] { "P1", "P3" }, names(all.Where(x => x.IsFlagged)));
         }
     }
 }

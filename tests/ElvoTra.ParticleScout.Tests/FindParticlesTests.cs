@@ -3,8 +3,8 @@ using System.Threading;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.FindParticles;
 using ElvoTra.ParticleScout.FindParticles.Algorithm;
-using ElvoTra.Base.ImageAlgorithm.Watershed;
-using ElvoTra.Base.ImageAlgorithm.Watershed.DataObjects;
+using ElvoTra.ParticleScout.FindParticles;
+using ElvoTra.ParticleScout.FindParticles.CreateMask;
 using OpenCvSharp;
 using Xunit;
 
@@ -52,7 +52,7 @@ namespace ElvoTra.ParticleScout.Tests
         public void WatershedMaskSplitsTwoTouchingBlobsIntoTwoParticles()
         {
             // Two bright cones whose discs touch: one particle after the threshold, two after the
-            // watershed (as WatershedIntegrator calls it; its settings view model needs WPF).
+            // watershed.
             var mat = new Mat(40, 64, MatType.CV_8UC3, Scalar.All(0));
             for (int y = 0; y < mat.Rows; y++)
                 for (int x = 0; x < mat.Cols; x++)
@@ -65,9 +65,8 @@ namespace ElvoTra.ParticleScout.Tests
             using var thresholdMask = ThresholdCalculator.CreateMask(image, null, 20, true);
             Assert.Single(ParticlePropertiesCalculator.FindParticlesOnMask(thresholdMask, null, CancellationToken.None, false));
 
-            var config = new WatershedSettingsConfiguration { LocalRegionFactor = 0.3 };
-            var settings = new WatershedSettings(config.BackgroundLevel, config.LocalRegionFactor, config.MasterRegionFactor, config.DetectionLevel);
-            using var mask = new ImageMask(WatershedCalculator.CalculateMask(image.RgbMat, null, settings, CancellationToken.None, false));
+            var watershed = new WatershedIntegrator(new WatershedSettingsConfiguration { LocalRegionFactor = 0.3 });
+            using var mask = watershed.CalculatePreviewMask(image, null, true, CancellationToken.None);
             Assert.Equal(2, ParticlePropertiesCalculator.FindParticlesOnMask(mask, null, CancellationToken.None, false).Count);
         }
 
