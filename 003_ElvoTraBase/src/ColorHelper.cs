@@ -31,7 +31,7 @@ namespace ElvoTra.Base
         /// <summary>
         /// aAlpha from 0 (transparent) to 1 (opaque).
         /// </summary>
-        public static Color ColorWithAlpha(Color aColor, double aAlpha)
+        public static Color ColorWithAlpha(this Color aColor, double aAlpha)
         {
             return Color.FromArgb(toByte(aAlpha), aColor.R, aColor.G, aColor.B);
         }

@@ -107,6 +107,22 @@ namespace ElvoTra.Base
 
         public static bool ContainsAll<T>(this IEnumerable<T> aEnumerable, IEnumerable<T> aItems) => aItems.All(aEnumerable.Contains);
 
+        /// <summary>aAction gets each item with its index.</summary>
+        public static void ForEach<T>(this IEnumerable<T> aEnumerable, Action<T, int> aAction)
+        {
+            int index = 0;
+            foreach (var item in aEnumerable)
+                aAction(item, index++);
+        }
+
+        /// <summary>Same items, each as often, in any order.</summary>
+        public static bool EqualsIgnoreOrder<T>(this IEnumerable<T> aEnumerable, IEnumerable<T> aOther)
+        {
+            var left = aEnumerable.ToList();
+            var right = aOther.ToList();
+            return left.Count == right.Count && left.GroupBy(x => x).All(g => right.Count(x => Equals(x, g.Key)) == g.Count());
+        }
+
         public static ParallelQuery<T> AsElvoTraParallel<T>(this IEnumerable<T> aEnumerable, System.Threading.CancellationToken aCancellationToken) => aEnumerable.AsParallel().WithCancellation(aCancellationToken);
     }
 
@@ -134,6 +150,29 @@ namespace ElvoTra.Base
             aSource.Where(aNewEntry => !aTarget.Any(aExisting => aComparison(aExisting, aNewEntry))).ToList().ForEach(aNewEntry => aTarget.Add(aNewEntry));
         }
 
+
+        /// <summary>
+        /// Makes the collection equal to aNewItems, in their order: entries the comparison finds in both are
+        /// replaced by the new entry in place, others are removed or inserted, so unchanged rows stay.
+        /// </summary>
+        public static void MergeListIntoObservableCollection<T>(this ObservableCollection<T> aCollection, IList<T> aNewItems, Func<T, T, bool> aIsSameEntry)
+        {
+            aCollection.Where(x => !aNewItems.Any(y => aIsSameEntry(x, y))).ToList().ForEach(x => aCollection.Remove(x));
+            for (int i = 0; i < aNewItems.Count; i++)
+            {
+                int index = aCollection.Select((x, n) => (x, n)).Where(x => x.n >= i && aIsSameEntry(x.x, aNewItems[i])).Select(x => x.n).DefaultIfEmpty(-1).First();
+                if (index < 0)
+                {
+                    aCollection.Insert(i, aNewItems[i]);
+                    continue;
+                }
+                if (index != i)
+                {
+                    aCollection.Move(index, i);
+                }
+                aCollection[i] = aNewItems[i];
+            }
+        }
 
         /// <summary>
         /// Every item of aSortedList must already be in the collection; IndexOf gives -1 otherwise

@@ -22,6 +22,7 @@ using ElvoTra.ParticleScout.ElvoTraControl;
 using ElvoTra.ParticleScout.ZeissImportExport;
 using IAppEnableDisable = ElvoTra.Base.IAppEnableDisable;
 using Particle = ElvoTra.ParticleScout.Data.Particle;
+using LogLevel = ElvoTra.Base.LogLevel;
 
 
 namespace ElvoTra.ParticleScout
@@ -196,7 +197,7 @@ namespace ElvoTra.ParticleScout
 		{
 			if (aElvoTraControlModelsCreator.HasDummies() && DeveloperFlags.ParticleScout.ShowElvoTraControlDummyView)
 			{
-				WindowCreator.ShowWindow(aElvoTraControlModelsCreator.GetDummiesView(), "ElvoTraControl Dummy", 300, 800);
+				WindowCreator.ShowWindowInScreenCenter(aElvoTraControlModelsCreator.GetDummiesView(), "ElvoTraControl Dummy", 300, 800);
 			}
 		}
 
@@ -933,7 +934,7 @@ namespace ElvoTra.ParticleScout
 			{
 				loadedProjectOrNull = projectLoadSave.LoadProjectWithProgress(aFileNameOrNull);
 			}
-			catch (ElvoTra.Base.Persistence.PersistenceBinary.WitScoutCouldNotBeLoadedException e)
+			catch (ElvoTra.Base.Persistence.PersistenceLoadException e)
 			{
 				DialogHelper.ShowError("Could not load file \"" + aFileNameOrNull + "\":\n\n" + e.Message);
 			}

@@ -177,7 +177,7 @@ namespace ElvoTra.ParticleScout.Measurement
             catch(SequencerFailedException e)
             {
                 // Cancellation through the sequencer is expected and produces no warning.
-                if(e.Status != SequencerFinishedStatus.Cancelled)
+                if(e.Status != SequencerFinishedStatus.StoppedByUser)
                 {
                     DialogHelper.ShowWarning("Could not measure Spectrum. " + e.Message, "ElvoTra Warning");
                 }

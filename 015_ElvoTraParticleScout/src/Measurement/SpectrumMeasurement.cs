@@ -110,7 +110,7 @@ namespace ElvoTra.ParticleScout.Measurement {
 					return new AutofocusResultWithMessage(AutofocusResult.Warning, e.Message);
 				}
 			} else {
-				if (measurementSettings.MeasurementMode == ZMeasurementMode.SpectralAutofocus) {
+				if (measurementSettings.MeasurementMode == ZMeasurementMode.Autofocus) {
 					progress.Report("Perform AutoFocus");
 					SequencerExecutionResult result = await autoFocus.PerformAutofocus(ct);
 					// Failures that ThrowIfFailed lets through end up as a Warning carrying the
@@ -124,7 +124,7 @@ namespace ElvoTra.ParticleScout.Measurement {
 
 		private static AutofocusResult sequencerFinishedStatusToAutofocusResult(SequencerExecutionResult sequencerExecutionResult) {
 			// Only Error maps to Warning. Every other finished status counts as Finished.
-			return sequencerExecutionResult.FinishedStatus == SequencerFinishedStatus.Error ? AutofocusResult.Warning : AutofocusResult.Finished;
+			return sequencerExecutionResult.FinishedStatus == SequencerFinishedStatus.FinishedWithError ? AutofocusResult.Warning : AutofocusResult.Finished;
 		}
 
 		private async Task setRamanStateAndLaserOn(IProgress<string> progress) {
@@ -149,7 +149,7 @@ namespace ElvoTra.ParticleScout.Measurement {
 			// Every mode that may have changed Z returns to the starting Z. A Z outside the limits
 			// is only logged, and the measurement still finishes.
 			if (measurementSettings.ZMeasurementModeTrueSurface ||
-				measurementSettings.MeasurementMode == ZMeasurementMode.SpectralAutofocus ||
+				measurementSettings.MeasurementMode == ZMeasurementMode.Autofocus ||
 				measurementSettings.MeasurementMode == ZMeasurementMode.UserDefinedZPosition) {
 				if (zStepper.GetLimits().IsInRange(initialZPosition)) {
 					// bring back Z-position before continuing
@@ -160,6 +160,30 @@ namespace ElvoTra.ParticleScout.Measurement {
 			}
 			// Video state is restored in every mode.
 			await microscopeStateSetter.SetVideoState();
+		}
+
+		/// <summary>
+		/// Locks the components that the measurement drives, in order, and keeps the settings for
+		/// the measurement; TrueSurface is locked only where it is used. A component that can't be
+		/// locked releases the others and throws with its name.
+		/// </summary>
+		public void Lock(SpectrumMeasurementSettings aSettings) {
+			var list = new List<(Func<bool>, Action, string)> {
+				(positioner.Lock, positioner.Unlock, "Sample Positioner"),
+				(zStepper.Lock, zStepper.Unlock, "Z Stepper"),
+				(spectrumSequencer.Lock, spectrumSequencer.Unlock, "Single Spectrum Sequencer"),
+				(microscopeStateSetter.Lock, microscopeStateSetter.Unlock, "Microscope State"),
+				(laserControl.Lock, laserControl.Unlock, "Laser"),
+			};
+			if (aSettings.ZMeasurementModeTrueSurface) {
+				list.Add((ManualTrueSurface.Lock, ManualTrueSurface.Unlock, "Manual TrueSurface"));
+			}
+			var (locked, componentName) = lockAllInList(list);
+			if (!locked) {
+				throw new SpectrumMeasurementException("Could not lock " + componentName);
+			}
+			lockList = list;
+			measurementSettings = aSettings;
 		}
 
 		/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ElvoTra.Base;
 using ElvoTra.Base.ImageAlgorithm.MatHelper;
 using ElvoTra.ParticleScout.Data;
@@ -59,10 +60,11 @@ namespace ElvoTra.ParticleScout.ParticleManager
             updateLayers();
         }
 
-        public void Clear()
+        public Task Clear()
         {
-            UpdateData(null, null, null);
             crossHairOrNull = null;
+            UpdateData(null, null, null);
+            return Task.CompletedTask;
         }
 
         private void selectedPixelChanged(ImagePoint aImagePoint)

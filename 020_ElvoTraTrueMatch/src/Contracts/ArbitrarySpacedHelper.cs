@@ -21,7 +21,7 @@ namespace ElvoTra.TrueMatch.Contracts
 			return new ArbitrarySpacedRamanSpectrum(aData.Caption, aData.ExcitationWavelength, aData.XDataNanometer, aData.YData) { MetaData = aData.MetaData };
 		}
 
-		public static EquidistantRamanSpectrum CreateEquidistantRamanSpectrum(ArbitrarySpacedRamanSpectrumDB aData)
+		public static EquidistantRamanSpectrum CreateEquidistantRamanSpectrum(this ArbitrarySpacedRamanSpectrumDB aData)
 		{
 			EquidistantDataHelper.EquidistantInfo tmp = EquidistantDataHelper.CreateEquidistantInfo(aData.YData, aData.XDataNanometer, aData.ExcitationWavelength);
 			// Only SpectrumID is copied; DatabaseID and SampleID stay Guid.Empty on the new

@@ -96,25 +96,26 @@ namespace ElvoTra.ParticleScout.Measurement.VM
         }
 
         /// <summary>
-        /// AccumulateAlways hides the mask and both limits, AccumulateUntilCRs shows only the mask,
-        /// and AccumulateUntilSNRAndNoCRs shows all three.
+        /// AccumulateAllSpectra hides the mask and both limits, OptimizeAccumulationAndDoNotStop shows
+        /// only the mask, and OptimizeAccumulationAndStop shows all three (the parameters that the
+        /// sequencer sends in each mode).
         /// </summary>
         private void updateVisibilities()
         {
             var spectrumAccumulationMode = this.SpectrumAccumulationModes.Value;
-            if (spectrumAccumulationMode == SpectrumAccumulationMode.AccumulateAlways)
+            if (spectrumAccumulationMode == SpectrumAccumulationMode.AccumulateAllSpectra)
             {
                 this.LowSignalLimitVisible = false;
                 this.SNRLimitVisible = false;
                 this.SpectralMaskVisible = false;
             }
-            else if (spectrumAccumulationMode == SpectrumAccumulationMode.AccumulateUntilCRs)
+            else if (spectrumAccumulationMode == SpectrumAccumulationMode.OptimizeAccumulationAndDoNotStop)
             {
                 this.LowSignalLimitVisible = false;
                 this.SNRLimitVisible = false;
                 this.SpectralMaskVisible = true;
             }
-            else if (spectrumAccumulationMode == SpectrumAccumulationMode.AccumulateUntilSNRAndNoCRs)
+            else if (spectrumAccumulationMode == SpectrumAccumulationMode.OptimizeAccumulationAndStop)
             {
                 this.LowSignalLimitVisible = true;
                 this.SNRLimitVisible = true;

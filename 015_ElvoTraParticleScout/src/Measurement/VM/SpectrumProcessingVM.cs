@@ -18,10 +18,10 @@ namespace ElvoTra.ParticleScout.Measurement.VM
         /// <summary>
         /// Median filter sizes are bounded to 1 to 100, and the noise factors to 0.001 to 100000.
         /// </summary>
-        public IntParameter MedianFilterSizeForOffsetSubtraction { get; } = new IntParameter("Offset Subtraction Filter Size", 1, 100, defaultValue: 16);
-        public IntParameter MedianFilterSizeForNoiseEstimation { get; } = new IntParameter("Noise Estimation Filter Size", 1, 100, defaultValue: 32);
-        public FloatParameter NoiseFactor { get; } = new FloatParameter("Noise Factor", 0.001f, 100000f, defaultValue: 10);
-        public FloatParameter NeighborNoiseFactor { get; } = new FloatParameter("Neighbor Noise Factor", 0.001f, 100000f, defaultValue: 1f);
+        public IntParameter MedianFilterSizeForOffsetSubtraction { get; } = new IntParameter("Offset Subtraction Filter Size", 1, 100, aInitialValue: 16);
+        public IntParameter MedianFilterSizeForNoiseEstimation { get; } = new IntParameter("Noise Estimation Filter Size", 1, 100, aInitialValue: 32);
+        public FloatParameter NoiseFactor { get; } = new FloatParameter("Noise Factor", 0.001f, 100000f, aInitialValue: 10);
+        public FloatParameter NeighborNoiseFactor { get; } = new FloatParameter("Neighbor Noise Factor", 0.001f, 100000f, aInitialValue: 1f);
 
         public SpectrumProcessingVM(CRRConfiguration aConfiguration)
         {

@@ -25,10 +25,10 @@ namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
 
     public IntParameter SelectedParticleNumber { get; } = new IntParameter("Selected Preview");
 
-    public FloatParameter NoiseFactor { get; } = new FloatParameter("Noise Threshold Factor", min: 1, max: 100, value: 6);
-    public IntParameter ShapeSizeWavenumbers { get; } = new IntParameter("Shape Subtraction Size [1/cm]", min: 1, max: 100000, value: 400);
+    public FloatParameter NoiseFactor { get; } = new FloatParameter("Noise Threshold Factor", aMinimum: 1, aMaximum: 100, aInitialValue: 6);
+    public IntParameter ShapeSizeWavenumbers { get; } = new IntParameter("Shape Subtraction Size [1/cm]", aMinimum: 1, aMaximum: 100000, aInitialValue: 400);
 
-    public FloatParameter OversaturationThreshold { get; } = new FloatParameter("Oversaturation Threshold", min: 1, max: 1e30f, value: 55000);
+    public FloatParameter OversaturationThreshold { get; } = new FloatParameter("Oversaturation Threshold", aMinimum: 1, aMaximum: 1e30f, aInitialValue: 55000);
 
     public DoubleRangeParameter SignalRangeWavenumbers { get; } = new DoubleRangeParameter("Range for Signal [1/cm]");
     public DoubleRangeParameter OversaturationRangeWavenumbers { get; } = new DoubleRangeParameter("Range for Oversaturation [1/cm]");
@@ -62,13 +62,13 @@ namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
       SelectedParticleNumber.OnParameterChanged += () => OnChanged?.Invoke();
 
       // Fixed Y axis, so the view does not rescale each time the preview is recalculated.
-      GraphViewerVM.InitialYAxisMode = YAxisMode.Fixed;
+      GraphViewerVM.InitialYAxisMode = YAxisMode.SameY;
       
       // The signal area is drawn as a fill only, with a transparent outline and a half-transparent
       // lime fill, so the spectrum line stays visible over it.
       GraphRamanSignal.LineColor = Colors.Transparent;
       GraphRamanSignal.FillColor = Colors.Lime.ColorWithAlpha(0.5);
-      GraphRamanSignal.DisplayKind = DisplaySpectrumKind.Fill;
+      GraphRamanSignal.DisplayKind = DisplaySpectrumKind.MountainLine;
       GraphViewerVM.DataSeriesList.Add(GraphRamanSignal);
       
       GraphSpectrum.LineColor = Colors.Red;
@@ -76,12 +76,12 @@ namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
       
       GraphRollingCircleOffset.LineColor = Colors.Blue;
       GraphRollingCircleOffset.FillColor = Color.FromRgb(200, 200, 255);
-      GraphRollingCircleOffset.DisplayKind = DisplaySpectrumKind.Fill;
+      GraphRollingCircleOffset.DisplayKind = DisplaySpectrumKind.MountainLine;
       GraphViewerVM.DataSeriesList.Add(GraphRollingCircleOffset);
       
       GraphSignalOffset.LineColor = Colors.Gray;
       GraphSignalOffset.FillColor = Color.FromRgb(200, 200, 200);
-      GraphSignalOffset.DisplayKind = DisplaySpectrumKind.Fill;
+      GraphSignalOffset.DisplayKind = DisplaySpectrumKind.MountainLine;
       GraphViewerVM.DataSeriesList.Add(GraphSignalOffset);
 
 
