@@ -10,8 +10,8 @@ namespace ElvoTra.ParticleScout.Tests
 {
     public class SpectrumPropertiesTests
     {
-        [WpfFact]
         // The calculator's view model holds a graph viewer, which needs WPF.
+        [WpfFact]
         public void CalculatorSplitsTheSpectrumIntoRamanAndFluorescenceSignal()
         {
             // A sloped background (the fluorescence) 1000 + 0.1 per 1/cm, with one narrow Raman band of
