@@ -11,6 +11,8 @@ namespace ElvoTra.Base
         {
         }
 
+        public EnumParameter(string aName, T aDefaultValue, System.Collections.Generic.IEnumerable<T> aPossibleValues) : this(aName, aDefaultValue) => SetPossibleValues(aPossibleValues);
+
         private T[] possibleValuesOrNull;
 
         /// <summary>

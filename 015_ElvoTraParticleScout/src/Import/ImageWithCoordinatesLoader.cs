@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
-using ElvoTra.ParticleScout.Gui;
 
 
 namespace ElvoTra.ParticleScout.Import
@@ -95,7 +94,7 @@ namespace ElvoTra.ParticleScout.Import
         private static string getImageCoordinatesFileNameFromImageFileName(string fileName)
         {
             string name = Path.GetFileNameWithoutExtension(fileName) + ".txt";
-            return Path.GetDirectoryName(fileName) + "\\" + name;
+            return Path.GetDirectoryName(fileName) + Path.DirectorySeparatorChar + name;
         }
     }
 

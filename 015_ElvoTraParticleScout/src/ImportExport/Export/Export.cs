@@ -1,6 +1,6 @@
 using System.Linq;
 using ElvoTra.Base;
-using ElvoTra.Base.Persistence.SpectrumImporter.SPCExporter;
+using ElvoTra.Base.Persistence.SpectrumImporter;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.ParticleManager;
 using ElvoTra.TrueMatch.Contracts;
@@ -23,7 +23,7 @@ namespace ElvoTra.ParticleScout.ImportExport.Export
             VM.ExportSelectedParticleSpectrumToElvoTraProjectCommand = new ActionCommand(() => exportSelectedSpectrumToElvoTraProjectClipboard());
             VM.ExportCsvCommand = new ActionCommand(() => exportCsv());
             VM.ExportParticleSpectraToSPCFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Nanometer));
-            VM.ExportParticleSpectraToSPC1CMFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Wavenumber1CM));
+            VM.ExportParticleSpectraToSPC1CMFileCommand = new ActionCommand(() => exportSpectraToSPCFile(SPCExporter.SpectralXUnit.Rel1CM));
             VM.ExportParticleImagesCommand = new ActionCommand(() => exportImages());
         }
 
