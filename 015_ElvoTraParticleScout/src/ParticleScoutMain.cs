@@ -133,11 +133,12 @@ namespace ElvoTra.ParticleScout
 			haveTriedToGetComClient = true;
 
 			elvotraControlModelsCreatorOrNull = new ModelsCreator();
-			createElvoTraControlDummyIfWanted(elvotraControlModelsCreatorOrNull);
 
 			// A null result means no instrument connection. In that case positioning and
 			// measurement stay unavailable and the measurement command is never replaced.
 			ElvoTraControlModels models = elvotraControlModelsCreatorOrNull.GetElvoTraControlInterfaces();
+			// After the models: the dummies exist only once GetElvoTraControlInterfaces has made them.
+			createElvoTraControlDummyIfWanted(elvotraControlModelsCreatorOrNull);
 			if (models != null)
 			{
 				MoveToPosition moveToPositionOrNull = null;
