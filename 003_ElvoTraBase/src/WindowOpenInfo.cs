@@ -199,6 +199,32 @@ namespace ElvoTra.Base
             window.Top = Math.Max(screen.Top, Math.Min(topLeft.Y, screen.Bottom - height));
         }
 
+        /// <summary>
+        /// Shrinks a window that is larger than the working area of its screen and moves it
+        /// inside; aCenterInScreen centers a window that had to be moved.
+        /// </summary>
+        public static void EnsureWindowIsInScreenAndShrinkIfLarger(Window aWindow, bool aCenterInScreen)
+        {
+            if (aWindow.WindowState != WindowState.Normal)
+                return;
+            var screen = Screen.FromPoint(new System.Drawing.Point((int)(aWindow.Left + aWindow.ActualWidth / 2), (int)(aWindow.Top + aWindow.ActualHeight / 2))).WorkingArea;
+            double width = Math.Min(aWindow.ActualWidth, screen.Width);
+            double height = Math.Min(aWindow.ActualHeight, screen.Height);
+            if (width < aWindow.ActualWidth)
+                aWindow.Width = width;
+            if (height < aWindow.ActualHeight)
+                aWindow.Height = height;
+            double left = Math.Max(screen.Left, Math.Min(aWindow.Left, screen.Right - width));
+            double top = Math.Max(screen.Top, Math.Min(aWindow.Top, screen.Bottom - height));
+            if (aCenterInScreen && (left != aWindow.Left || top != aWindow.Top))
+            {
+                left = screen.Left + (screen.Width - width) / 2;
+                top = screen.Top + (screen.Height - height) / 2;
+            }
+            aWindow.Left = left;
+            aWindow.Top = top;
+        }
+
         private static Rect? getPlacementTargetRect(WindowOpenInfo aOpenInfo)
         {
             var target = (aOpenInfo as PopupWindow.PopupOpenInfo)?.PlacementTarget as FrameworkElement;
