@@ -66,7 +66,7 @@ namespace ElvoTra.TrueMatchApp
 			{
 				if (applicationNavigator.IsSwitchToTrueMatchOk())
 				{
-					var spectra = SpectrumImporterHelper.ImportShowExceptions(aFileNames);
+					var spectra = SpectrumImporterHelper.ImportShowExceptions(aFileNames, SpectrumImportKind.ElvoTraASCII);
 					// A null result means the import failed or was cancelled, so no tab is
 					// created.
 					if (spectra != null)

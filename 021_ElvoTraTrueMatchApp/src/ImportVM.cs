@@ -14,6 +14,6 @@ namespace ElvoTra.TrueMatchApp
 			"Excitation Wavelength [nm]", 1, 2000, 532);
 
 		public EnumParameter<SpectrumImportUnit> ImportUnit { get; } = new EnumParameter<SpectrumImportUnit>(
-			"Unit", SpectrumImportUnit.ReadFromFileOrDefault32);
+			"Unit", SpectrumImportUnit.Nanometer);
 	}
 }

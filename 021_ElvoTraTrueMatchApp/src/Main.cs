@@ -97,7 +97,7 @@ namespace ElvoTra.TrueMatchApp
           if (!applicationNavigator.IsSwitchToTrueMatchOk())
             return;
           applicationNavigator.SwitchToTrueMatch();
-          var importedSpectra = SpectrumImporterHelper.ImportShowExceptions(new[] { @"D:\Temp\ImportTest.txt" }, SpectrumImportKind.SpectrumOrFeatureListOrMaterialDatabase);
+          var importedSpectra = SpectrumImporterHelper.ImportShowExceptions(new[] { @"D:\Temp\ImportTest.txt" }, SpectrumImportKind.ElvoTraASCII);
           if (importedSpectra != null)
             trueMatchTabbed.CreateTabForImport(importedSpectra);
         }, () => DeveloperFlags.IsDevelop());
