@@ -163,19 +163,7 @@ namespace ElvoTra.TrueMatchApp
       });
 
       #region Import View
-      // The import options object is shared by reference with
-      // SpectrumImportOptionsConfig.Instance; later edits from the view write straight into the
-      // database default options.
-      var config = trueMatchInfrastructure.DatabaseManager.DefaultOptions.ImportOptions;
-      SpectrumImportOptionsConfig.Instance = config;
-
-      // ValueSilent seeds the view from the config without raising OnParameterChanged, so the
-      // config is not written back with its own values before the handlers are attached.
-      VM.ImportVM.ImportExcitationWavelength.ValueSilent = config.ExcitationWavelength;
-      VM.ImportVM.ImportUnit.ValueSilent = config.Unit;
-
-      VM.ImportVM.ImportExcitationWavelength.OnParameterChanged += () => config.ExcitationWavelength = VM.ImportVM.ImportExcitationWavelength.Value;
-      VM.ImportVM.ImportUnit.OnParameterChanged += () => config.Unit = VM.ImportVM.ImportUnit.Value;
+      VM.ImportVM.ConnectToImportOptions(trueMatchInfrastructure.DatabaseManager.DefaultOptions.ImportOptions);
 
       VM.ImportVM.ImportCommand = new ActionCommand<SpectrumImportKind>((aImportKind) =>
         {
