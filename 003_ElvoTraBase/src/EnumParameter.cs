@@ -11,10 +11,21 @@ namespace ElvoTra.Base
         {
         }
 
-        public EnumParameter(string aName, T aDefaultValue, System.Collections.Generic.IEnumerable<T> aPossibleValues) : this(aName, aDefaultValue) => possibleValues = aPossibleValues.ToArray();
+        public EnumParameter(string aName, T aDefaultValue, System.Collections.Generic.IEnumerable<T> aPossibleValues) : this(aName, aDefaultValue) => SetPossibleValues(aPossibleValues);
 
-        private readonly T[] possibleValues;
+        private T[] possibleValuesOrNull;
 
-        public T[] PossibleValues => possibleValues ?? Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+        /// <summary>
+        /// All members of T unless SetPossibleValues narrowed them.
+        /// </summary>
+        public T[] PossibleValues => possibleValuesOrNull ?? Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+
+        public System.Collections.Generic.IEnumerable<T> PossibleValueObjects => PossibleValues;
+
+        public void SetPossibleValues(System.Collections.Generic.IEnumerable<T> aValues)
+        {
+            possibleValuesOrNull = aValues.ToArray();
+            PropChanged(nameof(PossibleValues));
+        }
     }
 }
