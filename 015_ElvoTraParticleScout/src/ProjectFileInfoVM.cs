@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using ElvoTra.Base;
 
@@ -16,9 +17,14 @@ namespace ElvoTra.ParticleScout
         public bool ProjectChanged { get; private set; }
 
         /// <summary>
+        /// Raised after every change of the file, the title or the changed mark.
+        /// </summary>
+        public event Action OnChanged;
+
+        /// <summary>
         /// The name shown for the project, with "*" while changes are unsaved.
         /// </summary>
-        public string DisplayName => (IsUntitled ? "Untitled" : Path.GetFileName(FullFileName ?? "")) + (ProjectChanged ? "*" : "");
+        public string DisplayFileNameWithChanged => (IsUntitled ? "Untitled" : Path.GetFileName(FullFileName ?? "")) + (ProjectChanged ? "*" : "");
 
         public void SetNoFileName() => set(null, false, false);
 
@@ -36,7 +42,8 @@ namespace ElvoTra.ParticleScout
             Changed(nameof(FullFileName));
             Changed(nameof(IsUntitled));
             Changed(nameof(ProjectChanged));
-            Changed(nameof(DisplayName));
+            Changed(nameof(DisplayFileNameWithChanged));
+            OnChanged?.Invoke();
         }
     }
 }

@@ -56,7 +56,7 @@ namespace ElvoTra.TrueMatchApp
 				if (measurement != null)
 				{
 					// Results are only taken over after the measurement has finished.
-					await measurement.StartMeasurement(SortListStrategy.SortAfterSizeDescending);
+					await measurement.StartMeasurement(SortListStrategy.Sorted);
 					particleScoutIntegrator.MainVM.NavigationActionsVM.UseResultsCommand?.Execute(null);
 				}
 			}

@@ -9,7 +9,6 @@ using ElvoTra.ParticleScout;
 using ElvoTra.Base.UserManagement;
 using ElvoTra.Base.Persistence.SpectrumImporter;
 using ElvoTra.ParticleScout.Microplate;
-using System.ComponentModel;
 using System.Xaml;
 
 namespace ElvoTra.TrueMatchApp
