@@ -60,6 +60,7 @@ namespace ElvoTra.ExportManagerApp
     {
       // Runs before createSpectra, which reads the X axis of every graph.
       GraphExporter.ThrowIfNoSpectralXAxis(aGraphs);
+      throwIfNotAllEqualXAxes(aGraphs);
 
       spectra = createSpectra(aGraphs);
       VM.TotalNumSpectra.Value = spectra.Length;
@@ -67,7 +68,7 @@ namespace ElvoTra.ExportManagerApp
       this.graphViewerVM.ExportGraphOptions = UserSettingsConfig.Instance.ExportGraphOptions;
       this.graphViewerVM.IsExport = true;
       this.graphViewerVM.SetIgnoreZoomRangeAndHideRayleigh();
-      this.graphViewerVM.InitialYAxisMode = YAxisMode.MinMaxInitial;
+      this.graphViewerVM.InitialYAxisMode = YAxisMode.SameY;
       this.graphViewerVM.HideRayleigh = false;
       this.graphViewerVM.ShowHideRayleigh = false;
       VM.ExportVM = new Export(this.graphViewerVM).VM;
