@@ -49,6 +49,11 @@ namespace ElvoTra.Base.Tests
 
             Assert.NotEqual("Raman spectrum 532 nm", encrypted);
             Assert.Equal("Raman spectrum 532 nm", EncryptDecryptSymmetric.DecryptString(encrypted, password));
+
+            const ulong key = 0x0123456789ABCDEFul;
+            var simple = SimpleCrypting.EncryptString(key, "Raman spectrum 532 nm");
+            Assert.Equal("Raman spectrum 532 nm", SimpleCrypting.DecryptString(key, simple));
+            Assert.Throws<ArgumentException>(() => SimpleCrypting.EncryptString(key, "532 nm \u00b1 1"));
         }
 
         [Fact]
