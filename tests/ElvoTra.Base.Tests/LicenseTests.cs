@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using ElvoTra.Base.Licensing;
+using ElvoTra.Base.Persistence;
 using Xunit;
 
 namespace ElvoTra.Base.Tests
@@ -48,26 +50,45 @@ namespace ElvoTra.Base.Tests
         }
 
         /// <summary>
-        /// The licence file as the license manager saves it after installing and deleting (the
-        /// manager and its dialogs hold WPF types, which Mono cannot load).
+        /// Installing, installing temporarily and deleting as the license manager's commands do
+        /// it, below the manager: LicenseManager can't be built under Mono, because the Request it
+        /// creates holds a WindowOpenInfo, whose OwnerOrNull is a System.Windows.Window
+        /// (PresentationFramework).
         /// </summary>
         [Fact]
-        public void SaveLicenses_InstallAndDelete_UpdateLicenseFile()
+        public void InstallChecksAndLicenseFile_RefuseInvalidLicense_DeleteRemovesIt()
         {
             LicenseProvider.LoadLicenses();
             var installed = LicenseProvider.Licenses.Where(x => !x.IsTemporary).ToList();
-            var entry = LicenseEntry.Create(createExpiredForeignBoundLicenseText(), testComputer);
+            var text = createExpiredForeignBoundLicenseText();
 
-            LoaderSaver.SaveLicenses(installed.Concat(new[] { entry }));
-            LicenseProvider.LoadLicenses();
-            var loaded = LicenseProvider.Licenses.Single(x => x.License.LicenseID == "4711");
-            Assert.Equal(entry.License.EncryptedBase32Text, loaded.License.EncryptedBase32Text);
-            Assert.Equal(DateTime.Today, loaded.License.InstallDate);
-            Assert.False(LicenseProvider.HasValidFeature(LicenseFeature.UserManagement));
+            // Both install commands hand the text to this check and install nothing on null.
+            LicenseEntry toInstall = null;
+            DialogUnitTester.Run(() => toInstall = LicenseInstallHelper.CreateNewLicenseEntryToInstallOrShowErrorAndGetNull(text, installed, testComputer, false),
+                new ElvoTraDialogUnitTestSettings<string>(ElvoTraDialogResult.Cancel, message => Assert.Contains("This License is not valid", message)));
+            Assert.Null(toInstall);
+            // The temporary install command is enabled only for an installable temporary licence.
+            Assert.False(LicenseEntry.Create(text, testComputer, TemporaryLicenseMode.Installable).VM.IsTemporaryInstallable);
 
-            LoaderSaver.SaveLicenses(LicenseProvider.Licenses.Where(x => x != loaded));
-            LicenseProvider.LoadLicenses();
-            Assert.DoesNotContain(LicenseProvider.Licenses, x => x.License.LicenseID == "4711");
+            var licenseFile = ElvoTraDirectories.Instance.ElvoTraSuiteLicenseFile;
+            var fileBefore = File.ReadAllText(licenseFile);
+            try
+            {
+                // The list as the manager saves it after an install, then after deleting.
+                LoaderSaver.SaveLicenses(installed.Concat(new[] { LicenseEntry.Create(text, testComputer) }));
+                LicenseProvider.LoadLicenses();
+                var loaded = LicenseProvider.Licenses.Single(x => x.License.LicenseID == "4711");
+                Assert.Equal(DateTime.Today, loaded.License.InstallDate);
+                Assert.False(LicenseProvider.HasValidFeature(LicenseFeature.UserManagement));
+
+                LoaderSaver.SaveLicenses(LicenseProvider.Licenses.Where(x => x != loaded));
+                LicenseProvider.LoadLicenses();
+                Assert.DoesNotContain(LicenseProvider.Licenses, x => x.License.LicenseID == "4711");
+            }
+            finally
+            {
+                File.WriteAllText(licenseFile, fileBefore);
+            }
         }
 
         [Fact]

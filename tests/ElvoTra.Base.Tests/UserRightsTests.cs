@@ -59,5 +59,42 @@ namespace ElvoTra.Base.Tests
                 UserRightsProvider.LoadUserRightsAndShowErrorIfNecessary();
             }
         }
+
+        /// <summary>
+        /// The user manager's window edits the rights of the default user, saves them into its
+        /// rights file and reloads them, wired as the user manager app's Main wires it (Main itself
+        /// can't load under Mono: its mainWindow field is a System.Windows.Window).
+        /// </summary>
+        [Fact]
+        public void UserRightsManagerVM_EditSaveAndReload_KeepOnlySavedRights()
+        {
+            var file = ElvoTraDirectories.Instance.ElvoTraSuiteUserRightsLocalFolder + ElvoTraDirectories.Instance.ElvoTraSuiteUserRightsFileWithoutPath;
+            var typeFactory = new TypeFactory();
+            typeFactory.RegisterType<AllUserRightsConfig>();
+            typeFactory.RegisterType<SingleUserRightsConfig>();
+            var config = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory);
+            var manager = new UserRightsManager(config);
+            manager.OnSave += () => PersistenceXMLSaver.SaveConfigToXMLFile(file, config, typeFactory);
+            manager.OnReload += () => manager.UpdateConfig(PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory));
+            var vm = manager.VM;
+            UserRightVM right(UserRight aRight) => vm.SelectedUser.UserRightCategories.SelectMany(x => x.UserRights).First(x => x.UserRight == aRight);
+            try
+            {
+                vm.SelectedUser.ToggleRightCommand.Execute(right(UserRight.TrueMatch_EditDatabase));
+                vm.SaveCommand.Execute(null);
+                vm.SelectedUser.ToggleRightCommand.Execute(right(UserRight.DatabaseView));
+                DialogUnitTester.Run(() => vm.ReloadCommand.Execute(null), ElvoTraDialogResult.OK);
+
+                Assert.Equal("Default", vm.SelectedUser.Name);
+                Assert.Equal(RightMode.Allow, right(UserRight.TrueMatch_EditDatabase).RightMode);
+                Assert.Equal(RightMode.Allow, right(UserRight.TrueMatch_Start).RightMode);
+                Assert.Equal(RightMode.Deny, right(UserRight.DatabaseView).RightMode);
+                Assert.False(vm.SaveCommand.CanExecute(null));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
