@@ -14,6 +14,22 @@ namespace ElvoTra.TrueMatchApp
 			"Excitation Wavelength [nm]", 1, 2000, 532);
 
 		public EnumParameter<SpectrumImportUnit> ImportUnit { get; } = new EnumParameter<SpectrumImportUnit>(
-			"Unit", SpectrumImportUnit.ReadFromFileOrDefault32);
+			"Unit", SpectrumImportUnit.Nanometer);
+
+		public void ConnectToImportOptions(SpectrumImportOptionsConfig config)
+		{
+			// The import options object is shared by reference with
+			// SpectrumImportOptionsConfig.Instance; later edits from the view write straight into the
+			// database default options.
+			SpectrumImportOptionsConfig.Instance = config;
+
+			// ValueSilent seeds the view from the config without raising OnParameterChanged, so the
+			// config is not written back with its own values before the handlers are attached.
+			ImportExcitationWavelength.ValueSilent = config.ExcitationWavelength;
+			ImportUnit.ValueSilent = config.Unit;
+
+			ImportExcitationWavelength.OnParameterChanged += () => config.ExcitationWavelength = ImportExcitationWavelength.Value;
+			ImportUnit.OnParameterChanged += () => config.Unit = ImportUnit.Value;
+		}
 	}
 }

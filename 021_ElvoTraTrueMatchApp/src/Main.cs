@@ -9,7 +9,6 @@ using ElvoTra.ParticleScout;
 using ElvoTra.Base.UserManagement;
 using ElvoTra.Base.Persistence.SpectrumImporter;
 using ElvoTra.ParticleScout.Microplate;
-using System.ComponentModel;
 using System.Xaml;
 
 namespace ElvoTra.TrueMatchApp
@@ -97,7 +96,7 @@ namespace ElvoTra.TrueMatchApp
           if (!applicationNavigator.IsSwitchToTrueMatchOk())
             return;
           applicationNavigator.SwitchToTrueMatch();
-          var importedSpectra = SpectrumImporterHelper.ImportShowExceptions(new[] { @"D:\Temp\ImportTest.txt" }, SpectrumImportKind.SpectrumOrFeatureListOrMaterialDatabase);
+          var importedSpectra = SpectrumImporterHelper.ImportShowExceptions(new[] { @"D:\Temp\ImportTest.txt" }, SpectrumImportKind.ElvoTraASCII);
           if (importedSpectra != null)
             trueMatchTabbed.CreateTabForImport(importedSpectra);
         }, () => DeveloperFlags.IsDevelop());
@@ -163,19 +162,7 @@ namespace ElvoTra.TrueMatchApp
       });
 
       #region Import View
-      // The import options object is shared by reference with
-      // SpectrumImportOptionsConfig.Instance; later edits from the view write straight into the
-      // database default options.
-      var config = trueMatchInfrastructure.DatabaseManager.DefaultOptions.ImportOptions;
-      SpectrumImportOptionsConfig.Instance = config;
-
-      // ValueSilent seeds the view from the config without raising OnParameterChanged, so the
-      // config is not written back with its own values before the handlers are attached.
-      VM.ImportVM.ImportExcitationWavelength.ValueSilent = config.ExcitationWavelength;
-      VM.ImportVM.ImportUnit.ValueSilent = config.Unit;
-
-      VM.ImportVM.ImportExcitationWavelength.OnParameterChanged += () => config.ExcitationWavelength = VM.ImportVM.ImportExcitationWavelength.Value;
-      VM.ImportVM.ImportUnit.OnParameterChanged += () => config.Unit = VM.ImportVM.ImportUnit.Value;
+      VM.ImportVM.ConnectToImportOptions(trueMatchInfrastructure.DatabaseManager.DefaultOptions.ImportOptions);
 
       VM.ImportVM.ImportCommand = new ActionCommand<SpectrumImportKind>((aImportKind) =>
         {
