@@ -23,11 +23,14 @@ namespace ElvoTra.Base
         public WindowOpenInfo(WindowOpenPosition aPosition, object aOwnerOrNull = null)
         {
             Position = aPosition;
-            OwnerOrNull = aOwnerOrNull as Window;
+            OwnerOrNull = aOwnerOrNull;
         }
 
         public WindowOpenPosition Position { get; set; }
-        public Window OwnerOrNull { get; set; }
+        /// <summary>
+        /// The owner, a <see cref="Window"/>; kept as object so that the class loads where WPF isn't.
+        /// </summary>
+        public object OwnerOrNull { get; set; }
         public bool TopMost { get; set; }
         public bool ShowInTaskBar { get; set; }
 
@@ -104,8 +107,9 @@ namespace ElvoTra.Base
 
             window.Topmost = openInfo.TopMost;
             window.ShowInTaskbar = openInfo.ShowInTaskBar;
-            if (openInfo.OwnerOrNull != null && openInfo.OwnerOrNull != window)
-                window.Owner = openInfo.OwnerOrNull;
+            var owner = openInfo.OwnerOrNull as Window;
+            if (owner != null && owner != window)
+                window.Owner = owner;
             else if (window.Owner == null)
                 WindowHelper.SetOwnerToActiveWindow(window);
 
@@ -138,7 +142,7 @@ namespace ElvoTra.Base
             if (double.IsNaN(width)) width = 0;
             if (double.IsNaN(height)) height = 0;
 
-            var owner = openInfo.OwnerOrNull ?? window.Owner;
+            var owner = openInfo.OwnerOrNull as Window ?? window.Owner;
             Rect ownerRect = owner != null && owner.IsLoaded
                 ? new Rect(owner.Left, owner.Top, owner.ActualWidth, owner.ActualHeight)
                 : SystemParameters.WorkArea;

@@ -50,44 +50,55 @@ namespace ElvoTra.Base.Tests
         }
 
         /// <summary>
-        /// Installing, installing temporarily and deleting as the license manager's commands do
-        /// it, below the manager: LicenseManager can't be built under Mono, because the Request it
-        /// creates holds a WindowOpenInfo, whose OwnerOrNull is a System.Windows.Window
-        /// (PresentationFramework).
+        /// Saved and loaded again after each change, as the licence manager's displayer does it.
         /// </summary>
-        [Fact]
-        public void InstallChecksAndLicenseFile_RefuseInvalidLicense_DeleteRemovesIt()
+        private static LicenseManager createWiredManager(LicenseEntry[] aLicenses)
         {
-            LicenseProvider.LoadLicenses();
-            var installed = LicenseProvider.Licenses.Where(x => !x.IsTemporary).ToList();
-            var text = createExpiredForeignBoundLicenseText();
+            var manager = new LicenseManager(false, testComputer, aLicenses);
+            manager.OnSaveLicenses += () =>
+            {
+                LoaderSaver.SaveLicenses(manager.Licenses);
+                LicenseProvider.LoadLicenses();
+            };
+            return manager;
+        }
 
-            // Both install commands hand the text to this check and install nothing on null.
-            LicenseEntry toInstall = null;
-            DialogUnitTester.Run(() => toInstall = LicenseInstallHelper.CreateNewLicenseEntryToInstallOrShowErrorAndGetNull(text, installed, testComputer, false),
-                new ElvoTraDialogUnitTestSettings<string>(ElvoTraDialogResult.Cancel, message => Assert.Contains("This License is not valid", message)));
-            Assert.Null(toInstall);
-            // The temporary install command is enabled only for an installable temporary licence.
-            Assert.False(LicenseEntry.Create(text, testComputer, TemporaryLicenseMode.Installable).VM.IsTemporaryInstallable);
-
+        [Fact]
+        public void LicenseManagerCommands_RefuseInvalidLicense_DeleteRemovesIt()
+        {
             var licenseFile = ElvoTraDirectories.Instance.ElvoTraSuiteLicenseFile;
-            var fileBefore = File.ReadAllText(licenseFile);
+            var fileBefore = File.Exists(licenseFile) ? File.ReadAllText(licenseFile) : null;
+            var text = createExpiredForeignBoundLicenseText();
+            LicenseProvider.LoadLicenses();
+            var manager = createWiredManager(LicenseProvider.Licenses.ToArray());
             try
             {
-                // The list as the manager saves it after an install, then after deleting.
-                LoaderSaver.SaveLicenses(installed.Concat(new[] { LicenseEntry.Create(text, testComputer) }));
-                LicenseProvider.LoadLicenses();
-                var loaded = LicenseProvider.Licenses.Single(x => x.License.LicenseID == "4711");
-                Assert.Equal(DateTime.Today, loaded.License.InstallDate);
-                Assert.False(LicenseProvider.HasValidFeature(LicenseFeature.UserManagement));
+                var count = manager.Licenses.Count;
+                manager.VM.LicenseTextToInstall = text;
+                DialogUnitTester.Run(() => manager.VM.InstallLicenseCommand.Execute(null),
+                    new ElvoTraDialogUnitTestSettings<string>(ElvoTraDialogResult.Cancel, message => Assert.Contains("This License is not valid", message)));
+                Assert.Equal(count, manager.Licenses.Count);
+                Assert.Equal(text, manager.VM.LicenseTextToInstall);
 
-                LoaderSaver.SaveLicenses(LicenseProvider.Licenses.Where(x => x != loaded));
+                // A licence file that holds the refused licence: the manager deletes it from there.
+                LoaderSaver.SaveLicenses(LicenseProvider.Licenses.Concat(new[] { LicenseEntry.Create(text, testComputer) }));
                 LicenseProvider.LoadLicenses();
+                Assert.Contains(LicenseProvider.Licenses, x => x.License.LicenseID == "4711");
+                manager = createWiredManager(LicenseProvider.Licenses.ToArray());
+                manager.VM.SelectedLicense = manager.Licenses.Single(x => x.License.LicenseID == "4711").VM;
+                Assert.False(manager.VM.InstallTemporaryLicenseCommand.CanExecute(null));
+                DialogUnitTester.Run(() => manager.VM.DeleteLicenseCommand.Execute(null),
+                    new ElvoTraDialogUnitTestSettings<string>(ElvoTraDialogResult.OK, message => Assert.Contains("Really delete", message)));
+                Assert.Equal(count, manager.Licenses.Count);
                 Assert.DoesNotContain(LicenseProvider.Licenses, x => x.License.LicenseID == "4711");
+                Assert.False(LicenseProvider.HasValidFeature(LicenseFeature.UserManagement));
             }
             finally
             {
-                File.WriteAllText(licenseFile, fileBefore);
+                if (fileBefore == null)
+                    File.Delete(licenseFile);
+                else
+                    File.WriteAllText(licenseFile, fileBefore);
             }
         }
 
