@@ -3,6 +3,7 @@ using System.Threading;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.Report;
 using ElvoTra.ParticleScout.Report.XmlClasses;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace ElvoTra.ParticleScout.Tests

@@ -4,6 +4,7 @@ using ElvoTra.Base;
 using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator;
 using ElvoTra.TrueMatch.Contracts;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace ElvoTra.ParticleScout.Tests

@@ -8,6 +8,7 @@ using ElvoTra.ParticleScout.Data;
 using ElvoTra.ParticleScout.TrueMatch;
 using ElvoTra.TrueMatch;
 using ElvoTra.TrueMatch.Contracts;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace ElvoTra.ParticleScout.Tests
