@@ -76,18 +76,5 @@ namespace ElvoTra.ParticleScout.Tests
             aTrueMatch.SearchSpectra.SetSearchResults(databaseSearch.CalculateSearch(aKind, null, new SilentProgress()));
         }
 
-        private class SilentProgress : ICombinedProgress
-        {
-            private readonly CancellationTokenSource cts = new CancellationTokenSource();
-            public string Caption => "";
-            public IProgress<string> MainText { get; } = new Progress<string>();
-            public IProgress<string> DetailText { get; } = new Progress<string>();
-            public IProgress<IProgressReportPercentage> Percentage { get; } = new Progress<IProgressReportPercentage>();
-            public IProgress<string> CreateCustomProgress() => new Progress<string>();
-            public void Clear() { }
-            public bool IsCancelable => true;
-            public CancellationTokenSource GetOrCreateCTS() => cts;
-            public void Dispose() => cts.Dispose();
-        }
     }
 }

@@ -13,6 +13,7 @@ using ElvoTra.SpectrographService.Contracts.Calibration;
 using ElvoTra.SpectroscopyClient.SpectrographCalibration;
 using ElvoTra.SpectrumEvaluation;
 using ElvoTra.SpectrumGeneration;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace ElvoTra.SpectroscopyClient.Tests
@@ -90,7 +91,7 @@ namespace ElvoTra.SpectroscopyClient.Tests
             var hashes = CalibrationDataLoaderSaver.LoadAllEntries().Entries.Where(x => x.Identifier.SpectrographIdentifier == spectrograph).OrderBy(x => x.Identifier.GratingNumberBased1).ThenBy(x => x.DateTimeConfig.DateTime).Select(x => x.FileNameHash).ToList();
 
             var zipFile = Path.Combine(Path.GetTempPath(), CalibrationDataExporter.CreateZIPFileNameWithDate());
-            CalibrationDataExporter.CreateZIPFromAllNewestGratings(zipFile, new TestProgress());
+            CalibrationDataExporter.CreateZIPFromAllNewestGratings(zipFile, new SilentProgress());
 
             using (var zip = ZipFile.OpenRead(zipFile))
             {
@@ -101,18 +102,6 @@ namespace ElvoTra.SpectroscopyClient.Tests
             File.Delete(zipFile);
         }
 
-        class TestProgress : ICombinedProgress
-        {
-            public string Caption => "";
-            public IProgress<string> MainText { get; } = new Progress<string>();
-            public IProgress<string> DetailText { get; } = new Progress<string>();
-            public IProgress<IProgressReportPercentage> Percentage { get; } = new Progress<IProgressReportPercentage>();
-            public IProgress<string> CreateCustomProgress() => new Progress<string>();
-            public void Clear() { }
-            public bool IsCancelable => false;
-            public CancellationTokenSource GetOrCreateCTS() => new CancellationTokenSource();
-            public void Dispose() { }
-        }
 
         static void AssertTruth(IList<double> aPolynomial)
         {

@@ -6,6 +6,7 @@ using System.Threading;
 using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
 using ElvoTra.TrueMatch.Contracts;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace ElvoTra.TrueMatch.Tests
@@ -227,17 +228,4 @@ namespace ElvoTra.TrueMatch.Tests
         }
     }
 
-    internal class SilentProgress : ICombinedProgress
-    {
-        private readonly CancellationTokenSource cts = new CancellationTokenSource();
-        public string Caption => "";
-        public IProgress<string> MainText { get; } = new Progress<string>();
-        public IProgress<string> DetailText { get; } = new Progress<string>();
-        public IProgress<IProgressReportPercentage> Percentage { get; } = new Progress<IProgressReportPercentage>();
-        public IProgress<string> CreateCustomProgress() => new Progress<string>();
-        public void Clear() { }
-        public bool IsCancelable => true;
-        public CancellationTokenSource GetOrCreateCTS() => cts;
-        public void Dispose() => cts.Dispose();
-    }
 }

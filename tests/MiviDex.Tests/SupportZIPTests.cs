@@ -11,6 +11,7 @@ using ElvoTra.Base.Licensing;
 using ElvoTra.Base.Persistence;
 using ElvoTra.SpectrographService.Contracts;
 using ElvoTra.SpectroscopyClient.SpectrographCalibration;
+using ElvoTra.Base.Tests;
 using Xunit;
 
 namespace MiviDex.Tests
@@ -56,7 +57,7 @@ namespace MiviDex.Tests
             var copyInfos = Array.CreateInstance(withFiles.GetType(), 1);
             copyInfos.SetValue(withFiles, 0);
             var errors = new List<string>();
-            var progress = new TestProgress();
+            var progress = new SilentProgress();
             using (var zip = ZipFile.Open(dir + "support.zip", ZipArchiveMode.Create))
             {
                 call("addConfigAndLogFilesToZIPFile", progress, copyInfos, errors, zip);
@@ -125,7 +126,7 @@ namespace MiviDex.Tests
             option.IsSelected = true;
             var errors = new List<string>();
             using (var zip = ZipFile.Open(dir + "support.zip", ZipArchiveMode.Create))
-                call("addGratingReportsToZIPFile", new TestProgress(), errors, zip);
+                call("addGratingReportsToZIPFile", new SilentProgress(), errors, zip);
             option.IsSelected = false;
 
             Assert.Empty(errors);
@@ -172,17 +173,5 @@ namespace MiviDex.Tests
 
         private static string decrypt(string aBlock) => SimpleCrypting.DecryptString(0UL, Base32Encoding.CreateCleanBase32Code(aBlock));
 
-        private class TestProgress : ICombinedProgress
-        {
-            public string Caption => "";
-            public IProgress<string> MainText { get; } = new Progress<string>();
-            public IProgress<string> DetailText { get; } = new Progress<string>();
-            public IProgress<IProgressReportPercentage> Percentage { get; } = new Progress<IProgressReportPercentage>();
-            public IProgress<string> CreateCustomProgress() => new Progress<string>();
-            public void Clear() { }
-            public bool IsCancelable => false;
-            public CancellationTokenSource GetOrCreateCTS() => new CancellationTokenSource();
-            public void Dispose() { }
-        }
     }
 }
