@@ -161,7 +161,9 @@ namespace ElvoTra.ImportH5NORVOLORApp
         /// <summary>
         /// Converts any supported numeric element type to float. Only the first aNumPixels values
         /// are read, so the source must hold at least that many. 64-bit integers may lose
-        /// precision, and doubles go through SafeDoubleToFloat. Any other type throws.
+        /// precision, and doubles go through SafeDoubleToFloat. Any other type throws. The runtime
+        /// lets an unsigned array pass as the signed one of its size, so the signed types are
+        /// matched exactly.
         /// </summary>
         private static float[] convertArrayToFloat(int aNumPixels, Array aArray)
         {
@@ -171,7 +173,7 @@ namespace ElvoTra.ImportH5NORVOLORApp
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = byteArray[i];
             }
-            else if (aArray is short[] shortArray)
+            else if (aArray is short[] shortArray && aArray.GetType() == typeof(short[]))
             {
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = shortArray[i];
@@ -181,7 +183,7 @@ namespace ElvoTra.ImportH5NORVOLORApp
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = ushortArray[i];
             }
-            else if (aArray is int[] intArray)
+            else if (aArray is int[] intArray && aArray.GetType() == typeof(int[]))
             {
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = intArray[i];
@@ -191,7 +193,7 @@ namespace ElvoTra.ImportH5NORVOLORApp
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = uintArray[i];
             }
-            else if (aArray is long[] longArray)
+            else if (aArray is long[] longArray && aArray.GetType() == typeof(long[]))
             {
                 for (int i = 0; i < aNumPixels; i++)
                     floatImage[i] = longArray[i];

@@ -127,7 +127,7 @@ namespace ElvoTra.UserManagerApp
         private UserRightsManager createUserRightsManager(string aUserRightsFileName)
         {
             // A separate load gives the manager its own instance. The OnSave handler below writes
-            // this captured object.
+            // this captured variable, which a Reload sets to the newly loaded object.
             var config = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(aUserRightsFileName);
             var userRightsManager = new UserRightsManager(
                 config);
@@ -140,8 +140,8 @@ namespace ElvoTra.UserManagerApp
             userRightsManager.OnReload += () =>
             {
                 // Reload reads the file again, and a missing file is created with defaults.
-                var newConfig = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(aUserRightsFileName);
-                userRightsManager.UpdateConfig(newConfig);
+                config = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(aUserRightsFileName);
+                userRightsManager.UpdateConfig(config);
             };
             userRightsManager.OnDeactivate += () => deactivateUserRightsAndShutdown();
             return userRightsManager;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using ElvoTra.Base;
 using ElvoTra.Base.ImageAlgorithm;
+using ElvoTra.Base.Persistence;
 using ElvoTra.Base.Persistence.WipFileReader;
 using ElvoTra.Base.Persistence.WipFileWriter;
 using ElvoTra.HDF5ImportExport;
@@ -126,6 +127,17 @@ namespace ElvoTra.ExportManagerApp.Tests
 
             // The exported X axis: the polynomial's nm at each bin, as Raman shift from 532 nm.
             Assert.Equal(new[] { 1e7 / 532 - 1e7 / 500, 1e7 / 532 - 1e7 / 501.5 }, GraphExporter.GetXData1CM((TDGraph)spectrumA).Where((x, i) => i % 3 == 0));
+        }
+
+        [Fact]
+        public void UserSettingsAreSavedOnCloseOnceAnExportHasReadThem()
+        {
+            UserSettingsConfig.Instance.ExportGraphOptions.ShowLegend = false;
+            UserSettingsConfig.SaveInstance();
+
+            var file = ElvoTraDirectories.Instance.ExportManagerUserSettingsFile;
+            Assert.False(PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<UserSettingsConfig>(file).ExportGraphOptions.ShowLegend);
+            File.Delete(file);
         }
 
         [Fact]

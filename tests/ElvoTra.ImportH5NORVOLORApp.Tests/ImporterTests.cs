@@ -41,7 +41,7 @@ namespace ElvoTra.ImportH5NORVOLORApp.Tests
                     new[] { 1f, 1, 1, 1, 1, 1 }, null, null, null, null);
                 file.WriteEdsMap(EdsDataType.Composition, new[] { new EdsMapElement("Fe", new[] { 0f, 1, 2, 3, 4, 6 }, 26, 0f, 6f, new byte[] { 0, 0, 0 }, new byte[] { 240, 120, 60 }, 1f) }, null);
                 file.WriteElectronImageHeader(new ElectronImageHeader(3, 2, 0.5f, 0.25f, "project", 4, 1e-6f));
-                file.WriteElectronImages(ElectronImageType.BSE, new[] { new ElectronImage("BSE", new ushort[] { 9, 8, 7, 6, 5, 4 }) });
+                file.WriteElectronImages(ElectronImageType.BSE, new[] { new ElectronImage("BSE", new ushort[] { 9, 8, 7, 6, 32768, 60000 }) });
                 var rgb = new byte[4, 3];
                 rgb[1, 0] = 0x11; rgb[1, 1] = 0x22; rgb[1, 2] = 0x33;
                 file.WriteLayeredImage("Layered", new LayeredImageHeader(2, 2, 1f, 1f, "project"),
@@ -56,7 +56,7 @@ namespace ElvoTra.ImportH5NORVOLORApp.Tests
             Assert.Equal(new float[] { 0, 1, 2, 3, 4, 6 }, map.GetDataOrLoad());
             Assert.Equal(3, map.ImageSize.Width);
             var electron = Assert.IsType<TDImageWithData>(objects[2]);
-            Assert.Equal(new float[] { 9, 8, 7, 6, 5, 4 }, electron.GetDataOrLoad());
+            Assert.Equal(new float[] { 9, 8, 7, 6, 32768, 60000 }, electron.GetDataOrLoad());
             var colours = Assert.IsType<TDBitmapWithData>(objects[1]).GetRGBDataOrLoad();
             Assert.Equal(new byte[] { 240, 120, 60 }, colours.Skip(15).Take(3));
             var layered = Assert.IsType<TDBitmapWithData>(objects[3]);

@@ -47,6 +47,17 @@ namespace ElvoTra.ParticleScout.Tests
         }
 
         [Fact]
+        public void ConfigurationIsSavedWithTheControlSoftwareSettingsItHolds()
+        {
+            var manager = new ConfigurationManager();
+            manager.CurrentConfig.MeasurementConfiguration.ElvoTraControlConfiguration.SamplePositionerConfiguration.XHysteresis = 12.5;
+            manager.SaveConfiguration();
+
+            Assert.Equal(12.5, new ConfigurationManager().CurrentConfig.MeasurementConfiguration.ElvoTraControlConfiguration.SamplePositionerConfiguration.XHysteresis);
+            File.Delete(ElvoTraDirectories.Instance.TrueMatch.ParticleScoutConfigurationFile);
+        }
+
+        [Fact]
         public void OldVersionFileLoadsThroughTheOldReader()
         {
             var project = CreateProject();

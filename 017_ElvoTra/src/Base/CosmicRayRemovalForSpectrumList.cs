@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ElvoTra.Base.Persistence;
 
 namespace ElvoTra.Base
 {
@@ -13,11 +14,19 @@ namespace ElvoTra.Base
     /// </summary>
     public static class CosmicRayRemovalForSpectrumList
     {
+        /// <summary>
+        /// Saved with ParticleScout's measurement configuration (CRRConfiguration).
+        /// </summary>
+        [ElvoTraSave("D1AB3DB1-9F3F-46E0-9BA9-02CFFEF7A778")]
         public class Settings
         {
+            [ElvoTraSave("FDED535C-871D-43C7-8BBA-57FAC8FBD88F")]
             public int MedianFilterSizeForOffsetSubtraction = 16;
+            [ElvoTraSave("5A6E2CBF-D7A4-445F-86E6-75DF66E1744C")]
             public int MedianFilterSizeForNoiseEstimation = 32;
+            [ElvoTraSave("D67B63A9-3B4D-4904-AE5C-2D4A822620B5")]
             public float NoiseFactor = 10f;
+            [ElvoTraSave("0BB6A47E-DC84-4F8D-BAE4-37CE33431985")]
             public float NeighborNoiseFactor = 1f;
         }
 
