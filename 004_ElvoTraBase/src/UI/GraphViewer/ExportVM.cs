@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 
@@ -9,17 +10,18 @@ namespace ElvoTra.Base.UI.GraphViewer
 		public ActionCommand ExportToClipboardCommand { get; set; }
 
 		//Export 
-		public DoubleParameter Ratio { get; }
-		public DoubleParameter DPI { get; }
-		public DoubleParameter WidthMillis { get; }
-		public DoubleParameter LineWidthMillis { get; }
-		public BoolParameter UseAntiAliasing { get; }
-		public DoubleParameter FontSizePt { get; }
-		public DoubleParameter LegendFontSizePt { get; }
-		public DoubleParameter AxisLineWidthMillis { get; }
-		public BoolParameter PreviewFullResolution { get; }
+		public DoubleParameter Ratio { get; } = new DoubleParameter("Aspect Ratio (Width / Height)");
+		public DoubleParameter DPI { get; } = new DoubleParameter("Resolution [dpi]");
+		public DoubleParameter WidthMillis { get; } = new DoubleParameter("Width [mm]");
+		public DoubleParameter LineWidthMillis { get; } = new DoubleParameter("Line Width [mm]");
+		public BoolParameter UseAntiAliasing { get; } = new BoolParameter("Anti-Aliasing");
+		public DoubleParameter FontSizePt { get; } = new DoubleParameter("Font Size [pt]");
+		public DoubleParameter LegendFontSizePt { get; } = new DoubleParameter("Legend Font Size [pt]");
+		public DoubleParameter AxisLineWidthMillis { get; } = new DoubleParameter("Axis Line Width [mm]");
+		public BoolParameter PreviewFullResolution { get; } = new BoolParameter("Preview in Full Resolution");
 
-		public FontFamilyWithName[] FontFamilies { get; }
+		// The installed fonts, by name.
+		public FontFamilyWithName[] FontFamilies { get; } = Fonts.SystemFontFamilies.OrderBy(x => x.Source).Select(x => new FontFamilyWithName(x, x.Source)).ToArray();
 
 		FontFamilyWithName selectedFontFamily;
 		public FontFamilyWithName SelectedFontFamily
