@@ -14,24 +14,24 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
     {
         private int order;
         /// <summary>
-        /// Get-only and never assigned in the shown code, so derived classes expect it to exist
-        /// before their own constructors run.
+        /// Get-only parameters are created here, so derived classes can fill them in their own
+        /// constructors.
         /// </summary>
-        public ListParameter<GratingAndGroupVM> Gratings { get; }
+        public ListParameter<GratingAndGroupVM> Gratings { get; } = new ListParameter<GratingAndGroupVM>("Grating");
 
         public ActionCommand<WavelengthVM> SetWorkingWavelengthCommand { get; set; }
 
-        public DoubleParameter WorkingWavelength { get; }
+        public DoubleParameter WorkingWavelength { get; } = new DoubleParameter("Working Wavelength [nm]");
 
-        public DoubleParameter CurrentCenterWavelength { get; }
+        public DoubleParameter CurrentCenterWavelength { get; } = new DoubleParameter("Current Center Wavelength [nm]");
 
-        public DoubleParameter DesiredCenterWavelength { get; }
+        public DoubleParameter DesiredCenterWavelength { get; } = new DoubleParameter("Desired Center Wavelength [nm]");
 
-        public DoubleParameter WavelengthFromLaserWLAndWavenumber { get; }
+        public DoubleParameter WavelengthFromLaserWLAndWavenumber { get; } = new DoubleParameter("Wavelength [nm]");
 
-        public DoubleParameter LaserWavelengthForWavenumberConversion { get; }
+        public DoubleParameter LaserWavelengthForWavenumberConversion { get; } = new DoubleParameter("Laser Wavelength [nm]");
 
-        public DoubleParameter WavenumberForWavenumberConversion { get; }
+        public DoubleParameter WavenumberForWavenumberConversion { get; } = new DoubleParameter("Wavenumber [1/cm]");
 
         public ActionCommand SetWorkingWavelengthFromWavenumberConversion { get; set; }
 
@@ -65,7 +65,7 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 
         private int ccdLMR;
 
-        public IntParameter CCDLMRBorder { get; }
+        public IntParameter CCDLMRBorder { get; } = new IntParameter("CCD Border [pixels]");
 
         public int CCDLMR { get => ccdLMR; set { if (ccdLMR != value) { ccdLMR = value; PropChanged(nameof(CCDLMR)); } } }
 
