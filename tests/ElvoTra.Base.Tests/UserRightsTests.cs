@@ -62,8 +62,8 @@ namespace ElvoTra.Base.Tests
 
         /// <summary>
         /// The user manager's window edits the rights of the default user, saves them into its
-        /// rights file and reloads them, wired as the user manager app's Main wires it (Main itself
-        /// can't load under Mono: its mainWindow field is a System.Windows.Window).
+        /// rights file, reloads them and saves again, wired as the user manager app's Main wires it
+        /// (Main itself can't load under Mono: its mainWindow field is a System.Windows.Window).
         /// </summary>
         [Fact]
         public void UserRightsManagerVM_EditSaveAndReload_KeepOnlySavedRights()
@@ -75,7 +75,11 @@ namespace ElvoTra.Base.Tests
             var config = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory);
             var manager = new UserRightsManager(config);
             manager.OnSave += () => PersistenceXMLSaver.SaveConfigToXMLFile(file, config, typeFactory);
-            manager.OnReload += () => manager.UpdateConfig(PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory));
+            manager.OnReload += () =>
+            {
+                config = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory);
+                manager.UpdateConfig(config);
+            };
             var vm = manager.VM;
             UserRightVM right(UserRight aRight) => vm.SelectedUser.UserRightCategories.SelectMany(x => x.UserRights).First(x => x.UserRight == aRight);
             try
@@ -90,6 +94,14 @@ namespace ElvoTra.Base.Tests
                 Assert.Equal(RightMode.Allow, right(UserRight.TrueMatch_Start).RightMode);
                 Assert.Equal(RightMode.Deny, right(UserRight.DatabaseView).RightMode);
                 Assert.False(vm.SaveCommand.CanExecute(null));
+
+                // A Save after the Reload writes the reloaded rights with the edit made since.
+                vm.SelectedUser.ToggleRightCommand.Execute(right(UserRight.ParticleScout));
+                vm.SaveCommand.Execute(null);
+                var saved = PersistenceXMLLoader.LoadConfigFromXmlFileOrCreate<AllUserRightsConfig>(file, typeFactory).DefaultUserRights.AllowedRightsMapped.ToList();
+                Assert.Contains(UserRight.ParticleScout, saved);
+                Assert.Contains(UserRight.TrueMatch_EditDatabase, saved);
+                Assert.DoesNotContain(UserRight.DatabaseView, saved);
             }
             finally
             {
