@@ -873,10 +873,8 @@ public long Seek(long offset, System.IO.SeekOrigin origin)
   
 	  // Verify the position is between 0 and _length.
 	  long tempBufferLocation = position - _file_position_of_buffer_begin;
-	  // The target counts as inside the buffer when it falls within the buffer's allocated size,
-	  // not only within its valid bytes; positions past _buffer_length are filled by the next
-	  // ReadBuffer call.
-	  if(tempBufferLocation >= 0 && tempBufferLocation < _current_buffer_size && _buffer != null)
+	  // The target counts as inside the buffer only when it falls within the buffer's valid bytes.
+	  if(tempBufferLocation >= 0 && tempBufferLocation < _buffer_length && _buffer != null)
 	    // The new buffer location is still within the file.
 	    _buffer_position = (int)tempBufferLocation;
 	  else
@@ -920,7 +918,7 @@ public long Position
 	      long tempBufferLocation = value - _file_position_of_buffer_begin;
 	      // Like Seek, a target inside the current buffer only moves the buffer position.
 	      // Otherwise the buffer is reset and is filled by the next read.
-	      if(tempBufferLocation >= 0 && tempBufferLocation < _current_buffer_size)
+	      if(tempBufferLocation >= 0 && tempBufferLocation < _buffer_length)
 	        _buffer_position = (int)tempBufferLocation;
 	      else
 	        {
