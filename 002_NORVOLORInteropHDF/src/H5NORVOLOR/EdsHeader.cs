@@ -289,9 +289,9 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
             }
             if (this.NumberFrames.HasValue)
             {
-                // Number Frames is written as float but read back into an Int32 buffer in
+                // Number Frames is written as Int32 and read back into an Int32 buffer in
                 // ReadOptionalDatasets.
-                edsHeaderGroup.AddDataset("/Number Frames", new float[] { this.NumberFrames.Value });
+                edsHeaderGroup.AddDataset("/Number Frames", new Int32[] { this.NumberFrames.Value });
             }
             if (this.EnergyRange.HasValue)
             {
