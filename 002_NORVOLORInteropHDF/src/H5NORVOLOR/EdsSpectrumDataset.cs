@@ -223,8 +223,9 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
             {
                 throw new H5NORVOLORException("Failed to get " + spectrumPath + " Dataset Dataspace");
             }
-            ulong[] dims = new ulong[2];
-            ulong[] maximumDims = new ulong[2];
+            int ndims = H5S.get_simple_extent_ndims(h5DataspaceId);
+            ulong[] dims = new ulong[Math.Max(ndims, 2)];
+            ulong[] maximumDims = new ulong[Math.Max(ndims, 2)];
             int rank = H5S.get_simple_extent_dims(h5DataspaceId, dims, maximumDims);
             if (rank < 0)
             {
