@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using NORVOLOR.HDF5;
 using NORVOLOR.Interop.HDF.HDF5;
@@ -344,9 +345,9 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
       try
       {
         var s = ReadFileFormatVersion();
-        // float.Parse follows the current culture. Under a culture that uses a decimal comma,
-        // "1.0" fails to parse and this method returns false.
-        v = float.Parse(s);
+        // float.Parse uses the invariant culture, so "1.0" reads as 1 whatever the current
+        // culture.
+        v = float.Parse(s, CultureInfo.InvariantCulture);
         return true;
       }
       catch
