@@ -723,12 +723,12 @@ namespace NORVOLOR.Interop.HDF.HDF5
         if (values[index] != null)
         {
           validIndices.Add (index);
-          // The encoded byte arrays have no trailing zero, so the native side receives these bytes
-          // without a terminator.
+          // The encoded byte arrays end with a zero byte, so the native side receives these bytes
+          // with a terminator.
           if (isUTF8)
-            gch[index] = GCHandle.Alloc (Encoding.UTF8.GetBytes (values[index]), GCHandleType.Pinned);
+            gch[index] = GCHandle.Alloc (Encoding.UTF8.GetBytes (values[index] + "\0"), GCHandleType.Pinned);
           else
-            gch[index] = GCHandle.Alloc (Encoding.ASCII.GetBytes (values[index]), GCHandleType.Pinned);
+            gch[index] = GCHandle.Alloc (Encoding.ASCII.GetBytes (values[index] + "\0"), GCHandleType.Pinned);
           memWrite[index] = gch[index].AddrOfPinnedObject ();
         }
       }
