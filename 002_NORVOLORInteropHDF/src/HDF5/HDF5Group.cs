@@ -427,8 +427,8 @@ namespace NORVOLOR.Interop.HDF.HDF5
             }
             finally
             {
-                // This also closes the property lists supplied by the caller, so the same ids must
-                // not be reused after the first CreateAll or ReadAll.
+                // This also closes the property lists supplied by the caller, so later runs use
+                // the default property lists.
                 CloseH5Group(thisGroupId);
             }
             return result;
@@ -619,21 +619,24 @@ namespace NORVOLOR.Interop.HDF.HDF5
         // Closes HDF5 group.
         private void CloseH5Group(long h5LocId)
         {
-            // Property lists are closed each time the group is closed, while the ids stay in the
-            // fields.
+            // Property lists are closed each time the group is closed, and the fields are reset
+            // to the default so later runs do not use the closed ids.
             if (this.lcplId > 0)
             {
                 NORVOLOR.HDF5.H5P.close(this.lcplId);
+                this.lcplId = 0;
             }
 
             if (this.gcplId > 0)
             {
                 NORVOLOR.HDF5.H5P.close(this.gcplId);
+                this.gcplId = 0;
             }
 
             if (this.gaplId > 0)
             {
                 NORVOLOR.HDF5.H5P.close(this.gaplId);
+                this.gaplId = 0;
             }
 
             if (h5LocId > 0)
