@@ -128,7 +128,8 @@ namespace ElvoTra.Base
         }
 
         // Repeats the same action while the retrigger function returns true.
-        while (isRunning)
+        bool repeat = true;
+        while (repeat)
         {
           try
           {
@@ -164,11 +165,13 @@ namespace ElvoTra.Base
               // Wakes Wait only when the task really ends, not between repeats.
               taskFinishedEvent.Set();
             }
+            repeat = isRunning;
           }
 
           if (cts.IsCancellationRequested)
           {
             isRunning = false;
+            taskFinishedEvent.Set();
             return;
           }
         }
