@@ -47,7 +47,7 @@ namespace ElvoTra.Base
         /// </summary>
         public static void CreatePrivatePublicKey(string aPublicKeyFileName, string aPrivateKeyFileName)
         {
-            var rsaProvider = new RSACryptoServiceProvider();
+            var rsaProvider = new RSACryptoServiceProvider(2048);
             var publicKeyText = rsaProvider.ToXmlString(false);
             var privateKeyText = rsaProvider.ToXmlString(true);
 
