@@ -87,6 +87,8 @@ namespace ElvoTra.Base
             double oversampledMaxData = aData[orgDataSize - 1];
 
             double smallestDelta = MathStatistics.GetSmallestDelta(aData);
+            if (smallestDelta == 0)
+                throw new ArgumentException("Data Array smallest delta too small");
             double proposedDataSpacing = smallestDelta / aOversamplingFactor;
             // Example: data from 100 to 110 with smallest delta 2 and factor 4 gives spacing 0.5
             // and (int)(10/0.5)+1 = 21 points.
