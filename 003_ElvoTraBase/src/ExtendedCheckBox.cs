@@ -20,7 +20,7 @@ namespace ElvoTra.Base
                                             new PropertyMetadata(commandsChangedCallback));
 
         public static readonly DependencyProperty IsEnabledOverrideProperty = DependencyProperty.Register("IsEnabledOverride", typeof(bool), typeof(ExtendedCheckBox),
-                                            new PropertyMetadata(true));
+                                            new PropertyMetadata(true, isEnabledOverrideChangedCallback));
 
         public ExtendedCheckBox()
         {
@@ -37,14 +37,47 @@ namespace ElvoTra.Base
             }
 
             // The descriptor and CanExecuteChanged subscriptions keep this control reachable from
-            // long-lived objects; they are released here. Nothing re-adds them if the control is
+            // long-lived objects; they are released here and re-added when the control is
             // loaded again.
             Unloaded += ExtendedCheckBox_Unloaded;
+            Loaded += ExtendedCheckBox_Loaded;
         }
 
         private void OnIsCheckedChangedMethod(object sender, EventArgs e)
         {
             CheckIsEnabledFromCommands();
+        }
+
+        void ExtendedCheckBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Remove first so a subscription is never held twice.
+            ExtendedCheckBox_Unloaded(sender, e);
+            if (UncheckedClickCommand != null)
+            {
+                UncheckedClickCommand.CanExecuteChanged += CheckIsEnabledFromCommands;
+            }
+            if (CheckedClickCommand != null)
+            {
+                CheckedClickCommand.CanExecuteChanged += CheckIsEnabledFromCommands;
+            }
+
+            DependencyPropertyDescriptor isCheckedDescriptor = System.ComponentModel.
+                                        DependencyPropertyDescriptor.FromProperty(ToggleButton.IsCheckedProperty, typeof(CheckBox));
+
+            if (isCheckedDescriptor != null)
+            {
+                isCheckedDescriptor.AddValueChanged(this, OnIsCheckedChangedMethod);
+            }
+            CheckIsEnabledFromCommands();
+        }
+
+        static private void isEnabledOverrideChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ExtendedCheckBox checkbox = d as ExtendedCheckBox;
+            if (checkbox != null)
+            {
+                checkbox.CheckIsEnabledFromCommands();
+            }
         }
 
         void ExtendedCheckBox_Unloaded(object sender, RoutedEventArgs e)
