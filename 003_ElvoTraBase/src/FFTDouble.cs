@@ -361,14 +361,14 @@ namespace ElvoTra.Base
 					TargetBuffer[i]=SourceBuffer[i];
 			}
 
-			// In nkNormAtBackTransformation mode the forward transform scales by 1/N as well, so
-			// both directions divide by N; nkNormSymmetric uses 1/sqrt(N) each way and nkNoNorm
+			// In nkNormAtBackTransformation mode only the back transform divides by N;
+			// nkNormSymmetric uses 1/sqrt(N) each way and nkNoNorm
 			// skips scaling.
 			DoFFT(1.0, TargetBuffer);
 			Complex normFactor=new Complex(1.0/NumberOfSamples, 0);
 			if(NormKind==NormKind.nkNormSymmetric)
 				normFactor=Complex.Sqrt(normFactor);
-			if(NormKind==NormKind.nkNormSymmetric || NormKind==NormKind.nkNormAtBackTransformation)
+			if(NormKind==NormKind.nkNormSymmetric)
 			{
 				for(int i=0;i<NumberOfSamples;i++) TargetBuffer[i]*=normFactor;
 			}
@@ -395,7 +395,7 @@ namespace ElvoTra.Base
 			Complex normFactor=new Complex(1.0/NumberOfSamples, 0);
 			if(NormKind==NormKind.nkNormSymmetric)
 				normFactor=Complex.Sqrt(normFactor);
-			if(NormKind==NormKind.nkNormSymmetric || NormKind==NormKind.nkNormAtBackTransformation)
+			if(NormKind==NormKind.nkNormSymmetric)
 			{
 				for(int i=0;i<NumberOfSamples;i++) TargetBuffer[i]*=normFactor;
 			}

@@ -12,7 +12,7 @@ namespace ElvoTra.Base.Tests
     public class NumericsTests
     {
         [Fact]
-        public void FFTOfACosineHasItsHalfAmplitudeAtItsFrequency()
+        public void FFTOfACosineHasNTimesHalfItsAmplitudeAtItsFrequency()
         {
             var fft = new FFTDouble();
             fft.CreateBuffers(2, 8);
@@ -21,8 +21,9 @@ namespace ElvoTra.Base.Tests
 
             fft.Fourier(0, 1);
 
-            Assert.Equal(0.5, fft.Buffers[1][1].Magnitude, 10);
-            Assert.Equal(0.5, fft.Buffers[1][7].Magnitude, 10);
+            // The default mode normalises only the back transform, so each bin holds N/2 = 4.
+            Assert.Equal(4.0, fft.Buffers[1][1].Magnitude, 10);
+            Assert.Equal(4.0, fft.Buffers[1][7].Magnitude, 10);
             Assert.Equal(0.0, fft.Buffers[1][0].Magnitude, 10);
             Assert.Equal(0.0, fft.Buffers[1][2].Magnitude, 10);
         }
