@@ -102,9 +102,9 @@ namespace ElvoTra.Base
         {
             string childUNCPath = FileHelperGetUNCPath.TryGetUNCPath(aPossibleChildPath, true);
             string parentUNCPath = FileHelperGetUNCPath.TryGetUNCPath(aPossibleParentPath, true);
-            // This is a plain prefix test with no separator check, so "\\srv\data2" counts as
+            // This is a prefix test on whole folder names, so "\\srv\data2" does not count as
             // under "\\srv\data".
-            return (childUNCPath != null && parentUNCPath != null) && childUNCPath.StartsWithIgnoreCase(parentUNCPath);
+            return (childUNCPath != null && parentUNCPath != null) && EnsureFolderBackslashIfNotEmpty(childUNCPath).StartsWithIgnoreCase(EnsureFolderBackslashIfNotEmpty(parentUNCPath));
         }
 
         public static string RemoveInvalidFileNameCharacters(string p)
