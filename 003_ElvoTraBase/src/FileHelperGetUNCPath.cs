@@ -41,8 +41,8 @@ namespace ElvoTra.Base
                 }
 
                 // Skips the leading pointer and reads the string stored after it. The read length
-                // is the byte size, so the text is cut at the first null below.
-                result = Marshal.PtrToStringAuto(new IntPtr(buffer.ToInt64() + IntPtr.Size), bufferSize);
+                // is the remaining buffer in characters, so the text is cut at the first null below.
+                result = Marshal.PtrToStringAuto(new IntPtr(buffer.ToInt64() + IntPtr.Size), (bufferSize - IntPtr.Size) / sizeof(char));
                 result = result.Substring(0, result.IndexOf('\0'));
             }
             finally
