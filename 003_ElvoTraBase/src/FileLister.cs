@@ -112,9 +112,9 @@ namespace ElvoTra.Base
                     {
                         try
                         {
-                            // Enumeration is lazy, so an access error can surface later during the
-                            // foreach below, outside this try.
-                            directories = Directory.EnumerateDirectories(aRootPath);
+                            // Enumeration is lazy, so the list is built here to let an access error
+                            // surface inside this try.
+                            directories = Directory.EnumerateDirectories(aRootPath).ToList();
                         }
                         catch (UnauthorizedAccessException)
                         {
