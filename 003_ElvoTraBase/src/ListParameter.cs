@@ -162,7 +162,7 @@ namespace ElvoTra.Base
                 {
                     // The first matching item wins; a value not in the list leaves the selection
                     // unchanged.
-                    if (EqualityComparer<T>.Default.Equals(item.Object, value) || item.Object.Equals(value))
+                    if (EqualityComparer<T>.Default.Equals(item.Object, value) || (item.Object != null && item.Object.Equals(value)))
                     {
                         this.ValueIndex = this.PossibleValues.IndexOf(item);
                         break;
