@@ -62,11 +62,12 @@ namespace ElvoTra.Base
                 throw new ArgumentException("Empty Array");
             }
 
-            // Squares are summed without subtracting a mean, so this is the root mean square. For
-            // [3, 4] it gives sqrt(12.5), about 3.54.
+            // Squared deviations from the mean are summed, so this is the population standard
+            // deviation. For [3, 4] it gives 0.5.
+            double mean = AverageGeneric<T>(aArray);
             double sum = 0;
             for (int i = 0; i < paramLength; i++)
-                sum += (dynamic)aArray[i] * (dynamic)aArray[i];
+                sum += ((dynamic)aArray[i] - mean) * ((dynamic)aArray[i] - mean);
             return Math.Sqrt(sum / paramLength);
         }
 
@@ -207,7 +208,7 @@ namespace ElvoTra.Base
             }
 
             if (evenValues)
-                medians /= 2.0;
+                medians = (T)Convert.ChangeType(medians / 2.0, typeof(T));
 
             return medians;
         }
