@@ -533,11 +533,11 @@ namespace ElvoTra.Base
             else
             {
                 range = canvas.ActualWidth;
-                mouseDelta = aMousePos.X;
+                mouseDelta = range - aMousePos.X;
             }
 
             // Distances are measured as in a vertical bar, from the far edge; in horizontal mode
-            // this mirrors the line's drawn X position.
+            // the mouse X is mirrored to match the line's drawn X position.
             double secondaryValuePos1 = range - currentSecondaryValue1Ratio * range;
             double secondaryValuePos2 = range - currentSecondaryValue2Ratio * range;
             double currentValuePos = range - currentValueRatio * range;
@@ -592,9 +592,9 @@ namespace ElvoTra.Base
             {
                 if (canvas.ActualWidth > 1e-10)
                 {
-                    // Horizontal mode uses the same 1 - x/width mapping, so the value rises toward
-                    // the left edge.
-                    vRatio = 1.0 - aMouseDeltaX / canvas.ActualWidth;
+                    // Horizontal mode uses an x/width mapping, so the value rises toward
+                    // the right edge, as the lines are drawn.
+                    vRatio = aMouseDeltaX / canvas.ActualWidth;
                 }
             }
 
