@@ -282,6 +282,7 @@ namespace ElvoTra.Base
             if (this.lastSelectedVM != null && vm == VM.SelectedVM)
             {
                 VM.SelectedVM = this.lastSelectedVM;
+                this.lastSelectedVM = null;
             }
 
             VM.VMList.Remove(vm);
