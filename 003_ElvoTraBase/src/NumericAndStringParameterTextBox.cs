@@ -125,7 +125,10 @@ namespace ElvoTra.Base
                 this.userInteractedTimer = new DispatcherTimer(TimeSpan.FromSeconds(10), DispatcherPriority.ApplicationIdle,
                     (s, e) =>
                     {
-                        this.setTextFromParameterValue();
+                        if (!this.userChangedText)
+                        {
+                            this.setTextFromParameterValue();
+                        }
                         this.userInteractedTimer?.Stop();
                         this.userInteractedTimer = null;
                     },
@@ -230,7 +233,7 @@ namespace ElvoTra.Base
                     newParameter.PropertyChanged += thisClass.parameter_PropertyChanged;
                 }
 
-                thisClass.Parameter = newParameter;
+                thisClass.SetCurrentValue(ParameterProperty, newParameter);
             }
 
             var oldValue = e.OldValue as Parameter;
