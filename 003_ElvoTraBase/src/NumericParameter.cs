@@ -98,7 +98,7 @@ namespace ElvoTra.Base
                     {
                         value = Maximum;
                     }
-                    valuesAreEqual = comparableValue.CompareTo(parameterValue) == 0;
+                    valuesAreEqual = value is IComparable clampedValue ? clampedValue.CompareTo(parameterValue) == 0 : parameterValue == null;
                 }
                 else
                 {
@@ -253,6 +253,8 @@ namespace ElvoTra.Base
         {
             Minimum = aMinimum;
             CheckMinimum = true;
+            if (Value is IComparable comparableValue && comparableValue.CompareTo(Minimum) < 0)
+                Value = Minimum;
             PropChanged("Minimum");
             Changed("ValueForUserControlPercentage");
         }
@@ -261,6 +263,8 @@ namespace ElvoTra.Base
         {
             Maximum = aMaximum;
             CheckMaximum = true;
+            if (Value is IComparable comparableValue && comparableValue.CompareTo(Maximum) > 0)
+                Value = Maximum;
             PropChanged("Maximum");
             Changed("ValueForUserControlPercentage");
         }
