@@ -168,7 +168,7 @@ namespace ElvoTra.Base.Persistence
                 // of system settings.
                 return getConverterOrThrow(aFieldType).ConvertFrom(null, CultureInfo.InvariantCulture, aRowValue);
             }
-            catch (NotSupportedException e)
+            catch (Exception e)
             {
                 throw new ElvoTraParseException("Error converting string \"" + aRowValue + "\" to Type \"" + aFieldType.Name + "\": " + e.Message);
             }
