@@ -330,6 +330,7 @@ namespace ElvoTra.Base.Persistence
       if (!Directory.Exists(AdjustedWCHardwareSettingsPath))
         return;
 
+      Directory.CreateDirectory(OriginalWCHardwareSettingsPath + aTargetConfigurationFolderString);
       foreach (string file in Directory.GetFiles(AdjustedWCHardwareSettingsPath, "*.whd", SearchOption.TopDirectoryOnly))
         File.Copy(file, OriginalWCHardwareSettingsPath + aTargetConfigurationFolderString + Path.GetFileName(file), true);
     }
