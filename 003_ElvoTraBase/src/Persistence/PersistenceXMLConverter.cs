@@ -75,6 +75,10 @@ namespace ElvoTra.Base.Persistence
                     {
                         return Enum.Parse(type2, aText);
                     }
+                    else if (type2 == typeof(Guid))
+                    {
+                        return new Guid(aText);
+                    }
                     else
                     {
                         return Convert.ChangeType(aText, type2, CultureInfo.InvariantCulture);
