@@ -62,9 +62,9 @@ namespace ElvoTra.Base.Persistence.VersionUpdater
                     // progress while large files are copied.
                     var aTask = Task.Run(() =>
                     {
-                        // Overwrite is false even after the user agreed to overwrite, so an
-                        // existing target makes the copy throw and is reported as a failure.
-                        File.Copy(aSourceAndTarget.SourceFileName, aSourceAndTarget.TargetFileName, false);
+                        // Overwrite is allowed only in an interactive run, where the user agreed
+                        // to it; a silent run refuses to overwrite an existing target.
+                        File.Copy(aSourceAndTarget.SourceFileName, aSourceAndTarget.TargetFileName, !aIsSilent);
                     });
 
                     if (aIsSilent)
