@@ -79,6 +79,10 @@ namespace ElvoTra.Base.Persistence.WipFileWriter
 				{
 					result += "\\'b0";
 				}
+				else if (text[i] > 127)
+				{
+					result += "\\u" + (short)text[i] + "?";
+				}
 				else
 				{
 					result += text[i];
