@@ -52,7 +52,7 @@ namespace ElvoTra.Base
       }
       finally
       {
-        // The proxy is dropped without Abort; a proxy that failed to close is left as it is.
+        // The proxy is dropped; a proxy that was not closed is aborted first.
         this.finallyProxy();
       }
 
@@ -108,6 +108,11 @@ namespace ElvoTra.Base
 
     private void finallyProxy()
     {
+      if (this.proxy != null && this.proxy.State != CommunicationState.Closed)
+      {
+        this.proxy.Abort();
+      }
+
       this.proxy = null;
     }
   }
