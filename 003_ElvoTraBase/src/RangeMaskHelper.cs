@@ -56,7 +56,7 @@ namespace ElvoTra.Base
         public static float[] ShrinkArrayUsingMask(float[] aArray, bool[] aPixelsToUseMask)
         {
             var lLength = aPixelsToUseMask.Length;
-            var lShrunkArray = new float[lLength];
+            var lShrunkArray = new float[aPixelsToUseMask.Count(x => x)];
 
             int lCount = 0;
             for (var i = 0; i < lLength; i++)
