@@ -93,6 +93,8 @@ namespace ElvoTra.Base
             // Subscribed only while running; if the UI is already frozen, the add calls
             // watchdogEvent at once.
             watchdog.WatchdogEvent += watchdogEvent;
+            try
+            {
 
             while (!stopContinuousActionEvent.WaitOne(0))
             {
@@ -109,8 +111,12 @@ namespace ElvoTra.Base
                 WaitHandle.WaitAny(new WaitHandle[] { updateValuesEvent, stopContinuousActionEvent }, updateTimeMs - runningTimeMs);
               }
             }
-            watchdog.WatchdogEvent -= watchdogEvent;
-            stopAction();
+            }
+            finally
+            {
+              watchdog.WatchdogEvent -= watchdogEvent;
+              stopAction();
+            }
           }
         }
       }
