@@ -65,7 +65,23 @@ namespace ElvoTra.Base
 
         repeatCommandTaskCTS = new CancellationTokenSource();
         // LongRunning gives the loop a dedicated thread, as it blocks for its whole life.
-        repeatCommandTask = new Task(() => movingThreadFunction(), TaskCreationOptions.LongRunning);
+        repeatCommandTask = new Task(() =>
+        {
+          try
+          {
+            movingThreadFunction();
+          }
+          catch
+          {
+            watchdog.WatchdogEvent -= watchdogEvent;
+            lock (runningLockObject)
+            {
+              restart = false;
+              running = false;
+            }
+            throw;
+          }
+        }, TaskCreationOptions.LongRunning);
         repeatCommandTask.Start();
       }
     }
@@ -124,6 +140,7 @@ namespace ElvoTra.Base
           if (restart)
           {
             // A restart needs a new token, since the old one is cancelled.
+            restart = false;
             repeatCommandTaskCTS = new CancellationTokenSource();
           }
           else
@@ -160,7 +177,13 @@ namespace ElvoTra.Base
     {
       stop();
       // Waits for the loop to finish stopAction before disposing the token.
-      repeatCommandTask?.Wait();
+      try
+      {
+        repeatCommandTask?.Wait();
+      }
+      catch (AggregateException)
+      {
+      }
       repeatCommandTask = null;
       repeatCommandTaskCTS?.Dispose();
       updateValuesEvent.Dispose();
