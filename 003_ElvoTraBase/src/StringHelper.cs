@@ -44,7 +44,7 @@ namespace ElvoTra.Base
             // An odd trailing byte is ignored because the integer division rounds down; 5 bytes
             // give 2 chars.
             char[] result = new char[bytes.Length / sizeof(char)];
-            Buffer.BlockCopy(bytes, 0, result, 0, bytes.Length);
+            Buffer.BlockCopy(bytes, 0, result, 0, result.Length * sizeof(char));
             return new string(result);
         }
 
