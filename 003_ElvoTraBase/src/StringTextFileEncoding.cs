@@ -16,7 +16,8 @@ namespace ElvoTra.Base {
             var currentEncoding = file.getTextEncoding();
             // Converting to UTF-16 bytes and decoding them again yields the same text as decoding
             // with the detected encoding once; it costs one extra copy of the bytes.
-            return Encoding.Unicode.GetString(Encoding.Convert(currentEncoding, Encoding.Unicode, file));
+            var text = Encoding.Unicode.GetString(Encoding.Convert(currentEncoding, Encoding.Unicode, file));
+            return text.Length > 0 && text[0] == '\uFEFF' ? text.Substring(1) : text;
         }
 
         /// <summary>
