@@ -150,19 +150,24 @@ namespace ElvoTra.Base.Threading
                 actionDict = new Dictionary<object, Action>();
             }
 
-            foreach (var actionPair in localActionDict)
+            try
             {
-                actionPair.Value();
+                foreach (var actionPair in localActionDict)
+                {
+                    actionPair.Value();
+                }
             }
-
-            lock (actionDictLockObject)
+            finally
             {
-                // Actions queued while this batch ran get one more dispatcher call; otherwise the
-                // flag is cleared so the next request schedules again.
-                if (actionDict.Count > 0)
-                    dispatcherOperation = dispatcher.BeginInvoke(callInDispatcher);
-                else
-                    mainThreadRunning = false;
+                lock (actionDictLockObject)
+                {
+                    // Actions queued while this batch ran get one more dispatcher call; otherwise the
+                    // flag is cleared so the next request schedules again.
+                    if (actionDict.Count > 0)
+                        dispatcherOperation = dispatcher.BeginInvoke(callInDispatcher);
+                    else
+                        mainThreadRunning = false;
+                }
             }
         }
 
