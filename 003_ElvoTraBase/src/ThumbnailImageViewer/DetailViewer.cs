@@ -274,7 +274,9 @@ namespace ElvoTra.Base.ThumbnailImageViewer
             {
                 ProgressHelper.ShowRunTask("Rotating and Saving Image", () =>
                 {
+                    byte[] rotatedImageBytes;
                     using (System.Drawing.Image imageTMP = System.Drawing.Image.FromFile(aFileName))
+                    using (var rotatedImageStream = new System.IO.MemoryStream())
                     {
                         imageTMP.RotateFlip(aRotateFlipType);
                         // After the pixels are rotated the EXIF orientation is reset, so the
@@ -282,9 +284,11 @@ namespace ElvoTra.Base.ThumbnailImageViewer
                         ExifHelper.SetEXIFOrientation(imageTMP, EXIFOrientation.Horizontal);
                         // Always written as JPEG under the same name, whatever the original
                         // format.
-                        imageTMP.Save(aFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        success = true;
+                        imageTMP.Save(rotatedImageStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        rotatedImageBytes = rotatedImageStream.ToArray();
                     }
+                    System.IO.File.WriteAllBytes(aFileName, rotatedImageBytes);
+                    success = true;
                 });
             }
             catch (OutOfMemoryException e)
