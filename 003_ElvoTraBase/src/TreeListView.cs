@@ -11,7 +11,7 @@ namespace ElvoTra.Base
     {
         public static readonly DependencyProperty AllowsColumnReorderProperty = DependencyProperty.Register(
             "AllowsColumnReorder", typeof(bool), typeof(TreeListView),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(false));
 
         public static readonly DependencyProperty ColumnsProperty = DependencyProperty.Register(
             "Columns", typeof(GridViewColumnCollection), typeof(TreeListView),
