@@ -48,8 +48,8 @@ using ElvoTra.Base.UserManagement;
 				// updateUserNamesVMAndSelectFirst already fills the rights view.
 				VM.OnSelectedUserNameChanged += () => selectedUserModelToVM();
 				allUserRightCategories = createUserRightCategoryVMs();
-				// Must be set before selection, because selectedUserModelToVM walks
-				// UserRightCategories to set each right's mode.
+				// Must be set before selection, so the view shows the rights whose modes
+				// selectedUserModelToVM sets.
 				VM.SelectedUser.UserRightCategories = allUserRightCategories;
 				VM.SelectedUser.EditUserCommand = new ActionCommand(() => editUser(), () => anyUserSelected());
 				VM.SelectedUser.AllowAllCommand = new ActionCommand(() => allowAll(), () => anyUserSelected());
@@ -295,7 +295,7 @@ using ElvoTra.Base.UserManagement;
 						config.AllWithDefault);
 				}
 
-				foreach (var catVM in VM.SelectedUser.UserRightCategories)
+				foreach (var catVM in allUserRightCategories)
 				{
 					foreach (var userRightVM in catVM.UserRights)
 					{
