@@ -110,8 +110,8 @@ namespace ElvoTra.Base
                 if (parameterIsT && parameter == null)
                 {
                     // A typed command with a null parameter is enabled only without a predicate,
-                    // since there is no value to pass to it.
-                    return canExecuteHandlerOrNull == null;
+                    // since there is no value to pass to it, and only if T can hold null.
+                    return canExecuteHandlerOrNull == null && default(T) == null;
                 }
 
                 if ((parameter != null) && !(parameter is T))
