@@ -550,6 +550,12 @@ namespace ElvoTra.Base
                     aCurrentDataArray = DataArray;
                     aDataSize = numberOfDataValues;
                     aDataOffsetIfAny = aDataOffset;
+                    if (aDataOffset != 0 && (waveletBoundaryPolicy == WaveletBoundaryPolicy.PeriodicPointReflection || waveletBoundaryPolicy == WaveletBoundaryPolicy.ContinueBorder))
+                    {
+                        aCurrentDataArray = new float[aDataSize];
+                        Array.Copy(DataArray, aDataOffset, aCurrentDataArray, 0, aDataSize);
+                        aDataOffsetIfAny = 0;
+                    }
                 }
                 else
                 {
@@ -578,9 +584,9 @@ namespace ElvoTra.Base
                         {
                             case WaveletBoundaryPolicy.Periodic:
                                 {
-                                    // The offset is added after the index mapping here, but for
-                                    // the two value-getter policies it is added before the
-                                    // mapping.
+                                    // The offset is added after the index mapping here; the two
+                                    // value-getter policies read a copy of the data range, so
+                                    // their offset is zero.
                                     CurrentValueFromDataArray = aCurrentDataArray[aDataOffsetIfAny + ArrayIndexBorderCalculator.ConvertIndexToPeriodicInterval(IndexInDataArray, aDataSize)];
                                     break;
                                 }
