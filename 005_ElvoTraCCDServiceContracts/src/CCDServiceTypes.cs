@@ -281,8 +281,8 @@ namespace ElvoTra.CCDService.Contracts
             // binning, so the divisions below leave no remainder. The zero-binning tests come
             // before the modulo tests, and || stops at the first true one. A zero binning is
             // therefore reported here instead of raising DivideByZeroException.
-            if(   (aSensorRegionDefinitions.EndRow - aSensorRegionDefinitions.StartRow <= 0)
-               || (aSensorRegionDefinitions.EndPixel - aSensorRegionDefinitions.StartPixel <= 0)
+            if(   (aSensorRegionDefinitions.EndRow <= aSensorRegionDefinitions.StartRow)
+               || (aSensorRegionDefinitions.EndPixel <= aSensorRegionDefinitions.StartPixel)
                || (0 == aSensorRegionDefinitions.HorizontalBinning)
                || (0 == aSensorRegionDefinitions.VerticalBinning)
                || ((aSensorRegionDefinitions.EndRow - aSensorRegionDefinitions.StartRow) % aSensorRegionDefinitions.VerticalBinning != 0)
