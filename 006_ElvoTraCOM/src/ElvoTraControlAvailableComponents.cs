@@ -151,7 +151,7 @@ namespace ElvoTra.COM
 		{
 			// The feedback flag is read only when PositionX exists, because && short-circuits. The
 			// scan table needs both the position and position feedback.
-			return isParameterAvailable(x => x.GetFloatParameter("UserParameters|ScanTable|PositionX")) && parameters.GetBoolParameter("UserParameters|HardwareConstraints|ScanTableHasPositionFeedback").GetValue();
+			return isParameterAvailable(x => x.GetFloatParameter("UserParameters|ScanTable|PositionX")) && isParameterAvailable(x => x.GetBoolParameter("UserParameters|HardwareConstraints|ScanTableHasPositionFeedback")) && parameters.GetBoolParameter("UserParameters|HardwareConstraints|ScanTableHasPositionFeedback").GetValue();
 		}
 
 		/// <summary>
