@@ -53,12 +53,17 @@ namespace ElvoTra.COM
                     incrementFileCounterCOM.SetValue(false);
                 }
 
-                await Task.Run(() => { saveProjectCOM.ExecuteTrigger(); });
-                // Restores incrementing afterwards; if the trigger throws, this line is skipped
-                // and incrementing stays off.
-                if (aSettings.SaveMode == ProjectSaverModes.SaveInCurrentFile)
+                try
                 {
-                    incrementFileCounterCOM.SetValue(true);
+                    await Task.Run(() => { saveProjectCOM.ExecuteTrigger(); });
+                }
+                finally
+                {
+                    // Restores incrementing afterwards, also when the trigger throws.
+                    if (aSettings.SaveMode == ProjectSaverModes.SaveInCurrentFile)
+                    {
+                        incrementFileCounterCOM.SetValue(true);
+                    }
                 }
             }
         }
