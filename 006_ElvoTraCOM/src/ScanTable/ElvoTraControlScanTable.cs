@@ -229,8 +229,8 @@ namespace ElvoTra.COM.ScanTable
             // stuck as moving.
             throwIfAxisNotLocked(moveXAxis, moveYAxis, moveZAxis);
             throwIfAnyOutOfRange(x, y, z);
-            // Throws if an axis is already moving; axes marked before the throwing one stay
-            // marked, since this call is outside the try.
+            // Throws if an axis is already moving before any axis is marked, so no axis stays
+            // marked although this call is outside the try.
             setAxisMoving(moveXAxis, moveYAxis, moveZAxis);
 
             try
@@ -375,31 +375,29 @@ namespace ElvoTra.COM.ScanTable
 
         private void setAxisMoving(bool xAxis, bool yAxis, bool zAxis)
         {
+            if (xAxis && xAxisMoving)
+            {
+                throw new ScanTableException("X Axis already moving");
+            }
+            if (yAxis && yAxisMoving)
+            {
+                throw new ScanTableException("Y Axis already moving");
+            }
+            if (zAxis && zAxisMoving)
+            {
+                throw new ScanTableException("Z Axis already moving");
+            }
+
             if (xAxis)
             {
-                if (xAxisMoving)
-                {
-                    throw new ScanTableException("X Axis already moving");
-                }
-
                 xAxisMoving = true;
             }
             if (yAxis)
             {
-                if (yAxisMoving)
-                {
-                    throw new ScanTableException("Y Axis already moving");
-                }
-
                 yAxisMoving = true;
             }
             if (zAxis)
             {
-                if (zAxisMoving)
-                {
-                    throw new ScanTableException("Z Axis already moving");
-                }
-
                 zAxisMoving = true;
             }
         }
