@@ -45,10 +45,10 @@ namespace ElvoTra.COM.Sequencer
         }
 
         /// <summary>
-        /// Not async, so the using blocks are left as soon as the task is returned. The locks are
-        /// therefore released before the sequencer finishes, unlike in ImageScan.
+        /// Async, so the using blocks are left only when the sequencer finishes. The locks are
+        /// therefore held until then, as in ImageScan.
         /// </summary>
-        private Task<SequencerExecutionResult> runLargeAreaScanArea(CenterPositionSettings aCenterPosition, CancellationToken ct, AreaScanSettings aSettingsOrNull = null)
+        private async Task<SequencerExecutionResult> runLargeAreaScanArea(CenterPositionSettings aCenterPosition, CancellationToken ct, AreaScanSettings aSettingsOrNull = null)
         {
             var parameterToLock = new List<ICOMParameter> { scanModeCOM, integrationTimeCOM};
             using (parameterLocker.LockParameters(parameterToLock))
@@ -60,12 +60,12 @@ namespace ElvoTra.COM.Sequencer
                     setAreaScanSettingsIfNotNull(aSettingsOrNull);
 
                     geometryAndResolutionSetter.SetCenterPositionXYZ(aCenterPosition);
-                    return runLargeAreaSequencer(ct);
+                    return await runLargeAreaSequencer(ct);
                 }
             }
         }
 
-        public Task<SequencerExecutionResult> RunLargeAreaScanStack(CenterPositionSettings aCenterPosition, StackScanSettings aSettings, CancellationToken ct)
+        public async Task<SequencerExecutionResult> RunLargeAreaScanStack(CenterPositionSettings aCenterPosition, StackScanSettings aSettings, CancellationToken ct)
         {
             var parameterToLock = new List<ICOMParameter> { scanModeCOM, depthInMicronsCOM, layersPerScanCOM, integrationTimeCOM };
             using (parameterLocker.LockParameters(parameterToLock))
@@ -80,12 +80,12 @@ namespace ElvoTra.COM.Sequencer
                     setStackScanSettings(aSettings);
 
                     geometryAndResolutionSetter.SetCenterPositionXYZ(aCenterPosition);
-                    return runLargeAreaSequencer(ct);
+                    return await runLargeAreaSequencer(ct);
                 }
             }
         }
 
-        public Task<SequencerExecutionResult> RunLargeAreaScanDepth(CenterPositionSettings aCenterPosition, DepthScanSettings aSettings, CancellationToken ct)
+        public async Task<SequencerExecutionResult> RunLargeAreaScanDepth(CenterPositionSettings aCenterPosition, DepthScanSettings aSettings, CancellationToken ct)
         {
             var parameterToLock = new List<ICOMParameter> { scanModeCOM, depthInMicronsCOM, integrationTimeCOM };
             using (parameterLocker.LockParameters(parameterToLock))
@@ -103,7 +103,7 @@ namespace ElvoTra.COM.Sequencer
                     setDepthScanSettings(aSettings);
 
                     geometryAndResolutionSetter.SetCenterPositionXYZ(aCenterPosition);
-                    return runLargeAreaSequencer(ct);
+                    return await runLargeAreaSequencer(ct);
                 }
             }
         }
