@@ -86,7 +86,14 @@ namespace ElvoTra.COM.Client
                                 // Callbacks run while the list lock is held, so a callback that
                                 // registers a parameter from another thread would wait on this
                                 // loop.
-                                p.InvokeChanged();
+                                try
+                                {
+                                    p.InvokeChanged();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.Log("COMParameterPoller: change callback failed: " + ex, LogLevel.Error);
+                                }
                                 p.LastValue = val;
                             }
                         }
