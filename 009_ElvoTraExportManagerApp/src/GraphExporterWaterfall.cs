@@ -92,9 +92,9 @@ namespace ElvoTra.ExportManagerApp
       VM.DataRange.OnParameterChanged += () => rangeChanged();
       VM.DataStep.OnParameterChanged += () => stepChanged();
 
-      // The spectral pixel range comes from the first spectrum, so all spectra are assumed to have
-      // at least this many pixels.
-      int numX = spectra.First().YData.Length;
+      // The spectral pixel range comes from the shortest spectrum, so all spectra have at least
+      // this many pixels.
+      int numX = spectra.Min(x => x.YData.Length);
       VM.SpectralRange.SetMinMax(1, numX);
       VM.SpectralRange.ValueMin.Value = 1;
       VM.SpectralRange.ValueMax.Value = numX;
