@@ -45,7 +45,7 @@ namespace ElvoTra.ExportManagerApp
 				var firstSpectrum = spectra.First();
 				// The spectral axis and excitation wavelength of the first spectrum stand for all
 				// component spectra.
-				compSpectra = new ComponentSpectraInfo(createSpectrumTrans(firstSpectrum), firstSpectrum.SpectralXInt.ExcitationWavelength);
+				compSpectra = new ComponentSpectraInfo(createSpectrumTrans(firstSpectrum), firstSpectrum.SpectralXInt?.ExcitationWavelength);
 			}
 
 			SpaceTransformation cubeSpectraSpaceTrans = null;
