@@ -132,6 +132,7 @@ namespace ElvoTra.HDF5Database
 
                 // Create DataSet
                 aPropDataSet = H5D.create(DBFileId, PropertiesPath, aStrType, aPropDataSpace);
+                if (aPropDataSet < 0) throw new Exception("Creating Properties DataSet failed");
 
                 // Determine Strings, create Pinned Memory Objects of Strings, and pin Pointers
                 GCHandle[] aStrMemList = new GCHandle[PropertiesDict.Count];
@@ -162,7 +163,7 @@ namespace ElvoTra.HDF5Database
                 GCHandle aWriteDataMem = GCHandle.Alloc(aWriteData, GCHandleType.Pinned);
 
                 // Write Data
-                H5D.write(aPropDataSet, aStrType, 0, 0, 0, aWriteDataMem.AddrOfPinnedObject());
+                int aWriteStatus = H5D.write(aPropDataSet, aStrType, 0, 0, 0, aWriteDataMem.AddrOfPinnedObject());
 
                 // Free Memory
                 aWriteDataMem.Free();
@@ -172,6 +173,7 @@ namespace ElvoTra.HDF5Database
                 {
                     aMem.Free();
                 }
+                if (aWriteStatus < 0) throw new Exception("Writing Properties DataSet failed");
             }
             finally
             {
@@ -318,7 +320,7 @@ namespace ElvoTra.HDF5Database
 
             try
             {
-                if (H5L.exists(DBFileId, PropertiesPath) <= 0) return;
+                if (H5L.exists(DBFileId, PropertiesPath) <= 0) { LoadedFromDB = true; return; }
 
                 aPropDataSet = H5D.open(DBFileId, PropertiesPath);
                 aPropDataSpace = H5D.get_space(aPropDataSet);
@@ -426,6 +428,12 @@ namespace ElvoTra.HDF5Database
                         H5.free_memory(aMemLoc);
                     }          
                 }
+                LoadedFromDB = true;
+            }
+            catch
+            {
+                PropsFromFileDict.Clear();
+                throw;
             }
             finally
             {
@@ -433,10 +441,6 @@ namespace ElvoTra.HDF5Database
                 if(aPropDataType != 0) H5T.close(aPropDataType);
                 if(aPropDataSpace != 0) H5S.close(aPropDataSpace);
                 if(aPropDataSet != 0) H5D.close(aPropDataSet);
-
-                // Set even on failure or a missing dataset, so a failed load is never retried and
-                // may leave the dictionary partly filled.
-                LoadedFromDB = true;
             }
         }
         
