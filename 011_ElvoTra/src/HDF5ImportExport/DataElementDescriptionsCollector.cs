@@ -28,15 +28,18 @@ namespace ElvoTra.HDF5ImportExport
 		{
 			get
 			{
-				// The delegate is created anew on every get. The caller must keep the iteration
-				// within the lifetime of the delegate as the runtime sees it.
-				var callbackFun = new h5oiwtFile.ObjectWithinGroupIterationAction(CollectDataElementGroupDescriptions);
-				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callbackFun);
+				// The delegate is created once and held by this instance, so the caller must keep
+				// this instance alive until the iteration has finished.
+				if (callbackDelegate == null)
+					callbackDelegate = new h5oiwtFile.ObjectWithinGroupIterationAction(CollectDataElementGroupDescriptions);
+				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callbackDelegate);
 			}
 		}
 
 		public IEnumerable<DataElementGroupDescription> ElementDescriptors => this.elementDescriptorsList;
 
 		private readonly List<DataElementGroupDescription> elementDescriptorsList = new List<DataElementGroupDescription>();
+
+		private h5oiwtFile.ObjectWithinGroupIterationAction callbackDelegate;
 	}
 }
