@@ -17,11 +17,12 @@ namespace ElvoTra.HDF5ImportExport
 
 			this.errorDescriptions = new List<ErrorAtDepth>();
 			this.errorOccurredCallback = onError;
-			var errorCollectorFunct = new ErrorCollector(this.ErrorCollectorFunc);
-			var callbackFuncPtr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(errorCollectorFunct);
+			this.errorCollectorFunct = new ErrorCollector(this.ErrorCollectorFunc);
+			var callbackFuncPtr = System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(this.errorCollectorFunct);
 			// The collector delegate travels as client data and is called back once per stack
 			// entry while walking.
-			HDF.PInvoke.H5E.set_auto(HDF.PInvoke.H5E.DEFAULT, new HDF.PInvoke.H5E.auto_t(this.automaticErrorHandler), callbackFuncPtr);
+			this.automaticErrorHandlerFunct = new HDF.PInvoke.H5E.auto_t(this.automaticErrorHandler);
+			HDF.PInvoke.H5E.set_auto(HDF.PInvoke.H5E.DEFAULT, this.automaticErrorHandlerFunct, callbackFuncPtr);
 		}
 
 		public void Dispose()
@@ -67,5 +68,7 @@ namespace ElvoTra.HDF5ImportExport
 
 		private readonly List<ErrorAtDepth> errorDescriptions;
 		private readonly Action<IEnumerable<ErrorAtDepth>> errorOccurredCallback;
+		private readonly ErrorCollector errorCollectorFunct;
+		private readonly HDF.PInvoke.H5E.auto_t automaticErrorHandlerFunct;
 	}
 }
