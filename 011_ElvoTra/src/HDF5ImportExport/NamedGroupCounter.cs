@@ -28,14 +28,16 @@ namespace ElvoTra.HDF5ImportExport
 		{
 			get
 			{
-				var callbackFun = new h5oiwtFile.ObjectWithinGroupIterationAction(this.CountGroupsWithBaseName);
-				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callbackFun);
+				if (this.callbackFun == null)
+					this.callbackFun = new h5oiwtFile.ObjectWithinGroupIterationAction(this.CountGroupsWithBaseName);
+				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(this.callbackFun);
 			}
 		}
 
 		public int FoundGroups => this.foundGroups;
 
 		private int foundGroups = 0;
+		private h5oiwtFile.ObjectWithinGroupIterationAction callbackFun;
 		private readonly string GroupBaseName;
 	}
 }
