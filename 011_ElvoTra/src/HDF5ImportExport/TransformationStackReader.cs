@@ -60,8 +60,9 @@ namespace ElvoTra.HDF5ImportExport
 		{
 			get
 			{
-				var callbackFun = new h5oiwtFile.ObjectWithinGroupIterationAction(CollectTransformationGroups);
-				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(callbackFun);
+				if (this.callbackFun == null)
+					this.callbackFun = new h5oiwtFile.ObjectWithinGroupIterationAction(CollectTransformationGroups);
+				return System.Runtime.InteropServices.Marshal.GetFunctionPointerForDelegate(this.callbackFun);
 			}
 		}
 
@@ -71,5 +72,7 @@ namespace ElvoTra.HDF5ImportExport
 		public IEnumerable<TransformationBase> Transformations => this.transformationsList;
 
 		private readonly List<TransformationBase> transformationsList = new List<TransformationBase>();
+
+		private h5oiwtFile.ObjectWithinGroupIterationAction callbackFun;
 	}
 }
