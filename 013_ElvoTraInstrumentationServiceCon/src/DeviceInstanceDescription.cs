@@ -60,7 +60,13 @@ namespace ElvoTra.InstrumentationService.Contracts
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = DeviceName == null ? 0 : DeviceName.GetHashCode();
+                hash = hash * 31 + (MetadataAddress == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(MetadataAddress));
+                hash = hash * 31 + DeviceEnabled.GetHashCode();
+                return hash;
+            }
         }
 
     }
