@@ -10,8 +10,8 @@ namespace ElvoTra.ParticleScout.Experimental
 {
     /// <summary>
     /// Finds measurement circles for a single selected particle and shows them in a dialog. The
-    /// contour is scaled so every circle is radiusInPixel wide in the image, and the micron size is
-    /// derived from that.
+    /// contour is scaled so every circle has a radius of radiusInPixel in the image, and the micron
+    /// size is derived from that.
     /// </summary>
     public class MeasurementPointFinder : IDisposable
     {
@@ -113,9 +113,9 @@ namespace ElvoTra.ParticleScout.Experimental
                 // bitmap copy.
                 imageOrNull?.Dispose();
                 imageOrNull                 = MeasurementPointsDrawer.CreateMaskWithMeasurementPoints(pixelPoints, measurementPoints, radiusInPixel);
-                // Diameter in microns is 2 * radiusInPixel / pixelPerMicron, which equals 10 /
+                // Diameter in microns is 2 * radiusInPixel / pixelPerMicron, which equals 20 /
                 // pixelPerMicron while the radius is 10.
-                measurementPointFinderVM.SetResult(imageOrNull, measurementPoints.Count, 10.0 / pixelPerMicron);
+                measurementPointFinderVM.SetResult(imageOrNull, measurementPoints.Count, 2.0 * radiusInPixel / pixelPerMicron);
             }
         }
 
