@@ -30,7 +30,7 @@ namespace ElvoTra.ParticleScout.Experimental
         public MeasurementPointFinderVM(ActionCommand aSaveCommandExecute)
         {
             // Range 1 to 1000 matters: 0 would make the scale divide by zero.
-            CircleRelativeToParticle = new IntParameter("Relative Circle Area 1 /", 0, 1000, 100);
+            CircleRelativeToParticle = new IntParameter("Relative Circle Area 1 /", 1, 1000, 100);
             // Border in microns. 0 means the circle radius acts as the border.
             Border = new DoubleParameter("Border [μm]", 0, 1000, 0);
 
