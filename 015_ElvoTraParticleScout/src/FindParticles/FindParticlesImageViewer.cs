@@ -196,9 +196,10 @@ namespace ElvoTra.ParticleScout.FindParticles
             this.rgbImageView = new RgbImage(matView);
             this.rgbImageViewTransformation = displaySettings.Transformation;
 
+            this.exclusionMaskViewOrNull?.Dispose();
+            this.exclusionMaskViewOrNull = null;
             if (this.exclusionMaskReferenceOrNull != null)
             {
-                this.exclusionMaskViewOrNull?.Dispose();
                 // The mask is turned into an RGBA overlay with white color, using the mask values
                 // as alpha.
                 using (OpenCvSharp.Mat view = Transformator.TransformImage(this.exclusionMaskReferenceOrNull.Value, displaySettings.Transformation.TransformationMatrix, displaySettings.ImageSize, OpenCvSharp.Scalar.Black, OpenCvSharp.InterpolationFlags.Linear))
