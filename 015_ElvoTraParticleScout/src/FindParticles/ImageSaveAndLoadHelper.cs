@@ -165,7 +165,14 @@ namespace ElvoTra.ParticleScout.FindParticles
             //Convert to grayscale
             {
                 var dest = new Mat();
-                Cv2.CvtColor(pngSerial, dest, ColorConversionCodes.RGB2GRAY);
+                if (pngSerial.Channels() == 1)
+                {
+                    pngSerial.CopyTo(dest);
+                }
+                else
+                {
+                    Cv2.CvtColor(pngSerial, dest, ColorConversionCodes.RGB2GRAY);
+                }
                 return new ImageMask(dest);
             }
         }
