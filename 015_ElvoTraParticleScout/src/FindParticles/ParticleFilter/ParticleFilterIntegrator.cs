@@ -74,6 +74,7 @@ namespace ElvoTra.ParticleScout.FindParticles.ParticleFilter
         public void SetParticleList(List<ParticleWithProperties> aParticleList, Size aMaskSize)
         {
             particleList = aParticleList;
+            ProgressHelper.ShowCatchOCE("Wait for calculation finished", _ => asyncMaskCalculator.Stop());
             maskOrNull?.Dispose();
             maskOrNull = new Mat(aMaskSize, MatType.CV_8UC1);
             // The filtered list is then rebuilt from the new list, which also queues a redraw of
