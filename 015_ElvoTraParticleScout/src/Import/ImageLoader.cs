@@ -10,7 +10,7 @@ namespace ElvoTra.ParticleScout.Import
         {
             // The stream is closed on return; the decoded Mat is returned to the caller, who owns
             // and must dispose it.
-            using (var file = new FileStream(fileName, FileMode.Open))
+            using (var file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 Mat mat = Mat.FromStream(file, ImreadModes.AnyColor);
 
