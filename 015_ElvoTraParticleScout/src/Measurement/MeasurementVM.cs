@@ -186,6 +186,7 @@ namespace ElvoTra.ParticleScout.Measurement {
 			}
 
 			SelectedParticleVM.UpdateVM(pR.Particle, pR.SpectrumOrNull, null);
+			SelectedSpectrumAcquisitionInfo = pR.MeasurementInfo;
 			// ValueSilent avoids a second refresh through OnParameterChanged, since the detail
 			// view was just updated above.
 			SelectedParticleIndex.ValueSilent = index + 1;
