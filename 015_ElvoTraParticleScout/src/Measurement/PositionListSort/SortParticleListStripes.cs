@@ -25,9 +25,9 @@ namespace ElvoTra.ParticleScout.Measurement.PositionListSort
 
             double stripHeight = minMax.DiffY / divisor;
 
-            // GroupBy yields stripes in the order their first member appears in the input, not by
-            // stripe ID.
-            foreach (var stripGroup in particleList.GroupBy(x => toGroupID(x.MeasurementPosition.Y, stripHeight, minMax.MinY)))
+            // GroupBy yields stripes in the order their first member appears in the input, so they
+            // are ordered by stripe ID.
+            foreach (var stripGroup in particleList.GroupBy(x => toGroupID(x.MeasurementPosition.Y, stripHeight, minMax.MinY)).OrderBy(g => g.Key))
             {
                 sortedList.AddRange(stripGroup.OrderBy(x => x.MeasurementPosition.X));
             }
