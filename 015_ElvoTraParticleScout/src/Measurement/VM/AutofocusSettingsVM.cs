@@ -66,7 +66,7 @@ namespace ElvoTra.ParticleScout.Measurement.VM {
 			RangeMask userKnownSpectralMask = RangeMaskHelper.MaskStringToRangeMask(SpectralMask.Value);
 			var mask = ElvoTra.Base.UI.GraphViewer.EditSpectralMask.GetMaskFromUserOrNull("Auto Focus Mask", userKnownSpectralMask, AutofocusConfiguration.DefaultMaskRange);
 			if (mask != null) {
-				SpectralMask.Value = RangeMaskHelper.RangeMaskToMaskString(userKnownSpectralMask);
+				SpectralMask.Value = RangeMaskHelper.RangeMaskToMaskString(mask);
 			}
 		}
 
