@@ -203,9 +203,8 @@ namespace ElvoTra.ParticleScout.Measurement.VM
             var newMask = EditSpectralMask.GetMaskFromUserOrNull("Raman SNR Optimizer Mask", mask, SilentSingleSpectrumSettings.DefaultMaskRange);
             if (newMask != null)
             {
-                // The string is built from mask, the value passed into the editor, not from
-                // newMask.
-                this.SpectralMask.Value = RangeMaskHelper.RangeMaskToMaskString(mask);
+                // The string is built from newMask, the value returned by the editor.
+                this.SpectralMask.Value = RangeMaskHelper.RangeMaskToMaskString(newMask);
             }
         }
 
