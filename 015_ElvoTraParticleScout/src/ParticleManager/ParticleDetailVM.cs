@@ -29,9 +29,8 @@ namespace ElvoTra.ParticleScout.ParticleManager
         }
 
         /// <summary>
-        /// The image and the move command are only set when the particle has the data for them, so
-        /// old values from a previous particle stay visible. Callers that need a reset use
-        /// UpdateVM(List), which clears first for multiple selections.
+        /// The image and the move command are only set when the particle has the data for them;
+        /// otherwise they are cleared. UpdateVM(List) also clears first for multiple selections.
         /// </summary>
         public void UpdateVM(Particle aParticle, ArbitrarySpacedRamanSpectrumDB aSpectrumOrNull, Material aMaterialOrNull)
         {
@@ -161,6 +160,10 @@ namespace ElvoTra.ParticleScout.ParticleManager
                 bitmap.Freeze();
                 ParticleImage = bitmap;
             }
+            else
+            {
+                ParticleImage = null;
+            }
         }
 
         private void setSpectrum(ArbitrarySpacedRamanSpectrumDB aSpectrumOrNull)
@@ -233,6 +236,10 @@ namespace ElvoTra.ParticleScout.ParticleManager
                 // Captures the particle at this time; the command keeps moving to it until it is
                 // replaced or cleared.
                 MoveToParticleCommand = new ActionCommand(() => { MoveToPosition.MoveToParticle(aParticle); });
+            }
+            else
+            {
+                MoveToParticleCommand = null;
             }
         }
 
