@@ -113,8 +113,8 @@ namespace ElvoTra.ParticleScout.ParticleManager
 				return new List<Particle>();
 			}
 
-			// result is the FlagChanger's own list, and AddRange appends to it before Distinct
-			// makes a copy. Example: flagged {A} plus filtered {A,B} gives {A,B}.
+			// result is a copy of the FlagChanger's list (FlaggedParticles returns one), so
+			// AddRange leaves the flags untouched. Example: flagged {A} plus filtered {A,B} gives {A,B}.
 			var result = this.FlagChanger.FlaggedParticles;
 			if (result == null)
 			{
