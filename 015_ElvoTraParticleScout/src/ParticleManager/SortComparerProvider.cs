@@ -50,22 +50,21 @@ namespace ElvoTra.ParticleScout.ParticleManager
 
             foreach (var aProp in aProperties.GetAllProperties())
             {
-                // Each property comparer sorts descending through the negated CompareTo. It
-                // assumes every particle has the property, because GetPropertyOrNull results are
-                // dereferenced without a check.
+                // Each property comparer sorts descending through the negated compare. Particles
+                // without the property sort after those that have it.
                 var comp = new SortComparer(aProp.PropertyDescription.Name, (p1, p2) =>
                 {
-                    var p1Desc = p1.Properties.GetPropertyOrNull(aProp.PropertyDescription);
-                    var p1Value = p1Desc.Value;
+                    var p1Desc = p1.Properties?.GetPropertyOrNull(aProp.PropertyDescription);
+                    var p1Value = p1Desc?.Value;
 
-                    var p2Desc = p2.Properties.GetPropertyOrNull(aProp.PropertyDescription);
-                    var p2Value = p2Desc.Value;
+                    var p2Desc = p2.Properties?.GetPropertyOrNull(aProp.PropertyDescription);
+                    var p2Value = p2Desc?.Value;
 
-                    return -p1Value.CompareTo(p2Value);
+                    return -Nullable.Compare(p1Value, p2Value);
                 }, (p) =>
                 {
-                    var pDesc = p.Properties.GetPropertyOrNull(aProp.PropertyDescription);
-                    var pValue = pDesc.Value;
+                    var pDesc = p.Properties?.GetPropertyOrNull(aProp.PropertyDescription);
+                    var pValue = pDesc?.Value;
                     return pValue;
                 });
 
