@@ -96,10 +96,17 @@ namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
 
 
         /// <summary>
-        /// Static, so settings persist between dialog openings. Each constructor adds another
-        /// OnChanged handler, so handlers from earlier calculators keep firing.
+        /// Static, so settings persist between dialog openings. A single OnChanged handler
+        /// forwards to the most recently constructed calculator.
         /// </summary>
         public static readonly CalculatorVM VM = new CalculatorVM();
+
+        private static Calculator current;
+
+        static Calculator()
+        {
+            VM.OnChanged += () => current?.updatePreview();
+        }
         #endregion
         #region Construction
 
@@ -117,7 +124,7 @@ namespace ElvoTra.ParticleScout.ParticleManager.SpectrumPropertyCalculator
             }
             VM.SelectedParticleNumber.SetMinMax(1, particles.Length);
             VM.SelectedParticleNumber.Value = 1;
-            VM.OnChanged += () => updatePreview();
+            current = this;
 
             updatePreview();
         }
