@@ -127,7 +127,7 @@ namespace ElvoTra.ParticleScout.ParticleManager
 
                         // Any other value type (such as the oversaturated markers) just reports
                         // how many values were collected, also in Min.
-                        aStatisticsVM.Min = aStatisticsVM.Values.Count().ToString("G2", System.Globalization.CultureInfo.InvariantCulture);
+                        aStatisticsVM.Min = aStatisticsVM.Values.Count().ToString(System.Globalization.CultureInfo.InvariantCulture);
                         break;
                 }
             });
