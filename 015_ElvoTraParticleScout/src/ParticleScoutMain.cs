@@ -86,6 +86,7 @@ namespace ElvoTra.ParticleScout
 		/// is created, so names added later continue after the existing ones.
 		/// </summary>
 		private int particleNameStartNumber;
+		private bool lastSaveSucceeded;
 
 
 		public ParticleScoutMain(IAppEnableDisable aApplicationEnableDisable, TrueMatchInfrastructure aTrueMatchInfrastructure, bool aIsParticleScoutLicensed)
@@ -673,9 +674,10 @@ namespace ElvoTra.ParticleScout
 			// queued, and only those go into imagesToDispose.
 			imagesRemainingToAnalyse = aImagesWithCoordinates.Skip(1).ToList();
 			imagesToDispose?.ForEach(x => x.Dispose());
-			imagesToDispose = imagesRemainingToAnalyse.ToList();
+			imagesToDispose = null;
 
 			createNewProjectWithImage(aImagesWithCoordinates.First(), aExclusionMaskOrNull);
+			imagesToDispose = imagesRemainingToAnalyse.ToList();
 		}
 
 		private void useAsMainImage(RgbImageWithCoordinates aImageWithCoordinates, ImageMask aExclusionMaskOrNull)
@@ -968,7 +970,7 @@ namespace ElvoTra.ParticleScout
 				if (askUserLoadSaveDemoModeOk() == false) return false;
 				saveParticleProject(MainVM.ProjectFileInfoVM.FullFileName);
 			}
-			return true;
+			return lastSaveSucceeded;
 		}
 
 		private bool saveParticleProjectAs()
@@ -978,7 +980,7 @@ namespace ElvoTra.ParticleScout
 			if (fileName == null)
 				return false;
 			saveParticleProject(fileName);
-			return true;
+			return lastSaveSucceeded;
 		}
 
 		private bool askUserLoadSaveDemoModeOk()
@@ -1001,11 +1003,13 @@ namespace ElvoTra.ParticleScout
 				}
 			}
 
+			lastSaveSucceeded = false;
 			try
 			{
 				projectLoadSave.SaveProjectWithProgress(projectDataAndLogic, aFileName);
 				MainVM.ProjectFileInfoVM.SetFileName(aFileName);
 				ElvoTra.Base.Persistence.RecentFiles.AddFileName(aFileName);
+				lastSaveSucceeded = true;
 			}
 			catch (Exception e)
 			{
