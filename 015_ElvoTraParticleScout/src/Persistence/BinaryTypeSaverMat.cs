@@ -56,7 +56,18 @@ namespace ElvoTra.ParticleScout.Persistence
             fileAccess.WriteInt(mat.Height);
             var lengthBytes = (long)mat.Width * (long)mat.Height * typeDescription.BytesPerPixel;
 
-            fileAccess.WriteToFileFromDataPointer(mat.Data, lengthBytes);
+            var continuousMat = mat.IsContinuous() ? mat : mat.Clone();
+            try
+            {
+                fileAccess.WriteToFileFromDataPointer(continuousMat.Data, lengthBytes);
+            }
+            finally
+            {
+                if (!ReferenceEquals(continuousMat, mat))
+                {
+                    continuousMat.Dispose();
+                }
+            }
         }
 
         public Type GetObjectType()
