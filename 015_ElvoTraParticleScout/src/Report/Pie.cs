@@ -36,19 +36,19 @@ namespace ElvoTra.ParticleScout.Report
 
                 var groupIndicesWithColor = new List<int>();
                 var currentGroupIndex = 0;
-                // Unlike Map, this stops at the first group without a colour, so coloured groups
-                // after it are left out of the pie and the legend.
+                // Like Map, this skips groups without a colour and keeps the coloured groups
+                // after them in the pie and the legend.
                 foreach (var group in aResults.Groups)
                 {
                     if (group.ColorOrNull == null)
                     {
-                        break;
+                        continue;
                     }
 
                     groups.Add(new GroupWithColor(group, group.ColorOrNull.Value, currentGroupIndex));
                     currentGroupIndex++;
                     // The index in the whole group list, which can differ from currentGroupIndex
-                    // only when the same group object appears twice.
+                    // when groups without a colour were skipped or the same group object appears twice.
                     groupIndicesWithColor.Add(aResults.Groups.IndexOf(group));
                 }
 
