@@ -59,9 +59,8 @@ namespace ElvoTra.SpectrographMath
 
         double ISpectrographPositioning.GetPixelOfWavelengthAtCurrentPosition(Wavelength aWavelength, IOpticalRangeToPixelConversion unused)
         {
-            // The wavelength itself is used as the center, not CurrentCenterWavelength, so the
-            // result is always the pixel for detector position 0.
-            return ((ISpectrographPositioning)this).GetPixelOfWavelengthForPosition(aWavelength, new SpectrographPosition(aWavelength), PixelToDistanceConverter);
+            // CurrentCenterWavelength is used as the center.
+            return ((ISpectrographPositioning)this).GetPixelOfWavelengthForPosition(aWavelength, new SpectrographPosition(CurrentCenterWavelength), PixelToDistanceConverter);
         }
 
         double ISpectrographPositioning.GetPixelOfWavelengthForPosition(Wavelength aWavelength, SpectrographPosition aPosition, IOpticalRangeToPixelConversion unused)
