@@ -88,9 +88,9 @@ namespace ElvoTra.SpectrographMath
                 if (fitConstraints.ParametersToFit.Contains(FitParameterName.FocalLength))
                 {
                     // In single mode all entries were forced equal during the fit, so the first
-                    // entry is taken. Note the table was sorted by wavelength while the fit used
-                    // dictionary order; the reported value is the first entry after sorting.
-                    focalLength = focalLengthLUT.First().Value;
+                    // entry is taken. The table was sorted by wavelength while the fit used
+                    // dictionary order, so the value is read in the unsorted order the model used.
+                    focalLength = fittedParameters.GetFocalLengthsForEmissionLineInfos(CalibrationEmissionLines).First().Value;
                 }
                 else
                 {
