@@ -86,9 +86,9 @@ namespace ElvoTra.SpectrographMath
                     .GetSpectrographState()
                     .SpectrographPosition;
             }
-            // Converts the read position back to motor steps: subtract the grating offset, then
+            // Converts the given position back to motor steps: subtract the grating offset, then
             // divide by (1 - factor). A factor of 1 divides by zero.
-            pos = (pos - mUncorrectedGratingRotationCorrection.GratingOffset) /
+            pos = (aHarmonicDrivePosition - mUncorrectedGratingRotationCorrection.GratingOffset) /
                   (1.0 - mCorrectionParameters.GratingAngleCorrectionFactor);
             return pos;
         }
@@ -102,22 +102,22 @@ namespace ElvoTra.SpectrographMath
             // One harmonic-drive rotation expressed in the scaled units. With factor 0.5 and 1000
             // steps per worm wheel rotation this is 360 / 500 = 0.72.
             double stepsPerHDRotation = (360.0 / (mCorrectionParameters.GratingAngleCorrectionFactor * mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation));
-            // This count is not floored, so the fractional part is also multiplied by
-            // steps-per-rotation in the return value.
-            double HDRotations = uncorrectedHDPosition / stepsPerHDRotation;
+            // This count holds whole rotations only, truncated toward zero like the % remainder
+            // below, so the fractional part is carried by the remainder alone.
+            double HDRotations = Math.Truncate(uncorrectedHDPosition / stepsPerHDRotation);
             // C# % keeps the sign of the dividend, so a position below the offset gives a negative
-            // remainder. That remainder always passes the next check and is zeroed.
+            // remainder. Only a remainder near zero passes the next check and is zeroed.
             double HDPositionDuringLastHDRotation = uncorrectedHDPosition % stepsPerHDRotation;
             // Remainders within 1e-4 of a full period are snapped to zero, which absorbs
             // floating-point noise at rotation boundaries.
-            if (HDPositionDuringLastHDRotation / stepsPerHDRotation <= 1.0e-04) HDPositionDuringLastHDRotation = 0.0;
+            if (Math.Abs(HDPositionDuringLastHDRotation / stepsPerHDRotation) <= 1.0e-04) HDPositionDuringLastHDRotation = 0.0;
             // A remainder just short of a full period is counted as one more rotation. The
-            // remainder itself is kept.
-            if ((1.0 - (HDPositionDuringLastHDRotation / stepsPerHDRotation)) <= 1.0e-04) HDRotations += 1.0;
+            // remainder itself is then cleared.
+            if ((1.0 - (HDPositionDuringLastHDRotation / stepsPerHDRotation)) <= 1.0e-04) { HDRotations += 1.0; HDPositionDuringLastHDRotation = 0.0; }
             // Only the part of the stored offset inside one worm wheel rotation is added here.
             // Whole rotations come in through HDRotations.
             double correctedHDPosition = HDPositionDuringLastHDRotation + (mCurrentHarmonicDriveGratingOffset % mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation);
-            // Continuing the example: 0.32 + (offset % 1000) + 69.44 * 1000.
+            // Continuing the example: 0.32 + (offset % 1000) + 69 * 1000.
             return correctedHDPosition + (HDRotations)*mCorrectionParameters.RotationSensorParameters.EncoderInfos.StepsPerWormwheelRotation;
         }
 
