@@ -59,7 +59,7 @@ namespace ElvoTra.SpectrographService.Contracts.Calibration
 			// SpectrometerTypeList is a space-separated list, so one row is expanded into one
 			// group set per listed type. For example, "A B" with gratings "600 1200" gives four
 			// groups per name.
-			foreach (var spectrometer in aCalibDefinitionsCSV.GroupBy(x => x.SpectrometerTypeList).ToList())
+			foreach (var spectrometer in aCalibDefinitionsCSV.SelectMany(x => x.SpectrometerTypeList.Split(' ').Select(t => t.Trim()).Distinct().Select(t => new { Type = t, Def = x })).GroupBy(x => x.Type, x => x.Def).ToList())
 			{
 				// Splitting on single spaces keeps empty entries. Doubled spaces therefore yield
 				// an empty spectrograph type.
