@@ -133,10 +133,12 @@ namespace ElvoTra.SpectroscopyClient
                     // The read is queued as a message rather than run inline so that it is handled
                     // in the UpdatingInfos state.
                     Self.Tell(new GetCCDServiceInstanceInfos(), Self);
+                    // A named timer, unlike a state timeout, is not cancelled by the repeated reads
+                    // or other messages, so the update ends after its maximum duration.
+                    SetTimer("MaximumUpdateDuration", StateTimeout.Instance, TimeSpan.FromSeconds(request.MaximumUpdateDuration));
                     // The sender is remembered and gets the instance list when the update
                     // finishes.
-                    return GoTo(ClientManagerStates.UpdatingInfos).Using(fsmEvent.StateData.WithInfoReceiver(Sender))
-                           .ForMax(TimeSpan.FromSeconds(request.MaximumUpdateDuration));
+                    return GoTo(ClientManagerStates.UpdatingInfos).Using(fsmEvent.StateData.WithInfoReceiver(Sender));
 
                 case GetCCDServiceInstanceInfos _:
                     // Ignore late answers...
@@ -176,6 +178,9 @@ namespace ElvoTra.SpectroscopyClient
                 case GetCCDServiceInstanceInfos _:
                     return ReadDLLInfosFromService(fsmEvent);
 
+                case StateTimeout _:
+                    return GoTo(ClientManagerStates.InfosUpToDate);
+
 
                 case GetClientActor _:
                     // Worker lookups need the new table, so they wait in the stash until the
@@ -200,6 +205,7 @@ namespace ElvoTra.SpectroscopyClient
             // that order.
             if (previousState == ClientManagerStates.UpdatingInfos && nextState == ClientManagerStates.InfosUpToDate)
             {
+                CancelTimer("MaximumUpdateDuration");
                 var infos = new UpdateClientInstanceInfos(NextStateData.ServiceInstanceDictionary.Select(kvp =>
                     new CCDCameraInstanceInfo(kvp.Key, kvp.Value.DeviceEnabled, kvp.Value.DeviceName)).ToList());
 
@@ -244,7 +250,7 @@ namespace ElvoTra.SpectroscopyClient
 
             // While the service is still loading DLLs, the read is repeated every 100 ms until it
             // reports fully loaded or the state timeout fires.
-            if (readAllDLLSuccessfully && StateName == ClientManagerStates.UpdatingInfos)
+            if (!readAllDLLSuccessfully && StateName == ClientManagerStates.UpdatingInfos)
             {
                 Context.System.Scheduler.ScheduleTellOnce(TimeSpan.FromMilliseconds(100), Self, new GetCCDServiceInstanceInfos(), Self);
 
