@@ -49,7 +49,14 @@ namespace ElvoTra.SpectroscopyClient
                 // Cleanup order: unregister cancellation first, then let the progress loop see the
                 // finished request and exit, and only then stop the acquisition.
                 ctr.Dispose();
-                await acquisitionProgressReporterTask;
+                try
+                {
+                    await acquisitionProgressReporterTask;
+                }
+                catch (Exception)
+                {
+                    // Progress reporting is best effort; it must not prevent stopping or returning data.
+                }
                 await ccdClient.StopAcquisition().ConfigureAwait(false);
             }
         }
