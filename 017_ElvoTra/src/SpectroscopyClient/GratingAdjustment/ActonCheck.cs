@@ -271,11 +271,19 @@ namespace ElvoTra.SpectroscopyClient.GratingAdjustment
 			sb.AppendLine(string.Join(delimiter, new object[] { "Regression Line Last minus First", aCheckResult.RegressionLineLastMinusFirst }));
 			sb.AppendLine(string.Join(delimiter, new object[] { "Regression Line Average", aCheckResult.RegressionLineAverage }));
 
-			System.Windows.Clipboard.SetText(sb.ToString());
-
-			// Not in a finally block, so if SetText throws, the thread keeps the invariant
-			// culture.
-			System.Threading.Thread.CurrentThread.CurrentCulture = currentCulture;
+			try
+			{
+				System.Windows.Clipboard.SetText(sb.ToString());
+			}
+			catch (System.Runtime.InteropServices.ExternalException)
+			{
+				// The clipboard may be locked by another application; the result stays in the list.
+			}
+			finally
+			{
+				// Restored in a finally block, so the thread never keeps the invariant culture.
+				System.Threading.Thread.CurrentThread.CurrentCulture = currentCulture;
+			}
 		}
 	}
 }
