@@ -37,7 +37,15 @@ namespace ElvoTra.SpectroscopyClient
             
             Stream Pipe = new NamedPipeClientStream(".", spectralDataInfo.PipeName, PipeDirection.In, PipeOptions.Asynchronous);
             
-            await ((NamedPipeClientStream)Pipe).ConnectAsync(cancelToken);
+            try
+            {
+                await ((NamedPipeClientStream)Pipe).ConnectAsync(cancelToken);
+            }
+            catch
+            {
+                Pipe.Dispose();
+                throw;
+            }
             // The buffer holds 50 whole elements, so a read returns at most 50 spectra; for
             // example an element size of 2048 bytes gives a 102400 byte buffer.
             var readSize = ((int)(spectralDataInfo.DataElementDescriptor.GetDataElementSize())) * 50;
@@ -54,7 +62,14 @@ namespace ElvoTra.SpectroscopyClient
 
             // Completes only when a continuation sets a result or exception on the completion
             // source.
-            return await readStruct.TCS.Task;
+            try
+            {
+                return await readStruct.TCS.Task;
+            }
+            finally
+            {
+                Pipe.Dispose();
+            }
         }
 
         /// <summary>
@@ -76,17 +91,22 @@ namespace ElvoTra.SpectroscopyClient
                     }
                     try
                     {
-                        if (onSpectralDataAvailable != null)
+                        int validBytes = aReadStruct.Offset + readTask.Result;
+                        int elementSize = (int)aReadStruct.DataDescriptor.GetDataElementSize();
+                        int wholeBytes = validBytes - validBytes % elementSize;
+                        if (onSpectralDataAvailable != null && wholeBytes > 0)
                         {
-                            // Throws if the bytes read are not whole elements; the catch below
-                            // turns that into a failed task.
-                            var spectralData = MakeSpectralDataFromRawData(aReadStruct.Buffer, aReadStruct.DataDescriptor, readTask.Result);
+                            // Only whole elements are passed on; a partial trailing element is
+                            // kept at the start of the buffer for the next read.
+                            var spectralData = MakeSpectralDataFromRawData(aReadStruct.Buffer, aReadStruct.DataDescriptor, wholeBytes);
                             onSpectralDataAvailable(spectralData, aReadStruct.DataDescriptor.DataPointsX, aReadStruct.DataDescriptor.DataPointsY);
                         }
                         // The buffer is reused, so the callback must be done with the spectra
                         // before this read overwrites it; MakeSpectralDataFromRawData copies each
                         // element, which keeps earlier spectra intact.
-                        aReadStruct.Pipe.ReadAsync(aReadStruct.Buffer, 0, aReadStruct.Buffer.Length, aReadStruct.CancelToken)
+                        Array.Copy(aReadStruct.Buffer, wholeBytes, aReadStruct.Buffer, 0, validBytes - wholeBytes);
+                        aReadStruct.Offset = validBytes - wholeBytes;
+                        aReadStruct.Pipe.ReadAsync(aReadStruct.Buffer, aReadStruct.Offset, aReadStruct.Buffer.Length - aReadStruct.Offset, aReadStruct.CancelToken)
                             .ContinueWith(nextReadTask => ContinueReadFromPipe(nextReadTask, aReadStruct, onSpectralDataAvailable));
                     }
                     catch (Exception e)
@@ -122,8 +142,8 @@ namespace ElvoTra.SpectroscopyClient
             var res = new List<SpectralCCDData<ushort>>();
             int dataElementSize = (int)dataDescriptor.GetDataElementSize();
 
-            // A pipe read can stop inside an element, for example 5000 bytes with 2048-byte
-            // elements, and that throws here.
+            // A length that stops inside an element, for example 5000 bytes with 2048-byte
+            // elements, throws here.
             if (validBytesInRawData % dataElementSize != 0)
             {
                 throw new ReadSpectralDataFromPipeException($"Invalid Data length read: {validBytesInRawData} bytes. Must be an integer multiple of {dataElementSize}");
@@ -156,6 +176,7 @@ namespace ElvoTra.SpectroscopyClient
             public readonly byte[] Buffer;
             public readonly TaskCompletionSource<Result> TCS;
             public readonly CancellationToken CancelToken;
+            public int Offset;
 
             public PipeReadStruct(Stream aPipe, SpectralDataElementDescriptor dataDescriptor, byte[] aBuffer, TaskCompletionSource<Result> aTCS, CancellationToken aCancelToken)
             {
