@@ -342,11 +342,10 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
                     // joined by one line.
                     var isLastItemStepBelowFiltered = steps < activeKey.Value;
                     var itemIndex = (currentStepValue - lastStepParsed.Value) > stepCountPerTurn;
-                    var itemIsLast = item == sortedListByStepSortTo.Last();
 
                     // The pending points are flushed as a series before the current item is added.
                     // Ordering the input by absolute position keeps the wrap test meaningful.
-                    if (isLastItemStepBelowFiltered || itemIndex || itemIsLast)
+                    if (isLastItemStepBelowFiltered || itemIndex)
                     {
                         if (phaseDataX.Count > 0)
                         {
@@ -375,6 +374,13 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
                 lastStepParsed = currentStepValue;
                 activeKey = steps;
             }
+
+            if (phaseDataX.Count > 0)
+            {
+                var lastDs = new DisplaySpectrum();
+                lastDs.Spectrum = new SpectrumWithCaption(string.Empty, phaseDataY.ToArray(), phaseDataX.ToArray());
+                this.VM.GraphViewerVM.DataSeriesList.Add(lastDs);
+            }
         }
 
         private void createLUT(bool aPixelShift)
@@ -399,6 +405,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
             {
                 yTitle = "Pixel Shift [µm]";
                 list = calRes.PixelShiftLUT;
+                wls = list.Select(x => x.WavelengthNM).ToArray();
                 // Values are multiplied by 1000 to match the µm axis title.
                 values = list.Select(x => (float)x.Value * 1000f).ToArray();
             }
