@@ -190,10 +190,12 @@ namespace ElvoTra.SpectroscopyClient
 
         private object GetLockMessageForInterfaceType(Type aInterfaceType)
         {
-            // Only ISpectrographCalibration produces a lock message to re-send after a restart.
-            // Other types return null.
+            // Only ISpectrographCalibration and IMoveSpectrograph produce a lock message to re-send
+            // after a restart. Other types return null.
             if (aInterfaceType.Name == "ISpectrographCalibration")
                 return new Lock<ISpectrographCalibration>();
+            if (aInterfaceType.Name == "IMoveSpectrograph")
+                return new Lock<IMoveSpectrograph>();
 
             return null;
         }
