@@ -78,8 +78,14 @@ namespace ElvoTra.SpectroscopyClient
         {
             // The camera is unlocked synchronously. It having been unlocked already is not an
             // error.
-            try { CCDClient?.Unlock().GetAwaiter().GetResult(); } catch (CCDCameraNotLockedException) { /*Ignore camera is already unlocked*/ }
-            Spectrograph.Dispose();
+            try
+            {
+                try { CCDClient?.Unlock().GetAwaiter().GetResult(); } catch (CCDCameraNotLockedException) { /*Ignore camera is already unlocked*/ }
+            }
+            finally
+            {
+                Spectrograph.Dispose();
+            }
         }
     }
 }
