@@ -133,13 +133,15 @@ namespace ElvoTra.SpectroscopyClient
             await UpdateLastKnownPosition();
         }
         /// <summary>
-        /// Redefines zero without moving, so no step report follows even though later reports are
-        /// measured against the old count.
+        /// Redefines zero without moving, so no step report follows; the baseline is read again so
+        /// later reports are measured against the new count.
         /// </summary>
-        public Task SetZeroPosition()
+        public async Task SetZeroPosition()
         {
             ThrowWhenUHTSSetupImplementationIsNull();
-            return setupImpl.SetZeroPosition();
+            await setupImpl.SetZeroPosition();
+            var currentPos = await ((ISpectrographInfo)calibrationImpl).GetCurrentPosition();
+            LastKnownPosition = ((UHTSSpectrographPosition)currentPos.SpectrographPosition).StepperPosition;
         }
         public async Task MoveToZeroPosition()
         {
