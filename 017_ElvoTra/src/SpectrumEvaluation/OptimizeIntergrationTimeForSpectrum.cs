@@ -60,9 +60,10 @@ namespace ElvoTra.SpectrumEvaluation
 				    break;
 			    }
 
-			    // Reaching the maximum time is final; looping again would only repeat the same
-			    // acquisition.
-			    if (proposedResult.criterium == IntegrationTimeOptimizerCriterium.MaximalIntegrationTimeReached)
+			    // Reaching the maximum time again after acquiring at it is final; looping again would
+			    // only repeat the same acquisition.
+			    if (proposedResult.criterium == IntegrationTimeOptimizerCriterium.MaximalIntegrationTimeReached &&
+				    spectrum_and_time.IntegrationTime >= integrationTime)
 			    {
 				    throw new SpectrumEvaluationException(spectrum.Spectrum, integrationTime, String.Format("Maximum Integration Time {0} reached, but peak height is not optimal: {1}", integrationTime, proposedResult.criterium));
 			    }
@@ -89,7 +90,8 @@ namespace ElvoTra.SpectrumEvaluation
 		    }
 
 		    // A proposal above the maximum is clamped to the maximum and marked
-		    // MaximalIntegrationTimeReached, which ends the caller's loop with an exception.
+		    // MaximalIntegrationTimeReached, which ends the caller's loop with an exception once a
+		    // spectrum taken at the maximum is still not optimal.
 		    if (proposedIntegrationTime <= aMaximumIntegrationTime)
 		    {
 			    return new IntegrationTimeOptimizerResult(proposedIntegrationTime, criteriumWhenBelowMaximum);
@@ -171,11 +173,15 @@ namespace ElvoTra.SpectrumEvaluation
 			    return new IntegrationTimeOptimizerResult(spectrum_and_time.IntegrationTime, IntegrationTimeOptimizerCriterium.OptimalIntegrationTimeFound);
 		    }
 
-		    // PeakHeightTooHigh keeps the current time unchanged, so the calling loop acquires
-		    // again at the same time.
+		    // PeakHeightTooHigh halves the current time; at 1 ms or less there is no shorter
+		    // time to try.
 		    if (spectrumpeakAndIndex.Value > MaximumAcceptablePeakHeight)
 		    {
-			    return new IntegrationTimeOptimizerResult(spectrum_and_time.IntegrationTime,IntegrationTimeOptimizerCriterium.PeakHeightTooHigh);
+			    if (spectrum_and_time.IntegrationTime.TotalMilliseconds <= 1)
+			    {
+				    throw new SpectrumEvaluationException(spectrum_and_time.Spectrum, spectrum_and_time.IntegrationTime, String.Format("Spectrum Intensity too high: {0} at lowest IntegrationTime {1}[s]", spectrumpeakAndIndex.Value, spectrum_and_time.IntegrationTime.TotalSeconds));
+			    }
+			    return new IntegrationTimeOptimizerResult(TimeSpan.FromSeconds(spectrum_and_time.IntegrationTime.TotalSeconds / 2),IntegrationTimeOptimizerCriterium.PeakHeightTooHigh);
 		    }
 
 		    throw new NotImplementedException("OptimizeIntegrationTimeForOptimalPeakHeight - Unerwarteter Zustand");
