@@ -315,8 +315,8 @@ namespace ElvoTra.STJapanDatabase
         {
             lock (this.FilePointersCache)
             {
-                // access only keys, assume collection is very fast
-                return this.FilePointersCache.Keys;
+                // copy only keys, so the caller enumerates a stable snapshot
+                return new List<DatabaseIdentifier>(this.FilePointersCache.Keys);
             }
         }
 
