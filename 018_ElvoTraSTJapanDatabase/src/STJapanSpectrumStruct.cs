@@ -38,7 +38,7 @@ namespace ElvoTra.STJapanDatabase
 
             aSpectrumStream.Seek(aOffset, SeekOrigin.Begin);
             byte[] structureHeader = new byte[StructureHeaderSize];
-            aSpectrumStream.Read(structureHeader, 0, StructureHeaderSize);
+            ReadFully(aSpectrumStream, structureHeader, StructureHeaderSize);
 
             ulong bitmask = STJapanDatabase_Helper.GetLibraryMembershipBitmask(structureHeader, 0, 8);
             float excitationWavelength = BitConverter.ToSingle(structureHeader, 8);
@@ -55,7 +55,7 @@ namespace ElvoTra.STJapanDatabase
             }
 
             byte[] data = new byte[4 * nrOfValues];
-            aSpectrumStream.Read(data, 0, 4 * (int)nrOfValues);
+            ReadFully(aSpectrumStream, data, 4 * (int)nrOfValues);
 
             int? firstNonZeroValueIdx = null;
             // Stays 0 when no value is positive, which leaves the trailing part untrimmed.
@@ -104,6 +104,17 @@ namespace ElvoTra.STJapanDatabase
 
             // Copied so the struct keeps its own list apart from the caller's.
             __yValues = new List<float>(aYValues);
+        }
+
+        private static void ReadFully(Stream aStream, byte[] aBuffer, int aCount)
+        {
+            int total = 0;
+            while (total < aCount)
+            {
+                int read = aStream.Read(aBuffer, total, aCount - total);
+                if (read <= 0) { break; }
+                total += read;
+            }
         }
         #endregion Construction
 
