@@ -129,6 +129,7 @@ namespace ElvoTra.TrueMatch
             // all three stay in step.
             singleComparison.SetSearchSpectra(aSearchSpectraOrNull);
             sampleList.SetSearchSpectra(aSearchSpectraOrNull);
+            updateIsModifiable();
         }
 
         public void Activate()
