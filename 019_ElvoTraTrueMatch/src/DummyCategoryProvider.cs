@@ -61,8 +61,8 @@ namespace ElvoTra.TrueMatch{internal class DummyCategoryProvider
 
     DatabaseCategoryEntryVM createDummySelectionVM(string aName)
     {
-      // Every entry gets the same ID and the same number. Only the name differs between entries.
-      return new DatabaseCategoryEntryVM(new Guid("D581ACBD-3442-4AEB-9AE6-A38E19BDEA70"), aName, 12345);
+      // Every entry gets its own new ID and the same number.
+      return new DatabaseCategoryEntryVM(Guid.NewGuid(), aName, 12345);
     }
   }
 }
