@@ -34,6 +34,27 @@ namespace ElvoTra.TrueMatch
             var currentResultCount = 0;
             var captionLock = new object();
 
+            // Largest number of sub-items found at each top-level hit position over all spectra.
+            var maxSubItemCounts = new List<int>();
+            foreach (var countSpectrumVM in aSpectrumVMs)
+            {
+                if (!countSpectrumVM.HasSearchResults)
+                    continue;
+                var position = 0;
+                for (var i = 0; i < countSpectrumVM.SearchResults.Count; i++)
+                {
+                    var countResult = countSpectrumVM.SearchResults[i];
+                    if (countResult.IsSubItem)
+                        continue;
+                    var subItemCount = countResult.IsParent ? countResult.SubItems.Count : 0;
+                    if (position == maxSubItemCounts.Count)
+                        maxSubItemCounts.Add(subItemCount);
+                    else
+                        maxSubItemCounts[position] = Math.Max(maxSubItemCounts[position], subItemCount);
+                    position++;
+                }
+            }
+
             var results = new string[aSpectrumVMs.Count];
 
             ProgressHelper.ShowRunTask("Exporting to ASCII Table ...", aProgress =>
@@ -78,13 +99,12 @@ namespace ElvoTra.TrueMatch
                                {
                                    currentResultCount++;
                                    caption += "HQI " + currentResultCount.ToString() + ";Found Spectrum Name " + currentResultCount.ToString() + ";IsMarked;";
-                                   // Component columns are added only for the spectrum that first
-                                   // reaches this hit count. If a later spectrum has a parent hit
-                                   // at the same position with more sub-items, its extra values
-                                   // end up under no header.
-                                   if (searchResult.IsParent)
+                                   // Component columns are added for the largest number of
+                                   // sub-items any spectrum has at this hit position; rows with
+                                   // fewer sub-items are padded with empty columns.
+                                   if (maxSubItemCounts[resultCount] > 0)
                                    {
-                                       for (var j = 0; j < searchResult.SubItems.Count; j++)
+                                       for (var j = 0; j < maxSubItemCounts[resultCount]; j++)
                                        {
                                            caption = caption + "Percentage " + (j + 1) + " of " + currentResultCount + ";Component Name " + (j + 1) + " of " + currentResultCount + ";";
                                        }
@@ -110,6 +130,10 @@ namespace ElvoTra.TrueMatch
                                    var subResult = searchResult.SubItems[j];
                                    resultString = resultString + subResult.MultiComponentPercentage.ToStringInvariant("F2") + ";" + subResult.Caption.Replace(";", "") + ";";
                                }
+                           }
+                           for (var j = searchResult.IsParent ? searchResult.SubItems.Count : 0; j < maxSubItemCounts[resultCount]; j++)
+                           {
+                               resultString = resultString + ";;";
                            }
                            resultCount++;
                        }
