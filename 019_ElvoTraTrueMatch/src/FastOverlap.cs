@@ -51,9 +51,9 @@ namespace ElvoTra.TrueMatch
                 var entryTrans = entry.TransWavenumbers;
                 var fastSearchHelperInfo = new FastSearchHelperInfo
                 {
-                    FirstIndex = (int)((startOverlapOverall - entryTrans.StartX) / entryTrans.StepX),
-                    LastIndex = (int)((stopOverlapOverall - entryTrans.StartX) / entryTrans.StepX),
-                    IndexStepSize = (int)(stepListInfo.StepX / entryTrans.StepX)
+                    FirstIndex = (int)Math.Round((startOverlapOverall - entryTrans.StartX) / entryTrans.StepX),
+                    LastIndex = (int)Math.Round((stopOverlapOverall - entryTrans.StartX) / entryTrans.StepX),
+                    IndexStepSize = (int)Math.Round(stepListInfo.StepX / entryTrans.StepX)
                 };
                 fastSearchHelperInfoList.Add(fastSearchHelperInfo);
             }
