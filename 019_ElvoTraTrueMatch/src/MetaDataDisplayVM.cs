@@ -203,10 +203,11 @@ namespace ElvoTra.TrueMatch
                 {
                     foreach (var aMetaData in MetaData)
                     {
-                        // The duplicate check runs against the list being built here, which starts
-                        // empty, so entries already shown from the display settings are not
-                        // excluded and can appear a second time.
-                        var existsAlready = metaDataDisplayVMList.Any(x => x.OriginalKey.EqualsIgnoreCase(aMetaData.Key.Trim()));
+                        // The duplicate check runs against the list being built here and against
+                        // the keys of the display settings, so entries already shown from the
+                        // display settings are not listed a second time.
+                        var existsAlready = metaDataDisplayVMList.Any(x => x.OriginalKey.EqualsIgnoreCase(aMetaData.Key.Trim()))
+                            || (aDisplaySettingsList != null && aDisplaySettingsList.Any(x => x[0].EqualsIgnoreCase(aMetaData.Key.Trim())));
 
                         if (!existsAlready)
                         {
