@@ -210,9 +210,9 @@ public class Overlap
                 var entryTrans = entry.TransWavenumbers;
                 var fastSearchHelperInfo = new FastSearchHelperInfo
                 {
-                    FirstIndex = (int)((minOfOverlap - entryTrans.StartX) / entryTrans.StepX),
-                    LastIndex = (int)((maxOfOverlap - entryTrans.StartX) / entryTrans.StepX),
-                    IndexStepSize = (int)(largestStepEntryTrans.StepX / entryTrans.StepX)
+                    FirstIndex = (int)Math.Round((minOfOverlap - entryTrans.StartX) / entryTrans.StepX),
+                    LastIndex = (int)Math.Round((maxOfOverlap - entryTrans.StartX) / entryTrans.StepX),
+                    IndexStepSize = (int)Math.Round(largestStepEntryTrans.StepX / entryTrans.StepX)
                 };
 
                 // Compared by reference, since the reference was appended to the same list; a
