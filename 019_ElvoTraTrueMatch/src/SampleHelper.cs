@@ -13,15 +13,18 @@ namespace ElvoTra.TrueMatch
         {
             // The sample is named after the first spectrum; every spectrum in the list is added to
             // this one sample. An empty list throws at First().
-            var modifier = new SampleEntry(createSample(aSpectra.First().Caption, aDatabaseInstance)); // additional spectra may be added to the new sample
+            var sampleName = aSpectra.First().Caption;
+            SampleEntry modifier = null; // additional spectra may be added to the new sample
             bool addProperties = true;
 
             foreach (var userData in aSpectra)
             {
                 var originalSpecDB = userData.OriginalSpectrumArbitrarySpaced;
-                // A throw here, after the sample was created, leaves the sample with the spectra
-                // added so far.
+                // The sample is created only once the first search spectrum is built; a throw for a
+                // later spectrum leaves the sample with the spectra added so far.
                 var searchSpectrum = CreateSearchSpectrumOrThrow(originalSpecDB, aAddOptionsVM); // this may throw => user cancel
+                if (modifier == null)
+                    modifier = new SampleEntry(createSample(sampleName, aDatabaseInstance));
 
                 AddSpectrumToSample(originalSpecDB, searchSpectrum, modifier, addProperties);
                 // Metadata of the first spectrum only becomes sample properties; later spectra add
