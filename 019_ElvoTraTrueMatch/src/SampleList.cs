@@ -365,6 +365,10 @@ namespace ElvoTra.TrueMatch
 			{
 				// The original, arbitrarily spaced spectrum is stored alongside a preprocessed
 				// search version built from the add options.
+				if (aSearchSpectra?.SelectedSearchSpectrumOrNull == null)
+				{
+					return;
+				}
 				var arbitrarySpectrum = aSearchSpectra.SelectedSearchSpectrumOrNull.OriginalSpectrumArbitrarySpaced; // "original spectrum" to save in the database
 				var selectedSample = VM.SelectedSample?.SampleEntry;
 				var searchSpectrum = SampleHelper.CreateSearchSpectrumOrThrow(arbitrarySpectrum, addOptionsVM); // "searching spectrum version"     
