@@ -113,9 +113,9 @@ namespace ElvoTra.TrueMatch
                 }
             }
 
-            // An empty set would produce no combinations at all. The user is informed, and the run
-            // then ends the same way a user cancel does.
-            if (aDatabaseSpectraCollection.Any(x => x.Count == 0))
+            // A missing or empty set would produce no combinations at all. The user is informed, and
+            // the run then ends the same way a user cancel does.
+            if (aDatabaseSpectraCollection.Count < aNumComponents || aDatabaseSpectraCollection.Any(x => x.Count == 0))
             {
                 invokeOnUIThread(new Action(() =>
                 {
@@ -319,9 +319,9 @@ namespace ElvoTra.TrueMatch
                 // to the scale of the search spectrum.
                 if (aSearchInfo.SearchOptions.MultiComponentSubtractMode.Value)
                 {
-                    aCalcArrayPureSpectrumStepOne = new float[aOverlapResult.NumValues];
-                    aCalcArrayOtherSpectrumStepOne = new float[aOverlapResult.NumValues];
-                    for (int i = 0; i < aOverlapResult.NumValues; i++)
+                    aCalcArrayPureSpectrumStepOne = new float[aSearchSpectrumMappedWithOrWithoutShift.Length];
+                    aCalcArrayOtherSpectrumStepOne = new float[aSearchSpectrumMappedWithOrWithoutShift.Length];
+                    for (int i = 0; i < aSearchSpectrumMappedWithOrWithoutShift.Length; i++)
                     {
                         var aScaledValueOfOther = aDatabaseCombinationMapped[1][i] * abar.Weights[1] / abar.NormArray[1];
                         aCalcArrayPureSpectrumStepOne[i] = aSearchSpectrumMappedWithOrWithoutShift[i] - aScaledValueOfOther;
@@ -330,7 +330,7 @@ namespace ElvoTra.TrueMatch
 
                     if (aDatabaseCombinationMapped.Count == 3)
                     {
-                        for (int i = 0; i < aOverlapResult.NumValues; i++)
+                        for (int i = 0; i < aSearchSpectrumMappedWithOrWithoutShift.Length; i++)
                         {
                             aCalcArrayOtherSpectrumStepOne[i] += aDatabaseCombinationMapped[2][i] * abar.Weights[2] / abar.NormArray[2];
                         }
