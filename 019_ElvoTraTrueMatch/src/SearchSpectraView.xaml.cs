@@ -154,9 +154,14 @@ namespace ElvoTra.TrueMatch
         private void focusFirstListBoxItemOfSelectedEntry(SearchSpectraVM aSearchSpectraVM)
         {
             // The index is -1 when nothing is selected or when the selected spectrum is missing
-            // from the sorted list, and then this indexer throws. It also relies on getListBoxes
-            // being aligned with the sorted list.
-            var listBox = getListBoxes()[aSearchSpectraVM.SelectedCombinedSearchResultIndexSorted];
+            // from the sorted list, and then there is nothing to focus. It also relies on
+            // getListBoxes being aligned with the sorted list.
+            var listBoxes = getListBoxes();
+            var sortedIndex = aSearchSpectraVM.SelectedCombinedSearchResultIndexSorted;
+            if (sortedIndex < 0 || sortedIndex >= listBoxes.Count)
+                return;
+
+            var listBox = listBoxes[sortedIndex];
             if (listBox == null)
                 return;
 
