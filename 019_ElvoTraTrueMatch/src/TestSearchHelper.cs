@@ -287,7 +287,7 @@ namespace ElvoTra.TrueMatch
                         aDatabaseSpectra2.DatabaseSpectraThird = aDatabaseSpectra.DatabaseSpectraThird;
 
                         //Search the best combinations
-                        List<SearchCombinationEntry> aMultiSearchCombinationList = SearchAlgorithmMultiComponents.CreateCombinations(SearchKindHelper.GetNumComponents(aSearchInfo.SearchKind), aDatabaseSpectra, null, ct);
+                        List<SearchCombinationEntry> aMultiSearchCombinationList = SearchAlgorithmMultiComponents.CreateCombinations(SearchKindHelper.GetNumComponents(aSearchInfo.SearchKind), aDatabaseSpectra2, null, ct);
                         var aMultiResult = new SearchAlgorithmResult(aMultiSearchCombinationList.Count, 1);
                         aSearchAlgorithmResultList.Add(aMultiResult);
 
@@ -388,7 +388,7 @@ namespace ElvoTra.TrueMatch
 
                 foreach (var aSpectrum in aChosenSearchSpectra)
                 {
-                    int aFirstIndex = (int)Math.Ceiling((aMin - aSpectrum.TransWavenumbers.StartX) / aMaxDelta);
+                    int aFirstIndex = (int)Math.Round((aFirstWavenumber - aSpectrum.TransWavenumbers.StartX) / aSpectrum.TransWavenumbers.StepX);
                     // Every spectrum is read every aStep points, so the coarsest step has to be a
                     // whole multiple of this spectrum's step.
                     int aStep = (int)((aMaxDelta / aSpectrum.TransWavenumbers.StepX));
