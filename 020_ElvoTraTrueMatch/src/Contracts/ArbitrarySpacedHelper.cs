@@ -24,10 +24,11 @@ namespace ElvoTra.TrueMatch.Contracts
 		public static EquidistantRamanSpectrum CreateEquidistantRamanSpectrum(this ArbitrarySpacedRamanSpectrumDB aData)
 		{
 			EquidistantDataHelper.EquidistantInfo tmp = EquidistantDataHelper.CreateEquidistantInfo(aData.YData, aData.XDataNanometer, aData.ExcitationWavelength);
-			// Only SpectrumID is copied; DatabaseID and SampleID stay Guid.Empty on the new
-			// identifier.
+			// SpectrumID, DatabaseID and SampleID are copied onto the new identifier.
 			DatabaseIdentifier identifier = DatabaseIdentifier.CreateNew();
 		    identifier.SpectrumID = aData.Identifier.SpectrumID;
+		    identifier.DatabaseID = aData.Identifier.DatabaseID;
+		    identifier.SampleID = aData.Identifier.SampleID;
             return new EquidistantRamanSpectrum(identifier, aData.Caption, aData.ExcitationWavelength, tmp.YData, tmp.Trans);
 		}
 
