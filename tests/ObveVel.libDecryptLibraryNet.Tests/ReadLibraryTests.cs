@@ -29,5 +29,24 @@ namespace ObveVel.libDecryptLibraryNet.Tests
       library.Close();
       File.Delete(path);
     }
+
+    [Fact]
+    public void ReopenedFileReadsAtPositionSetBeforeFirstRead()
+    {
+      string path = Path.GetTempFileName();
+      File.WriteAllBytes(path, Encoding.ASCII.GetBytes("0123456789"));
+
+      var library = new ReadLibrary { FileEncoding = Encoding.ASCII };
+      Assert.True(library.Open(path));
+      Assert.Equal('0', library.ReadChar());
+      Assert.True(library.Open(path));
+      library.Position = 4;
+      Assert.Equal('4', library.ReadChar());
+      Assert.True(library.Open(path));
+      library.Seek(6, SeekOrigin.Begin);
+      Assert.Equal('6', library.ReadChar());
+      library.Close();
+      File.Delete(path);
+    }
   }
 }
