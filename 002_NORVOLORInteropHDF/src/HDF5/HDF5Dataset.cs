@@ -635,11 +635,11 @@ namespace NORVOLOR.Interop.HDF.HDF5
                     list.Add(num2);
                     if (isUTF8)
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num2]), GCHandleType.Pinned);
+                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num2] + "\0"), GCHandleType.Pinned);
                     }
                     else
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num2]), GCHandleType.Pinned);
+                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num2] + "\0"), GCHandleType.Pinned);
                     }
                     array2[num2] = array[num2].AddrOfPinnedObject();
                 }
@@ -647,8 +647,8 @@ namespace NORVOLOR.Interop.HDF.HDF5
             // Every encoded byte array stays pinned until the write has returned, because the
             // pointer array refers straight into them.
             GCHandle gCHandle = GCHandle.Alloc(array2, GCHandleType.Pinned);
-            // Encoding.GetBytes adds no terminating zero, so the bytes are passed exactly as
-            // encoded.
+            // Each encoded byte array ends with a zero byte, so the native side reads every
+            // string up to its terminator.
             int result = H5D.write(h5DatasetId, h5TypeId, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
             gCHandle.Free();
             foreach (ulong item in list)
@@ -681,11 +681,11 @@ namespace NORVOLOR.Interop.HDF.HDF5
                     list.Add(num2);
                     if (isUTF8)
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num3, num4]), GCHandleType.Pinned);
+                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num3, num4] + "\0"), GCHandleType.Pinned);
                     }
                     else
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num3, num4]), GCHandleType.Pinned);
+                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num3, num4] + "\0"), GCHandleType.Pinned);
                     }
                     array2[num2] = array[num2].AddrOfPinnedObject();
                     num2++;
