@@ -57,6 +57,24 @@ namespace NORVOLOR.Interop.HDF.Tests
         }
 
         [Fact]
+        public void StringDatasetAndAttributeAreReadBackUnchanged()
+        {
+            var texts = new[] { "abcdefgh", "ijklmnop", "qrstuvwx" };
+            var written = new HDF5File(file);
+            written.AddDataset("/Names", texts).AddAttribute("Labels", texts);
+            written.CreateAll();
+
+            var names = new string[3];
+            var labels = new string[3];
+            var read = new HDF5File(file);
+            read.AddDataset("/Names", names).AddAttribute("Labels", labels);
+            read.ReadAll();
+
+            Assert.Equal(texts, names);
+            Assert.Equal(texts, labels);
+        }
+
+        [Fact]
         public void ReadAllOfMissingFileReportsError()
         {
             HDF5Status status = null;
