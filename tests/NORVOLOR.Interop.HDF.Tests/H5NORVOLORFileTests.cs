@@ -1,8 +1,11 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using NORVOLOR.Interop.HDF.H5NORVOLOR;
+using NORVOLOR.Interop.HDF.HDF5;
 using Xunit;
 
 namespace NORVOLOR.Interop.HDF.Tests
@@ -55,6 +58,35 @@ namespace NORVOLOR.Interop.HDF.Tests
                 Assert.Equal(new[] { "Fe" }, layeredData.LayerNames);
                 Assert.Equal(new[] { 0.5f }, layeredData.LayerWeights);
             }
+        }
+
+        [Fact]
+        public void Version1FileUnderDecimalCommaCultureFindsDataProcessingGroup()
+        {
+            var old = new HDF5File(file);
+            old.AddDataset("/Index", new[] { 1 });
+            old.AddDataset("/Format Version", new[] { "1.0" });
+            old.AddGroup("/1").AddGroup("/AZtecICE").AddDataset("/Value", new[] { 7 });
+            old.CreateAll();
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var read = new H5NORVOLORFile(file, FileOperationType.ReadOnly))
+                    Assert.True(read.IsDataProcessingGroupPresent());
+                using (new H5NORVOLORFile(file, FileOperationType.ReadAndWrite)) { }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var value = new int[1];
+            var renamed = new HDF5File(file);
+            renamed.AddGroup("/1").AddGroup("/Data Processing").AddDataset("/Value", value);
+            renamed.ReadAll();
+            Assert.Equal(new[] { 7 }, value);
         }
     }
 }
