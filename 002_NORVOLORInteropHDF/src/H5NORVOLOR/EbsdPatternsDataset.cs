@@ -231,7 +231,7 @@ namespace NORVOLOR.Interop.HDF.H5NORVOLOR
             }
 
             // This is a 3 dimension dataset where 1st (slowest moving index) is pattern index, 2nd is row index and 3rd is column index
-            int numDimensions = 3;
+            int numDimensions = Math.Max(H5S.get_simple_extent_ndims(h5DataspaceId), 3);
             ulong[] currentDims = new ulong[numDimensions];
             ulong[] maxDims = new ulong[numDimensions];
             int numD = H5S.get_simple_extent_dims(h5DataspaceId, currentDims, maxDims);
