@@ -115,7 +115,8 @@ namespace ElvoTra.Base
         if (!repeatCommandTaskCTS.IsCancellationRequested && initAction())
         {
           watchdog.WatchdogEvent += watchdogEvent;
-
+          try
+          {
           var ct = repeatCommandTaskCTS.Token;
           while (!ct.IsCancellationRequested)
           {
@@ -130,8 +131,12 @@ namespace ElvoTra.Base
               WaitHandle.WaitAny(new WaitHandle[] { updateValuesEvent, ct.WaitHandle }, updateTimeMs - runningTimeMs);
             }
           }
-          watchdog.WatchdogEvent -= watchdogEvent;
-          stopAction();
+          }
+          finally
+          {
+            watchdog.WatchdogEvent -= watchdogEvent;
+            stopAction();
+          }
         }
         // Checked under the lock so a Start arriving now either sets restart or finds running
         // false and starts a new task.
