@@ -160,7 +160,7 @@ namespace ElvoTra.ParticleScout.FindParticles
         private static ImageMask loadMask(string fileName)
         {
             //http://stackoverflow.com/questions/11475029/opencv-error-assertion-failed-when-loading-an-indexed-png-file
-            using (var stream = new FileStream(fileName, FileMode.Open))
+            using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var pngSerial = Mat.FromStream(stream, ImreadModes.AnyColor))
             //Convert to grayscale
             {
