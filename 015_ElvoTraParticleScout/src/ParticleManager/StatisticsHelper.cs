@@ -120,7 +120,7 @@ namespace ElvoTra.ParticleScout.ParticleManager
 
                         // For materials the distinct name count goes into Min; the other columns
                         // stay unset. Three particles of "PE","PE","PP" give "2".
-                        aStatisticsVM.Min = aStatisticsVM.Values.Cast<Material>().Select(x => x.Name).Distinct().Count().ToString("G2", System.Globalization.CultureInfo.InvariantCulture);
+                        aStatisticsVM.Min = aStatisticsVM.Values.Cast<Material>().Select(x => x.Name).Distinct().Count().ToString(System.Globalization.CultureInfo.InvariantCulture);
                         break;
 
                     default:
