@@ -25,7 +25,7 @@ namespace ElvoTra.ParticleScout.Report
                 valueStringFormat = category.StringFormatOrNull;
             }
 
-            var groups = aResults.Groups.TakeWhile(x => x.ColorOrNull != null).ToList();
+            var groups = aResults.Groups.Where(x => x.ColorOrNull != null).ToList();
             var values = groups.Select(x => category == null ? x.GroupObjects.Count : category.GroupCounts[aResults.Groups.IndexOf(x)].Count).ToList();
             var sum = values.Sum();
             if (aXmlBars.Normalize && sum != 0)
