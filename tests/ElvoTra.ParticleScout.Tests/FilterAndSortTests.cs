@@ -41,6 +41,20 @@ namespace ElvoTra.ParticleScout.Tests
         }
 
         [Fact]
+        public void SortByAPropertyPutsParticlesWithoutItLast()
+        {
+            var all = particles().ToList();
+            var withoutArea = new Particle("P5");
+            withoutArea.Properties.Add(DefinedPropertyDescriptions.AspectRatio, 0.5);
+            all.Insert(2, withoutArea);
+            var sortSettings = new SortSettingsVM();
+            sortSettings.UpdateSortComparers(SortComparerProvider.GetAllComparers(all[0]));
+            sortSettings.SelectedComparer = sortSettings.PossibleComparers.Single(x => x.Name == DefinedPropertyDescriptions.Area.Name);
+
+            Assert.Equal(new[] { "P2", "P3", "P4", "P1", "P0", "P5" }, names(SortParticlesHelper.SortParticles(all, sortSettings.CurrentSettings)));
+        }
+
+        [Fact]
         public void QuickFiltersFlagTheParticlesTheyKeep()
         {
             var all = particles().ToList();
