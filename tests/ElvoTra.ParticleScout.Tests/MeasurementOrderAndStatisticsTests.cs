@@ -46,5 +46,21 @@ namespace ElvoTra.ParticleScout.Tests
             Assert.Equal("2", statistics.Single(x => x.Name == "Different Materials").Min);
             Assert.Equal("1", statistics.Single(x => x.Name == "# of Oversaturated").Min);
         }
+
+        [Fact]
+        public void StatisticsCountHundredAndMoreValuesExactly()
+        {
+            var particles = Enumerable.Range(0, 120).Select(i =>
+            {
+                var particle = new Particle("P" + i);
+                particle.ParticleSpectrumList.Add(new SpectrumAndMaterial { Material = new Material("M" + i), SpectrumProperties = new SpectrumProperties(true) });
+                return particle;
+            }).ToList();
+
+            var statistics = StatisticsHelper.GetStatistics(particles);
+
+            Assert.Equal("120", statistics.Single(x => x.Name == "Different Materials").Min);
+            Assert.Equal("120", statistics.Single(x => x.Name == "# of Oversaturated").Min);
+        }
     }
 }
