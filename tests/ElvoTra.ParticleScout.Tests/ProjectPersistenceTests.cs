@@ -47,6 +47,22 @@ namespace ElvoTra.ParticleScout.Tests
         }
 
         [Fact]
+        public void SavedProjectKeepsTheImageOfARegionOfALargerImage()
+        {
+            using var whole = FindParticlesTests.CreateImageWithBlobs();
+            var region = new Mat(whole.RgbMat, new Rect(10, 10, 150, 80));
+            var project = new ProjectData(new List<Particle>(), new RgbImageWithCoordinates(region, new ImageCoordinates(300, 160, new RealPositionMicrons(0, 0, 0), 0)));
+            using (var stream = new FileStream(file, FileMode.Create))
+                ParticleProjectPersistence.SaveProject(stream, project);
+
+            IProjectData loaded;
+            using (var stream = new FileStream(file, FileMode.Open))
+                loaded = ParticleProjectPersistence.LoadProject(stream);
+
+            Assert.Equal(0, Cv2.Norm(region, loaded.ImageWithCoordinatesOrNull.RgbMat));
+        }
+
+        [Fact]
         public void ConfigurationIsSavedWithTheControlSoftwareSettingsItHolds()
         {
             var manager = new ConfigurationManager();
