@@ -29,6 +29,7 @@ namespace ElvoTra.Base.Persistence
         {
             aTargetConfigurationString = FileHelper.EnsureFolderBackslashIfNotEmpty(aTargetConfigurationString);
             string targetPath = OriginalPath + aTargetConfigurationString;
+            System.IO.Directory.CreateDirectory(targetPath);
 
             // A missing source file is skipped without error; an existing target file is
             // overwritten.
