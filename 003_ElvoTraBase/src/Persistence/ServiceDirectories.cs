@@ -37,9 +37,9 @@ namespace ElvoTra.Base.Persistence
         {
             aTargetConfigurationString = FileHelper.EnsureFolderBackslashIfNotEmpty(aTargetConfigurationString);
             string targetPath = OriginalPath + aTargetConfigurationString;
+            System.IO.Directory.CreateDirectory(targetPath);
 
-            // Each file is copied only if it exists and overwrites the target; the target folder
-            // must already exist.
+            // Each file is copied only if it exists and overwrites the target.
             if (System.IO.File.Exists(ConfigControllerSubsystemsFile))
                 System.IO.File.Copy(ConfigControllerSubsystemsFile, targetPath + System.IO.Path.GetFileName(ConfigControllerSubsystemsFile), true);
             if (System.IO.File.Exists(PiezoScannerConfigFile))
