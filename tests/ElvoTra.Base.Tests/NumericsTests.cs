@@ -28,6 +28,31 @@ namespace ElvoTra.Base.Tests
             Assert.Equal(0.0, fft.Buffers[1][2].Magnitude, 10);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FFTForwardThenBackGivesTheSignalBack(bool aReal)
+        {
+            var fft = new FFTDouble();
+            fft.CreateBuffers(3, 8);
+            for (int k = 0; k < 8; k++)
+                fft.Buffers[0][k] = new Complex(1 + Math.Cos(2 * Math.PI * k / 8) + 0.5 * k, 0);
+
+            if (aReal)
+            {
+                fft.RealFourier(0, 1);
+                fft.RealBackFourier(1, 2);
+            }
+            else
+            {
+                fft.Fourier(0, 1);
+                fft.BackFourier(1, 2);
+            }
+
+            for (int k = 0; k < 8; k++)
+                Assert.Equal(fft.Buffers[0][k].Real, fft.Buffers[2][k].Real, 10);
+        }
+
         [Fact]
         public void ClampedCubicSplineReproducesAParabola()
         {
