@@ -391,7 +391,7 @@ namespace ElvoTra.TrueMatch
                     int aFirstIndex = (int)Math.Round((aFirstWavenumber - aSpectrum.TransWavenumbers.StartX) / aSpectrum.TransWavenumbers.StepX);
                     // Every spectrum is read every aStep points, so the coarsest step has to be a
                     // whole multiple of this spectrum's step.
-                    int aStep = (int)((aMaxDelta / aSpectrum.TransWavenumbers.StepX));
+                    int aStep = (int)Math.Round(aMaxDelta / aSpectrum.TransWavenumbers.StepX);
                     int aWrittenIndex = aFirstIndex;
                     for (int j = 0; j < aNumValues; j++)
                     {
