@@ -29,7 +29,7 @@ namespace ElvoTra.STJapanDatabase
 
             aChemicalStructureStream.Seek(aOffset, SeekOrigin.Begin);
             byte[] structureHeader = new byte[StructureHeaderSize];
-            aChemicalStructureStream.Read(structureHeader, 0, StructureHeaderSize);
+            STJapanDatabase_Helper.ReadFully(aChemicalStructureStream, structureHeader, StructureHeaderSize);
 
             ulong bitmask = STJapanDatabase_Helper.GetLibraryMembershipBitmask(structureHeader, 0, 8);
             BitConverter.ToUInt32(structureHeader, 8);
@@ -43,7 +43,7 @@ namespace ElvoTra.STJapanDatabase
             }
 
             byte[] structureBytes = new byte[numberOfBytes];
-            aChemicalStructureStream.Read(structureBytes, 0, (int)numberOfBytes);
+            STJapanDatabase_Helper.ReadFully(aChemicalStructureStream, structureBytes, (int)numberOfBytes);
 
             return new STJapanChemicalStructure(bitmask, structureBytes);
         }

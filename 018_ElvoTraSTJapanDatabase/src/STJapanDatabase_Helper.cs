@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -37,6 +38,21 @@ namespace ElvoTra.STJapanDatabase
             {
                 //Invert byte array
                 return BitConverter.ToUInt64(Enumerable.Reverse(ByteArray).ToArray(), 0);
+            }
+        }
+
+        /// <summary>
+        /// Reads until aCount bytes are in aBuffer or the stream ends; a single Read may return
+        /// fewer bytes than asked for.
+        /// </summary>
+        internal static void ReadFully(Stream aStream, byte[] aBuffer, int aCount)
+        {
+            int total = 0;
+            while (total < aCount)
+            {
+                int read = aStream.Read(aBuffer, total, aCount - total);
+                if (read <= 0) { break; }
+                total += read;
             }
         }
 

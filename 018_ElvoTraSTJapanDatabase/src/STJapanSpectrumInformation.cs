@@ -38,7 +38,7 @@ namespace ElvoTra.STJapanDatabase
 
             aInfoStream.Seek(aOffset, SeekOrigin.Begin);
             byte[] structureHeader = new byte[StructureHeaderSize];
-            aInfoStream.Read(structureHeader, 0, StructureHeaderSize);
+            STJapanDatabase_Helper.ReadFully(aInfoStream, structureHeader, StructureHeaderSize);
 
             ulong bitmask = STJapanDatabase_Helper.GetLibraryMembershipBitmask(structureHeader, 0, 8);
             BitConverter.ToUInt32(structureHeader, 8);
@@ -50,7 +50,7 @@ namespace ElvoTra.STJapanDatabase
             }
 
             byte[] infoBytes = new byte[numberOfBytes];
-            aInfoStream.Read(infoBytes, 0, (int)numberOfBytes);
+            STJapanDatabase_Helper.ReadFully(aInfoStream, infoBytes, (int)numberOfBytes);
 
             String infoString = Encoding.UTF8.GetString(infoBytes);
 

@@ -30,7 +30,7 @@ namespace ElvoTra.STJapanDatabase
 
             aPeakTableStream.Seek(aOffset, SeekOrigin.Begin);
             byte[] structureHeader = new byte[StructureHeaderSize];
-            aPeakTableStream.Read(structureHeader, 0, StructureHeaderSize);
+            STJapanDatabase_Helper.ReadFully(aPeakTableStream, structureHeader, StructureHeaderSize);
 
             ulong bitmask = STJapanDatabase_Helper.GetLibraryMembershipBitmask(structureHeader, 0, 8);
             uint nrOfPeaks = BitConverter.ToUInt32(structureHeader, 8);
@@ -43,7 +43,7 @@ namespace ElvoTra.STJapanDatabase
             }
 
             byte[] data = new byte[nrOfPeaks * Marshal.SizeOf(typeof(STJapanSpectrumPeakInfo))];
-            aPeakTableStream.Read(data, 0, (int)nrOfPeaks * Marshal.SizeOf(typeof(STJapanSpectrumPeakInfo)));
+            STJapanDatabase_Helper.ReadFully(aPeakTableStream, data, (int)nrOfPeaks * Marshal.SizeOf(typeof(STJapanSpectrumPeakInfo)));
 
             var peakInfos = new List<STJapanSpectrumPeakInfo>((int)nrOfPeaks);
 

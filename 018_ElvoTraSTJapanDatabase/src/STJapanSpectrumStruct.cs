@@ -38,7 +38,7 @@ namespace ElvoTra.STJapanDatabase
 
             aSpectrumStream.Seek(aOffset, SeekOrigin.Begin);
             byte[] structureHeader = new byte[StructureHeaderSize];
-            ReadFully(aSpectrumStream, structureHeader, StructureHeaderSize);
+            STJapanDatabase_Helper.ReadFully(aSpectrumStream, structureHeader, StructureHeaderSize);
 
             ulong bitmask = STJapanDatabase_Helper.GetLibraryMembershipBitmask(structureHeader, 0, 8);
             float excitationWavelength = BitConverter.ToSingle(structureHeader, 8);
@@ -55,7 +55,7 @@ namespace ElvoTra.STJapanDatabase
             }
 
             byte[] data = new byte[4 * nrOfValues];
-            ReadFully(aSpectrumStream, data, 4 * (int)nrOfValues);
+            STJapanDatabase_Helper.ReadFully(aSpectrumStream, data, 4 * (int)nrOfValues);
 
             int? firstNonZeroValueIdx = null;
             // Stays 0 when no value is positive, which leaves the trailing part untrimmed.
@@ -106,16 +106,6 @@ namespace ElvoTra.STJapanDatabase
             __yValues = new List<float>(aYValues);
         }
 
-        private static void ReadFully(Stream aStream, byte[] aBuffer, int aCount)
-        {
-            int total = 0;
-            while (total < aCount)
-            {
-                int read = aStream.Read(aBuffer, total, aCount - total);
-                if (read <= 0) { break; }
-                total += read;
-            }
-        }
         #endregion Construction
 
         #region Interface
