@@ -69,12 +69,14 @@ namespace ElvoTra.TrueMatch.Tests
 
         private DatabaseSearchOptionsVM searchOptions() => new DatabaseSearchOptionsVM(Manager.DefaultOptions);
 
-        private CombinedSearchResult search(SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra)
+        private CombinedSearchResult search(SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra) =>
+            search(searchOptions(), aKind, aSearchSpectra);
+
+        private CombinedSearchResult search(DatabaseSearchOptionsVM aOptions, SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra)
         {
-            var options = searchOptions();
             var originals = aSearchSpectra.ToList();
-            var equidistant = new PreprocessingCache().UpdateAndGetCache(originals, options, new Progress<string>(), null);
-            return SearchAlgorithmStarter.StartSearch(Manager.DatabaseSpectraProvider, new SearchInformation(equidistant, originals, options, aKind), new SilentProgress());
+            var equidistant = new PreprocessingCache().UpdateAndGetCache(originals, aOptions, new Progress<string>(), null);
+            return SearchAlgorithmStarter.StartSearch(Manager.DatabaseSpectraProvider, new SearchInformation(equidistant, originals, aOptions, aKind), new SilentProgress());
         }
 
         [Fact]
@@ -142,6 +144,20 @@ namespace ElvoTra.TrueMatch.Tests
             var best = multi.AlgorithmResult.ResultLists[0].Where(x => x.IsParent).OrderByDescending(x => x.BetterHQI).First();
             Assert.Equal(new[] { "A", "B" }, best.SubItems.Select(x => x.Caption).OrderBy(x => x));
             Assert.InRange(best.SubItems.Single(x => x.Caption == "A").MultiComponentPercentage, 55, 65);
+        }
+
+        [Fact]
+        public void Search_MixtureInSubtractModeWithTwoMaskRanges()
+        {
+            createDatabaseWith("Minerals", spectrum("A", peaksA), spectrum("B", peaksB), spectrum("C", peaksC));
+            var options = searchOptions();
+            options.MultiComponentSubtractMode.Value = true;
+            options.SearchMaskVM.Mask.ClearMask();
+            options.SearchMaskVM.Mask.SetMaskRange(new DoubleRange(300, 1400));
+            options.SearchMaskVM.Mask.SetMaskRange(new DoubleRange(1500, 3000));
+
+            var multi = search(options, SearchKind.Components_2, mixture(0.6));
+            Assert.Contains(multi.AlgorithmResult.ResultLists[0].Where(x => x.IsParent), x => x.SubItems.Select(y => y.Caption).OrderBy(y => y).SequenceEqual(new[] { "A", "B" }));
         }
 
         [Fact]
