@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
@@ -205,6 +206,22 @@ namespace ElvoTra.TrueMatch.Tests
             comparison.SetSelectedDatabaseSpectrum(left.Cache.GetUnpreparedSpectra(null, null).Single(x => x.Caption == "A"));
             comparison.UpdateHQI();
             Assert.Equal("Shift: -4.00 1/cm", comparison.VM.BestShiftText);
+        }
+
+        [Fact]
+        public void Editor_AddingAGroupTooSmallForTheAddRegion_LeavesNoEmptySample()
+        {
+            var instance = createDatabaseWith("Minerals");
+            var addOptions = new DatabaseAddOptionsVM(Manager.DefaultOptions);
+            addOptions.AddMaskVM.Mask.SetMaskRange(new DoubleRange(1000, 1001));
+            var group = new[] { spectrum("A1", peaksA), spectrum("A2", peaksA) }.Select(s => new SearchSpectrum(searchOptions(), s)).ToList();
+
+            // What adding all spectra does with spectra that share one RRUFFID.
+            var createSampleWithSearchSpectra = typeof(SampleHelper).GetMethod("CreateSampleWithSearchSpectra", BindingFlags.NonPublic | BindingFlags.Static);
+            var thrown = Assert.Throws<TargetInvocationException>(() => createSampleWithSearchSpectra.Invoke(null, new object[] { group, addOptions, instance }));
+            Assert.IsType<DataPreprocessing.RangeTooSmallException>(thrown.InnerException);
+
+            Assert.Empty(instance.Database.GetAllSamples());
         }
 
         [Fact]
