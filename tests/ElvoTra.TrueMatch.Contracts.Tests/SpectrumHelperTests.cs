@@ -32,6 +32,16 @@ namespace ElvoTra.TrueMatch.Contracts.Tests
     }
 
     [Fact]
+    public void AStoredSpectrumKeepsItsIdentifierInItsSearchForm()
+    {
+      var identifier = DatabaseIdentifier.CreateNew(Guid.NewGuid(), Guid.NewGuid());
+      var wavelengths = Enumerable.Range(0, 40).Select(i => WavenumberConverter.WavenumberToNanometer(100 + 20 * i, 532)).ToArray();
+      var stored = new ArbitrarySpacedRamanSpectrumDB(identifier, "stored", 532, wavelengths, Enumerable.Repeat(1f, 40).ToArray());
+
+      Assert.Equal(identifier, ArbitrarySpacedHelper.CreateEquidistantRamanSpectrum(stored).Identifier);
+    }
+
+    [Fact]
     public void DatabaseIdentifiersCompareByValue()
     {
       var a = DatabaseIdentifier.CreateNew(Guid.NewGuid(), Guid.NewGuid());
