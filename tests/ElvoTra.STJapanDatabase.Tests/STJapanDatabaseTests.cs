@@ -113,6 +113,32 @@ namespace ElvoTra.STJapanDatabase.Tests
       Assert.Equal(aAccessible.Contains("B") ? 1 : 0, database.GetAllSamples().Count);
     }
 
+    /// <summary>
+    /// A stream that, like the library's decryption stream may, hands out fewer bytes per read
+    /// than asked for.
+    /// </summary>
+    private class ChunkedStream : MemoryStream
+    {
+      public ChunkedStream(byte[] aData) : base(aData)
+      { }
+
+      public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 5));
+    }
+
+    [Fact]
+    public void ASpectrumIsReadWholeFromAStreamThatReadsInChunks()
+    {
+      var y = new[] { 1f, 2f, 3f, 4f, 5f };
+      var bytes = new byte[8].Concat(BitConverter.GetBytes(532f)).Concat(BitConverter.GetBytes(100f)).Concat(BitConverter.GetBytes(2f))
+        .Concat(BitConverter.GetBytes((uint)y.Length)).Concat(y.SelectMany(BitConverter.GetBytes)).ToArray();
+
+      var spectrum = STJapanSpectrumStruct.ReadFromStreamAtOffset(new ChunkedStream(bytes), 0);
+
+      Assert.Equal(532f, spectrum.ExcitationWavelength);
+      Assert.Equal(100f, spectrum.FirstX);
+      Assert.Equal(y, spectrum.YValues);
+    }
+
     [Fact]
     public void RevokedAccessFilesAndWritingAreRefused()
     {
