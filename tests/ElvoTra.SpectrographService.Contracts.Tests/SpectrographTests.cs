@@ -61,6 +61,19 @@ public class SpectrographTests
     }
 
     [Fact]
+    public void CalibrationGroupParser_MergesRowsOfOneGroupWhoseTypeListsDiffer()
+    {
+        var calDef = UHTSCalDef.Replace("UHTS300S_VIS UHTS600S_VIS;600;", "UHTS600S_VIS;600;");
+
+        var groups = CalibrationGroupParser.Parse<CalDefUHTSCSV>(calDef, EmissionLines, RamanPeaks).ToList();
+
+        Assert.Equal(4, groups.Count);
+        var uhts600 = groups.Single(g => g.SpectrographType == "UHTS600S_VIS" && g.GratingGrooves.Value == 600);
+        Assert.Equal(new[] { "Ne1", "Ne2" }, uhts600.LineInfos.Select(l => l.EmissionLineID));
+        Assert.Equal("Ne1", groups.Single(g => g.SpectrographType == "UHTS300S_VIS" && g.GratingGrooves.Value == 600).LineInfos.Single().EmissionLineID);
+    }
+
+    [Fact]
     public void CalibrationCalculator_RecoversActonOpticsFromPeaksOfAKnownCzernyTurnerModel()
     {
         var pixels = new CCDPixelsInfos(1024, 1, 26, 26);
