@@ -74,6 +74,22 @@ public class SpectrographTests
     }
 
     [Fact]
+    public void CzernyTurnerModel_PixelAtCurrentPositionIsMeasuredFromTheSetCenterWavelength()
+    {
+        var converter = new CCDChip_PixelToDistanceConverter(new CCDPixelsInfos(1024, 1, 26, 26));
+        var grating = new Grating(GratingType.Grating, GratingNr.One, 300, "BLZ 500 nm");
+        var model = CzernyTurnerSpectrographModel.CzernyTurnerSpectrograph(grating.GroovesPerMM,
+            new CzernyTurnerSpectrographOpticalProperties(303, Angle.FromDegrees(31), Angle.FromDegrees(2), grating.GroovesPerMM), converter);
+
+        var position = model.SetSpectrographPosition(new Wavelength(500));
+
+        Assert.Equal(500, position.CenterWavelength.Value);
+        foreach (var wavelength in new[] { 480.0, 500.0, 520.0 })
+            Assert.Equal(model.GetPixelOfWavelengthForPosition(new Wavelength(wavelength), position, converter), model.GetPixelOfWavelengthAtCurrentPosition(new Wavelength(wavelength), converter), 6);
+        Assert.True(model.GetPixelOfWavelengthAtCurrentPosition(new Wavelength(520), converter) - model.GetPixelOfWavelengthAtCurrentPosition(new Wavelength(480), converter) > 100);
+    }
+
+    [Fact]
     public void CalibrationCalculator_RecoversActonOpticsFromPeaksOfAKnownCzernyTurnerModel()
     {
         var pixels = new CCDPixelsInfos(1024, 1, 26, 26);
