@@ -82,6 +82,34 @@ namespace ElvoTra.SpectroscopyClient.Tests
         }
 
         [Fact]
+        public async Task Optimal_height_search_acquires_at_the_maximum_time_and_halves_a_saturated_time()
+        {
+            // 26000 counts per second: the shorter times are too weak and propose more than the
+            // 1 s maximum, where the peak is within 80 % of 30000 and below 45000.
+            var acquiredTimes = new List<TimeSpan>();
+            GetSpectrumWithIntegrationTime weak = (time, accumulations, strategy, ct, background) =>
+            {
+                acquiredTimes.Add(time);
+                return Task.FromResult(MakeSpectrum(acquiredTimes.Count, 10, 500, 26000 * time.TotalSeconds).ToSpectrumWithIntegrationTime(time));
+            };
+            var atMaximum = await OptimizeIntegrationTimeForSpectrum.OptimizeIntegrationTimeAndGetSpectrum(weak, 1, new Accumulate_Spectra_without_Highest_Pixel_Values(),
+                new DoubleRange(450, 550), new OptimizeIntegrationTimeForOptimalPeakHeight(TimeSpan.FromSeconds(1), 30000), CancellationToken.None, null);
+            Assert.Equal(TimeSpan.FromSeconds(1), atMaximum.IntegrationTime);
+            Assert.Equal(TimeSpan.FromSeconds(1), acquiredTimes.Last());
+
+            // The line shows only from 2 ms on, so the time proposed after 1 ms saturates at 60000
+            // counts; halving it reaches 24000-45000 counts, i.e. 40-75 ms.
+            GetSpectrumWithIntegrationTime late = (time, accumulations, strategy, ct, background) =>
+                Task.FromResult(MakeSpectrum(1, 3, 500, time.TotalMilliseconds < 2 ? 0 : Math.Min(600000 * time.TotalSeconds, 60000)).ToSpectrumWithIntegrationTime(time));
+            using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(5)))
+            {
+                var halved = await OptimizeIntegrationTimeForSpectrum.OptimizeIntegrationTimeAndGetSpectrum(late, 1, new Accumulate_Spectra_without_Highest_Pixel_Values(),
+                    new DoubleRange(450, 550), new OptimizeIntegrationTimeForOptimalPeakHeight(TimeSpan.FromSeconds(15), 30000), cts.Token, null);
+                Assert.InRange(halved.IntegrationTime.TotalMilliseconds, 40, 75);
+            }
+        }
+
+        [Fact]
         public void Accumulation_drops_the_cosmic_spike()
         {
             var spectra = Enumerable.Range(0, 4).Select(i => MakeSpectrum(i, 2, 300, 1000)).ToList();
