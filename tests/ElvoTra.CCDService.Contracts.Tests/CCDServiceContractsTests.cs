@@ -26,6 +26,13 @@ public class CCDServiceContractsTests
     }
 
     [Fact]
+    public void SpectralDataElementDescriptor_RefusesARegionWhoseEndLiesBeforeItsStart()
+    {
+        Assert.Throws<ArgumentException>(() => new SpectralDataElementDescriptor(new CCDRegionDefinition(100, 0, 1, 0, 8, 2), typeof(ushort)));
+        Assert.Throws<ArgumentException>(() => new SpectralDataElementDescriptor(new CCDRegionDefinition(0, 100, 100, 8, 0, 1), typeof(ushort)));
+    }
+
+    [Fact]
     public void CameraTableParser_ReadsReadOutAndBinningModeTablesOfAVendor()
     {
         var readOutFile = ElvoTraDirectories.Instance.Service.Spectroscopy.GetReadOutModesFileByVendor("TestVendor");
