@@ -97,4 +97,15 @@ public class InstrumentationServiceClientTests
         Assert.Equal("IInterfaceManagement", endpoint.Contract.Name);
         Assert.Throws<ArgumentException>(() => resolver.ResolveEndpoint<IDisposable>());
     }
+
+    [Fact]
+    public void DeviceInstanceDescription_EqualDescriptionsCountOnceInASet()
+    {
+        var a = new DeviceInstanceDescription { DeviceName = "Spectrograph", MetadataAddress = "net.tcp://a/mex", DeviceEnabled = true };
+        var b = new DeviceInstanceDescription { DeviceName = "Spectrograph", MetadataAddress = "NET.TCP://A/MEX", DeviceEnabled = true, ServiceStarted = true };
+
+        Assert.Equal(a, b);
+        Assert.Single(new[] { a, b }.Distinct());
+        Assert.Contains(b, new HashSet<DeviceInstanceDescription> { a });
+    }
 }
