@@ -107,6 +107,30 @@ namespace ElvoTra.ExportManagerApp.Tests
         }
 
         [Fact]
+        public void HDF5ExportTakesComponentSpectraWithoutSpectralInterpretation()
+        {
+            var objects = Main.LoadObjectVMs(wip).Select(x => x.Object).ToArray();
+            var graphs = objects.OfType<TDGraph>().ToArray();
+            var spectrumA = (TDGraph)graphs[0].Clone();
+            spectrumA.SpectralXInt = null;
+            var components = new[]
+            {
+                new HDF5Exporter.HDF5Component("A", spectrumA, new[] { (TDImage)objects[2] }),
+                new HDF5Exporter.HDF5Component("B", graphs[1], new[] { (TDImage)objects[3] }),
+            };
+
+            HDF5Exporter.CreateComponentsAndBitmapHDF5File(new HDF5Exporter.HDF5Data(null, null, null, components), h5);
+
+            using (var file = h5oiwtFile.OpenForRead(h5))
+            using (var analysis = file.FindComponentAnalysis())
+            {
+                Assert.Null(analysis.ComponentAnalysis.SpectraInfo.ExcitationWavelength);
+                Assert.Equal(new[] { 1f, 2, 3, 4 }, analysis.ReadComponentSpectrum(0));
+                Assert.Equal(new[] { 5f, 6, 7, 8 }, analysis.ReadComponentSpectrum(1));
+            }
+        }
+
+        [Fact]
         public void GraphAndWaterfallExportsDecideOnTheSelection()
         {
             var o = Main.LoadObjectVMs(wip).Select(x => x.Object).ToArray();
