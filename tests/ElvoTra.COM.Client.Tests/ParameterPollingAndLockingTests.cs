@@ -52,6 +52,29 @@ namespace ElvoTra.COM.Client.Tests
     }
 
     [Fact]
+    public async Task PollerKeepsPollingAfterAChangeHandlerThrew()
+    {
+      var parameter = new IntParameterDummy("UserParameters|AutoSaveProject|FileNumber");
+      var secondChange = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+      int calls = 0;
+      using (var poller = new COMParameterPoller(10))
+      {
+        ((ICOMParameterPoller)poller).RegisterOnParameterChanged(parameter, () =>
+        {
+          if (++calls == 1)
+            throw new InvalidOperationException("handler failed");
+          secondChange.TrySetResult(parameter.GetValue());
+        });
+
+        parameter.SetValue(4);
+        await Task.Delay(100);
+        parameter.SetValue(5);
+        Assert.Same(secondChange.Task, await Task.WhenAny(secondChange.Task, Task.Delay(5000)));
+        Assert.Equal(5, secondChange.Task.Result);
+      }
+    }
+
+    [Fact]
     public void LockerLocksReleasesAndRefuses()
     {
       var admin = new AdminActionsRecorder();
