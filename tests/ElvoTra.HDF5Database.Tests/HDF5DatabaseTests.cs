@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Castle.Windsor;
@@ -8,6 +10,7 @@ using ElvoTra.Base;
 using ElvoTra.HDF5Database;
 using ElvoTra.TrueMatch;
 using ElvoTra.TrueMatch.Contracts;
+using HDF.PInvoke;
 using Xunit;
 
 namespace ElvoTra.HDF5Database.Tests
@@ -87,6 +90,48 @@ namespace ElvoTra.HDF5Database.Tests
     {
       File.WriteAllText(path, "not a database");
       Assert.Throws<OpenHDF5DatabaseException>(() => ((IDatabaseFile)Resolve()).OpenDatabaseFile(path, false));
+    }
+
+    private static void writeStrings(long aFileId, string aPath, params string[] aValues)
+    {
+      var type = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
+      H5T.set_cset(type, H5T.cset_t.UTF8);
+      var space = H5S.create_simple(1, new[] { (ulong)aValues.Length }, null);
+      var dataSet = H5D.create(aFileId, aPath, type, space);
+      var strings = aValues.Select(x => GCHandle.Alloc(Encoding.UTF8.GetBytes(x + "\0"), GCHandleType.Pinned)).ToArray();
+      var pointers = GCHandle.Alloc(strings.Select(x => x.AddrOfPinnedObject()).ToArray(), GCHandleType.Pinned);
+      H5D.write(dataSet, type, 0, 0, 0, pointers.AddrOfPinnedObject());
+      pointers.Free();
+      foreach (var x in strings)
+        x.Free();
+      H5D.close(dataSet);
+      H5S.close(space);
+      H5T.close(type);
+    }
+
+    [Fact]
+    public void PropertiesThatFailToLoadAreNotOverwrittenByACommit()
+    {
+      var fileId = H5F.create(path, H5F.ACC_TRUNC);
+      try
+      {
+        writeStrings(fileId, "/Properties", "<k:Origin><t:System.String><v:Brazil>", "<k:Grade><t:System.Decimal><v:3>");
+        var properties = new HDF5DataBaseCustomPropertiesAccessor_HDFPInvoke(fileId, false, "/Properties");
+
+        Assert.ThrowsAny<Exception>(() => properties.SetProperty("Purity", 0.1));
+        Assert.ThrowsAny<Exception>(() => properties.SetProperty("Purity", 0.1));
+        properties.CommitChanges();
+
+        var dataSet = H5D.open(fileId, "/Properties");
+        var space = H5D.get_space(dataSet);
+        Assert.Equal(2, H5S.get_simple_extent_npoints(space));
+        H5S.close(space);
+        H5D.close(dataSet);
+      }
+      finally
+      {
+        H5F.close(fileId);
+      }
     }
 
     private class BlockingProgress : IProgress<IProgressReportPercentage>
