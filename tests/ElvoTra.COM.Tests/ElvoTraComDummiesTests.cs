@@ -30,6 +30,32 @@ namespace ElvoTra.COM.Tests
     public void PingOfLife() { }
   }
 
+  /// <summary>
+  /// The dummy parameters, except that the save trigger fails and the counter flag keeps its value.
+  /// </summary>
+  public class FailingSaveParameters : IWITecControlParameters, ICOMTriggerParameter, ICOMBoolParameter
+  {
+    private readonly ElvoTraControlParametersDummy dummy = new ElvoTraControlParametersDummy();
+    public bool IncrementFileCounter = true;
+
+    public Task<List<ElvoTraControlParameterDescription>> GetAllParameterDescriptions(CancellationToken ct) => dummy.GetAllParameterDescriptions(ct);
+    public ICOMEnumParameter GetEnumParameter(string aParameter) => dummy.GetEnumParameter(aParameter);
+    public ICOMBoolParameter GetBoolParameter(string aParameter) => this;
+    public ICOMIntParameter GetIntParameter(string aParameter) => dummy.GetIntParameter(aParameter);
+    public ICOMFloatParameter GetFloatParameter(string aParameter) => dummy.GetFloatParameter(aParameter);
+    public ICOMTriggerParameter GetTriggerParameter(string aParameter) => this;
+    public ICOMStringParameter GetStringParameter(string aParameter) => dummy.GetStringParameter(aParameter);
+    public void ReleaseParameter(ICOMParameter aParameter) { }
+
+    public void ExecuteTrigger() => throw new InvalidOperationException("save failed");
+    public bool GetValue() => IncrementFileCounter;
+    public void SetValue(bool aValue) => IncrementFileCounter = aValue;
+    public string GetParameterName() => "UserParameters|AutoSaveProject|StoreProject";
+    public bool IsStatusParameter() => false;
+    public bool HasWriteAccess() => true;
+    public event Action OnParameterChanged { add { } remove { } }
+  }
+
   public class ElvoTraComDummiesTests
   {
     [Fact]
@@ -116,6 +142,10 @@ namespace ElvoTra.COM.Tests
       var parameters = new ElvoTraControlParametersDummy();
       await new ProjectSaver(parameters, locker).SaveProject(new ProjectSaverSettings(ProjectSaverModes.SaveInCurrentFile));
       Assert.Equal(new[] { "lock UserParameters|AutoSaveProject|StoreProject,UserParameters|AutoSaveProject|StoreMode,UserParameters|AutoSaveProject|IncrementFileCounter", "unlock 1" }, admin.Calls);
+
+      var failing = new FailingSaveParameters();
+      await Assert.ThrowsAsync<InvalidOperationException>(() => new ProjectSaver(failing, new ElvoTraControlParameterLocker(new AdminActionsRecorder())).SaveProject(new ProjectSaverSettings(ProjectSaverModes.SaveInCurrentFile)));
+      Assert.True(failing.IncrementFileCounter);
 
       IConfigureProjectSaver configure = new ConfigureProjectSaver(parameters, locker);
       Assert.Throws<NoProjectFilePathException>(() => configure.Configure(new ConfigureProjectSaverSettings(null, "p.wip", false, true)));
