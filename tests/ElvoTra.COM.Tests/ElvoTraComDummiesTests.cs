@@ -106,6 +106,21 @@ namespace ElvoTra.COM.Tests
     }
 
     [Fact]
+    public async Task LargeAreaScanHoldsItsLocksUntilTheSequencerHasFinished()
+    {
+      var admin = new AdminActionsRecorder();
+      // An active dummy sequencer takes a second to finish.
+      var largeArea = new LargeAreaScan(new ActiveSequencerDummyVM { IsActive = true }, new ElvoTraControlParametersDummy(), new ElvoTraControlParameterLocker(admin));
+
+      var running = largeArea.RunLargeAreaScanArea(new CenterPositionSettings(1, 2, 3), CancellationToken.None);
+      Assert.DoesNotContain(admin.Calls, x => x.StartsWith("unlock"));
+
+      Assert.Equal(SequencerFinishedStatus.Finished, (await running).FinishedStatus);
+      // Settings (1), geometry (2) and start trigger (3) are locked in turn and released in reverse.
+      Assert.Equal(new[] { "unlock 3", "unlock 2", "unlock 1" }, admin.Calls.Skip(3));
+    }
+
+    [Fact]
     public async Task StagesMoveAndReportTheirPositions()
     {
       ISamplePositioner positioner = new SamplePositionerDummy();
