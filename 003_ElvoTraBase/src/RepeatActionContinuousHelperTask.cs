@@ -65,7 +65,23 @@ namespace ElvoTra.Base
 
         repeatCommandTaskCTS = new CancellationTokenSource();
         // LongRunning gives the loop a dedicated thread, as it blocks for its whole life.
-        repeatCommandTask = new Task(() => movingThreadFunction(), TaskCreationOptions.LongRunning);
+        repeatCommandTask = new Task(() =>
+        {
+          try
+          {
+            movingThreadFunction();
+          }
+          catch
+          {
+            watchdog.WatchdogEvent -= watchdogEvent;
+            lock (runningLockObject)
+            {
+              restart = false;
+              running = false;
+            }
+            throw;
+          }
+        }, TaskCreationOptions.LongRunning);
         repeatCommandTask.Start();
       }
     }
@@ -99,7 +115,8 @@ namespace ElvoTra.Base
         if (!repeatCommandTaskCTS.IsCancellationRequested && initAction())
         {
           watchdog.WatchdogEvent += watchdogEvent;
-
+          try
+          {
           var ct = repeatCommandTaskCTS.Token;
           while (!ct.IsCancellationRequested)
           {
@@ -114,8 +131,12 @@ namespace ElvoTra.Base
               WaitHandle.WaitAny(new WaitHandle[] { updateValuesEvent, ct.WaitHandle }, updateTimeMs - runningTimeMs);
             }
           }
-          watchdog.WatchdogEvent -= watchdogEvent;
-          stopAction();
+          }
+          finally
+          {
+            watchdog.WatchdogEvent -= watchdogEvent;
+            stopAction();
+          }
         }
         // Checked under the lock so a Start arriving now either sets restart or finds running
         // false and starts a new task.
@@ -124,6 +145,7 @@ namespace ElvoTra.Base
           if (restart)
           {
             // A restart needs a new token, since the old one is cancelled.
+            restart = false;
             repeatCommandTaskCTS = new CancellationTokenSource();
           }
           else
@@ -160,7 +182,13 @@ namespace ElvoTra.Base
     {
       stop();
       // Waits for the loop to finish stopAction before disposing the token.
-      repeatCommandTask?.Wait();
+      try
+      {
+        repeatCommandTask?.Wait();
+      }
+      catch (AggregateException)
+      {
+      }
       repeatCommandTask = null;
       repeatCommandTaskCTS?.Dispose();
       updateValuesEvent.Dispose();

@@ -12,7 +12,7 @@ namespace ElvoTra.Base.Tests
     public class NumericsTests
     {
         [Fact]
-        public void FFTOfACosineHasItsHalfAmplitudeAtItsFrequency()
+        public void FFTOfACosineHasNTimesHalfItsAmplitudeAtItsFrequency()
         {
             var fft = new FFTDouble();
             fft.CreateBuffers(2, 8);
@@ -21,10 +21,36 @@ namespace ElvoTra.Base.Tests
 
             fft.Fourier(0, 1);
 
-            Assert.Equal(0.5, fft.Buffers[1][1].Magnitude, 10);
-            Assert.Equal(0.5, fft.Buffers[1][7].Magnitude, 10);
+            // The default mode normalises only the back transform, so each bin holds N/2 = 4.
+            Assert.Equal(4.0, fft.Buffers[1][1].Magnitude, 10);
+            Assert.Equal(4.0, fft.Buffers[1][7].Magnitude, 10);
             Assert.Equal(0.0, fft.Buffers[1][0].Magnitude, 10);
             Assert.Equal(0.0, fft.Buffers[1][2].Magnitude, 10);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FFTForwardThenBackGivesTheSignalBack(bool aReal)
+        {
+            var fft = new FFTDouble();
+            fft.CreateBuffers(3, 8);
+            for (int k = 0; k < 8; k++)
+                fft.Buffers[0][k] = new Complex(1 + Math.Cos(2 * Math.PI * k / 8) + 0.5 * k, 0);
+
+            if (aReal)
+            {
+                fft.RealFourier(0, 1);
+                fft.RealBackFourier(1, 2);
+            }
+            else
+            {
+                fft.Fourier(0, 1);
+                fft.BackFourier(1, 2);
+            }
+
+            for (int k = 0; k < 8; k++)
+                Assert.Equal(fft.Buffers[0][k].Real, fft.Buffers[2][k].Real, 10);
         }
 
         [Fact]

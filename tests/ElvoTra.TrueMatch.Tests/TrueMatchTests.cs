@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using ElvoTra.Base;
 using ElvoTra.Base.Persistence;
@@ -69,12 +70,14 @@ namespace ElvoTra.TrueMatch.Tests
 
         private DatabaseSearchOptionsVM searchOptions() => new DatabaseSearchOptionsVM(Manager.DefaultOptions);
 
-        private CombinedSearchResult search(SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra)
+        private CombinedSearchResult search(SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra) =>
+            search(searchOptions(), aKind, aSearchSpectra);
+
+        private CombinedSearchResult search(DatabaseSearchOptionsVM aOptions, SearchKind aKind, params ArbitrarySpacedRamanSpectrumDB[] aSearchSpectra)
         {
-            var options = searchOptions();
             var originals = aSearchSpectra.ToList();
-            var equidistant = new PreprocessingCache().UpdateAndGetCache(originals, options, new Progress<string>(), null);
-            return SearchAlgorithmStarter.StartSearch(Manager.DatabaseSpectraProvider, new SearchInformation(equidistant, originals, options, aKind), new SilentProgress());
+            var equidistant = new PreprocessingCache().UpdateAndGetCache(originals, aOptions, new Progress<string>(), null);
+            return SearchAlgorithmStarter.StartSearch(Manager.DatabaseSpectraProvider, new SearchInformation(equidistant, originals, aOptions, aKind), new SilentProgress());
         }
 
         [Fact]
@@ -145,6 +148,20 @@ namespace ElvoTra.TrueMatch.Tests
         }
 
         [Fact]
+        public void Search_MixtureInSubtractModeWithTwoMaskRanges()
+        {
+            createDatabaseWith("Minerals", spectrum("A", peaksA), spectrum("B", peaksB), spectrum("C", peaksC));
+            var options = searchOptions();
+            options.MultiComponentSubtractMode.Value = true;
+            options.SearchMaskVM.Mask.ClearMask();
+            options.SearchMaskVM.Mask.SetMaskRange(new DoubleRange(300, 1400));
+            options.SearchMaskVM.Mask.SetMaskRange(new DoubleRange(1500, 3000));
+
+            var multi = search(options, SearchKind.Components_2, mixture(0.6));
+            Assert.Contains(multi.AlgorithmResult.ResultLists[0].Where(x => x.IsParent), x => x.SubItems.Select(y => y.Caption).OrderBy(y => y).SequenceEqual(new[] { "A", "B" }));
+        }
+
+        [Fact]
         public void Search_WithoutLicenceUsesOnlyTheFirst250DatabaseSpectra()
         {
             var instance = createDatabaseWith("Large");
@@ -189,6 +206,22 @@ namespace ElvoTra.TrueMatch.Tests
             comparison.SetSelectedDatabaseSpectrum(left.Cache.GetUnpreparedSpectra(null, null).Single(x => x.Caption == "A"));
             comparison.UpdateHQI();
             Assert.Equal("Shift: -4.00 1/cm", comparison.VM.BestShiftText);
+        }
+
+        [Fact]
+        public void Editor_AddingAGroupTooSmallForTheAddRegion_LeavesNoEmptySample()
+        {
+            var instance = createDatabaseWith("Minerals");
+            var addOptions = new DatabaseAddOptionsVM(Manager.DefaultOptions);
+            addOptions.AddMaskVM.Mask.SetMaskRange(new DoubleRange(1000, 1001));
+            var group = new[] { spectrum("A1", peaksA), spectrum("A2", peaksA) }.Select(s => new SearchSpectrum(searchOptions(), s)).ToList();
+
+            // What adding all spectra does with spectra that share one RRUFFID.
+            var createSampleWithSearchSpectra = typeof(SampleHelper).GetMethod("CreateSampleWithSearchSpectra", BindingFlags.NonPublic | BindingFlags.Static);
+            var thrown = Assert.Throws<TargetInvocationException>(() => createSampleWithSearchSpectra.Invoke(null, new object[] { group, addOptions, instance }));
+            Assert.IsType<DataPreprocessing.RangeTooSmallException>(thrown.InnerException);
+
+            Assert.Empty(instance.Database.GetAllSamples());
         }
 
         [Fact]
