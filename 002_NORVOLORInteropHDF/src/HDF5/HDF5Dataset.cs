@@ -110,12 +110,12 @@ namespace NORVOLOR.Interop.HDF.HDF5
             {
                 // A one-dimensional dataset of zero length is rejected here, before any file
                 // access.
-                ulong num = (ulong)values.LongLength;
-                if (num == 0L)
+                ulong length = (ulong)values.LongLength;
+                if (length == 0L)
                 {
                     throw new HDF5Exception("The values array provided for HDF5 dataset " + name + " is empty.");
                 }
-                Dims = new ulong[1] { num };
+                Dims = new ulong[1] { length };
             }
             else
             {
@@ -198,11 +198,11 @@ namespace NORVOLOR.Interop.HDF.HDF5
 
         internal bool CreateAll(long h5LocId, string parentGroupName, bool overwriteData, bool isUTF8)
         {
-            string text = parentGroupName + Name;
-            bool flag = HDF5Group.Exists(h5LocId, text);
+            string fullName = parentGroupName + Name;
+            bool exists = HDF5Group.Exists(h5LocId, fullName);
             // An existing dataset is reported as success without being touched unless overwriting
             // was asked for, so Create never replaces stored data.
-            if (flag && !overwriteData)
+            if (exists && !overwriteData)
             {
                 return true;
             }
@@ -210,28 +210,28 @@ namespace NORVOLOR.Interop.HDF.HDF5
             {
                 return false;
             }
-            bool flag2 = false;
+            bool result = false;
             long h5DatasetId = 0L;
-            if (flag && overwriteData)
+            if (exists && overwriteData)
             {
                 // Overwriting goes through SetData, which writes only when the stored type and
                 // shape accept these values. A dataset of another type or size fails here instead
                 // of being recreated.
-                flag2 = SetData(h5LocId, text, values, h5Type) >= 0;
+                result = SetData(h5LocId, fullName, values, h5Type) >= 0;
                 if (Attributes.Count == 0)
                 {
-                    return flag2;
+                    return result;
                 }
                 // Attributes need their own dataset handle because SetData opens and closes its
                 // own.
-                h5DatasetId = H5D.open(h5LocId, Encoding.UTF8.GetBytes(text));
+                h5DatasetId = H5D.open(h5LocId, Encoding.UTF8.GetBytes(fullName));
                 {
                     foreach (HDF5Attribute attribute in Attributes)
                     {
-                        flag2 &= attribute.CreateAll(h5DatasetId, overwriteData, isUTF8);
+                        result &= attribute.CreateAll(h5DatasetId, overwriteData, isUTF8);
                     }
                     CloseH5Dataset(h5DatasetId);
-                    return flag2;
+                    return result;
                 }
             }
             long h5DataspaceId = 0L;
@@ -241,10 +241,10 @@ namespace NORVOLOR.Interop.HDF.HDF5
                 // String datasets take the variable-length path because each element must be
                 // handed over as a pointer; every other type is written straight from the pinned
                 // array.
-                flag2 = ((h5Type == H5T.C_S1) ? CreateH5Dataset(h5LocId, parentGroupName, isUTF8, out h5DataspaceId, out h5TypeId, out h5DatasetId) : CreateH5Dataset(h5LocId, parentGroupName, out h5DataspaceId, out h5DatasetId));
+                result = ((h5Type == H5T.C_S1) ? CreateH5Dataset(h5LocId, parentGroupName, isUTF8, out h5DataspaceId, out h5TypeId, out h5DatasetId) : CreateH5Dataset(h5LocId, parentGroupName, out h5DataspaceId, out h5DatasetId));
                 foreach (HDF5Attribute attribute2 in Attributes)
                 {
-                    flag2 &= attribute2.CreateAll(h5DatasetId, overwriteData, isUTF8);
+                    result &= attribute2.CreateAll(h5DatasetId, overwriteData, isUTF8);
                 }
             }
             catch (Exception innerException)
@@ -257,7 +257,7 @@ namespace NORVOLOR.Interop.HDF.HDF5
                 // skipped, so a partly built dataset only closes what was actually opened.
                 CloseH5Dataset(h5DataspaceId, h5TypeId, h5DatasetId);
             }
-            return flag2;
+            return result;
         }
 
         internal bool ReadSelectedElements(long h5LocId, string parentGroupName, ulong[] coord, out bool dsetExists)
@@ -273,8 +273,8 @@ namespace NORVOLOR.Interop.HDF.HDF5
             // This is the total element count, for example 4 x 3 = 12 for a two-dimensional
             // dataset. The coordinate array must therefore hold that many points, each with one
             // value per dimension: 24 values for the 4 x 3 case.
-            ulong num = ((rank == 1) ? Dims[0] : (Dims[0] * Dims[1]));
-            H5S.select_elements(h5DataspaceId, H5S.seloper_t.SET, new IntPtr((long)num), coord);
+            ulong numberOfPoints = ((rank == 1) ? Dims[0] : (Dims[0] * Dims[1]));
+            H5S.select_elements(h5DataspaceId, H5S.seloper_t.SET, new IntPtr((long)numberOfPoints), coord);
             // The memory space uses the dimensions of this object's own array, so the selected
             // points land in that array in the same order as the coordinates.
             long memSpaceId = H5S.create_simple(rank, Dims, Dims);
@@ -296,13 +296,13 @@ namespace NORVOLOR.Interop.HDF.HDF5
             {
                 return false;
             }
-            bool flag = false;
+            bool result = false;
             long h5DatasetId = 0L;
             try
             {
                 // The dataset id is returned even when the read fails, so the finally block can
                 // close it.
-                flag = ReadH5Dataset(h5LocId, parentGroupName, out h5DatasetId) >= 0;
+                result = ReadH5Dataset(h5LocId, parentGroupName, out h5DatasetId) >= 0;
                 foreach (HDF5Attribute attribute in Attributes)
                 {
                     // Each attribute is read even after a missing one, and the out flag reports
@@ -318,7 +318,7 @@ namespace NORVOLOR.Interop.HDF.HDF5
             {
                 CloseH5Dataset(h5DatasetId);
             }
-            return flag;
+            return result;
         }
 
         public bool Read(long h5LocId, string parentGroupName)
@@ -328,7 +328,7 @@ namespace NORVOLOR.Interop.HDF.HDF5
 
         public static int GetDataDimensions(long h5LocId, string fullDatasetName, out ulong numberOfLines, out ulong numberOfColumns)
         {
-            int num = -1;
+            int numberOfDims = -1;
             numberOfLines = 0uL;
             numberOfColumns = 0uL;
             long h5DatasetId = 0L;
@@ -336,7 +336,7 @@ namespace NORVOLOR.Interop.HDF.HDF5
             byte[] bytes = Encoding.UTF8.GetBytes(fullDatasetName);
             if (!HDF5Group.Exists(h5LocId, bytes))
             {
-                return num;
+                return numberOfDims;
             }
             try
             {
@@ -344,16 +344,16 @@ namespace NORVOLOR.Interop.HDF.HDF5
                 h5DataspaceId = H5D.get_space(h5DatasetId);
                 // The return value is the rank, or a negative value from the library on failure; 0
                 // or less leaves both outputs at 0.
-                num = H5S.get_simple_extent_ndims(h5DataspaceId);
-                if (num > 0)
+                numberOfDims = H5S.get_simple_extent_ndims(h5DataspaceId);
+                if (numberOfDims > 0)
                 {
-                    ulong[] dims = new ulong[num];
-                    ulong[] maxDims = new ulong[num];
-                    num = H5S.get_simple_extent_dims(h5DataspaceId, dims, maxDims);
+                    ulong[] dims = new ulong[numberOfDims];
+                    ulong[] maxDims = new ulong[numberOfDims];
+                    numberOfDims = H5S.get_simple_extent_dims(h5DataspaceId, dims, maxDims);
                     numberOfLines = dims[0];
                     // A one-dimensional dataset is reported as a single column. For example, dims
                     // {5} gives 5 lines and 1 column.
-                    numberOfColumns = ((num == 1) ? 1 : dims[1]);
+                    numberOfColumns = ((numberOfDims == 1) ? 1 : dims[1]);
                 }
             }
             catch (Exception innerException)
@@ -364,7 +364,7 @@ namespace NORVOLOR.Interop.HDF.HDF5
             {
                 CloseH5Dataset(h5DataspaceId, 0L, h5DatasetId);
             }
-            return num;
+            return numberOfDims;
         }
 
         internal static H5DataType GetDataType(long h5LocId, string fullDatasetName)
@@ -449,18 +449,18 @@ namespace NORVOLOR.Interop.HDF.HDF5
             // String datasets use a variable-length string type, and its character set follows
             // isUTF8.
             h5TypeId = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
-            int num = (isUTF8 ? H5T.set_cset(h5TypeId, H5T.cset_t.UTF8) : H5T.set_cset(h5TypeId, H5T.cset_t.ASCII));
+            int status = (isUTF8 ? H5T.set_cset(h5TypeId, H5T.cset_t.UTF8) : H5T.set_cset(h5TypeId, H5T.cset_t.ASCII));
             h5DataspaceId = H5S.create_simple(rank, Dims);
             byte[] bytes = Encoding.UTF8.GetBytes(parentGroupName + Name);
             // The dataset is created before the character-set result is checked, so the out ids
             // are set and closed by the caller either way.
             h5DatasetId = H5D.create(h5LocId, bytes, h5TypeId, h5DataspaceId);
-            if (num < 0)
+            if (status < 0)
             {
                 return false;
             }
-            num = ((rank != 1) ? WriteStrings(h5DatasetId, h5TypeId, (string[,])(object)values, Dims, isUTF8) : WriteStrings(h5DatasetId, h5TypeId, (string[])(object)values, Dims[0], isUTF8));
-            return num >= 0;
+            status = ((rank != 1) ? WriteStrings(h5DatasetId, h5TypeId, (string[,])(object)values, Dims, isUTF8) : WriteStrings(h5DatasetId, h5TypeId, (string[])(object)values, Dims[0], isUTF8));
+            return status >= 0;
         }
 
         private bool CreateH5Dataset(long h5LocId, string parentGroupName, out long h5DataspaceId, out long h5DatasetId)
@@ -486,62 +486,62 @@ namespace NORVOLOR.Interop.HDF.HDF5
             if (h5Type == H5T.C_S1)
             {
                 long h5DataspaceId = H5D.get_space(h5DatasetId);
-                long num = H5S.get_simple_extent_npoints(h5DataspaceId);
+                long numberOfPoints = H5S.get_simple_extent_npoints(h5DataspaceId);
                 H5S.close(h5DataspaceId);
-                if (num <= 0)
+                if (numberOfPoints <= 0)
                 {
                     return result;
                 }
-                long num2 = H5D.get_type(h5DatasetId);
-                long num3 = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
+                long fileTypeId = H5D.get_type(h5DatasetId);
+                long variableStringTypeId = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
                 // A stored type equal to variable-length string is read as per-element pointers.
                 // Any other string type is treated as fixed-size records.
-                int num4 = H5T.equal(num2, num3);
-                H5T.close(num3);
+                int isVariableString = H5T.equal(fileTypeId, variableStringTypeId);
+                H5T.close(variableStringTypeId);
                 // The receiving array must have room for every stored element. Otherwise nothing
                 // is read and -1 is returned.
-                if (values is string[] array && array.Length >= num)
+                if (values is string[] stringValues && stringValues.Length >= numberOfPoints)
                 {
-                    result = ((num4 > 0) ? ReadUnicodeStrings(h5DatasetId, num2, (ulong)num, ref array) : ReadAsciiStrings(h5DatasetId, num2, (ulong)num, ref array));
+                    result = ((isVariableString > 0) ? ReadUnicodeStrings(h5DatasetId, fileTypeId, (ulong)numberOfPoints, ref stringValues) : ReadAsciiStrings(h5DatasetId, fileTypeId, (ulong)numberOfPoints, ref stringValues));
                 }
                 else
                 {
-                    if (!(values is string[,] array2) || array2.LongLength < num)
+                    if (!(values is string[,] stringTable) || stringTable.LongLength < numberOfPoints)
                     {
-                        H5T.close(num2);
+                        H5T.close(fileTypeId);
                         return result;
                     }
                     // A two-dimensional array cannot be filled directly, so the strings are read
                     // flat and then copied row by row. With 2 columns, flat index 3 goes to row 1,
                     // column 1.
-                    string[] array3 = new string[num];
-                    result = ((num4 > 0) ? ReadUnicodeStrings(h5DatasetId, num2, (ulong)num, ref array3) : ReadAsciiStrings(h5DatasetId, num2, (ulong)num, ref array3));
-                    int num5 = 0;
-                    for (ulong num6 = 0uL; num6 < Dims[0]; num6++)
+                    string[] flatValues = new string[numberOfPoints];
+                    result = ((isVariableString > 0) ? ReadUnicodeStrings(h5DatasetId, fileTypeId, (ulong)numberOfPoints, ref flatValues) : ReadAsciiStrings(h5DatasetId, fileTypeId, (ulong)numberOfPoints, ref flatValues));
+                    int flatIndex = 0;
+                    for (ulong row = 0uL; row < Dims[0]; row++)
                     {
-                        for (ulong num7 = 0uL; num7 < Dims[1]; num7++)
+                        for (ulong column = 0uL; column < Dims[1]; column++)
                         {
-                            array2[num6, num7] = array3[num5];
+                            stringTable[row, column] = flatValues[flatIndex];
                             // Copying stops once all stored elements are placed, so any extra
                             // cells in a larger array keep their previous values.
-                            if (++num5 == num)
+                            if (++flatIndex == numberOfPoints)
                             {
-                                H5T.close(num2);
+                                H5T.close(fileTypeId);
                                 return result;
                             }
                         }
                     }
                 }
-                H5T.close(num2);
+                H5T.close(fileTypeId);
             }
             else
             {
                 long h5DataspaceId = H5D.get_space(h5DatasetId);
-                long num = H5S.get_simple_extent_npoints(h5DataspaceId);
+                long numberOfPoints = H5S.get_simple_extent_npoints(h5DataspaceId);
                 H5S.close(h5DataspaceId);
                 // If the file holds more elements than the array can take, nothing is read,
                 // because the native read would write past the end of the array.
-                if (num > values.LongLength)
+                if (numberOfPoints > values.LongLength)
                 {
                     return result;
                 }
@@ -568,39 +568,39 @@ namespace NORVOLOR.Interop.HDF.HDF5
                 h5DatasetId = H5D.open(h5LocId, bytes);
                 h5TypeId = H5D.get_type(h5DatasetId);
                 h5DataspaceId = H5D.get_space(h5DatasetId);
-                int num = H5S.get_simple_extent_ndims(h5DataspaceId);
-                long num2 = H5S.get_simple_extent_npoints(h5DataspaceId);
+                int numberOfDims = H5S.get_simple_extent_ndims(h5DataspaceId);
+                long numberOfPoints = H5S.get_simple_extent_npoints(h5DataspaceId);
                 // Only one- or two-dimensional datasets with at least one element are written.
                 // Anything else returns -1 without writing.
-                if (h5TypeId < 0 || (num != 1 && num != 2) || num2 <= 0)
+                if (h5TypeId < 0 || (numberOfDims != 1 && numberOfDims != 2) || numberOfPoints <= 0)
                 {
                     return result;
                 }
-                ulong[] dims = new ulong[num];
-                ulong[] maxDims = new ulong[num];
-                num = H5S.get_simple_extent_dims(h5DataspaceId, dims, maxDims);
+                ulong[] dims = new ulong[numberOfDims];
+                ulong[] maxDims = new ulong[numberOfDims];
+                numberOfDims = H5S.get_simple_extent_dims(h5DataspaceId, dims, maxDims);
                 if (h5NativeTypeId == H5T.C_S1)
                 {
-                    long num3 = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
-                    int num4 = H5T.equal(h5TypeId, num3);
-                    H5T.close(num3);
-                    if (num == 1)
+                    long variableStringTypeId = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);
+                    int isVariableString = H5T.equal(h5TypeId, variableStringTypeId);
+                    H5T.close(variableStringTypeId);
+                    if (numberOfDims == 1)
                     {
                         if (values is string[] source)
                         {
                             // The stored element count is passed as the length, so a shorter
                             // source array leaves the remaining elements as null pointers.
-                            result = WriteStrings(h5DatasetId, h5TypeId, source, (ulong)num2, num4 > 0);
+                            result = WriteStrings(h5DatasetId, h5TypeId, source, (ulong)numberOfPoints, isVariableString > 0);
                         }
                     }
                     // Each dimension of the source must be at least as large as the stored one.
                     // Extra rows or columns in the source are ignored.
-                    if (num == 2 && values is string[,] array && (ulong)array.GetLongLength(0) >= dims[0] && (ulong)array.GetLongLength(1) >= dims[1])
+                    if (numberOfDims == 2 && values is string[,] table && (ulong)table.GetLongLength(0) >= dims[0] && (ulong)table.GetLongLength(1) >= dims[1])
                     {
-                        result = WriteStrings(h5DatasetId, h5TypeId, array, dims, num4 > 0);
+                        result = WriteStrings(h5DatasetId, h5TypeId, table, dims, isVariableString > 0);
                     }
                 }
-                else if (H5T.equal(h5TypeId, h5NativeTypeId) > 0 && values.LongLength >= num2)
+                else if (H5T.equal(h5TypeId, h5NativeTypeId) > 0 && values.LongLength >= numberOfPoints)
                 {
                     GCHandle gCHandle = GCHandle.Alloc(values, GCHandleType.Pinned);
                     result = H5D.write(h5DatasetId, h5TypeId, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
@@ -622,38 +622,38 @@ namespace NORVOLOR.Interop.HDF.HDF5
         {
             // At most the shorter of the array and the requested length is converted. The rest of
             // the pointer array stays IntPtr.Zero and is written as null strings.
-            ulong num = (values.LongLength < (long)length) ? ((ulong)values.LongLength) : length;
-            GCHandle[] array = new GCHandle[length];
-            IntPtr[] array2 = new IntPtr[length];
-            List<ulong> list = new List<ulong>();
-            for (ulong num2 = 0uL; num2 < num; num2++)
+            ulong numberToWrite = (values.LongLength < (long)length) ? ((ulong)values.LongLength) : length;
+            GCHandle[] handles = new GCHandle[length];
+            IntPtr[] pointers = new IntPtr[length];
+            List<ulong> pinnedIndices = new List<ulong>();
+            for (ulong index = 0uL; index < numberToWrite; index++)
             {
                 // Null entries get no handle and keep a zero pointer. The list records which
                 // handles were actually allocated, so only those are freed.
-                if (values[num2] != null)
+                if (values[index] != null)
                 {
-                    list.Add(num2);
+                    pinnedIndices.Add(index);
                     if (isUTF8)
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num2] + "\0"), GCHandleType.Pinned);
+                        handles[index] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[index] + "\0"), GCHandleType.Pinned);
                     }
                     else
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num2] + "\0"), GCHandleType.Pinned);
+                        handles[index] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[index] + "\0"), GCHandleType.Pinned);
                     }
-                    array2[num2] = array[num2].AddrOfPinnedObject();
+                    pointers[index] = handles[index].AddrOfPinnedObject();
                 }
             }
             // Every encoded byte array stays pinned until the write has returned, because the
             // pointer array refers straight into them.
-            GCHandle gCHandle = GCHandle.Alloc(array2, GCHandleType.Pinned);
+            GCHandle gCHandle = GCHandle.Alloc(pointers, GCHandleType.Pinned);
             // Each encoded byte array ends with a zero byte, so the native side reads every
             // string up to its terminator.
             int result = H5D.write(h5DatasetId, h5TypeId, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
             gCHandle.Free();
-            foreach (ulong item in list)
+            foreach (ulong item in pinnedIndices)
             {
-                array[item].Free();
+                handles[item].Free();
             }
             return result;
         }
@@ -662,41 +662,41 @@ namespace NORVOLOR.Interop.HDF.HDF5
         {
             // Elements are stored row-major with a flat index of row * columns + column. In a 2 x
             // 3 dataset, cell [1,2] is index 5 of 6.
-            ulong num = dims[0] * dims[1];
-            GCHandle[] array = new GCHandle[num];
-            IntPtr[] array2 = new IntPtr[num];
-            List<ulong> list = new List<ulong>();
-            ulong num2 = 0uL;
-            for (ulong num3 = 0uL; num3 < dims[0]; num3++)
+            ulong count = dims[0] * dims[1];
+            GCHandle[] handles = new GCHandle[count];
+            IntPtr[] pointers = new IntPtr[count];
+            List<ulong> pinnedIndices = new List<ulong>();
+            ulong index = 0uL;
+            for (ulong row = 0uL; row < dims[0]; row++)
             {
-                for (ulong num4 = 0uL; num4 < dims[1]; num4++)
+                for (ulong column = 0uL; column < dims[1]; column++)
                 {
-                    if (values[num3, num4] == null)
+                    if (values[row, column] == null)
                     {
                         // The flat index must still advance for a null cell so that later cells
                         // keep their positions.
-                        num2++;
+                        index++;
                         continue;
                     }
-                    list.Add(num2);
+                    pinnedIndices.Add(index);
                     if (isUTF8)
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[num3, num4] + "\0"), GCHandleType.Pinned);
+                        handles[index] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[row, column] + "\0"), GCHandleType.Pinned);
                     }
                     else
                     {
-                        array[num2] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[num3, num4] + "\0"), GCHandleType.Pinned);
+                        handles[index] = GCHandle.Alloc(Encoding.ASCII.GetBytes(values[row, column] + "\0"), GCHandleType.Pinned);
                     }
-                    array2[num2] = array[num2].AddrOfPinnedObject();
-                    num2++;
+                    pointers[index] = handles[index].AddrOfPinnedObject();
+                    index++;
                 }
             }
-            GCHandle gCHandle = GCHandle.Alloc(array2, GCHandleType.Pinned);
+            GCHandle gCHandle = GCHandle.Alloc(pointers, GCHandleType.Pinned);
             int result = H5D.write(h5DatasetId, h5TypeId, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
             gCHandle.Free();
-            foreach (ulong item in list)
+            foreach (ulong item in pinnedIndices)
             {
-                array[item].Free();
+                handles[item].Free();
             }
             return result;
         }
@@ -705,26 +705,26 @@ namespace NORVOLOR.Interop.HDF.HDF5
         {
             // Fixed-size strings occupy get_size bytes each. For example, 3 strings of size 8 need
             // a 24-byte buffer, and string 1 spans bytes 8 to 15.
-            int num = (int)H5T.get_size(h5TypeId);
-            int num2 = (int)count;
-            int num3 = num * num2;
-            IntPtr intPtr = Marshal.AllocHGlobal(num3);
+            int stringSize = (int)H5T.get_size(h5TypeId);
+            int numberOfStrings = (int)count;
+            int bufferSize = stringSize * numberOfStrings;
+            IntPtr intPtr = Marshal.AllocHGlobal(bufferSize);
             int result = H5D.read(h5DatasetId, h5TypeId, 0L, 0L, 0L, intPtr);
-            byte[] array = new byte[num3];
-            Marshal.Copy(intPtr, array, 0, num3);
-            List<byte> list = new List<byte>();
-            for (int i = 0; i < num2; i++)
+            byte[] buffer = new byte[bufferSize];
+            Marshal.Copy(intPtr, buffer, 0, bufferSize);
+            List<byte> bytes = new List<byte>();
+            for (int i = 0; i < numberOfStrings; i++)
             {
-                list.Clear();
+                bytes.Clear();
                 // A string ends at its first zero byte or one byte before its slot ends, so the
                 // last byte of each slot is never included in the text.
-                for (int num4 = num * i; array[num4] != 0 && num4 < num * (i + 1) - 1; num4++)
+                for (int byteIndex = stringSize * i; buffer[byteIndex] != 0 && byteIndex < stringSize * (i + 1) - 1; byteIndex++)
                 {
-                    list.Add(array[num4]);
+                    bytes.Add(buffer[byteIndex]);
                 }
                 // The bytes are decoded as UTF-8, which gives the same text for pure ASCII
                 // content.
-                values[i] = Encoding.UTF8.GetString(list.ToArray());
+                values[i] = Encoding.UTF8.GetString(bytes.ToArray());
             }
             Marshal.FreeHGlobal(intPtr);
             return result;
@@ -734,30 +734,30 @@ namespace NORVOLOR.Interop.HDF.HDF5
         {
             // One pointer per element receives the library-allocated buffer of each
             // variable-length string.
-            IntPtr[] array = new IntPtr[count];
-            GCHandle gCHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+            IntPtr[] pointers = new IntPtr[count];
+            GCHandle gCHandle = GCHandle.Alloc(pointers, GCHandleType.Pinned);
             int result = H5D.read(h5DatasetId, h5TypeId, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
-            for (ulong num = 0uL; num < count; num++)
+            for (ulong index = 0uL; index < count; index++)
             {
                 // A null pointer in the file comes back as a null string, not an empty one.
-                if (array[num] == IntPtr.Zero)
+                if (pointers[index] == IntPtr.Zero)
                 {
-                    values[num] = null;
+                    values[index] = null;
                     continue;
                 }
-                int num2 = 0;
+                int length = 0;
                 // The string length is found by scanning for the terminating zero in native
                 // memory.
-                while (Marshal.ReadByte(array[num], num2) != 0)
+                while (Marshal.ReadByte(pointers[index], length) != 0)
                 {
-                    num2++;
+                    length++;
                 }
-                byte[] array2 = new byte[num2];
-                Marshal.Copy(array[num], array2, 0, num2);
-                values[num] = Encoding.UTF8.GetString(array2);
+                byte[] bytes = new byte[length];
+                Marshal.Copy(pointers[index], bytes, 0, length);
+                values[index] = Encoding.UTF8.GetString(bytes);
                 // Each buffer was allocated by the library during the read, so it is released
                 // through the library after copying.
-                H5.free_memory(array[num]);
+                H5.free_memory(pointers[index]);
             }
             gCHandle.Free();
             return result;
