@@ -471,9 +471,9 @@ namespace NORVOLOR.Interop.HDF.HDF5
             // The array is pinned for the whole native write. Passing 0 for both spaces writes the
             // full extent defined by Dims.
             GCHandle gCHandle = GCHandle.Alloc(values, GCHandleType.Pinned);
-            int num = H5D.write(h5DatasetId, h5Type, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
+            int status = H5D.write(h5DatasetId, h5Type, 0L, 0L, 0L, gCHandle.AddrOfPinnedObject());
             gCHandle.Free();
-            return num >= 0;
+            return status >= 0;
         }
 
         private int ReadH5Dataset(long h5LocId, string parentName, out long h5DatasetId)
