@@ -67,13 +67,13 @@ namespace ElvoTra.ImportH5NORVOLORApp
                 spaceTransId = aWIP.AddSpaceTransformation("Space Transformation", psa);
             }
 
-            foreach (var foo in types)
+            foreach (var typeMaps in types)
             {
-                foreach (var map in foo.Maps)
+                foreach (var map in typeMaps.Maps)
                 {
                     // Replaces the UTF-8 bytes of the Greek alpha read as single-byte text, so
                     // line names such as K alpha stay readable.
-                    var name = "EDS " + foo.Type.ToString() + " " + map.Name.Replace("Î±", "alpha"); //I know it's UTF8
+                    var name = "EDS " + typeMaps.Type.ToString() + " " + map.Name.Replace("Î±", "alpha"); //I know it's UTF8
                     var image = new ElvoTraImageObject(name, map.Data, sizeX, sizeY, spaceTransId, aZIntID);
                     aWIP.AddImage(image);
 
@@ -145,11 +145,11 @@ namespace ElvoTra.ImportH5NORVOLORApp
                 spaceTransId = aWIP.AddSpaceTransformation("Space Transformation", psa);
             }
 
-            foreach (var foo in types)
+            foreach (var typeMaps in types)
             {
-                foreach (var map in foo.Maps)
+                foreach (var map in typeMaps.Maps)
                 {
-                    var name = foo.Type.ToString() + " " + map.Name.Replace("Î±", "alpha"); //I know it's UTF8
+                    var name = typeMaps.Type.ToString() + " " + map.Name.Replace("Î±", "alpha"); //I know it's UTF8
                     var floatImage = convertArrayToFloat((int)numPixels, map.Data);
                     var image = new ElvoTraImageObject(name, floatImage, sizeX, sizeY, spaceTransId, aZIntID);
                     // Electron images are tagged as overlay data, unlike the maps.
