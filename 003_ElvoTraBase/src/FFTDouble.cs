@@ -18,11 +18,11 @@ namespace ElvoTra.Base
 	public class FFTDouble
 	{
 		//Wiener-Khintchin-Spectrum-Scale-Factors
-		double[] WSS=new double[0];
 		/// <summary>
 		/// Holds the per-buffer scale divisor used by GetSpectrum; starts at N*N and is replaced by
 		/// the window sum times N whenever a window is applied.
 		/// </summary>
+		double[] WSS=new double[0];
 		private double FSampleRate;
 		private uint FNumberOfBuffers;
 		private uint FNumberOfSamples;
@@ -133,7 +133,7 @@ namespace ElvoTra.Base
 			{ 
 				// N/2 is integer division here, so for odd N the centre sits half a sample off and
 				// the window is not symmetric.
-				Complex c=new Complex((double)(1-Math.Abs((i-NumberOfSamples/2)/(double)(NumberOfSamples/2))),0);
+				Complex c=new Complex(1-Math.Abs((i-NumberOfSamples/2)/(double)(NumberOfSamples/2)),0);
 				TargetBuffer[i]=SourceBuffer[i]*c;
 				sum+=norm(c);
 			}
