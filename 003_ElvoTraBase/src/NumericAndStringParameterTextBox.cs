@@ -218,9 +218,9 @@ namespace ElvoTra.Base
             // here.
             if (e.NewValue is Parameter newParameter)
             {
-                var tmpIntParam = e.NewValue as NumericParameterBase;
+                var tmpNumericParam = e.NewValue as NumericParameterBase;
                 var tmpStringParam = e.NewValue as StringParameter;
-                if (newParameter == null || (tmpIntParam == null && tmpStringParam == null))
+                if (newParameter == null || (tmpNumericParam == null && tmpStringParam == null))
                 {
                     throw new Exception("Unknown Parameter Type:" + e.NewValue.GetType());
                 }
