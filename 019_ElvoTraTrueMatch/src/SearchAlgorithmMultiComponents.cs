@@ -71,8 +71,7 @@ namespace ElvoTra.TrueMatch
 
         public static List<SearchCombinationEntry> CreateCombinations(int aNumComponents, DatabaseSetsForSearch aDatabaseSpectra, ProgressReportSteps aStepsReport, CancellationToken ct)
         {
-            HashSet<SearchCombinationEntry> aResult = null;
-            aResult = new HashSet<SearchCombinationEntry>();
+            HashSet<SearchCombinationEntry> aResult = new HashSet<SearchCombinationEntry>();
 
             List<List<EquidistantRamanSpectrum>> aDatabaseSpectraCollection = new List<List<EquidistantRamanSpectrum>>();
             List<EquidistantRamanSpectrum> aStandardDatabaseSpectra = null;
@@ -277,18 +276,18 @@ namespace ElvoTra.TrueMatch
             double aHQIBestResult = 0;
             if (aSearchInfo.UseShiftCorrection)
             {
-                // Shift calls aay once per trial shift. The percentages belonging to the best
-                // shift come back through Tag, because aBestPercentages only holds the values of
-                // the last trial.
-                aShiftResult = Shift.CalculateBestShift(aay, aSearchSpectrumMapped, aOverlapResult.Transformation);
+                // Shift calls fitAndCalculateHQI once per trial shift. The percentages belonging to
+                // the best shift come back through Tag, because aBestPercentages only holds the
+                // values of the last trial.
+                aShiftResult = Shift.CalculateBestShift(fitAndCalculateHQI, aSearchSpectrumMapped, aOverlapResult.Transformation);
                 aBestPercentages = (double[])(aShiftResult.Tag ?? throw new Exception("aShiftResult.Tag is null!"));
                 aHQIBestResult = aShiftResult.BestHQI;
             }
             else
             {
-                // Without a shift correction, aay sets aBestPercentages itself during this single
-                // call.
-                aHQIBestResult = aay(aSearchSpectrumMapped);
+                // Without a shift correction, fitAndCalculateHQI sets aBestPercentages itself during
+                // this single call.
+                aHQIBestResult = fitAndCalculateHQI(aSearchSpectrumMapped);
             }
 
             SearchResultVM aMultiResult = new SearchResultVM(getCaptionForMix(aDatabaseCombination, aBestPercentages))
@@ -307,9 +306,9 @@ namespace ElvoTra.TrueMatch
 
             // This fits the search spectrum as a weighted sum of the mapped components and returns
             // the HQI of that fit.
-            double aay(float[] aSearchSpectrumMappedWithOrWithoutShift, Shift.HQIInfo aHQIInfo = null)
+            double fitAndCalculateHQI(float[] aSearchSpectrumMappedWithOrWithoutShift, Shift.HQIInfo aHQIInfo = null)
             {
-                BasisAnalysis.Result abar = BasisAnalysis.Calculate(aSearchSpectrumMappedWithOrWithoutShift, aDatabaseCombinationMapped);
+                BasisAnalysis.Result aBasisResult = BasisAnalysis.Calculate(aSearchSpectrumMappedWithOrWithoutShift, aDatabaseCombinationMapped);
 
                 float[] aCalcArrayPureSpectrumStepOne = null;
                 float[] aCalcArrayOtherSpectrumStepOne = null;
@@ -323,16 +322,16 @@ namespace ElvoTra.TrueMatch
                     aCalcArrayOtherSpectrumStepOne = new float[aSearchSpectrumMappedWithOrWithoutShift.Length];
                     for (int i = 0; i < aSearchSpectrumMappedWithOrWithoutShift.Length; i++)
                     {
-                        var aScaledValueOfOther = aDatabaseCombinationMapped[1][i] * abar.Weights[1] / abar.NormArray[1];
+                        var aScaledValueOfOther = aDatabaseCombinationMapped[1][i] * aBasisResult.Weights[1] / aBasisResult.NormArray[1];
                         aCalcArrayPureSpectrumStepOne[i] = aSearchSpectrumMappedWithOrWithoutShift[i] - aScaledValueOfOther;
-                        aCalcArrayOtherSpectrumStepOne[i] = aDatabaseCombinationMapped[0][i] * abar.Weights[0] / abar.NormArray[0];
+                        aCalcArrayOtherSpectrumStepOne[i] = aDatabaseCombinationMapped[0][i] * aBasisResult.Weights[0] / aBasisResult.NormArray[0];
                     }
 
                     if (aDatabaseCombinationMapped.Count == 3)
                     {
                         for (int i = 0; i < aSearchSpectrumMappedWithOrWithoutShift.Length; i++)
                         {
-                            aCalcArrayOtherSpectrumStepOne[i] += aDatabaseCombinationMapped[2][i] * abar.Weights[2] / abar.NormArray[2];
+                            aCalcArrayOtherSpectrumStepOne[i] += aDatabaseCombinationMapped[2][i] * aBasisResult.Weights[2] / aBasisResult.NormArray[2];
                         }
                     }
                 }
@@ -340,20 +339,17 @@ namespace ElvoTra.TrueMatch
                 {
                     // In normal mode, the whole search spectrum is compared with the fitted sum of
                     // all components.
-                    float[] aCalcArrayOtherSpectrumStepOne_2 = abar.FittedArray;
                     aCalcArrayPureSpectrumStepOne = aSearchSpectrumMappedWithOrWithoutShift;
-                    aCalcArrayOtherSpectrumStepOne = aCalcArrayOtherSpectrumStepOne_2;
+                    aCalcArrayOtherSpectrumStepOne = aBasisResult.FittedArray;
                 }
 
-                aBestPercentages = abar.Percentages;
+                aBestPercentages = aBasisResult.Percentages;
                 if (aHQIInfo != null)
                 {
                     aHQIInfo.Tag = aBestPercentages;
                 }
 
-                double aHQIRes1_1_internal = HQICalculation.CalculateHQI(aCalcArrayPureSpectrumStepOne, aCalcArrayOtherSpectrumStepOne, aSearchInfo.HQIAlgorithm);
-
-                return aHQIRes1_1_internal;
+                return HQICalculation.CalculateHQI(aCalcArrayPureSpectrumStepOne, aCalcArrayOtherSpectrumStepOne, aSearchInfo.HQIAlgorithm);
             }
 
 
@@ -497,7 +493,7 @@ namespace ElvoTra.TrueMatch
 
             // The fit is repeated here because the result stores only percentages and HQI, not the
             // fitted weights.
-            var abar = BasisAnalysis.Calculate(aSearchSpectrumMapped, aDatabaseCombinationMapped);
+            var aBasisResult = BasisAnalysis.Calculate(aSearchSpectrumMapped, aDatabaseCombinationMapped);
 
             // This second overlap has no mask extents, so the comparison can show the fitted mix
             // over the full common range.
@@ -508,7 +504,7 @@ namespace ElvoTra.TrueMatch
                 throw new Exception("aOverlapResultFull is null!");
             }
 
-            float[] aSearchSpectrumMappedFull = BasisAnalysis.CalculateArrayFromBasisResult(abar, aOverlapResultFull.Data);
+            float[] aSearchSpectrumMappedFull = BasisAnalysis.CalculateArrayFromBasisResult(aBasisResult, aOverlapResultFull.Data);
             var aOverlapResultForComparison = aOverlapResultFull;
             if (aResult.ShiftResultOrNull != null)
             {
@@ -518,7 +514,7 @@ namespace ElvoTra.TrueMatch
             }
 
 
-            var aCaptionDb = getCaptionForMix(aDatabaseCombination, abar.Percentages);
+            var aCaptionDb = getCaptionForMix(aDatabaseCombination, aBasisResult.Percentages);
             var aCompareSearchSpectrum = new EquidistantRamanSpectrum(DatabaseIdentifier.CreateNew(),
                 aCaptionDb,
                 0,
