@@ -118,9 +118,9 @@ namespace ElvoTra.TrueMatch
 		{
 			// Only spectra that have both equidistant and arbitrarily spaced data are kept. This
 			// keeps databaseSpectra and databaseSpectraArb index-aligned for navigation.
-			var ass = RamanDatabaseSample.GetSpectra().Select(x => (Equi: x.GetSpectralDataOrNull(DatabaseSpectrumKind.EquidistantSearchSpectrum), Arb: x.GetSpectralDataOrNull(DatabaseSpectrumKind.ArbitrarySpacedOriginalSpectrum))).Where(x => x.Equi != null && x.Arb != null).ToList();
-			databaseSpectra = ass.Select(x => (EquidistantRamanSpectrum)x.Equi).ToList();
-			databaseSpectraArb = ass.Select(x => x.Arb as ArbitrarySpacedRamanSpectrumDB).ToList();
+			var spectraPairs = RamanDatabaseSample.GetSpectra().Select(x => (Equi: x.GetSpectralDataOrNull(DatabaseSpectrumKind.EquidistantSearchSpectrum), Arb: x.GetSpectralDataOrNull(DatabaseSpectrumKind.ArbitrarySpacedOriginalSpectrum))).Where(x => x.Equi != null && x.Arb != null).ToList();
+			databaseSpectra = spectraPairs.Select(x => (EquidistantRamanSpectrum)x.Equi).ToList();
+			databaseSpectraArb = spectraPairs.Select(x => x.Arb as ArbitrarySpacedRamanSpectrumDB).ToList();
 			selectFirstDatabaseSpectrumIfPresent();
 			updateVM();
 		}
