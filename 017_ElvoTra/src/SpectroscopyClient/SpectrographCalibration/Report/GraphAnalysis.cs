@@ -311,7 +311,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
             if (this.uhtsConfig == null)
                 return;
 
-            var sortedListByStepSortTo = this.currentConfig.Spectra
+            var spectraSortedBySteps = this.currentConfig.Spectra
                 .Where(x => (this.isVerification && x.DeviationBefore != null) || (!this.isVerification && x.DeviationAfter != null))
                 .Select(x => new { Spectrum = x, UHTSInfo = (CalibrationSpectrumSpecialInfoUHTSConfig)x.SpecialInfo })
                 .OrderBy(x => x.UHTSInfo.StepperMotorPositionSteps)
@@ -324,28 +324,28 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
 
             var phaseDataX = new List<double>();
             var phaseDataY = new List<float>();
-            int? activeKey = null;
-            int? lastStepParsed = null;
-            foreach (var item in sortedListByStepSortTo)
+            int? lastPhase = null;
+            int? lastStepPosition = null;
+            foreach (var item in spectraSortedBySteps)
             {
                 var currentStepValue = item.UHTSInfo.StepperMotorPositionSteps;
                 // The phase is the motor position modulo one full turn. For example, with 200
                 // steps per turn, positions 150, 190 and 210 give phases 150, 190 and 10. In C#
                 // the remainder of a negative position is negative or zero.
-                var steps = currentStepValue % stepCountPerTurn;
+                var phase = currentStepValue % stepCountPerTurn;
 
-                if (activeKey.HasValue && lastStepParsed.HasValue)
+                if (lastPhase.HasValue && lastStepPosition.HasValue)
                 {
                     // A new curve starts when the phase wraps back below the previous phase, as 10
                     // does after 190 above. It also starts when the jump from the previous
                     // position exceeds a full turn, so that points from different turns are not
                     // joined by one line.
-                    var isLastItemStepBelowFiltered = steps < activeKey.Value;
-                    var itemIndex = (currentStepValue - lastStepParsed.Value) > stepCountPerTurn;
+                    var phaseWrapped = phase < lastPhase.Value;
+                    var jumpedMoreThanOneTurn = (currentStepValue - lastStepPosition.Value) > stepCountPerTurn;
 
                     // The pending points are flushed as a series before the current item is added.
                     // Ordering the input by absolute position keeps the wrap test meaningful.
-                    if (isLastItemStepBelowFiltered || itemIndex)
+                    if (phaseWrapped || jumpedMoreThanOneTurn)
                     {
                         if (phaseDataX.Count > 0)
                         {
@@ -360,7 +360,7 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
                     }
                 }
 
-                phaseDataX.Add(steps);
+                phaseDataX.Add(phase);
 
                 float deviation;
                 if (this.isVerification)
@@ -371,8 +371,8 @@ namespace ElvoTra.SpectroscopyClient.SpectrographCalibration.Report
 
                 // Both trackers stay null until the first item is processed, so the first item can
                 // never trigger a flush.
-                lastStepParsed = currentStepValue;
-                activeKey = steps;
+                lastStepPosition = currentStepValue;
+                lastPhase = phase;
             }
 
             if (phaseDataX.Count > 0)
