@@ -35,11 +35,11 @@ namespace ElvoTra.SpectroscopyClient
                 return Result.PipeConnectionClosed;
             }
             
-            Stream Pipe = new NamedPipeClientStream(".", spectralDataInfo.PipeName, PipeDirection.In, PipeOptions.Asynchronous);
+            var Pipe = new NamedPipeClientStream(".", spectralDataInfo.PipeName, PipeDirection.In, PipeOptions.Asynchronous);
             
             try
             {
-                await ((NamedPipeClientStream)Pipe).ConnectAsync(cancelToken);
+                await Pipe.ConnectAsync(cancelToken);
             }
             catch
             {
