@@ -86,18 +86,15 @@ namespace ElvoTra.ExportManagerApp
 
 		private static SpectrumTransformation createSpectrumTrans(TDGraph aSpectrum)
 		{
-			var spectralTrans = aSpectrum.SpectralXTrans;
-			var spectrumTrans = new SpectrumTransformation(aSpectrum.SizeGraph, spectralTrans.Polynom);
-			return spectrumTrans;
+			return new SpectrumTransformation(aSpectrum.SizeGraph, aSpectrum.SpectralXTrans.Polynom);
 		}
 
 		private static SpaceTransformation getFirstOrStackTrans(List<TDImage[]> aImageStacks)
 		{
 			var imageStack = aImageStacks.First();
-			SpaceTransformation stackSpaceTrans = imageStack.Length == 1
+			return imageStack.Length == 1
 				? SpaceTransConverter.CreateHDF5SpaceTrans(imageStack.First())
 				: SpaceTransConverter.CreateHDF5StackTrans(imageStack);
-			return stackSpaceTrans;
 		}
 
 		private static void writeComponentSpectra(List<TDGraph> aSpectra, ComponentAnalysisWriter w)
@@ -146,9 +143,9 @@ namespace ElvoTra.ExportManagerApp
 			if (aTDImage == null)
 				return;
 
-			var width = SpaceTransConverter.CreateHDF5SpaceTrans(aTDImage);
+			var spaceTrans = SpaceTransConverter.CreateHDF5SpaceTrans(aTDImage);
 			var portableCSDto = createPortableCSDto(aTDImage.SpaceTrans?.PortableCSString);
-			var topo = new Topography(width, aTDImage.Caption, portableCSDto);
+			var topo = new Topography(spaceTrans, aTDImage.Caption, portableCSDto);
 			using (var tw = aH5File.AddTopography(topo))
 				tw.WriteImageLines(0, aTDImage.ImageSize.Height, aTDImage.GetDataOrLoad());
 		}
@@ -177,9 +174,8 @@ namespace ElvoTra.ExportManagerApp
 			if (aPortableCSString == null)
 				return null;
 			var x = PortableCSFromStringConverter.FromMetaDataString(aPortableCSString);
-			var portableCSDto = new PortableCSInfo(x.Marker1.ToArray(), x.Marker2.ToArray(), x.Marker3.ToArray(),
+			return new PortableCSInfo(x.Marker1.ToArray(), x.Marker2.ToArray(), x.Marker3.ToArray(),
 				x.SessionID, "");
-			return portableCSDto;
 		}
 	}
 }
