@@ -23,7 +23,11 @@ namespace ElvoTra.ParticleScout.Tests
             LicenseProvider.LoadLicenses();
             var project = new ProjectDataAndLogic(LicenseProvider.HasValidFeature(LicenseFeature.ParticleAnalysis));
 
-            project.NewProject(particles(15, 1), null, null);
+            RgbImageWithCoordinates imageSeenByHandler = null;
+            project.OnParticlesChanged += e => imageSeenByHandler = project.ImageWithCoordinatesOrNull;
+            var image = FindParticlesTests.CreateImageWithBlobs();
+            project.NewProject(particles(15, 1), image, null);
+            Assert.Same(image, imageSeenByHandler);
             Assert.Equal(Enumerable.Range(6, 10).Reverse(), project.ParticleList.Select(x => (int)x.GetDoublePropertyValueOrZero("Area")));
 
             project.AddParticleList(particles(3, 100));

@@ -79,8 +79,8 @@ namespace ElvoTra.ParticleScout.Data
         }
 
         /// <summary>
-        /// The image and mask are assigned after the change event fires, so handlers still see the
-        /// previous image and mask.
+        /// The image and mask are assigned before the change event fires, so handlers see the new
+        /// particles with the new image and mask.
         /// </summary>
         public void NewProject(List<Particle> aParticleList, RgbImageWithCoordinates aImageWithCoordinatesOrNull, ImageMask aExclusionMask)
         {
@@ -90,13 +90,12 @@ namespace ElvoTra.ParticleScout.Data
             // in both lists would be disposed.
             disposeParticleList();
             particleList = useAllOrFilterForDemoMode(aParticleList);
+            ImageWithCoordinatesOrNull = aImageWithCoordinatesOrNull;
+            ExclusionMaskOrNull = aExclusionMask;
             if (anyOldParticle || ParticleList.Any())
             {
                 OnParticlesChanged?.Invoke(ParticlesChangedEventArgs.CreateListChanged());
             }
-
-            ImageWithCoordinatesOrNull = aImageWithCoordinatesOrNull;
-            ExclusionMaskOrNull = aExclusionMask;
         }
 
         /// <summary>
