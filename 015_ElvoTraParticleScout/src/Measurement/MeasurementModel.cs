@@ -126,7 +126,9 @@ namespace ElvoTra.ParticleScout.Measurement
         {
             Logger.LogWithCall();
             // This may ask the user and cut currentResults back; an empty list means cancelled or
-            // nothing left to measure.
+            // nothing left to measure. A start that stops before the run gets the old results back.
+            var resultsBeforeStart = currentResults;
+            var measurementStarted = false;
             var particlesToMeasure = getParticlesToMeasureAndPrepareResults();
             if(particlesToMeasure.Count == 0)
             {
@@ -171,6 +173,7 @@ namespace ElvoTra.ParticleScout.Measurement
                 // Listeners are told before the run starts because results are about to be
                 // replaced.
                 OnProjectChanged?.Invoke();
+                measurementStarted = true;
                 await measurementWithState.StartMeasurement(configuration.SpectrumMeasurementSettings, sortedParticleList, measurementVM.ProgressVM, cts.Token);
                 updateMeasurementVM();
             }
@@ -193,6 +196,11 @@ namespace ElvoTra.ParticleScout.Measurement
                 measurementVM.ProgressVM?.Dispose();
                 measurementVM.ProgressVM = null;
                 cts = null;
+                if (!measurementStarted)
+                {
+                    currentResults = resultsBeforeStart;
+                    updateMeasurementVM();
+                }
                 // Forces WPF to re-evaluate command states, which otherwise may not refresh after
                 // an async completion.
                 CommandManager.InvalidateRequerySuggested();
@@ -216,11 +224,11 @@ namespace ElvoTra.ParticleScout.Measurement
                 }
             }));
 
-            // Warnings are added from the worker thread, outside the dispatcher call.
+            // Warnings are added on the UI thread too, in a dispatcher call of their own.
             if (aResult.MeasurementInfo.AutofocusResult == AutofocusResult.Warning)
             {
                 var warningMessageVM = new MeasurementWarningMessageVM(aResult.Particle.Name, "Autofocus", aResult.MeasurementInfo.AutofocusWarningOrNull);
-                measurementVM.MeasurementWarningDisplayerVM.AddWarningMessage(warningMessageVM);
+                System.Windows.Application.Current.Dispatcher.Invoke(new Action(() => measurementVM.MeasurementWarningDisplayerVM.AddWarningMessage(warningMessageVM)));
             }
 
         }
