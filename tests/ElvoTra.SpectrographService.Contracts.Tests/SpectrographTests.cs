@@ -147,6 +147,15 @@ public class SpectrographTests
         Assert.Equal(303, result.CTCalibration.FocalLength, 1);
         Assert.Equal(1500, result.GratingStepOffset, 0);
         Assert.All(result.PixelShiftLUT, shift => Assert.Equal(0, shift.Value));
+
+        // With no focal length option to fit, the result reports the first guess of 300 mm that the model used.
+        var current = UHTS_With_Errors_Model.FromCurrentCalibrationOrFromDefaults(grating, null, defaults);
+        var constraints = FitParameterConstraints.UHTSFitParameterConstraints_FromCurrentCalibration_AndDefaults(current.GetCurrentFitParameter(512), CzernyTurnerSpectrographOpticalProperties.FromUHTSCalibrationRelevantData(defaults, grating.GroovesPerMM),
+            peaks.Cast<PeakInfoFromCalibSpectrumUHTS>().Select(p => p.EmissionLineUHTS).Distinct().ToList(), new[] { FitParameterName.Gamma, FitParameterName.GratingOffset }, UHTSRotationCorrectionOrder.None);
+        ISpectrographParameterFitAlgorithm fit = new UHTSParameter_FitAlgorithm(grating.GroovesPerMM, steps, UHTSRotationCorrectionOrder.None, null, pixels, peaks.Cast<PeakInfoFromCalibSpectrumUHTS>());
+        var unfitted = (UHTSSpectrograph_CalibrationResult)fit.GetSpectrographParameterFit(constraints);
+        Assert.Equal(300, unfitted.CTCalibration.FocalLength, 3);
+        Assert.All(unfitted.FocalLengthLUT, f => Assert.Equal(300, f.Value, 3));
     }
 
     [Fact]
@@ -225,6 +234,11 @@ public class SpectrographTests
         Assert.Equal(500, PeakIn(400, 600));
         Assert.Equal(100, spectrum[0]);
         Assert.True(spectrum[200] > spectrum[500]);
+
+        // Between the first two VIS table rows (24.7 and 5 µm, spherical range 9 µm) the spot at the
+        // optical centre stays below the 40 µm minimum widened by a defocus of 30 µm.
+        ISpectralPeakWidthProvider distortion = SpectralPeakWidthProvider_WithOpticalDistortion.UHTS300S_VIS_SpectralPeakWidthProvider(converter);
+        Assert.InRange(distortion.GetPeakWidth_Pixels_For_WavelengthAtPixel(new Wavelength(410), 512).Value, 40 / 26.0, 50 / 26.0);
     }
 
     [Fact]

@@ -78,26 +78,23 @@ namespace ElvoTra.SpectrographMath
 
             var solutionParameter = fittedParameters;
 
-            IEnumerable<WavelengthDependentValue> focalLengthLUT = new WavelengthDependentValue[] { };
+            // The table is reported also when no focal length option is fitted: its entries then
+            // keep the first guess, which the model used.
+            IEnumerable<WavelengthDependentValue> focalLengthLUT = fittedParameters.GetFocalLengthsForEmissionLineInfos(CalibrationEmissionLines).OrderBy(wlDepVal => wlDepVal.Wavelength.Value).ToList();
 
-            // Stays 0 when neither focal length option is being fitted.
-            double focalLength = 0;
-            if (fitConstraints.ParametersToFit.Contains(FitParameterName.FocalLengthLUT) || fitConstraints.ParametersToFit.Contains(FitParameterName.FocalLength))
+            double focalLength;
+            if (fitConstraints.ParametersToFit.Contains(FitParameterName.FocalLength))
             {
-                focalLengthLUT = fittedParameters.GetFocalLengthsForEmissionLineInfos(CalibrationEmissionLines).OrderBy(wlDepVal => wlDepVal.Wavelength.Value).ToList();
-                if (fitConstraints.ParametersToFit.Contains(FitParameterName.FocalLength))
-                {
-                    // In single mode all entries were forced equal during the fit, so the first
-                    // entry is taken. The table was sorted by wavelength while the fit used
-                    // dictionary order, so the value is read in the unsorted order the model used.
-                    focalLength = fittedParameters.GetFocalLengthsForEmissionLineInfos(CalibrationEmissionLines).First().Value;
-                }
-                else
-                {
-                    // With a lookup table the result reports the mean over the lines; for example
-                    // entries 99, 100 and 101 mm give 100 mm.
-                    focalLength = focalLengthLUT.Average(wlDepVal => wlDepVal.Value);
-                }
+                // In single mode all entries were forced equal during the fit, so the first
+                // entry is taken. The table was sorted by wavelength while the fit used
+                // dictionary order, so the value is read in the unsorted order the model used.
+                focalLength = fittedParameters.GetFocalLengthsForEmissionLineInfos(CalibrationEmissionLines).First().Value;
+            }
+            else
+            {
+                // With a lookup table the result reports the mean over the lines; for example
+                // entries 99, 100 and 101 mm give 100 mm.
+                focalLength = focalLengthLUT.Average(wlDepVal => wlDepVal.Value);
             }
 
             var PixelShiftLUT = solutionParameter.PixelShiftLUTParameters

@@ -99,15 +99,15 @@ namespace ElvoTra.SpectrographService.Contracts
             var averageDistance_um = distortions.Select(d => d.AverageDistance).ToArray();
             var sphericalCurvatureRange_um = distortions.Select(d => d.SphericalDistanceRange).ToArray();
 
-            // The clamped boundaries reuse the first and last data values as end slopes, so the
-            // slope equals the value there (for example a slope of 24.7 at 404 nm in the VIS
-            // table). Wavelengths outside the table are extrapolated by the end polynomials.
+            // The clamped boundaries give both ends a slope of zero, so the curves run flat into
+            // the first and last table entries. Wavelengths outside the table are extrapolated by
+            // the end polynomials.
             AverageDistanceSpline = CubicSpline.InterpolateBoundaries(calibrationWavelengths_nm, averageDistance_um,
-                                                                        SplineBoundaryCondition.FirstDerivative, averageDistance_um.First(),
-                                                                        SplineBoundaryCondition.FirstDerivative, averageDistance_um.Last());
+                                                                        SplineBoundaryCondition.FirstDerivative, 0,
+                                                                        SplineBoundaryCondition.FirstDerivative, 0);
             SphericalDistanceSpline = CubicSpline.InterpolateBoundaries(calibrationWavelengths_nm, sphericalCurvatureRange_um,
-                                                                        SplineBoundaryCondition.FirstDerivative, sphericalCurvatureRange_um.First(),
-                                                                        SplineBoundaryCondition.FirstDerivative, sphericalCurvatureRange_um.Last());
+                                                                        SplineBoundaryCondition.FirstDerivative, 0,
+                                                                        SplineBoundaryCondition.FirstDerivative, 0);
         }
 
         SpectralPeakWidth ISpectralPeakWidthProvider.GetPeakWidth_Pixels_For_WavelengthAtPixel(Wavelength aWavelength, double aPixel)
