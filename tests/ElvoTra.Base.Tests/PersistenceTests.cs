@@ -16,6 +16,7 @@ namespace ElvoTra.Base.Tests
         [ElvoTraSave("8B6D2C11-0F4E-4D3A-A1B2-6C7D8E9F0A14")] public HQIKind Kind;
         [ElvoTraSave("8B6D2C11-0F4E-4D3A-A1B2-6C7D8E9F0A15")] public DoubleRangeConfig Range;
         [ElvoTraSave("8B6D2C11-0F4E-4D3A-A1B2-6C7D8E9F0A16")] public List<DoubleRangeConfig> Ranges;
+        [ElvoTraSave("8B6D2C11-0F4E-4D3A-A1B2-6C7D8E9F0A17")] public DateTime Time;
     }
 
     public class CsvRow
@@ -41,7 +42,7 @@ namespace ElvoTra.Base.Tests
         public void XmlSettingsLoadWithTheSavedValues()
         {
             var shared = new DoubleRangeConfig(1.5, 2.5);
-            var settings = new TestSettings { Name = "Sample", Count = 3, Values = new List<double> { 0.25, -1e10 }, Kind = HQIKind.LeastSquares, Range = shared, Ranges = new List<DoubleRangeConfig> { shared, null } };
+            var settings = new TestSettings { Name = "Sample", Count = 3, Values = new List<double> { 0.25, -1e10 }, Kind = HQIKind.LeastSquares, Range = shared, Ranges = new List<DoubleRangeConfig> { shared, null }, Time = new DateTime(2026, 3, 5, 14, 7, 9, 123, DateTimeKind.Utc) };
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
             PersistenceXMLSaver.SaveConfigToXMLFile(file, settings, typeFactory());
@@ -55,6 +56,8 @@ namespace ElvoTra.Base.Tests
             Assert.Equal(2.5, loaded.Range.Max);
             Assert.Same(loaded.Range, loaded.Ranges[0]);
             Assert.Null(loaded.Ranges[1]);
+            Assert.Equal(settings.Time, loaded.Time);
+            Assert.Equal(DateTimeKind.Utc, loaded.Time.Kind);
         }
 
         [Fact]

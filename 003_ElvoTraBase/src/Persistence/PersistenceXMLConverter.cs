@@ -32,7 +32,8 @@ namespace ElvoTra.Base.Persistence
 
         /// <summary>
         /// The invariant culture keeps numbers and dates independent of machine settings. For
-        /// example, 1.5 is written as "1.5", never as "1,5". Null maps to null text.
+        /// example, 1.5 is written as "1.5", never as "1,5". Null maps to null text. A DateTime is
+        /// written in the round-trip form, which keeps its fractional seconds and its kind.
         /// </summary>
         public static string ObjectValueToXMLText(object aValue)
         {
@@ -40,6 +41,9 @@ namespace ElvoTra.Base.Persistence
             {
                 return null;
             }
+
+            if (aValue is DateTime)
+                return ((DateTime)aValue).ToString("o", CultureInfo.InvariantCulture);
 
             if (aValue is IFormattable)
                 return ((IFormattable)aValue).ToString(null, CultureInfo.InvariantCulture);
@@ -79,6 +83,10 @@ namespace ElvoTra.Base.Persistence
                     {
                         return new Guid(aText);
                     }
+                    else if (type2 == typeof(DateTime))
+                    {
+                        return DateTime.Parse(aText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+                    }
                     else
                     {
                         return Convert.ChangeType(aText, type2, CultureInfo.InvariantCulture);
@@ -96,6 +104,11 @@ namespace ElvoTra.Base.Persistence
 
             try
             {
+                // The round-trip kind keeps a saved UTC or local time as it was written.
+                if (aType == typeof(DateTime))
+                {
+                    return DateTime.Parse(aText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+                }
                 return Convert.ChangeType(aText, aType, CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
