@@ -87,9 +87,10 @@ namespace ElvoTra.SpectrographMath
                     .SpectrographPosition;
             }
             // Converts the given position back to motor steps: subtract the grating offset, then
-            // divide by (1 - factor). A factor of 1 divides by zero.
+            // divide by the factor that CalculateHarmonicDrivePosition multiplies by. A factor of 0
+            // divides by zero.
             pos = (aHarmonicDrivePosition - mUncorrectedGratingRotationCorrection.GratingOffset) /
-                  (1.0 - mCorrectionParameters.GratingAngleCorrectionFactor);
+                  mCorrectionParameters.GratingAngleCorrectionFactor;
             return pos;
         }
 
